@@ -1,0 +1,9 @@
+namespace Dalvodor.Siege.Game
+{
+    /// <summary>
+    /// Spell-applied haste, marked with IUnitSpellEffect.
+    /// </summary>
+    public class HasteSpellEffect : HasteEffect, IUnitSpellEffect
+    {
+    }
+}

@@ -1,0 +1,58 @@
+namespace Dalvodor.Siege.Game
+{
+    using Dalvodor.Lockstep.SnapshotService;
+    using Dalvodor.Lockstep.Math;
+    using Dalvodor.Lockstep.SpatialSystem;
+    using Dalvodor.Lockstep.TimeService;
+
+    /// <summary>
+    /// Basic single-target blow: damage is applied directly when launched, with no projectile.
+    /// </summary>
+    public class MeleeAttack : BaseAttack
+    {
+        public MeleeAttack()
+        {
+        }
+
+        public override void Initialize(Unit unit)
+        {
+        }
+
+        protected override void AttackStarted(Unit unit)
+        {
+            if (unit.unitVisualizer != null)
+            {
+                (unit.unitVisualizer as IUnitAttackVisualizer).AttackStarted(0, currentTarget.unitVisualizer);
+            }
+        }
+        protected override void AttackLaunched(Unit unit)
+        {
+            unit.unitDamage.ApplyDamage(0, unit, currentTarget);
+            if(unit!=null && unit.unitVisualizer!=null)
+            {
+                (unit.unitVisualizer as IUnitAttackVisualizer).AttackHitTarget(0, currentTarget.unitVisualizer);
+            }
+        }
+        protected override void AttackFinished(Unit unit)
+        {
+        }
+        protected override void AttackInterrupted(Unit unit)
+        {
+            if (unit.unitVisualizer != null)
+            {
+                (unit.unitVisualizer as IUnitAttackVisualizer).AttackInterrupted(0);
+            }
+        }
+        public override void KilledEnemy(Unit unit, Unit enemyUnit)
+        {
+            
+        }
+        public override void UnitDied(Unit unit, Unit deadUnit)
+        {
+        }
+
+        public override void HandleHealthChange(Unit unit)
+        {
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class ToggleUIButton : MonoBehaviour
+{
+	public GameObject toggle;
+
+    public void ToggleUI()
+	{
+		toggle.SetActive(!toggle.activeSelf);
+	}
+}
