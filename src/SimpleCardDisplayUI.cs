@@ -2,10 +2,8 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using Dalvodor.Siege.SharedDataDefinitions;
-using Dalvodor.Siege.Logic;
 using Dalvodor.Siege.Game;
 using DG.Tweening;
-using DG.Tweening.Plugins.Options;
 
 public class SimpleCardDisplayUI : MonoBehaviour
 {

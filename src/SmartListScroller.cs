@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using System.Collections.Generic;
 
 using Dalvodor.Siege.SharedDataDefinitions;
-using Dalvodor.Siege.Logic;
 
 /// <summary>
 /// One leaderboard row's data, kept apart from the small set of reused row objects.

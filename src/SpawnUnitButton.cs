@@ -1,7 +1,6 @@
 using System.Runtime.CompilerServices;
 using DG.Tweening;
 using Dalvodor.Siege.Game;
-using Dalvodor.Siege.Logic;
 using Dalvodor.Siege.SharedDataDefinitions;
 using TMPro;
 using UnityEngine;

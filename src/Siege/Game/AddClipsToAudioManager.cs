@@ -1,4 +1,3 @@
-using GameUI;
 using UnityEngine;
 
 namespace Dalvodor.Siege.Game

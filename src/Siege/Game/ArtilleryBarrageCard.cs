@@ -2,7 +2,6 @@ using Dalvodor.Lockstep.Math;
 using Dalvodor.Lockstep.Simulation;
 using System.Collections.Generic;
 using System;
-using Dalvodor.Lockstep.Definition;
 
 namespace Dalvodor.Siege.Game
 {

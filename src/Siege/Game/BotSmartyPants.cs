@@ -1,7 +1,6 @@
 using System;
 using Dalvodor.Lockstep.Simulation;
 using Dalvodor.Siege.SharedDataDefinitions;
-using Dalvodor.Siege.Game.UICommands;
 
 namespace Dalvodor.Siege.Game
 {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using UnityEngine.Rendering;
 using DG.Tweening;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -9,15 +8,6 @@ using TMPro;
 using I2.Loc;
 
 using Dalvodor.Siege.SharedDataDefinitions;
-using Dalvodor.Siege.Game.Rules;
-using Dalvodor.Siege.Game.Rules.Effects;
-using Dalvodor.Siege.Game.Rules.Indicators;
-using Dalvodor.Siege.Game.Instructions;
-using Dalvodor.Siege.Game.Entities;
-using Dalvodor.Siege.Game.Behaviors;
-using Dalvodor.Siege.Game.Behaviors.Instructions;
-using Dalvodor.Siege.Game.Behaviors.StatusEffects;
-using Dalvodor.Siege.Game.Favors;
 
 namespace Dalvodor.Siege.Game
 {

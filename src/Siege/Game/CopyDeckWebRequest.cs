@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using BestHTTP;
 using Newtonsoft.Json;
-using Dalvodor.Siege.UI;
 using Dalvodor.Siege.SharedDataDefinitions;
 
 namespace Dalvodor.Siege.Game

@@ -2,9 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using System.Linq;
-using Logarbar.API;
-using Logarbar.API.Requests;
-using Logarbar.API.Responses;
 using Dalvodor.Siege.SharedDataDefinitions;
 using UnityEngine.SceneManagement;
 

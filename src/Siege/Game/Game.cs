@@ -6,19 +6,12 @@ using System.Security.Cryptography;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.Networking;
-using UnityEngine.Scripting;
 using Facebook.Unity;
-using Priority_Queue;
-using MiniJSON;
-using ArabicSupport;
-using DYP.ConfettiRain;
 using System.Diagnostics.CodeAnalysis;
-using DYP.SyncLabel;
 using Dalvodor.Siege.Game;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Dalvodor.Siege.SharedDataDefinitions;
-using Siege.Ruleset;
 
 namespace Dalvodor.Siege.Game {
     public class ServerPaths {

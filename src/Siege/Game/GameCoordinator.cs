@@ -2,12 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using System.Collections;
 
-using FixedPoint = Dalvodor.Utilities.FixedPoint;
-using Vector2Fixed = Dalvodor.Utilities.Vector2Fixed;
-using Vector3Fixed = Dalvodor.Utilities.Vector3Fixed;
-using Dalvodor.Lockstep.Definitions;
 using Dalvodor.Lockstep.Simulation;
-using Dalvodor.Combat;
 using Dalvodor.Siege.SharedDataDefinitions;
 using Dalvodor.Siege.Game;
 

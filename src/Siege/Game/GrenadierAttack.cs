@@ -1,9 +1,7 @@
 namespace Dalvodor.Siege.Game
 {
-    using Dalvodor.Lockstep.SnapshotService;
     using Dalvodor.Lockstep.Math;
     using Dalvodor.Lockstep.SpatialSystem;
-    using Dalvodor.Lockstep.TimeService;
 
     /// <summary>
     /// Attack state machine that fires rifle shots and, after a random number of them, one grenade;

@@ -1,9 +1,7 @@
 namespace Dalvodor.Siege.Game
 {
-    using Dalvodor.Lockstep.SnapshotService;
     using Dalvodor.Lockstep.Math;
     using Dalvodor.Lockstep.SpatialSystem;
-    using Dalvodor.Lockstep.TimeService;
 
     /// <summary>
     /// Melee attack for a transport that does not chase targets while a delivery is under way.

@@ -8,7 +8,6 @@ using I2.Loc;
 using Dalvodor.Siege.SharedDataDefinitions;
 using UnityEngine;
 using UnityEngine.Purchasing;
-using UnityEngine.Purchasing.Extension;
 
 namespace Dalvodor.Siege.Game
 {

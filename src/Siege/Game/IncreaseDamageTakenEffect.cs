@@ -1,4 +1,3 @@
-using Dalvodor.Lockstep.Game;
 using System;
 
 namespace Dalvodor.Siege.Game

@@ -2,7 +2,6 @@ using System;
 using BestHTTP;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Dalvodor.Siege.UI;
 using Dalvodor.Siege.SharedDataDefinitions;
 
 namespace Dalvodor.Siege.Game

@@ -1,15 +1,10 @@
 #pragma warning restore 168
 using System.Collections.Generic;
 
-using Dalvodor.Lockstep.Command;
-using Dalvodor.Lockstep.Factory;
 using Dalvodor.Lockstep.Math;
-using Dalvodor.Lockstep.Prediction;
 using Dalvodor.Lockstep.SpatialSystem;
 using Dalvodor.Lockstep.Unit;
-using Dalvodor.Lockstep.Validator;
 using Dalvodor.Siege.Game;
-using Dalvodor.Siege.Game.Commands;
 
 namespace Dalvodor.Siege.Game
 {

@@ -2,7 +2,6 @@ using System;
 using BestHTTP;
 using Newtonsoft.Json;
 using Dalvodor.Siege.SharedDataDefinitions;
-using Dalvodor.Siege.UI;
 using UnityEngine;
 using Object = UnityEngine.Object;
 

@@ -1,10 +1,8 @@
 namespace Dalvodor.Siege.Game
 {
     using System;
-    using Dalvodor.Lockstep.SnapshotService;
     using Dalvodor.Lockstep.Math;
     using Dalvodor.Lockstep.SpatialSystem;
-    using Dalvodor.Lockstep.TimeService;
 
     /// <summary>
     /// Healer or, with isMechanic, repairer: it heals allies in range and falls back to a retreat

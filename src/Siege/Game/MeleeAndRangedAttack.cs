@@ -1,9 +1,7 @@
 namespace Dalvodor.Siege.Game
 {
-    using Dalvodor.Lockstep.SnapshotService;
     using Dalvodor.Lockstep.Math;
     using Dalvodor.Lockstep.SpatialSystem;
-    using Dalvodor.Lockstep.TimeService;
 
     /// <summary>
     /// Switches per attack between a ranged shot (index 0) and a melee blow (index 1), chosen when

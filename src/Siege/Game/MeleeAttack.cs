@@ -1,9 +1,7 @@
 namespace Dalvodor.Siege.Game
 {
-    using Dalvodor.Lockstep.SnapshotService;
     using Dalvodor.Lockstep.Math;
     using Dalvodor.Lockstep.SpatialSystem;
-    using Dalvodor.Lockstep.TimeService;
 
     /// <summary>
     /// Basic single-target blow: damage is applied directly when launched, with no projectile.

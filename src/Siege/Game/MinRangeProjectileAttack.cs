@@ -1,9 +1,7 @@
 namespace Dalvodor.Siege.Game
 {
-    using Dalvodor.Lockstep.SnapshotService;
     using Dalvodor.Lockstep.Math;
     using Dalvodor.Lockstep.SpatialSystem;
-    using Dalvodor.Lockstep.TimeService;
 
     /// <summary>
     /// Projectile attack that drops targets inside its minimum search radius and any capture point

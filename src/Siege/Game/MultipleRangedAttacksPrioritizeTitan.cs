@@ -1,5 +1,4 @@
 using System;
-using Dalvodor.Lockstep.EventSystem;
 using Dalvodor.Lockstep.Math;
 using Dalvodor.Lockstep.SpatialSystem;
 using Dalvodor.Lockstep.Unit;

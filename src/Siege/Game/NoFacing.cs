@@ -1,12 +1,8 @@
 #pragma warning restore 168
-using Dalvodor.Lockstep.Command;
-using Dalvodor.Lockstep.Format;
 using Dalvodor.Lockstep.Math;
-using Dalvodor.Lockstep.Prediction;
 using Dalvodor.Lockstep.SpatialSystem;
 using Dalvodor.Lockstep.Unit;
 using Dalvodor.Siege.Game;
-using Dalvodor.Siege.Game.Commands;
 
 
 namespace Dalvodor.Siege.Game

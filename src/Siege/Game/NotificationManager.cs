@@ -1,7 +1,6 @@
 using UnityEngine;
 using Newtonsoft.Json;
 using Prime31;
-using SimpleJSON;
 using System;
 using System.Collections; 
 using System.Collections.Generic;

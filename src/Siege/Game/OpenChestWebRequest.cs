@@ -1,6 +1,5 @@
 using BestHTTP;
 using Newtonsoft.Json;
-using Dalvodor.Siege.UI;
 using Dalvodor.Siege.SharedDataDefinitions;
 
 namespace Dalvodor.Siege.Game

@@ -1,4 +1,3 @@
-using Dalvodor.Lockstep.Game;
 
 namespace Dalvodor.Siege.Game
 {

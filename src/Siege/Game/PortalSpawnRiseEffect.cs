@@ -1,4 +1,3 @@
-using Dalvodor.Lockstep.Game;
 using Dalvodor.Siege.Game;
 
 namespace Dalvodor.Siege.Game

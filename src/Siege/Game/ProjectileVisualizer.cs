@@ -1,4 +1,3 @@
-using Spotted.Game;
 using Dalvodor.Siege.Game;
 using UnityEngine;
 using UnityEngine.Serialization;

@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using pb;
-using Dalvodor.Siege.GameConstants;
 using Dalvodor.Siege.SharedDataDefinitions;
-using Dalvodor.Siege.GameDataDefinitions;
 
 namespace Dalvodor.Siege.Game
 {

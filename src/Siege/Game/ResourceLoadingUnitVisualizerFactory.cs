@@ -1,8 +1,5 @@
 using UnityEngine;
-using pb;
-using Dalvodor.Siege.GameConstants;
 using Dalvodor.Siege.SharedDataDefinitions;
-using Dalvodor.Siege.GameDataDefinitions;
 
 namespace Dalvodor.Siege.Game
 {

@@ -1,8 +1,6 @@
 using Dalvodor.Lockstep;
-using Dalvodor.Lockstep.Trigonometric;
 using Dalvodor.Lockstep.Simulation;
 using Dalvodor.Lockstep.Math;
-using FixedPoints;
 using Dalvodor.Siege.SharedDataDefinitions;
 using Dalvodor.Siege.Game;
 

@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using TMPro;
 using Random = UnityEngine.Random;
 using Dalvodor.Siege.SharedDataDefinitions;
-using Dalvodor.Siege.Logic;
 using System;
 
 namespace Dalvodor.Siege.Game

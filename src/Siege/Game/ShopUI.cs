@@ -6,12 +6,9 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.UI;
 using DG.Tweening;
-using UnityStandardAssets.CrossPlatformInput;
 using TMPro;
 
 using Dalvodor.Siege.SharedDataDefinitions;
-using Core.Game.UI;
-using Core.Engine;
 using UnityEngine.EventSystems;
 
 namespace Dalvodor.Siege.Game

@@ -1,4 +1,3 @@
-using Dalvodor.Lockstep.Game;
 using Dalvodor.Lockstep.Math;
 
 namespace Dalvodor.Siege.Game

@@ -8,10 +8,8 @@ using Newtonsoft.Json.Linq;
 using Facebook.Unity;
 using GooglePlayGames;
 using GooglePlayGames.BasicApi;
-using GooglePlayGames.BasicApi.SavedGame;
 using Dalvodor.Siege.SharedDataDefinitions;
 using System;
-using Dalvodor.ZalteLio;
 using I2.Loc;
 
 namespace Dalvodor.Siege.Game

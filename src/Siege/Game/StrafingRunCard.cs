@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using Dalvodor.Lockstep.Simulation;
 using Dalvodor.Lockstep.Math;
-using Dalvodor.TableUtilities;
-using Dalvodor.Siege.Game.Rendering;
 using Dalvodor.Siege.SharedDataDefinitions;
 using Dalvodor.Siege.Game;
 

@@ -1,4 +1,3 @@
-using Dalvodor.TableUtilities;
 using Dalvodor.Lockstep.Simulation;
 using Dalvodor.Lockstep.Math;
 using Dalvodor.Siege.SharedDataDefinitions;

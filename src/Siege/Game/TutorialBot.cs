@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Dalvodor.Lockstep.Math;
 using Dalvodor.Siege.SharedDataDefinitions;
-using Dalvodor.Siege.Game.UICommands;
 
 namespace Dalvodor.Siege.Game
 {

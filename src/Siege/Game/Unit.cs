@@ -2,11 +2,7 @@ using System;
 using System.Collections.Generic;
 using Dalvodor.Lockstep;
 using Dalvodor.Lockstep.Avoidance;
-using Dalvodor.Lockstep.EntitySpawner;
-using Dalvodor.Lockstep.EventSystem;
-using Dalvodor.Lockstep.GameTimeFrame;
 using Dalvodor.Lockstep.Math;
-using Dalvodor.Lockstep.Pathfinding;
 using Dalvodor.Lockstep.Unit;
 
 namespace Dalvodor.Siege.Game

@@ -1,4 +1,3 @@
-using GameUI;
 using Dalvodor.Lockstep;
 using Dalvodor.Lockstep.Math;
 using Dalvodor.Lockstep.Simulation;

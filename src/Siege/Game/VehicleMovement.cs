@@ -1,6 +1,4 @@
 using Dalvodor.Lockstep.Math;
-using Dalvodor.Lockstep.Pathfind;
-using Dalvodor.Lockstep.Physics;
 using Dalvodor.Lockstep.SpatialSystem;
 using Dalvodor.Siege.Game;
 

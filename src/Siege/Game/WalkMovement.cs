@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Dalvodor.Lockstep.Math;
 using Dalvodor.Lockstep.Unit;
-using Dalvodor.Lockstep.Map.Regions;
 using Dalvodor.Siege.SharedDataDefinitions;
 
 namespace Dalvodor.Siege.Game
