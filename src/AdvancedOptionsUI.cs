@@ -1,6 +1,7 @@
 using System.Collections;
 using I2.Loc;
 using Dalvodor.Siege.SharedDataDefinitions;
+using Dalvodor.Siege.Game;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,7 +1,8 @@
 using I2.Loc;
 using Dalvodor.Siege.SharedDataDefinitions;
 using TMPro;
-using ui;
+using Dalvodor.Siege.Game;
+using Dalvodor.Siege.Game.ui;
 using UnityEngine;
 using UnityEngine.UI;
 

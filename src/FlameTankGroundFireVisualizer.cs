@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Dalvodor.Lockstep.Math;
+using Dalvodor.Siege.Game;
 
 public class FlameTankGroundFireVisualizer : MonoBehaviour
 {

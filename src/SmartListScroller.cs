@@ -3,6 +3,7 @@ using UnityEngine.UI;
 using System.Collections.Generic;
 
 using Dalvodor.Siege.SharedDataDefinitions;
+using Dalvodor.Siege.Game;
 
 /// <summary>
 /// One leaderboard row's data, kept apart from the small set of reused row objects.

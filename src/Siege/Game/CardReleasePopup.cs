@@ -63,7 +63,7 @@ namespace Dalvodor.Siege.Game
 		{
 			// During any tutorial the card is dropped, not queued, and the pending flag stays
 			// unchanged.
-			if( TutorialUI.activeTutorial != TutorialUI.ActiveTutorial.None )
+			if( TutorialUI.activeTutorial != Tutorial.None )
 			{
 				return;
 			}

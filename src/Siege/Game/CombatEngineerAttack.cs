@@ -234,11 +234,11 @@ namespace Dalvodor.Siege.Game
         {
             if (this.activeAttackType == ActiveAttackType.Repair)
             {
-                unit.unitVisualizer.AttackStarted((int)AttackType.Base, this.currentTarget.unitVisualizer);
+                (unit.unitVisualizer as IUnitAttackVisualizer).AttackStarted((int)AttackType.Base, this.currentTarget.unitVisualizer);
             }
             else
             {
-                unit.unitVisualizer.AttackStarted((int)AttackType.Projectile, this.currentTarget.unitVisualizer);
+                (unit.unitVisualizer as IUnitAttackVisualizer).AttackStarted((int)AttackType.Projectile, this.currentTarget.unitVisualizer);
             }
         }
 
@@ -251,7 +251,7 @@ namespace Dalvodor.Siege.Game
                 // Repair is delivered through the normal damage path. This relies on the Base
                 // attack type's damage being a heal against friendly buildings.
                 unit.unitDamage.ApplyDamage((int)AttackType.Base, unit, this.currentTarget);
-                unit.unitVisualizer.AttackHitTarget((int)AttackType.Base, this.currentTarget.unitVisualizer);
+                (unit.unitVisualizer as IUnitAttackVisualizer).AttackHitTarget((int)AttackType.Base, this.currentTarget.unitVisualizer);
             }
             else
             {
@@ -262,7 +262,7 @@ namespace Dalvodor.Siege.Game
                     (long)unit.unitStatsModifier.projectileStat.projectileVelocity,
                     unit.Position);
 
-                unit.unitVisualizer.AttackHitTarget((int)AttackType.Projectile, this.currentTarget.unitVisualizer);
+                (unit.unitVisualizer as IUnitAttackVisualizer).AttackHitTarget((int)AttackType.Projectile, this.currentTarget.unitVisualizer);
             }
         }
 

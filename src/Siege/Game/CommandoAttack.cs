@@ -191,7 +191,7 @@ namespace Dalvodor.Siege.Game
                             // Stop and the hit visual repeat until the fuse ends the attack.
                             unit.unitMovement.Stop(unit);
                             if (unit != null && unit.unitVisualizer != null) {
-                                unit.unitVisualizer.AttackHitTarget((int)AttackType.Special, this.currentTarget.unitVisualizer);
+                                (unit.unitVisualizer as IUnitAttackVisualizer).AttackHitTarget((int)AttackType.Special, this.currentTarget.unitVisualizer);
                             }
                         }
                     }
@@ -214,11 +214,11 @@ namespace Dalvodor.Siege.Game
         {
             if (this.activeAttackType == ActiveAttackType.SMG)
             {
-                unit.unitVisualizer.AttackStarted((int)AttackType.Base, this.currentTarget.unitVisualizer);
+                (unit.unitVisualizer as IUnitAttackVisualizer).AttackStarted((int)AttackType.Base, this.currentTarget.unitVisualizer);
             }
             else if(this.activeAttackType == ActiveAttackType.Explosive)
             {
-                unit.unitVisualizer.AttackStarted((int)AttackType.Projectile, this.currentTarget.unitVisualizer);
+                (unit.unitVisualizer as IUnitAttackVisualizer).AttackStarted((int)AttackType.Projectile, this.currentTarget.unitVisualizer);
             }
         }
 
@@ -229,7 +229,7 @@ namespace Dalvodor.Siege.Game
                 unit.unitDamage.ApplyDamage((int)AttackType.Base, unit, this.currentTarget);
 
                 if (unit != null && unit.unitVisualizer != null) {
-                    unit.unitVisualizer.AttackHitTarget((int)AttackType.Base, this.currentTarget.unitVisualizer);
+                    (unit.unitVisualizer as IUnitAttackVisualizer).AttackHitTarget((int)AttackType.Base, this.currentTarget.unitVisualizer);
                 }
             }
             else if (this.activeAttackType == ActiveAttackType.Explosive)
@@ -256,7 +256,7 @@ namespace Dalvodor.Siege.Game
                 unit.unitMovement.ApproachPosition(unit, escapePos);
 
                 if (unit != null && unit.unitVisualizer != null) {
-                    unit.unitVisualizer.AttackHitTarget((int)AttackType.Projectile, this.currentTarget.unitVisualizer);
+                    (unit.unitVisualizer as IUnitAttackVisualizer).AttackHitTarget((int)AttackType.Projectile, this.currentTarget.unitVisualizer);
                 }
             }
         }

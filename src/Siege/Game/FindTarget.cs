@@ -165,9 +165,8 @@ namespace Dalvodor.Siege.Game
 			{
 				Unit unitToCheck = spatialObject as Unit;
 
-				// A target counts as priority when any bit it shares with ObstacleType.MOVE_STAT
-				// is set in its avoidance flags.
-				return (unitToCheck.avoidanceSearchFlags & ObstacleType.MOVE_STAT) != 0;
+				// A target counts as priority when it avoids on the air layer, that is, it flies.
+				return (unitToCheck.avoidanceSearchFlags & (int)Dalvodor.Lockstep.SpatialFlags.IN_AIR) != 0;
 			};
 		}
 
@@ -648,7 +647,7 @@ namespace Dalvodor.Siege.Game
 				if (unitToCheck.unitStatsModifier.lifeStat.isTitan)
 					return false;
 
-				if (unitToCheck.unitStatsModifier.unitStats.unitId == UnitID.HOLOBUNKER)
+				if (unitToCheck.unitStatsModifier.unitStats.unitId == (int)UnitId.HOLOBUNKER)
 					return false;
 
 				// Same cut-off as the mechanic finder: candidates at or above 1000 are skipped.
@@ -719,7 +718,7 @@ namespace Dalvodor.Siege.Game
 				{
 
 					// Objects inside the cone must also pass the unit's own attack check.
-					return unit.unitAttack.VerifyTargetObject(spatialObject);
+					return ((ITargetVerification)unit.unitAttack).VerifyTargetObject(spatialObject);
 				}
 				else
 				{
@@ -750,7 +749,7 @@ namespace Dalvodor.Siege.Game
 
 			// This must run before the query, because both predicates read the cone during the
 			// search.
-			coneSearch.SetParameters(searchPosition, searchRadius, unit.Rotation, minOffset, maxOffset);
+			coneSearch.SetParameters(searchPosition, searchRadius, (int)unit.Rotation, minOffset, maxOffset);
 
 			if (multiAttackOneTarget)
 			{
@@ -778,7 +777,7 @@ namespace Dalvodor.Siege.Game
 			// Read once in Initialize, like the cone version.
 			multiAttackOneTarget = ((MultipleAttackStatModifier)unit.unitStatsModifier.attackStat).multiAttackOneTarget;
 
-			objectVerificationPredicate = unit.unitAttack.VerifyTargetObject;
+			objectVerificationPredicate = ((ITargetVerification)unit.unitAttack).VerifyTargetObject;
 
 
 

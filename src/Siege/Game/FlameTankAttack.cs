@@ -82,7 +82,7 @@ namespace Dalvodor.Siege.Game
 
                 // Deal the damage from this specific flame
                 unit.unitDamage.ApplyDamage((int)AttackType.Base, unit, this.currentTarget);
-                unit.unitVisualizer.AttackHitTarget((int)AttackType.Base, this.currentTarget.unitVisualizer);
+                (unit.unitVisualizer as IUnitAttackVisualizer).AttackHitTarget((int)AttackType.Base, this.currentTarget.unitVisualizer);
 
                 // Find the next instance right away
                 if (!this.optionalTargetSearchScheduled)

@@ -61,6 +61,8 @@ namespace Dalvodor.Siege.Game {
         /// </summary>
         protected int retryLimit = 5;
         const long MAX_CACHE_FOLDER_SIZE = 5242880; // 5 megabytes
+        protected const double REQUEST_TIMEOUT_LIMIT = 5.0;  // connect timeout, seconds
+        protected const double REQUEST_LIFETIME = 20.0;      // whole request, seconds
 
         public const string OFFERS_FOLDER = "offers";
         public const string CHEST_OVERRIDES_FOLDER = "chests";

@@ -311,6 +311,11 @@ namespace Dalvodor.Siege.Game
 		/// Double the four frames per turn used for local play.
 		/// </summary>
 		public const int RelayGameFramesPerLockstepTurn = 8;
+		public const long millisecondsOfSimulationTimePerFrame = 50L;
+		/// <summary>
+		/// Team index of a capture point that no player holds.
+		/// </summary>
+		public const int TEAM_NONE = -1;
 
 		/// <summary>
 		/// A circular obstacle for navigation, with its centre and radius in fixed units.
@@ -361,6 +366,35 @@ namespace Dalvodor.Siege.Game
 		}
 
 		/// <summary>
+		/// The ObjectFlags bits under the names the target searches use: PLAYER and ENEMY are the
+		/// red and blue team bits, UNIT the ground layer and FLYING the air layer.
+		/// </summary>
+		[Flags]
+		public enum TargetObjectFlags
+		{
+			PLAYER = 1, ENEMY = 2, UNIT = 4, FLYING = 8
+		}
+
+		/// <summary>
+		/// The team bits of ObjectFlags as plain ints, for writing gameUnitObjectFlags directly.
+		/// </summary>
+		public static class PathingHandlerFlags
+		{
+			public const int redTeamUnit = 1;
+			public const int blueTeamUnit = 2;
+			public const int TeamFlagsMask = redTeamUnit | blueTeamUnit;
+		}
+
+		/// <summary>
+		/// The damageType values of Unit.AddTypeSpecificDamageMultiplier; ANTI_ARMOR raises damage
+		/// against titans.
+		/// </summary>
+		public static class DamageMultiplierType
+		{
+			public const int ANTI_ARMOR = 2;
+		}
+
+		/// <summary>
 		/// A match needs an overlap in both groups at once. A search mask with no layer bits, or
 		/// with no team bits, never matches anything.
 		/// </summary>
@@ -393,6 +427,7 @@ namespace Dalvodor.Siege.Game
 		public enum UnitEffectId
 		{
 			None = 0,
+			NONE = None,
 			Frozen = 1,
 			Burning = 2,
 			Healing = 3,

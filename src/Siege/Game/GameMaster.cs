@@ -54,6 +54,7 @@ namespace Dalvodor.Siege.Game {
         private string latestGameVersion { get; set; }
         private string versionLink;
         private string loginKey;        // login key is really just a passcode. Once a user is logged in, we use the session token for web requests
+        public string LoginKey { get { return loginKey; } }
         private bool isInBattle;
         private Dictionary<string, Action> alertButtonActions;
         private DateTime lostFocusTimestamp;

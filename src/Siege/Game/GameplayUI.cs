@@ -941,7 +941,7 @@ namespace Dalvodor.Siege.Game
 			AudioManager.instance.PlayVictoryCheer();
 			
 			EndGameUI.WinState winState = EndGameUI.WinState.Draw;
-			if (gameSimulationContext.winner != GameSimulationContext.Winner.Draw)
+			if (gameSimulationContext.winner != WinningPlayer.Draw)
 			{
 				winState = won ? EndGameUI.WinState.Win : EndGameUI.WinState.Lose;
 			}

@@ -4,11 +4,14 @@ using System;
 namespace Dalvodor.Siege.Game
 {
 	/// <summary>
-	/// This command carries no data and Process does nothing. Only its type matters.
+	/// Carries the frame hash at the end of a lockstep turn so peers can compare them; Process
+	/// does nothing.
 	/// </summary>
 	[Serializable]
 	public class HashValueCommand : LockstepCommand
 	{
+		public ulong simulationHashValue;
+
 		public HashValueCommand ()
 		{
 		}

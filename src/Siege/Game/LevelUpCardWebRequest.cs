@@ -48,7 +48,7 @@ namespace Dalvodor.Siege.Game
                 {
                     // The card is looked up before the refresh so the panel gets the pre-upgrade
                     // card object.
-                    currentCard = pmc.player.GetCardById(pmc.mainMenu.infoPanel.cardId);
+                    currentCard = pmc.player.GetCardById(pmc.mainMenu.infoPanel.cardId, false);
                 }
                 
                 HeaderStatAnimationUI.instance.AddXPDiff(earnedXP);

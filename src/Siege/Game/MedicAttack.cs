@@ -249,7 +249,7 @@ namespace Dalvodor.Siege.Game
                     {
                         // Only units set to follow their top-priority target chase it; others stay
                         // put and rely on the optional search.
-                        if(unit.SeekBehavior == UnitSeekBehavior.FollowHighestPriorityTarget)
+                        if(unit.SeekBehavior == Dalvodor.Lockstep.Unit.GameUnit.SeekBehaviors.SeekOther)
                         {
                             unit.unitMovement.ApproachTarget(unit, currentTarget);
                         }

@@ -158,7 +158,7 @@ namespace Dalvodor.Siege.Game
                     rarityText.gameObject.SetActive(true);
                     raritySprite.gameObject.SetActive(true);
 
-                    MetaCardRule cardRule = Dalvodor.Siege.GameMaster.instance.MetaRuleset.GetCardRule(deal.CardId);
+                    MetaCardRule cardRule = GameMaster.instance.MetaRuleset.GetCardRule(deal.CardId);
                     // If the card rule is not found, the rarity widgets stay on with old values
                     // and no card or quantity is set.
                     if (cardRule != null)

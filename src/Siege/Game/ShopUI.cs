@@ -731,7 +731,7 @@ namespace Dalvodor.Siege.Game
 
 				// While a tutorial is active the countdown is blanked and the label hidden, and
 				// none of the rotation handling below runs.
-				if( null != pmc && null != pmc.player && pmc.player.currentActiveTutorial != SiegePlayer.ActiveTutorial.None ) {
+				if( null != pmc && null != pmc.player && pmc.player.currentActiveTutorial != Tutorial.None ) {
 					shopResetTimer.text = string.Empty;
 		            shopResetLabel.gameObject.SetActive(false);
 					return;

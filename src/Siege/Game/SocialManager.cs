@@ -172,7 +172,7 @@ namespace Dalvodor.Siege.Game
                 return;
 
             GameMaster.instance.pmc.mainMenu.socialAuthDone = false;
-            if (GameMaster.instance.pmc.player.currentActiveTutorial != ClientDataDefinitions.TutorialsAvailable.NONE)
+            if (GameMaster.instance.pmc.player.currentActiveTutorial != Tutorial.None)
                 return;
             if (socialActivated == false)
             {

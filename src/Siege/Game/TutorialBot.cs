@@ -268,7 +268,7 @@ namespace Dalvodor.Siege.Game
         /// Appends to the one-shot queue. Only the first action's delay is measured from now; each
         /// later action's delay starts when the one before it fires.
         /// </summary>
-        public void AddOneShotAction(NextActionType actType, int actIndex, Vector2Fixed actPosition, int actDelay)
+        public void AddOneShotAction(NextActionType actType, int actIndex, Vector2Fixed actPosition, int actDelay = 0)
         {
             PlannedAction newOneShotAction = new PlannedAction()
             {

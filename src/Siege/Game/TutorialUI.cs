@@ -1063,7 +1063,7 @@ namespace Dalvodor.Siege.Game {
 				} else {
 					pointsCaptured = 0;
 				}
-				this.gameplayUI.UpdatePlayableZone(true);
+				this.gameplayUI.UpdatePlayableZone(true, false);
 				yield return null;
 			}
 			
@@ -1080,12 +1080,12 @@ namespace Dalvodor.Siege.Game {
 					// ends the loop instead of spinning forever.
 					pointsCaptured = 2;
 				}
-				this.gameplayUI.UpdatePlayableZone(true);
+				this.gameplayUI.UpdatePlayableZone(true, false);
 				yield return null;
 			}
 			float startTime = Time.realtimeSinceStartup;
 			while (Time.realtimeSinceStartup - startTime <= 2) {
-				this.gameplayUI.UpdatePlayableZone(true);
+				this.gameplayUI.UpdatePlayableZone(true, false);
 				yield return null;
 			}
 			if (this.gameplayUI.playableZoneObject != null) {
@@ -1149,7 +1149,7 @@ namespace Dalvodor.Siege.Game {
 						
 						StartCoroutine(InvokeInSeconds(7.00f, () => {
 							SiegeCameraControl.siegeCameras[gameplayUI.playerId].SetScrollingState(false);
-							gameplayUI.UpdatePlayableZone(false);
+							gameplayUI.UpdatePlayableZone(false, false);
 							if (this.gameplayUI.playableZoneObject != null) {
 								this.gameplayUI.playableZoneObject.SetActive(true);
 							}

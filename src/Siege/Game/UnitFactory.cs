@@ -118,7 +118,7 @@ namespace Dalvodor.Siege.Game
 		/// Builds stats without storing them in the player's list. It recurses through the spawn
 		/// chain, so a rule chain that spawns itself in a cycle would never terminate.
 		/// </summary>
-		public UnitStats GetUnitStatForSpawn(int unitId, int playerIndex, int unitLevel, int milliManaPerUnit)
+		public UnitStats GetUnitStatForSpawn(int unitId, int playerIndex, int unitLevel, int milliManaPerUnit = 0)
 		{
 			var unitStats = new UnitStats();
 			unitStats.unitId = unitId;

@@ -803,6 +803,11 @@ namespace Dalvodor.Siege.SharedDataDefinitions
 		{
 		}
 		
+		// Card ids under the names the card implementation dispatches on: castle troops, troops with a seek point, field units, air drops, then spells.
+		public enum Card { BogdanTheImpalerById = 52, BalgruffTheBruteById = 70, ArachnarockById = 71, SkeletonArmy = 72, BalloonPopById = 73, BananaSquad = 80, PrincessTowerById = 81, SmashByAxesById = 88, RedDwarfRobotById = 97, KrankenById = 98, Slingshot = 99, PaladinsCharge = 100, ArcherTower = 104, BalloonGuard = 108, Skewer = 112, DeploySpikes = 114, ValkyriesChoice = 115,
+			Mosby = 84, SecretMission = 103, ComradeDanny = 109, DragonEgg = 79, GoblinHorde = 74, BullOfTheHeavens = 86, HarryThePack = 111, SkeletonRain = 87, BanditRaid = 85,
+			SkeletonMadness = 67, CenturionBarrage = 75, StrafingRun = 76, BloodFrenzy = 77, HauntById = 78, FireBomb = 82, ArtilleryBarrage = 83, BlackPlagueById = 89, BoneBlast = 90, ChargingBattleBoarById = 96, Haste = 101, FortifyCapturePoint = 102, RocketStrike = 105, CarpetBomb = 106, LastStand = 107, Bomb = 110, RocketsInABunker = 113 }
+		
 		public int CardId { get; set; }
 		public Rarity Rarity { get; set; }			// Card rarity (Common, Rare, ...)
 		public int ManaCost { get; set; }			// How much is needed to play me

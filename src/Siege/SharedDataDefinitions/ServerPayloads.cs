@@ -579,6 +579,14 @@ namespace Dalvodor.Siege.SharedDataDefinitions
 		public int increaseRangeRequestInterval { get; set; }
 
 		public bool isCancelable { get; set; }
+
+		/// <summary>
+		/// Where the battle relay for this token listens. A payload made from the login's active
+		/// battle token alone has neither.
+		/// </summary>
+		public string relayAddress { get; set; }
+
+		public int relayPort { get; set; }
 	}
 
 	public class ProcessActionQueuePayload : APIPlayerPayload

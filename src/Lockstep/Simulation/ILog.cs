@@ -1,0 +1,9 @@
+namespace Dalvodor.Lockstep.Simulation
+{
+    public interface ILog
+    {
+        void Log(string message);
+        void LogWarning(string warningMessage);
+        void LogError(string errorMessage);
+    }
+}

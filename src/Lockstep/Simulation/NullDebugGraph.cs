@@ -1,0 +1,6 @@
+namespace Dalvodor.Lockstep.Simulation
+{
+    public class NullDebugGraph : IDebugGraph
+    {
+    }
+}

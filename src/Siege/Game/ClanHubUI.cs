@@ -1,0 +1,212 @@
+using System.Collections.Generic;
+using Dalvodor.Siege.SharedDataDefinitions;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Dalvodor.Siege.Game
+{
+    /// <summary>
+    /// The player's clan: banner, chat with the card requests in it, the clan chest, the card
+    /// request and friendly battle buttons.
+    /// </summary>
+    public class ClanHubUI : MonoBehaviour
+    {
+        /// <summary>
+        /// Set while the rune selection for a friendly battle is open.
+        /// </summary>
+        public static bool FriendlyBattlePending { get; set; }
+
+        public TextMeshProUGUI clanNameLabel;
+        public TextMeshProUGUI clanScoreLabel;
+        public TextMeshProUGUI membersLabel;
+        public Image border;
+        public Image background;
+        public Image icon;
+        public RectTransform chatContainer;
+        public GameObject chatMessagePrefab;
+        public DonationRequestMessageUI donationRequestPrefab;
+        public InputField chatInput;
+        public ClanChestUI clanChestUI;
+        public GameObject friendlyBattleWaitingDisplay;
+
+        public DonationSelectionUI donationSelectionUI { get; set; }
+        public bool waitingForFriendlyBattle { get; set; }
+
+        private PlayerModelCoordinator pmc;
+        private readonly List<GameObject> chatEntries = new List<GameObject>();
+
+        void OnEnable()
+        {
+            if (GameMaster.instance != null && GameMaster.instance.pmc != null)
+            {
+                pmc = GameMaster.instance.pmc;
+                pmc.OnClanMessagesReceived += OnMessagesReceived;
+            }
+        }
+
+        void OnDisable()
+        {
+            if (pmc != null)
+            {
+                pmc.OnClanMessagesReceived -= OnMessagesReceived;
+            }
+        }
+
+        public void Show()
+        {
+            pmc = GameMaster.instance.pmc;
+            gameObject.SetActive(true);
+            if (!GameMaster.instance.inFriendlyBattle)
+            {
+                waitingForFriendlyBattle = false;
+                friendlyBattleWaitingDisplay.SetActive(false);
+            }
+            RefreshClanBanner();
+            RebuildChat();
+        }
+
+        public void RefreshClanBanner()
+        {
+            Clan clan = pmc.playerClan;
+            if (clan == null)
+            {
+                clanNameLabel.text = pmc.player.ClanName;
+                return;
+            }
+            clanNameLabel.text = clan.Name;
+            clanScoreLabel.text = clan.Score.ToString("N0");
+            membersLabel.text = clan.MemberCount.ToString();
+            SpriteManager.instance.SetClanArt(clan, border, background, icon);
+        }
+
+        void OnMessagesReceived(List<ClanMessage> messages)
+        {
+            if (gameObject.activeInHierarchy)
+            {
+                RebuildChat();
+            }
+        }
+
+        void RebuildChat()
+        {
+            foreach (GameObject entry in chatEntries)
+            {
+                Destroy(entry);
+            }
+            chatEntries.Clear();
+
+            var donated = new Dictionary<string, int>();
+            foreach (ClanMessage message in pmc.clanMessages)
+            {
+                if (message.messageType == ClanMessageType.DonationRequest && !string.IsNullOrEmpty(message.targetClanMessageId))
+                {
+                    int count;
+                    donated.TryGetValue(message.targetClanMessageId, out count);
+                    donated[message.targetClanMessageId] = count + message.TotalDonated;
+                }
+            }
+
+            foreach (ClanMessage message in pmc.clanMessages)
+            {
+                if (message.messageType == ClanMessageType.DonationRequest)
+                {
+                    if (!string.IsNullOrEmpty(message.targetClanMessageId))
+                    {
+                        continue;
+                    }
+                    int count;
+                    if (donated.TryGetValue(message.id ?? string.Empty, out count) && count > message.TotalDonated)
+                    {
+                        message.TotalDonated = count;
+                    }
+                    DonationRequestMessageUI request = Instantiate(donationRequestPrefab, chatContainer);
+                    request.transform.localScale = Vector3.one;
+                    request.SetupItemData(new DonationRequestEntryData { Message = message, Clan = pmc.playerClan });
+                    chatEntries.Add(request.gameObject);
+                }
+                else if (message.messageType == ClanMessageType.Chat || message.messageType == ClanMessageType.SystemNotification)
+                {
+                    GameObject line = Instantiate(chatMessagePrefab, chatContainer);
+                    line.transform.localScale = Vector3.one;
+                    string text = message.messageType == ClanMessageType.Chat ? message.PlayerName + ": " + message.MessageText : message.MessageText;
+                    line.GetComponentInChildren<TextMeshProUGUI>().text = text;
+                    chatEntries.Add(line);
+                }
+            }
+        }
+
+        /// <summary>
+        /// True when a replay of this match is already shared in the clan chat.
+        /// </summary>
+        public bool HasSharedReplay(string matchGUID)
+        {
+            PlayerModelCoordinator coordinator = pmc != null ? pmc : GameMaster.instance.pmc;
+            return coordinator.clanMessages.Exists(message => message.messageType == ClanMessageType.ShareReplay && message.ReplayID == matchGUID);
+        }
+
+        public void OnSendChatPress()
+        {
+            string text = chatInput.text.Trim();
+            if (text.Length == 0)
+            {
+                pmc.mainMenu.ShowFloatingText(I2.Loc.ScriptLocalization.Get("EmptyMessageWarning"), Color.white);
+                return;
+            }
+            pmc.SendClanMessage(new ClanMessage { messageType = ClanMessageType.Chat, MessageText = text });
+            chatInput.text = string.Empty;
+        }
+
+        public void OnRequestCardPress()
+        {
+            donationSelectionUI.Show(pmc);
+        }
+
+        public void OnClanChestPress()
+        {
+            clanChestUI.Show(pmc, null);
+        }
+
+        public void OnFriendlyBattlePress()
+        {
+            if (waitingForFriendlyBattle)
+            {
+                return;
+            }
+            FriendlyBattlePending = true;
+            pmc.mainMenu.runeSelectionUI.Show(true, () =>
+            {
+                FriendlyBattlePending = false;
+                waitingForFriendlyBattle = true;
+                friendlyBattleWaitingDisplay.SetActive(true);
+                GameMaster.instance.inFriendlyBattle = true;
+                GameMaster.instance.LoadBattleRelayScene(false, null);
+            });
+        }
+
+        public void OnCancelFriendlyBattlePress()
+        {
+            FriendlyBattlePending = false;
+            waitingForFriendlyBattle = false;
+            friendlyBattleWaitingDisplay.SetActive(false);
+        }
+
+        public void OnClanInfoPress()
+        {
+            if (ClanEntryUI.outstandingClanInfoRequest || string.IsNullOrEmpty(pmc.player.ClanID))
+            {
+                return;
+            }
+            ClanEntryUI.outstandingClanInfoRequest = true;
+            new ClanInfoWebRequest().Send(pmc.player.ClanID, payload =>
+            {
+                if (payload == null)
+                {
+                    ClanEntryUI.outstandingClanInfoRequest = false;
+                    return;
+                }
+                pmc.mainMenu.clanScreen.ShowClanInfo(payload);
+            }, 3);
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Dalvodor.Siege.Game
+{
+    public interface IProjectileVisualizer
+    {
+        void ProjectileLaunched();
+        void ApplyHitEffect();
+        void DestroyVisualizer();
+    }
+}

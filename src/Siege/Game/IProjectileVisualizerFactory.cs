@@ -1,0 +1,7 @@
+namespace Dalvodor.Siege.Game
+{
+    public interface IProjectileVisualizerFactory
+    {
+        IProjectileVisualizer CreateVisualizer(int unitIdentifier, Projectile projectile);
+    }
+}

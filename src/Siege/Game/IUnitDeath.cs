@@ -1,0 +1,7 @@
+namespace Dalvodor.Siege.Game
+{
+    public interface IUnitDeath
+    {
+        void HandleDeath(Unit unit);
+    }
+}

@@ -1,0 +1,9 @@
+namespace Dalvodor.Siege.Game
+{
+    public enum LoginState
+    {
+        NotLoggedIn,
+        LoggingIn,
+        LoggedIn
+    }
+}

@@ -1,0 +1,10 @@
+namespace Dalvodor.Siege.Game
+{
+    public enum MovementState
+    {
+        Idle,
+        FollowingAttackOrders,
+        ForcedMovement,
+        Immobilized
+    }
+}

@@ -1,0 +1,265 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Dalvodor.Siege.Game
+{
+    /// <summary>
+    /// Builds a player's menu and battle HUD from the prefabs and joins their screens: the pages
+    /// and popups the hub holds, and whatever screen, widget or template a built screen still
+    /// lacks. A reference to a screen the menu already has, or to a scene singleton, reuses it.
+    /// Templates (fields named "...Prefab") are kept under an inactive holder so they never run.
+    /// </summary>
+    public class UIFactory : MonoBehaviour
+    {
+        const int MaxBuildDepth = 4;
+        const int PageCount = 5;
+        const int ChestSlotCount = 4;
+        const int DeckCount = 3;
+
+        public GameObject mainMenuPrefab;
+        public GameObject gameplayUIPrefab;
+        public Canvas menuCanvas;
+        public Canvas gameCanvas;
+        public Camera menuCamera;
+        public Camera gameCamera;
+        public SiegeCameraControl[] siegeCameraControl;
+
+        public GameObject instantiatedMainMenuUI { get; private set; }
+
+        private static readonly Assembly projectAssembly = typeof(UIFactory).Assembly;
+        private readonly Dictionary<Type, Component> built = new Dictionary<Type, Component>();
+        private readonly List<Component> building = new List<Component>();
+        private Transform prefabHolder;
+
+        /// <summary>
+        /// Builds the main menu for the coordinator's player and hands it to pmc.mainMenu.
+        /// </summary>
+        public IEnumerator FactoryMainMenuUI(PlayerModelCoordinator pmc)
+        {
+            built.Clear();
+            // Screens look for their canvas at the root of their hierarchy and map through its
+            // camera.
+            if (menuCanvas.transform.parent != null)
+            {
+                menuCanvas.transform.SetParent(null, false);
+            }
+            if (menuCanvas.worldCamera == null)
+            {
+                menuCanvas.worldCamera = menuCamera;
+            }
+            instantiatedMainMenuUI = Instantiate(mainMenuPrefab, menuCanvas.transform);
+            instantiatedMainMenuUI.SetActive(false);
+            MainMenuUI menu = instantiatedMainMenuUI.GetComponent<MainMenuUI>();
+            built[typeof(MainMenuUI)] = menu;
+
+            Transform pages = menu.pageContainer;
+            menu.headerUI = BuildScreen<HeaderStatAnimationUI>(menu.headerUI, menu.transform);
+            menu.Shop = BuildScreen<ShopUI>(menu.Shop, pages);
+            menu.deckBuilder = BuildScreen<DeckBuildingUI>(menu.deckBuilder, pages);
+            menu.battleScreen = BuildScreen<BattleScreenUI>(menu.battleScreen, pages);
+            menu.clanScreen = BuildScreen<ClanUI>(menu.clanScreen, pages);
+            menu.challengeUI = BuildScreen<ChallengesUI>(menu.challengeUI, pages);
+            menu.tierUI = BuildScreen<TierUI>(menu.tierUI, menu.transform);
+            menu.victoryRewardUI = BuildScreen<VictoryRewardUI>(menu.victoryRewardUI, menu.transform);
+            menu.chestPopupUI = BuildScreen<ChestPopupUI>(menu.chestPopupUI, menu.transform);
+            menu.unlockChestPopup = BuildScreen<UnlockChestPopupUI>(menu.unlockChestPopup, menu.transform);
+            menu.infoPanel = BuildScreen<CardInfoPanelUI>(menu.infoPanel, menu.transform);
+            menu.cardLeveUpUI = BuildScreen<CardLevelUpUI>(menu.cardLeveUpUI, menu.transform);
+            menu.playerProfileUI = BuildScreen<PlayerProfileUI>(menu.playerProfileUI, menu.transform);
+            menu.runeSelectionUI = BuildScreen<RuneSelectionUI>(menu.runeSelectionUI, menu.transform);
+            menu.launchCarousel = BuildScreen<SpecialOfferCarouselUI>(menu.launchCarousel, menu.transform);
+            menu.cardOfTheDayUI = BuildScreen<CardOfTheDayUI>(menu.cardOfTheDayUI, menu.transform);
+            BuildScreen<InfoPopupUI>(InfoPopupUI.instance, menu.transform);
+            BuildScreen<NotEnoughGemsPopup>(NotEnoughGemsPopup.instance, menu.transform);
+            BuildScreen<PurchaseCoinsForGemsPopup>(PurchaseCoinsForGemsPopup.instance, menu.transform);
+
+            if (menu.pageButtons.Length == 0)
+            {
+                menu.pageButtons = new MainMenuFooterButtonUI[PageCount];
+                for (int i = 0; i < PageCount; i++)
+                {
+                    menu.pageButtons[i] = Build<MainMenuFooterButtonUI>(menu.transform, "PageButton" + i, 0, typeof(Image), typeof(LayoutElement));
+                }
+            }
+            BattleScreenUI battleScreen = menu.battleScreen;
+            if (battleScreen.chests.Length == 0)
+            {
+                battleScreen.chests = new BattleChestSlotUI[ChestSlotCount];
+                for (int i = 0; i < ChestSlotCount; i++)
+                {
+                    battleScreen.chests[i] = Build<BattleChestSlotUI>(battleScreen.transform, "ChestSlot" + i, 1);
+                }
+            }
+            DeckBuildingUI deckBuilder = menu.deckBuilder;
+            deckBuilder.spellTabUI.deckBuilderUI = deckBuilder;
+            deckBuilder.warriorTabUI.deckBuilderUI = deckBuilder;
+            if (deckBuilder.deckSelectionButton.Length == 0)
+            {
+                // One button per deck, each with its icon and label as children 1 and 2.
+                deckBuilder.deckSelectionButton = new RectTransform[DeckCount];
+                for (int i = 0; i < DeckCount; i++)
+                {
+                    RectTransform button = Rect(deckBuilder.transform, "DeckButton" + i);
+                    for (int child = 0; child < 3; child++)
+                    {
+                        Rect(button, "Part" + child);
+                    }
+                    deckBuilder.deckSelectionButton[i] = button;
+                }
+            }
+
+            Complete(menu, 0);
+            instantiatedMainMenuUI.SetActive(true);
+            menu.victoryRewardUI.gameObject.SetActive(false);
+
+            pmc.mainMenu = menu;
+            // One frame lets the new screens run Start before they are filled in.
+            yield return null;
+            menu.Initialize(pmc);
+        }
+
+        /// <summary>
+        /// Builds a battle HUD on the game canvas.
+        /// </summary>
+        public GameplayUI FactoryGameUI()
+        {
+            GameObject hud = Instantiate(gameplayUIPrefab, gameCanvas.transform);
+            hud.SetActive(false);
+            GameplayUI gameplayUI = hud.GetComponent<GameplayUI>();
+            Complete(gameplayUI, 0);
+            hud.SetActive(true);
+            return gameplayUI;
+        }
+
+        static RectTransform Rect(Transform parent, string name)
+        {
+            GameObject go = new GameObject(name, typeof(RectTransform));
+            go.transform.SetParent(parent, false);
+            return go.GetComponent<RectTransform>();
+        }
+
+        T BuildScreen<T>(T existing, Transform parent) where T : MonoBehaviour
+        {
+            T screen = existing != null ? existing : Build<T>(parent, typeof(T).Name, 1);
+            built[typeof(T)] = screen;
+            return screen;
+        }
+
+        T Build<T>(Transform parent, string name, int depth, params Type[] with) where T : Component
+        {
+            return (T)Build(typeof(T), parent, name, depth, with);
+        }
+
+        /// <summary>
+        /// Makes the component on a new object that stays inactive while it is joined up, so its
+        /// Awake sees its references.
+        /// </summary>
+        Component Build(Type type, Transform parent, string name, int depth, params Type[] with)
+        {
+            GameObject go = new GameObject(name, typeof(RectTransform));
+            go.SetActive(false);
+            go.transform.SetParent(parent, false);
+            foreach (Type required in with)
+            {
+                go.AddComponent(required);
+            }
+            Component component = go.AddComponent(type);
+            building.Add(component);
+            Complete(component, depth);
+            building.Remove(component);
+            go.SetActive(true);
+            return component;
+        }
+
+        /// <summary>
+        /// Fills the owner's unset references to the project's components, and gives its unset
+        /// arrays of plain serializable items an empty array.
+        /// </summary>
+        void Complete(Component owner, int depth)
+        {
+            const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+            for (Type type = owner.GetType(); type != null && type.Assembly == projectAssembly; type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(flags))
+                {
+                    if (!(field.IsPublic || field.IsDefined(typeof(SerializeField), false)) || field.IsInitOnly || !IsUnset(field.GetValue(owner)))
+                    {
+                        continue;
+                    }
+                    Type fieldType = field.FieldType;
+                    if (IsProjectComponent(fieldType))
+                    {
+                        Component reference = Shared(fieldType);
+                        if (reference == null && depth < MaxBuildDepth)
+                        {
+                            bool template = field.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
+                            reference = Build(fieldType, template ? PrefabHolder() : owner.transform, field.Name, depth + 1);
+                        }
+                        if (reference != null)
+                        {
+                            field.SetValue(owner, reference);
+                        }
+                    }
+                    else if (fieldType.IsArray && !typeof(UnityEngine.Object).IsAssignableFrom(fieldType.GetElementType()) && fieldType.GetElementType().IsSerializable && fieldType.GetElementType().Assembly == projectAssembly)
+                    {
+                        field.SetValue(owner, Array.CreateInstance(fieldType.GetElementType(), 0));
+                    }
+                }
+            }
+        }
+
+        static bool IsUnset(object value)
+        {
+            UnityEngine.Object unityObject = value as UnityEngine.Object;
+            return value == null || (unityObject != null && unityObject == null);
+        }
+
+        static bool IsProjectComponent(Type type)
+        {
+            return typeof(MonoBehaviour).IsAssignableFrom(type) && !type.IsAbstract && type.Assembly == projectAssembly;
+        }
+
+        /// <summary>
+        /// The object being built that holds this one, a screen this menu already has, or the
+        /// scene's singleton of that type.
+        /// </summary>
+        Component Shared(Type type)
+        {
+            Component component = building.FindLast(b => type.IsInstanceOfType(b));
+            if (component != null)
+            {
+                return component;
+            }
+            if (built.TryGetValue(type, out component))
+            {
+                return component;
+            }
+            FieldInfo instance = type.GetField("instance", BindingFlags.Public | BindingFlags.Static);
+            if (instance != null && instance.FieldType == type)
+            {
+                component = instance.GetValue(null) as Component;
+                if (component != null)
+                {
+                    return component;
+                }
+            }
+            return null;
+        }
+
+        Transform PrefabHolder()
+        {
+            if (prefabHolder == null)
+            {
+                GameObject holder = new GameObject("Prefabs", typeof(RectTransform));
+                holder.transform.SetParent(transform, false);
+                holder.SetActive(false);
+                prefabHolder = holder.transform;
+            }
+            return prefabHolder;
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Dalvodor.Siege.SharedDataDefinitions
+{
+    public enum AchievementId
+    {
+        LevelA,
+        LevelB,
+        LevelC,
+        UpgradeA,
+        UpgradeB,
+        UpgradeC
+    }
+}

@@ -1,0 +1,9 @@
+namespace Dalvodor.Siege.SharedDataDefinitions
+{
+    public class AttributionData
+    {
+        public AttributionData()
+        {
+        }
+    }
+}

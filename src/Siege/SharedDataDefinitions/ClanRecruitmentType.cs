@@ -1,0 +1,9 @@
+namespace Dalvodor.Siege.SharedDataDefinitions
+{
+    /// <summary>
+    /// Sent to the server by name.
+    /// </summary>
+    public enum ClanRecruitmentType
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Dalvodor.Siege.SharedDataDefinitions
+{
+    public enum CraftingType
+    {
+    }
+}

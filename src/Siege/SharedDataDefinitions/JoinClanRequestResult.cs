@@ -1,0 +1,9 @@
+namespace Dalvodor.Siege.SharedDataDefinitions
+{
+    public enum JoinClanRequestResult
+    {
+        Okay,
+        ClanFull,
+        NotMinimumTier
+    }
+}

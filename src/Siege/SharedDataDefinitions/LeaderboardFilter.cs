@@ -1,0 +1,11 @@
+namespace Dalvodor.Siege.SharedDataDefinitions
+{
+    /// <summary>
+    /// Sent to the server as its int value.
+    /// </summary>
+    public enum LeaderboardFilter
+    {
+        Country,
+        Regional
+    }
+}

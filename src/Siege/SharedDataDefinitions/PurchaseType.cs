@@ -1,0 +1,11 @@
+namespace Dalvodor.Siege.SharedDataDefinitions
+{
+    public enum PurchaseType
+    {
+        Free,
+        AdFree,
+        Gold,
+        Gems,
+        SKU
+    }
+}

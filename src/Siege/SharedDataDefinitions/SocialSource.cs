@@ -1,0 +1,8 @@
+namespace Dalvodor.Siege.SharedDataDefinitions
+{
+    public enum SocialSource
+    {
+        Facebook,
+        GooglePlay
+    }
+}

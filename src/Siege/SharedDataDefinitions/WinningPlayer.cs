@@ -1,0 +1,9 @@
+namespace Dalvodor.Siege.SharedDataDefinitions
+{
+	public enum WinningPlayer
+	{
+		Player0,
+		Player1,
+		Draw
+	}
+}

@@ -1,0 +1,392 @@
+// Stand-in for the game's server: battle tokens and matchmaking, match rewards, replays (headers and logs), leaderboards.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Dalvodor.Siege.Game;
+using Dalvodor.Siege.SharedDataDefinitions;
+
+namespace Dalvodor.Siege.GameServer
+{
+    public static class BattleApi
+    {
+        /// <summary>
+        /// Seconds between the client's requests to widen the search for an opponent.
+        /// </summary>
+        const int increaseRangeInterval = 10;
+        const int winVictoryPoints = 30;
+        const int lossVictoryPoints = 20;
+        const int leaderboardLength = 100;
+        const int headerCount = 25;
+
+        public static void Register(ApiRouter router, ServerState state)
+        {
+            router.Add("player/{token}/joinbattle/{runeId}", call => JoinBattle(state, call, false));
+            router.Add("player/{token}/joinchallengebattle/{runeId}", call => JoinBattle(state, call, true));
+            router.Add("player/{token}/increasematchmaking/{battleToken}/{count}", call => IncreaseMatchmaking(state, call));
+            router.Add("player/{token}/cancelbattle/{battleToken}", call => CancelBattle(state, call));
+            router.Add("player/{token}/getmatchreward/{bracket}/{matchGuid}", call => MatchReward(state, call));
+
+            router.Add("getplayerbattleheaders/{profileId}", call => AccountApi.Locked(state, () => ApiResult.Json(Headers(state, call.Arg("profileId"), headerCount))));
+            router.Add("getplayerbattleheaderscount/{profileId}/{max}/{version}", call => AccountApi.Locked(state, () =>
+                string.IsNullOrEmpty(call.Field("secretKey"))
+                    ? ApiResult.Error(403, "No key")
+                    : ApiResult.Json(Headers(state, call.Arg("profileId"), Math.Max(0, call.IntArg("max"))))));
+            router.Add("getbattleheader/{guid}", call => AccountApi.Locked(state, () =>
+            {
+                BattleLog log;
+                return state.battleLogs.TryGetValue(call.Arg("guid"), out log) ? ApiResult.Json(log.header) : ApiResult.Error(404, "No such battle");
+            }));
+            router.Add("getbattlelog/{guid}", call => AccountApi.Locked(state, () =>
+            {
+                BattleLog log;
+                return state.battleLogs.TryGetValue(call.Arg("guid"), out log) ? ApiResult.Json(log) : ApiResult.Error(404, "No such battle");
+            }));
+
+            router.Add("leaderboards/lastseason", call => ApiResult.Json(new JArray()));
+            router.Add("leaderboards/friends/{token}", call => FriendsLeaderboard(state, call));
+            router.Add("leaderboards/{view}/{filter}/{code}", call => Leaderboard(state, call));
+        }
+
+        static ApiResult JoinBattle(ServerState state, ApiCall call, bool challenge)
+        {
+            lock (state.sync)
+            {
+                Player player = call.player;
+                DateTime now = DateTime.UtcNow;
+                string challengeId = null;
+                if (challenge)
+                {
+                    string refusal = EnterChallenge(state, call.record, now);
+                    if (refusal != null)
+                    {
+                        return ApiResult.Error(409, refusal);
+                    }
+                    challengeId = call.record.joinedChallengeId;
+                }
+
+                PlayerProfile profile = AccountApi.Profile(state, player);
+                if (profile.ActiveDeck == null || profile.ActiveDeck.TroopCards.Any(c => c == null))
+                {
+                    return ApiResult.Error(409, "The current deck holds a card the player does not own");
+                }
+                int runeId = call.IntArg("runeId");
+                MetaRuneRule runeRule = runeId > 0 ? state.meta.GetRuneRule(runeId) : null;
+                if (runeRule != null && player.IsRuneReady(state.meta, runeRule, runeId, now))
+                {
+                    profile.ActiveDeck.RuneId = runeId;
+                    profile.ActiveDeck.RuneLevel = player.GetRuneLevel(runeId);
+                }
+
+                BattleRelay.Ticket ticket = state.relay.CreateTicket(call.record, profile, challengeId);
+                return ApiResult.Json(TokenPayload(state, ticket));
+            }
+        }
+
+        /// <summary>
+        /// The client names no challenge: a player not on a run enters the first open challenge
+        /// of the rules, paying its gem entry fee unless the first entry is free. Null when the
+        /// player is on a run of an open challenge, else why not.
+        /// </summary>
+        static string EnterChallenge(ServerState state, PlayerRecord record, DateTime now)
+        {
+            Player player = record.player;
+            ChallengeRule current = record.joinedChallengeId != null ? state.rules.challenges.FindChallenge(record.joinedChallengeId) : null;
+            if (current != null && now < current.EndDate)
+            {
+                bool runOver = record.challengeWins >= current.MaxWins || record.challengeLosses >= current.MaxLosses;
+                return runOver ? "The challenge run is over: its chest waits" : null;
+            }
+            record.joinedChallengeId = null;
+            if (player.DisplayLevel() < state.rules.challenges.MinPlayerLevel)
+            {
+                return "Challenges open at level " + state.rules.challenges.MinPlayerLevel;
+            }
+            ChallengeRule challenge = state.rules.CurrentChallenges(now).FirstOrDefault();
+            if (challenge == null)
+            {
+                return "No open challenge";
+            }
+            int entries;
+            player.ChallengeHistory.ChallengeEntryCount.TryGetValue(challenge.Id, out entries);
+            int fee = challenge.FirstEntryFree && entries == 0 ? 0 : challenge.GemEntryFee;
+            if (player.PlayerProgress.Gems < fee)
+            {
+                return "Not enough gems for the entry fee";
+            }
+            player.PlayerProgress.Gems -= fee;
+            player.ChallengeHistory.ChallengeEntryCount[challenge.Id] = entries + 1;
+            record.joinedChallengeId = challenge.Id;
+            record.challengeWins = 0;
+            record.challengeLosses = 0;
+            return null;
+        }
+
+        static BattleTokenPayload TokenPayload(ServerState state, BattleRelay.Ticket ticket)
+        {
+            return new BattleTokenPayload
+            {
+                battleToken = ticket.token,
+                increaseRangeRequestInterval = increaseRangeInterval,
+                isCancelable = ticket.match == null,
+                relayAddress = "127.0.0.1",
+                relayPort = state.relay.port
+            };
+        }
+
+        static ApiResult IncreaseMatchmaking(ServerState state, ApiCall call)
+        {
+            lock (state.sync)
+            {
+                BattleRelay.Ticket ticket = state.relay.FindTicket(call.Arg("battleToken"));
+                if (ticket == null || ticket.record != call.record)
+                {
+                    return ApiResult.Error(404, "No such battle token");
+                }
+                ticket.increaseCount = Math.Max(ticket.increaseCount, call.IntArg("count"));
+                return ApiResult.Json(TokenPayload(state, ticket));
+            }
+        }
+
+        static ApiResult CancelBattle(ServerState state, ApiCall call)
+        {
+            lock (state.sync)
+            {
+                BattleRelay.Ticket ticket = state.relay.FindTicket(call.Arg("battleToken"));
+                if (ticket == null || ticket.record != call.record)
+                {
+                    return ApiResult.Json(new GenericResultPayload { Succeeded = false, ErrorMessage = "No such battle token" });
+                }
+                bool cancelled = state.relay.Cancel(ticket);
+                return ApiResult.Json(new GenericResultPayload { Succeeded = cancelled, ErrorMessage = cancelled ? null : "The battle has begun" });
+            }
+        }
+
+        static ApiResult MatchReward(ServerState state, ApiCall call)
+        {
+            lock (state.sync)
+            {
+                BattleRelay.Match match = state.relay.FindMatch(call.Arg("matchGuid"));
+                if (match == null || !match.players.Any(t => t.record == call.record))
+                {
+                    return ApiResult.Error(404, "No such match for this player");
+                }
+                state.relay.SettleUnfinished(match);
+                PlayerBattleRewardPayload payload;
+                if (!match.rewards.TryGetValue(call.player.id, out payload))
+                {
+                    payload = new PlayerBattleRewardPayload { achievementPayloads = new List<AchievementReportPayload>() };
+                }
+                payload.Player = call.player;
+                return ApiResult.Json(payload);
+            }
+        }
+
+        /// <summary>
+        /// The match's rewards, through the shared rules: victory points (ranked battles only),
+        /// gold by destruction and tier up to the daily limit, the next chest of the chest rotation
+        /// for a win, the stats, the rune cooldown, and a challenge run's wins, losses and one-time
+        /// rewards.
+        /// </summary>
+        public static void Settle(ServerState state, BattleRelay.Match match)
+        {
+            MetaRuleset meta = state.meta;
+            NetworkMessage.CompletionInfo result = match.result;
+            DateTime now = DateTime.UtcNow;
+            for (int i = 0; i < 2; i++)
+            {
+                BattleRelay.Ticket ticket = match.players[i];
+                PlayerRecord record = ticket.record;
+                Player player = record.player;
+                bool won = result.winner == (i == 0 ? WinningPlayer.Player0 : WinningPlayer.Player1);
+                bool lost = result.winner == (i == 0 ? WinningPlayer.Player1 : WinningPlayer.Player0);
+                int destruction = result.playerDestructionPoints[i];
+                PlayerBattleRewardPayload payload = new PlayerBattleRewardPayload
+                {
+                    PlayerWon = won,
+                    DestructionPoints = destruction,
+                    achievementPayloads = new List<AchievementReportPayload>()
+                };
+
+                if (ticket.challengeId == null)
+                {
+                    int points = won ? winVictoryPoints : lost && player.PlayerProgress.Tier >= meta.TierLossThreshold ? -lossVictoryPoints : 0;
+                    int before = player.PlayerProgress.VictoryPoints;
+                    payload.TierChanged = player.AddVictoryPoints(meta, new ServerRuleset(), points);
+                    payload.VictoryPoints = player.PlayerProgress.VictoryPoints - before;
+                    match.header.playerVictoryPointDelta[i] = payload.VictoryPoints;
+                }
+                else
+                {
+                    SettleChallenge(state, record, ticket.challengeId, won, lost, payload);
+                }
+
+                if (record.goldBattlesDay != now.Date)
+                {
+                    record.goldBattlesDay = now.Date;
+                    record.goldBattles = 0;
+                }
+                List<int>[] goldTable = meta.GoldRewardForDestructionByTier;
+                if (destruction > 0 && goldTable != null && goldTable.Length > 0 && record.goldBattles < meta.MaximumDailyGoldRewardedBattles)
+                {
+                    List<int> byDestruction = goldTable[Math.Min(player.PlayerProgress.Tier, goldTable.Length - 1)];
+                    payload.GoldAward = byDestruction[Math.Min(destruction, byDestruction.Count) - 1];
+                    player.PlayerProgress.Gold += payload.GoldAward;
+                    record.goldBattles++;
+                }
+
+                if (won)
+                {
+                    List<int> rotation = meta.ChestRewardRuleset.ChestRotation;
+                    if (rotation != null && rotation.Count > 0)
+                    {
+                        int chestId = rotation[player.Stats.Wins % rotation.Count];
+                        if (ServerState.AwardChest(player, chestId, player.PlayerProgress.Tier))
+                        {
+                            payload.Chest = player.PlayerProgress.CurrentChests.Last(c => c != null && c.Rarity == chestId);
+                        }
+                    }
+                    player.Stats.Wins++;
+                    player.Stats.WeeklyWins++;
+                    player.Stats.CurrentWinStreak++;
+                }
+                else if (lost)
+                {
+                    player.Stats.Losses++;
+                    player.Stats.CurrentWinStreak = 0;
+                }
+                player.Stats.AlltimeBattles++;
+                player.Stats.TotalGames = player.Stats.Wins + player.Stats.Losses;
+
+                if (result.playerUsedRune[i] && match.header.players[i].ActiveDeck != null)
+                {
+                    RuneStat rune = player.Season.Runes.FirstOrDefault(r => r.RuneId == match.header.players[i].ActiveDeck.RuneId);
+                    if (rune != null)
+                    {
+                        rune.LastUsed = now;
+                        rune.CooldownBoosted = false;
+                    }
+                }
+
+                record.battleGuids.Add(match.guid);
+                match.rewards[player.id] = payload;
+            }
+        }
+
+        static void SettleChallenge(ServerState state, PlayerRecord record, string challengeId, bool won, bool lost, PlayerBattleRewardPayload payload)
+        {
+            ChallengeRule rule = state.rules.challenges.FindChallenge(challengeId);
+            if (rule == null || record.joinedChallengeId != challengeId)
+            {
+                return;
+            }
+            Player player = record.player;
+            if (won)
+            {
+                record.challengeWins++;
+            }
+            else if (lost)
+            {
+                record.challengeLosses++;
+            }
+            payload.ChallengeCompleted = record.challengeWins >= rule.MaxWins || record.challengeLosses >= rule.MaxLosses;
+
+            GenericRewardPayload rewards = new GenericRewardPayload
+            {
+                ChestPayloads = new List<ChestOpenPayload>(),
+                CardPayloads = new List<CardRewardObject>(),
+                AchievementPayloads = new List<AchievementReportPayload>()
+            };
+            for (int i = 0; i < rule.OneTimeRewards.Count; i++)
+            {
+                OneTimeChallengeRewardRule reward = rule.OneTimeRewards[i];
+                string key = challengeId + ":" + i;
+                if (!won || record.challengeWins != reward.WinsRequired || player.ChallengeHistory.ClaimedChallengeRewards.Contains(key))
+                {
+                    continue;
+                }
+                player.ChallengeHistory.ClaimedChallengeRewards.Add(key);
+                player.PlayerProgress.Gold += reward.GoldAward;
+                player.PlayerProgress.Gems += reward.GemAward;
+                player.PlayerProgress.CraftingDust += reward.DustAward;
+                rewards.GoldAwarded += reward.GoldAward;
+                rewards.GemsAwarded += reward.GemAward;
+                rewards.DustAwarded += reward.DustAward;
+                foreach (GenericChestAward chest in reward.ChestAwards)
+                {
+                    rewards.ChestPayloads.Add(ChestApi.Open(state, player, chest.ChestId, chest.UsePlayerTier ? player.PlayerProgress.Tier : chest.ChestTier, 0));
+                }
+                foreach (var card in reward.CardAward)
+                {
+                    rewards.CardPayloads.Add(PlayerApi.GiveCard(state, player, card.Key, card.Value));
+                }
+            }
+            rewards.Player = player;
+            payload.ChallengeRewards = rewards;
+        }
+
+        static List<BattleHeader> Headers(ServerState state, string profileId, int max)
+        {
+            return state.battleLogs.Values
+                .Where(l => l.header.players != null && l.header.players.Any(p => p != null && p.PlayerProfileID == profileId))
+                .OrderByDescending(l => l.header.matchTime)
+                .Take(max)
+                .Select(l => l.header)
+                .ToList();
+        }
+
+        static ApiResult Leaderboard(ServerState state, ApiCall call)
+        {
+            lock (state.sync)
+            {
+                LeaderboardFilter filter = (LeaderboardFilter)call.IntArg("filter");
+                string code = call.Arg("code");
+                IEnumerable<PlayerRecord> players = state.players.Values;
+                if (filter == LeaderboardFilter.Country && code != "null")
+                {
+                    players = players.Where(r => r.player.Info != null && r.player.Info.CountryCode == code);
+                }
+                else if (filter == LeaderboardFilter.Regional && code != "null")
+                {
+                    players = players.Where(r => r.player.Info != null && r.player.Info.ContinentCode == code);
+                }
+                return ApiResult.Json(Ranking(state, players));
+            }
+        }
+
+        /// <summary>
+        /// The player and the players whose social ids are in the friends list.
+        /// </summary>
+        static ApiResult FriendsLeaderboard(ServerState state, ApiCall call)
+        {
+            lock (state.sync)
+            {
+                HashSet<string> friends = new HashSet<string>(JsonConvert.DeserializeObject<List<string>>(call.Field("friends") ?? "[]") ?? new List<string>());
+                HashSet<PlayerRecord> players = new HashSet<PlayerRecord> { call.record };
+                foreach (var social in state.socialIds)
+                {
+                    if (friends.Contains(social.Key.Substring(social.Key.IndexOf(':') + 1)))
+                    {
+                        players.Add(social.Value);
+                    }
+                }
+                return ApiResult.Json(Ranking(state, players));
+            }
+        }
+
+        static JArray Ranking(ServerState state, IEnumerable<PlayerRecord> players)
+        {
+            JArray ranking = new JArray();
+            int rank = 1;
+            foreach (PlayerRecord record in players.OrderByDescending(r => r.player.PlayerProgress.VictoryPoints).ThenBy(r => r.player.DisplayName).Take(leaderboardLength))
+            {
+                JObject entry = JObject.FromObject(AccountApi.Profile(state, record.player));
+                entry["PublicProfileID"] = record.player.PublicProfileID;
+                entry["Rank"] = rank++;
+                ranking.Add(entry);
+            }
+            return ranking;
+        }
+    }
+}

@@ -1,0 +1,306 @@
+// Stand-in for the game's server: chest slots, opening chests (contents drawn from the chest rules), bought chests, draft picks.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json;
+using Dalvodor.Siege.SharedDataDefinitions;
+
+namespace Dalvodor.Siege.GameServer
+{
+    public static class ChestApi
+    {
+        public static void Register(ApiRouter router, ServerState state)
+        {
+            router.Add("player/{token}/startunlockchest/{slot}", call => StartUnlock(state, call));
+            router.Add("player/{token}/openchest/{slot}/{spendGems}", call => OpenSlot(state, call));
+            router.Add("player/{token}/openfreechest", call => OpenFree(state, call));
+            router.Add("player/{token}/openchallengechest", call => OpenChallenge(state, call));
+            router.Add("purchasechest/{token}/{chestId}", call => Purchase(state, call));
+            router.Add("player/{token}/draftselection", call => DraftSelection(state, call));
+        }
+
+        static ApiResult StartUnlock(ServerState state, ApiCall call)
+        {
+            lock (state.sync)
+            {
+                int slot = call.IntArg("slot");
+                if (slot >= 0 && slot < call.player.PlayerProgress.CurrentChests.Length)
+                {
+                    call.player.StartUnlockChest(slot, state.meta);
+                }
+                return ApiResult.Json(call.player);
+            }
+        }
+
+        static ApiResult OpenSlot(ServerState state, ApiCall call)
+        {
+            lock (state.sync)
+            {
+                Player player = call.player;
+                int slotIndex = call.IntArg("slot");
+                ChestSlot slot = slotIndex >= 0 && slotIndex < player.PlayerProgress.CurrentChests.Length ? player.PlayerProgress.CurrentChests[slotIndex] : null;
+                if (slot == null)
+                {
+                    return ApiResult.Json(Failed(player, "No chest in that slot"));
+                }
+
+                DateTime now = DateTime.UtcNow;
+                int gems = 0;
+                if (!slot.IsUnlocked(state.meta, player, now))
+                {
+                    gems = slot.GemsToOpen(state.meta, player, now);
+                    if (!call.BoolArg("spendGems") || player.PlayerProgress.Gems < gems)
+                    {
+                        return ApiResult.Json(Failed(player, "The chest is still locked"));
+                    }
+                    player.PlayerProgress.Gems -= gems;
+                }
+                player.PlayerProgress.CurrentChests[slotIndex] = null;
+                return ApiResult.Json(Open(state, player, slot.Rarity, slot.Tier, gems));
+            }
+        }
+
+        /// <summary>
+        /// Free chests come with the timer of the rules; the timer starts again when the stock
+        /// drops below its cap of two.
+        /// </summary>
+        static ApiResult OpenFree(ServerState state, ApiCall call)
+        {
+            lock (state.sync)
+            {
+                Player player = call.player;
+                player.ProcessFreeChests(state.meta);
+                if (player.FreeChestCount <= 0)
+                {
+                    return ApiResult.Json(Failed(player, "No free chest yet"));
+                }
+                if (player.FreeChestCount == 2)
+                {
+                    player.NextFreeChest = DateTime.UtcNow + TimeSpan.FromMinutes(state.meta.ChestRewardRuleset.FreeChestMinutes);
+                }
+                player.FreeChestCount--;
+                return ApiResult.Json(Open(state, player, state.meta.GetChestIDByName("Free"), player.PlayerProgress.Tier, 0));
+            }
+        }
+
+        /// <summary>
+        /// The chest at the end of a challenge run; its size grows with the wins of the run. The
+        /// run ends with it.
+        /// </summary>
+        static ApiResult OpenChallenge(ServerState state, ApiCall call)
+        {
+            lock (state.sync)
+            {
+                PlayerRecord record = call.record;
+                ChallengeRule challenge = record.joinedChallengeId != null ? state.rules.challenges.FindChallenge(record.joinedChallengeId) : null;
+                if (challenge == null)
+                {
+                    return ApiResult.Json(Failed(call.player, "No challenge run to close"));
+                }
+                ChestContentsRarityRule contents = challenge.ChestContents;
+                int chestId = contents != null && contents.ChestId > 0 ? contents.ChestId : state.meta.GetChestIDByName("Challenge");
+                if (chestId < 0 || state.meta.GetChestById(chestId) == null)
+                {
+                    chestId = state.meta.GetChestIDByName("ChallengeDraft");
+                }
+                ChestOpenPayload payload = Open(state, call.player, chestId, Math.Min(record.challengeWins, challenge.MaxWins), 0);
+                record.joinedChallengeId = null;
+                record.challengeWins = 0;
+                record.challengeLosses = 0;
+                return ApiResult.Json(payload);
+            }
+        }
+
+        static ApiResult Purchase(ServerState state, ApiCall call)
+        {
+            lock (state.sync)
+            {
+                Player player = call.player;
+                int chestId = call.IntArg("chestId");
+                int cost = player.PlayerProgress.GetChestCost(state.meta, chestId);
+                if (cost < 0)
+                {
+                    return ApiResult.Json(Failed(player, "No such chest"));
+                }
+                if (player.PlayerProgress.Gems < cost)
+                {
+                    return ApiResult.Json(Failed(player, "Not enough gems"));
+                }
+                player.PlayerProgress.Gems -= cost;
+                return ApiResult.Json(Open(state, player, chestId, player.PlayerProgress.Tier, cost));
+            }
+        }
+
+        /// <summary>
+        /// draftChoices holds one list of picks for each pending draft reward, in order.
+        /// </summary>
+        static ApiResult DraftSelection(ServerState state, ApiCall call)
+        {
+            lock (state.sync)
+            {
+                Player player = call.player;
+                List<List<int>> choices = JsonConvert.DeserializeObject<List<List<int>>>(call.Field("draftChoices") ?? "[]") ?? new List<List<int>>();
+                List<ChestReward> pending = player.PendingDraftRewards ?? new List<ChestReward>();
+                int count = Math.Min(choices.Count, pending.Count);
+                for (int i = 0; i < count; i++)
+                {
+                    pending[i].ApplyDraftChoices(choices[i], player);
+                }
+                pending.RemoveRange(0, count);
+                return ApiResult.Json(new APIPlayerPayload { Player = player });
+            }
+        }
+
+        static ChestOpenPayload Failed(Player player, string error)
+        {
+            return new ChestOpenPayload { Succeeded = false, ErrorMessage = error, Player = player, achievementPayloads = new List<AchievementReportPayload>() };
+        }
+
+        /// <summary>
+        /// Draws a chest's contents and gives them to the player (draft picks wait for the draft
+        /// selection).
+        /// </summary>
+        public static ChestOpenPayload Open(ServerState state, Player player, int chestId, int tier, int gemsSpent)
+        {
+            ChestReward reward = MakeReward(state, player, chestId, tier);
+            reward.GemsSpent = gemsSpent;
+            reward.ApplyRewardsToPlayer(player);
+            return new ChestOpenPayload
+            {
+                Succeeded = true,
+                ChestId = chestId,
+                Tier = tier,
+                Reward = reward,
+                gemsSpent = gemsSpent,
+                Player = player,
+                achievementPayloads = new List<AchievementReportPayload>()
+            };
+        }
+
+        /// <summary>
+        /// Gold between the chest's minimum and maximum for the tier, gems and dust by their
+        /// chances, the chest's fixed and bonus cards, and its card count shared out over the
+        /// rarities by the rules' guaranteed counts, drawn from the cards that drop in chests at
+        /// that tier. A chest with drafts offers its cards as picks of three instead.
+        /// </summary>
+        public static ChestReward MakeReward(ServerState state, Player player, int chestId, int tier)
+        {
+            MetaRuleset rules = state.meta;
+            Random random = state.random;
+            ChestContentsRarityRule chest = rules.GetChestById(chestId);
+            ChestReward reward = new ChestReward { ChestId = chestId, ChestTier = tier };
+            if (chest == null)
+            {
+                reward.Errors.Add("No chest " + chestId);
+                return reward;
+            }
+
+            reward.Gold = random.Next(chest.GoldMinForTier(tier), Math.Max(chest.GoldMinForTier(tier), chest.GoldMaxForTier(tier)) + 1);
+            if (random.NextDouble() < chest.GemsChance)
+            {
+                reward.Gems = chest.GemsForTier(tier);
+            }
+            if (random.NextDouble() < chest.DustChance)
+            {
+                reward.Dust = chest.DustForTier(tier);
+            }
+
+            Dictionary<int, int> cards = new Dictionary<int, int>();
+            int fixedCount = 0;
+            foreach (BonusCardAward award in chest.FixedCardAwards ?? new List<BonusCardAward>())
+            {
+                AddCard(cards, award.CardId, award.CardQuantity);
+                fixedCount += award.CardQuantity;
+            }
+            foreach (BonusCardAward award in chest.BonusCardAwards ?? new List<BonusCardAward>())
+            {
+                if (random.Next(0, 100) < award.IntChance)
+                {
+                    AddCard(cards, award.CardId, award.CardQuantity);
+                }
+            }
+
+            int randomCount = Math.Max(0, chest.CardCountForTier(tier) - fixedCount);
+            Dictionary<Rarity, int> byRarity = new Dictionary<Rarity, int>();
+            int shared = 0;
+            foreach (Rarity rarity in Enum.GetValues(typeof(Rarity)))
+            {
+                int count = Math.Max(0, chest.MinimumCardCountForRarity(chestId, rarity, tier, rules, player));
+                count = Math.Min(count, randomCount - shared);
+                byRarity[rarity] = count;
+                shared += count;
+            }
+            byRarity[Rarity.Common] += randomCount - shared;
+
+            DateTime now = DateTime.UtcNow;
+            List<CardRewardObject> draftCards = new List<CardRewardObject>();
+            foreach (var entry in byRarity)
+            {
+                if (entry.Value <= 0)
+                {
+                    continue;
+                }
+                List<int> pool = rules.Cards
+                    .Where(c => c.Rarity == entry.Key && c.AvailableTier <= tier && rules.DoesCardDropInChest(c.CardId, now))
+                    .Select(c => c.CardId).ToList();
+                if (pool.Count == 0)
+                {
+                    pool = rules.Cards.Where(c => rules.DoesCardDropInChest(c.CardId, now) && c.AvailableTier <= tier).Select(c => c.CardId).ToList();
+                }
+                if (pool.Count == 0)
+                {
+                    continue;
+                }
+                int unique = Math.Min(pool.Count, Math.Max(1, Math.Min(entry.Value, chest.MinUniqueCardCount > 0 ? chest.MinUniqueCardCount : 1)));
+                List<int> picked = pool.OrderBy(c => random.Next()).Take(unique).ToList();
+                for (int i = 0; i < entry.Value; i++)
+                {
+                    int cardId = i < picked.Count ? picked[i] : picked[random.Next(picked.Count)];
+                    if (chest.Drafts > 0)
+                    {
+                        draftCards.Add(new CardRewardObject { CardId = cardId, Rarity = entry.Key, Quantity = 1 });
+                    }
+                    else
+                    {
+                        AddCard(cards, cardId, 1);
+                    }
+                }
+            }
+
+            foreach (var card in cards)
+            {
+                MetaCardRule rule = rules.GetCardRule(card.Key);
+                reward.CardRewards.Add(new CardRewardObject
+                {
+                    CardId = card.Key,
+                    Rarity = rule != null ? rule.Rarity : Rarity.Common,
+                    Quantity = card.Value,
+                    NewCard = !player.HasCard(card.Key)
+                });
+            }
+
+            if (chest.Drafts > 0 && draftCards.Count > 0)
+            {
+                reward.CardRewardChoices = new List<List<CardRewardObject>>();
+                for (int row = 0; row < 3; row++)
+                {
+                    List<CardRewardObject> choiceRow = new List<CardRewardObject>();
+                    for (int pick = 0; pick < chest.Drafts; pick++)
+                    {
+                        CardRewardObject card = draftCards[random.Next(draftCards.Count)];
+                        choiceRow.Add(new CardRewardObject { CardId = card.CardId, Rarity = card.Rarity, Quantity = Math.Max(1, draftCards.Count / chest.Drafts), NewCard = !player.HasCard(card.CardId) });
+                    }
+                    reward.CardRewardChoices.Add(choiceRow);
+                }
+            }
+            return reward;
+        }
+
+        static void AddCard(Dictionary<int, int> cards, int cardId, int quantity)
+        {
+            int have;
+            cards.TryGetValue(cardId, out have);
+            cards[cardId] = have + quantity;
+        }
+    }
+}

@@ -1,0 +1,399 @@
+// Stand-in for the game's server: clans (create, join, info) and their chat (send, history, long poll).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using Newtonsoft.Json;
+using Dalvodor.Siege.SharedDataDefinitions;
+
+namespace Dalvodor.Siege.GameServer
+{
+    public static class ClanApi
+    {
+        /// <summary>
+        /// Below the client's 20 s request lifetime.
+        /// </summary>
+        static readonly TimeSpan longPoll = TimeSpan.FromSeconds(15);
+        const int historyLength = 50;
+
+        public static void Register(ApiRouter router, ServerState state)
+        {
+            router.Add("clans/createclan/{token}", call => CreateClan(state, call));
+            router.Add("clans/joinclan/{clanId}/{token}", call => JoinClan(state, call));
+            router.Add("clans/claninfo/{clanId}/{token}", call => ClanInfo(state, call));
+            router.Add("clans/clanchathistory/{token}", call => AccountApi.Locked(state, () =>
+            {
+                ClanRecord clan = ClanOf(state, call.player);
+                List<ClanMessage> history = clan == null ? new List<ClanMessage>() : clan.messages.Where(ClanMessage.IsPersistentMessage).Reverse().Take(historyLength).Reverse().ToList();
+                return ApiResult.Json(new ClanChatPayload { chatMessages = history });
+            }));
+            router.Add("clans/clanchat/{token}", call => ClanChat(state, call));
+            router.Add("clans/sendmessage/{token}", call => SendMessage(state, call));
+        }
+
+        static ClanRecord ClanOf(ServerState state, Player player)
+        {
+            ClanRecord clan;
+            return player.ClanID != null && state.clans.TryGetValue(player.ClanID, out clan) ? clan : null;
+        }
+
+        static ApiResult CreateClan(ServerState state, ApiCall call)
+        {
+            lock (state.sync)
+            {
+                Player player = call.player;
+                CreateClanPayload payload = new CreateClanPayload { Player = player };
+                string name = (call.Field("clanName") ?? string.Empty).Trim();
+                ClanRuleset rules = state.meta.clanRuleset;
+                if (player.ClanID != null)
+                {
+                    payload.Error = "AlreadyInClan";
+                    return ApiResult.Json(payload);
+                }
+                if (name.Length < 3 || state.clans.Values.Any(c => string.Equals(c.clan.Name, name, StringComparison.OrdinalIgnoreCase)))
+                {
+                    payload.Error = name.Length < 3 ? "ClanNameLength" : "ClanNameTaken";
+                    return ApiResult.Json(payload);
+                }
+
+                int cost = rules != null ? rules.creationGoldCost : 0;
+                PlayerProgress progress = player.PlayerProgress;
+                if (progress.Gold >= cost)
+                {
+                    progress.Gold -= cost;
+                }
+                else
+                {
+                    int gems = state.meta.StoreRules.GemsRequiredForGoldBalance(cost, progress);
+                    if (!string.Equals(call.Field("useGems"), "true", StringComparison.OrdinalIgnoreCase) || progress.Gems < gems)
+                    {
+                        payload.Error = "NotEnoughGold";
+                        return ApiResult.Json(payload);
+                    }
+                    progress.Gems -= gems;
+                    progress.Gold = 0;
+                }
+
+                Clan clan = new Clan
+                {
+                    id = Guid.NewGuid().ToString("N"),
+                    Version = 1,
+                    Name = name,
+                    Description = call.Field("clanDesc"),
+                    Location = call.Field("location"),
+                    Icon = ParseInt(call.Field("icon")),
+                    Background = ParseInt(call.Field("background")),
+                    Border = ParseInt(call.Field("border")),
+                    MinimumTier = ParseInt(call.Field("minTier")),
+                    CreationDate = DateTime.UtcNow,
+                    ClanTag = "#" + Guid.NewGuid().ToString("N").Substring(0, 6).ToUpper(),
+                    RandomizationNumber = state.random.Next()
+                };
+                ClanLocationType locationType;
+                if (Enum.TryParse(call.Field("locationType"), out locationType))
+                {
+                    clan.LocationType = locationType;
+                }
+                ClanRecruitmentType recruitment;
+                if (Enum.TryParse(call.Field("recruitment"), out recruitment))
+                {
+                    clan.Recruitment = recruitment;
+                }
+                clan.Season.SeasonId = player.Season.SeasonId;
+                state.clans[clan.id] = new ClanRecord { clan = clan };
+                AddMember(state, clan, player, ClanRank.Clanmaster);
+
+                payload.Clan = clan;
+                payload.Succeeded = true;
+                return ApiResult.Json(payload);
+            }
+        }
+
+        static void AddMember(ServerState state, Clan clan, Player player, ClanRank rank)
+        {
+            clan.Members[player.PublicProfileID] = rank;
+            clan.MemberData.Add(new MemberData { PublicProfileId = player.PublicProfileID });
+            clan.InvitedPlayers.Remove(player.PublicProfileID);
+            clan.Score = ClanScore(state, clan);
+            player.ClanID = clan.id;
+            player.ClanName = clan.Name;
+            player.ClanJoinDate = DateTime.UtcNow;
+            Post(state, clan, new ClanMessage { messageType = ClanMessageType.PlayerUpdated, InitiatingPlayer = player.PublicProfileID, PlayerName = player.DisplayName, TargetPlayerId = player.PublicProfileID, InitiatingPlayerRank = rank });
+        }
+
+        static void RemoveMember(ServerState state, Clan clan, string publicProfileId)
+        {
+            clan.Members.Remove(publicProfileId);
+            clan.MemberData.RemoveAll(m => m.PublicProfileId == publicProfileId);
+            PlayerRecord member = state.PlayerByProfileId(publicProfileId);
+            if (member != null)
+            {
+                member.player.ClanID = null;
+                member.player.ClanName = null;
+            }
+            clan.Score = ClanScore(state, clan);
+        }
+
+        /// <summary>
+        /// The sum of the members' victory points.
+        /// </summary>
+        static int ClanScore(ServerState state, Clan clan)
+        {
+            int score = 0;
+            foreach (string id in clan.Members.Keys)
+            {
+                PlayerRecord member = state.PlayerByProfileId(id);
+                if (member != null)
+                {
+                    score += member.player.PlayerProgress.VictoryPoints;
+                }
+            }
+            return score;
+        }
+
+        static ApiResult JoinClan(ServerState state, ApiCall call)
+        {
+            lock (state.sync)
+            {
+                Player player = call.player;
+                ClanRecord record;
+                if (!state.clans.TryGetValue(call.Arg("clanId"), out record))
+                {
+                    return ApiResult.Error(404, "No such clan");
+                }
+                Clan clan = record.clan;
+                JoinClanPayload payload = new JoinClanPayload { Player = player, Clan = clan };
+                int maxMembers = state.meta.clanRuleset != null ? state.meta.clanRuleset.maxMembers : int.MaxValue;
+                if (clan.Members.ContainsKey(player.PublicProfileID))
+                {
+                    payload.result = JoinClanRequestResult.Okay;
+                }
+                else if (clan.MemberCount >= maxMembers)
+                {
+                    payload.result = JoinClanRequestResult.ClanFull;
+                }
+                else if (player.PlayerProgress.Tier < clan.MinimumTier && !clan.InvitedPlayers.Contains(player.PublicProfileID))
+                {
+                    payload.result = JoinClanRequestResult.NotMinimumTier;
+                }
+                else
+                {
+                    ClanRecord old = ClanOf(state, player);
+                    if (old != null)
+                    {
+                        RemoveMember(state, old.clan, player.PublicProfileID);
+                    }
+                    AddMember(state, clan, player, ClanRank.Member);
+                    payload.result = JoinClanRequestResult.Okay;
+                }
+                return ApiResult.Json(payload);
+            }
+        }
+
+        static ApiResult ClanInfo(ServerState state, ApiCall call)
+        {
+            lock (state.sync)
+            {
+                ClanRecord record;
+                if (!state.clans.TryGetValue(call.Arg("clanId"), out record))
+                {
+                    return ApiResult.Error(404, "No such clan");
+                }
+                List<PlayerProfile> members = new List<PlayerProfile>();
+                List<string> online = new List<string>();
+                foreach (string id in record.clan.Members.Keys)
+                {
+                    PlayerRecord member = state.PlayerByProfileId(id);
+                    if (member == null)
+                    {
+                        continue;
+                    }
+                    members.Add(AccountApi.Profile(state, member.player));
+                    if (state.IsOnline(member))
+                    {
+                        online.Add(id);
+                    }
+                }
+                return ApiResult.Json(new ClanInfoPayload
+                {
+                    clan = record.clan,
+                    members = members,
+                    onlineMemberIds = online,
+                    onlineCount = online.Count,
+                    timeCreated = record.clan.CreationDate
+                });
+            }
+        }
+
+        /// <summary>
+        /// Answers with the messages after lastMessageId as soon as there are any, or with none
+        /// after the long poll.
+        /// </summary>
+        static ApiResult ClanChat(ServerState state, ApiCall call)
+        {
+            string lastId = call.Field("lastMessageId");
+            DateTime until = DateTime.UtcNow + longPoll;
+            int seen = -1;
+            while (true)
+            {
+                lock (state.sync)
+                {
+                    ClanRecord clan = ClanOf(state, call.player);
+                    List<ClanMessage> messages = clan != null ? clan.messages : new List<ClanMessage>();
+                    if (seen < 0)
+                    {
+                        int index = string.IsNullOrEmpty(lastId) ? -1 : messages.FindIndex(m => m.id == lastId);
+                        seen = index >= 0 ? index + 1 : messages.Count;
+                    }
+                    if (messages.Count > seen || DateTime.UtcNow >= until)
+                    {
+                        return ApiResult.Json(new ClanChatPayload { chatMessages = messages.Skip(seen).ToList() });
+                    }
+                }
+                Thread.Sleep(250);
+            }
+        }
+
+        static ApiResult SendMessage(ServerState state, ApiCall call)
+        {
+            lock (state.sync)
+            {
+                Player player = call.player;
+                ClanMessage message = JsonConvert.DeserializeObject<ClanMessage>(call.Field("message") ?? "null");
+                ClanRecord record = ClanOf(state, player);
+                if (message == null || record == null)
+                {
+                    return ApiResult.Json(new GenericResultPayload { Succeeded = false, ErrorMessage = message == null ? "No message" : "Not in a clan" });
+                }
+                Clan clan = record.clan;
+                ClanRank rank = clan.Members.ContainsKey(player.PublicProfileID) ? clan.Members[player.PublicProfileID] : ClanRank.Member;
+                string error = null;
+
+                switch (message.messageType)
+                {
+                    case ClanMessageType.InvitePlayer:
+                        if (!player.CanInviteToClan(message.TargetPlayerId, clan, state.meta))
+                        {
+                            error = "CannotInvite";
+                            break;
+                        }
+                        clan.InvitedPlayers.Add(message.TargetPlayerId);
+                        PlayerRecord invitee = state.PlayerByProfileId(message.TargetPlayerId);
+                        if (invitee != null)
+                        {
+                            invitee.player.Inbox.entries.Add(new PlayerInboxEntry
+                            {
+                                id = Guid.NewGuid().ToString("N"),
+                                EntryType = InboxEntryType.ClanInvite,
+                                Created = DateTime.UtcNow,
+                                ClanID = clan.id,
+                                ClanName = clan.Name,
+                                PlayerName = player.DisplayName,
+                                PlayerPublicProfileID = player.PublicProfileID
+                            });
+                        }
+                        break;
+                    case ClanMessageType.LeaveClan:
+                        RemoveMember(state, clan, player.PublicProfileID);
+                        break;
+                    case ClanMessageType.KickPlayer:
+                    case ClanMessageType.PromotePlayer:
+                    case ClanMessageType.DemotePlayer:
+                        error = ChangeMember(state, clan, rank, message);
+                        break;
+                    case ClanMessageType.ClanUpdated:
+                        if (message.newClanOptions != null)
+                        {
+                            if (rank != ClanRank.Clanmaster && rank != ClanRank.Moderator)
+                            {
+                                error = "NotAllowed";
+                                break;
+                            }
+                            ApplyOptions(clan, message.newClanOptions);
+                        }
+                        break;
+                }
+                if (error != null)
+                {
+                    return ApiResult.Json(new GenericResultPayload { Succeeded = false, ErrorMessage = error });
+                }
+
+                message.ClanId = clan.id;
+                message.InitiatingPlayer = player.PublicProfileID;
+                message.InitiatingPlayerRank = rank;
+                message.PlayerName = player.DisplayName;
+                message.sessionToken = null;
+                Post(state, clan, message);
+                return ApiResult.Json(new GenericResultPayload { Succeeded = true });
+            }
+        }
+
+        static string ChangeMember(ServerState state, Clan clan, ClanRank rank, ClanMessage message)
+        {
+            ClanRank target;
+            string targetId = message.affectedPlayerId ?? message.TargetPlayerId;
+            if (targetId == null || !clan.Members.TryGetValue(targetId, out target))
+            {
+                return "NotAMember";
+            }
+            if (rank <= target || (rank != ClanRank.Clanmaster && rank != ClanRank.Moderator))
+            {
+                return "NotAllowed";
+            }
+            switch (message.messageType)
+            {
+                case ClanMessageType.KickPlayer:
+                    RemoveMember(state, clan, targetId);
+                    break;
+                case ClanMessageType.PromotePlayer:
+                    if (target + 1 < rank)
+                    {
+                        clan.Members[targetId] = target + 1;
+                    }
+                    break;
+                case ClanMessageType.DemotePlayer:
+                    if (target > ClanRank.Member)
+                    {
+                        clan.Members[targetId] = target - 1;
+                    }
+                    break;
+            }
+            message.affectedPlayerId = targetId;
+            message.affectedPlayerRank = clan.Members.ContainsKey(targetId) ? clan.Members[targetId] : target;
+            return null;
+        }
+
+        static void ApplyOptions(Clan clan, ClanOptions options)
+        {
+            clan.Name = string.IsNullOrEmpty(options.Name) ? clan.Name : options.Name;
+            clan.Description = options.Description;
+            clan.Icon = options.Icon;
+            clan.Background = options.Background;
+            clan.Border = options.Border;
+            clan.MinimumTier = options.MinimumTier;
+            clan.LocationType = options.LocationType;
+            clan.Location = options.Location;
+            clan.Recruitment = options.Recruitment;
+            clan.Version++;
+        }
+
+        public static void Post(ServerState state, Clan clan, ClanMessage message)
+        {
+            ClanRecord record;
+            if (!state.clans.TryGetValue(clan.id, out record))
+            {
+                return;
+            }
+            message.id = Guid.NewGuid().ToString("N");
+            message.ClanId = clan.id;
+            message.Date = DateTime.UtcNow;
+            record.messages.Add(message);
+        }
+
+        static int ParseInt(string text)
+        {
+            int value;
+            return int.TryParse(text, out value) ? value : 0;
+        }
+    }
+}

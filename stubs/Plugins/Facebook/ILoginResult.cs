@@ -1,0 +1,7 @@
+// Stand-in for the Facebook SDK (Facebook.Unity): signs in as one local account with no friends; app events and purchases are sent nowhere.
+namespace Facebook.Unity
+{
+    public interface ILoginResult : IResult
+    {
+    }
+}

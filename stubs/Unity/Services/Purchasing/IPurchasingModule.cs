@@ -1,0 +1,7 @@
+// Stand-in for Unity IAP (UnityEngine.Purchasing): the store offers the products asked for and answers every purchase as failed (unpaid), unless a test has called StandInStore.CompleteNextPurchase.
+namespace UnityEngine.Purchasing.Extension
+{
+    public interface IPurchasingModule
+    {
+    }
+}

@@ -1,0 +1,12 @@
+// Stand-in for Unity IAP (UnityEngine.Purchasing): the store offers the products asked for and answers every purchase as failed (unpaid), unless a test has called StandInStore.CompleteNextPurchase.
+namespace UnityEngine.Purchasing
+{
+    public interface IStoreController
+    {
+        ProductCollection products { get; }
+
+        void InitiatePurchase(string productId);
+
+        void ConfirmPendingPurchase(Product product);
+    }
+}

@@ -1,0 +1,14 @@
+// Stand-in for Unity IAP (UnityEngine.Purchasing): the store offers the products asked for and answers every purchase as failed (unpaid), unless a test has called StandInStore.CompleteNextPurchase.
+namespace UnityEngine.Purchasing
+{
+    public interface IStoreListener
+    {
+        void OnInitializeFailed(InitializationFailureReason error);
+
+        PurchaseProcessingResult ProcessPurchase(PurchaseEventArgs e);
+
+        void OnPurchaseFailed(Product i, PurchaseFailureReason p);
+
+        void OnInitialized(IStoreController controller, IExtensionProvider extensions);
+    }
+}

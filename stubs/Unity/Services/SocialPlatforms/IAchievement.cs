@@ -1,0 +1,12 @@
+// Stand-in for the Unity social API (UnityEngine.SocialPlatforms, Social): signs in as one local account with no friends; achievements are kept locally.
+namespace UnityEngine.SocialPlatforms
+{
+    public interface IAchievement
+    {
+        string id { get; }
+
+        double percentCompleted { get; }
+
+        bool completed { get; }
+    }
+}

@@ -1,0 +1,223 @@
+// Stand-in for the Unity engine (UnityEngine): state only, nothing is drawn.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public struct LayerMask
+    {
+        private static readonly Dictionary<string, int> layers = new Dictionary<string, int>
+        {
+            { "Default", 0 },
+            { "TransparentFX", 1 },
+            { "Ignore Raycast", 2 },
+            { "Water", 4 },
+            { "UI", 5 }
+        };
+
+        private int m_Mask;
+
+        public int value
+        {
+            get { return m_Mask; }
+            set { m_Mask = value; }
+        }
+
+        public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
+        public static implicit operator LayerMask(int intVal) { LayerMask m; m.m_Mask = intVal; return m; }
+
+        // Layers the project names get the free user slots (8 and up) in the order first asked for.
+        public static int NameToLayer(string layerName)
+        {
+            lock (layers)
+            {
+                int layer;
+                if (!layers.TryGetValue(layerName, out layer))
+                {
+                    layer = 8 + layers.Count - 5;
+                    if (layer > 31)
+                    {
+                        return -1;
+                    }
+                    layers[layerName] = layer;
+                }
+                return layer;
+            }
+        }
+
+        public static string LayerToName(int layer)
+        {
+            lock (layers)
+            {
+                foreach (KeyValuePair<string, int> pair in layers)
+                {
+                    if (pair.Value == layer)
+                    {
+                        return pair.Key;
+                    }
+                }
+            }
+            return "";
+        }
+
+        public static int GetMask(params string[] layerNames)
+        {
+            int mask = 0;
+            foreach (string n in layerNames)
+            {
+                int layer = NameToLayer(n);
+                if (layer >= 0)
+                {
+                    mask |= 1 << layer;
+                }
+            }
+            return mask;
+        }
+    }
+
+    public class Collider : Component
+    {
+        public bool enabled { get; set; } = true;
+        public bool isTrigger { get; set; }
+
+        internal virtual float Reach { get { return 0f; } }
+    }
+
+    public class SphereCollider : Collider
+    {
+        public float radius { get; set; } = 0.5f;
+        public Vector3 center { get; set; }
+
+        internal override float Reach
+        {
+            get
+            {
+                Vector3 s = transform.lossyScale;
+                return radius * Math.Max(Math.Abs(s.x), Math.Max(Math.Abs(s.y), Math.Abs(s.z)));
+            }
+        }
+    }
+
+    public class BoxCollider : Collider
+    {
+        public Vector3 size { get; set; } = Vector3.one;
+        public Vector3 center { get; set; }
+
+        internal override float Reach { get { return Vector3.Scale(size, transform.lossyScale).magnitude * 0.5f; } }
+    }
+
+    public enum ForceMode
+    {
+        Force = 0,
+        Acceleration = 5,
+        Impulse = 1,
+        VelocityChange = 2
+    }
+
+    // No simulation: forces add up in velocity, and nothing moves the body.
+    public class Rigidbody : Component
+    {
+        public bool isKinematic { get; set; }
+        public bool useGravity { get; set; } = true;
+        public bool detectCollisions { get; set; } = true;
+        public float mass { get; set; } = 1f;
+        public float drag { get; set; }
+        public Vector3 velocity { get; set; }
+        public Vector3 angularVelocity { get; set; }
+
+        public void AddForce(Vector3 force)
+        {
+            AddForce(force, ForceMode.Force);
+        }
+
+        public void AddForce(Vector3 force, ForceMode mode)
+        {
+            if (!isKinematic)
+            {
+                velocity += mode == ForceMode.Impulse || mode == ForceMode.Force ? force / Math.Max(mass, 1E-06f) : force;
+            }
+        }
+
+        public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius)
+        {
+            AddExplosionForce(explosionForce, explosionPosition, explosionRadius, 0f);
+        }
+
+        public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier)
+        {
+            Vector3 d = transform.position - explosionPosition;
+            float distance = d.magnitude;
+            if (isKinematic || (explosionRadius > 0f && distance > explosionRadius))
+            {
+                return;
+            }
+            float falloff = explosionRadius > 0f ? 1f - distance / explosionRadius : 1f;
+            Vector3 direction = distance > 1E-06f ? d / distance : Vector3.up;
+            direction.y += upwardsModifier;
+            AddForce(direction.normalized * explosionForce * falloff, ForceMode.Force);
+        }
+
+        public void Sleep()
+        {
+            velocity = Vector3.zero;
+            angularVelocity = Vector3.zero;
+        }
+    }
+
+    public struct RaycastHit
+    {
+        public Vector3 point { get; set; }
+        public Vector3 normal { get; set; }
+        public float distance { get; set; }
+        public Collider collider { get; set; }
+        public Transform transform { get { return collider == null ? null : collider.transform; } }
+    }
+
+    // Overlaps find the enabled colliders of active objects by distance; rays hit nothing.
+    public static class Physics
+    {
+        public const int DefaultRaycastLayers = -5;
+        public const int AllLayers = -1;
+
+        public static Collider[] OverlapSphere(Vector3 position, float radius)
+        {
+            return OverlapSphere(position, radius, AllLayers);
+        }
+
+        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask)
+        {
+            List<Collider> hits = new List<Collider>();
+            foreach (Object o in Object.FindObjectsOfType(typeof(Collider)))
+            {
+                Collider c = (Collider)o;
+                if (!c.enabled || (layerMask & (1 << c.gameObject.layer)) == 0)
+                {
+                    continue;
+                }
+                if (Vector3.Distance(c.transform.position, position) <= radius + c.Reach)
+                {
+                    hits.Add(c);
+                }
+            }
+            return hits.ToArray();
+        }
+
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo)
+        {
+            hitInfo = default(RaycastHit);
+            return false;
+        }
+
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
+        {
+            hitInfo = default(RaycastHit);
+            return false;
+        }
+
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
+        {
+            hitInfo = default(RaycastHit);
+            return false;
+        }
+    }
+}
