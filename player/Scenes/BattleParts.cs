@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Dalvodor.Siege.Game;
 using Dalvodor.Siege.SharedDataDefinitions;
 using UnityEngine;
@@ -61,7 +62,13 @@ namespace Dalvodor.Siege.Start
             coordinator.logObject = log;
 
             GameObject unitFactory = new GameObject("UnitVisualizerFactory");
-            unitFactory.AddComponent<UnitVisualizerFactory>().unitVisualizers = UnitPrefabs(unitFactory.transform);
+            UnitVisualizerFactory units = unitFactory.AddComponent<UnitVisualizerFactory>();
+            units.unitVisualizers = UnitPrefabs(unitFactory.transform);
+            // No effect has a prefab, so none is shown; the colours are one per team side.
+            units.unitEffectVisualizers = new GameObject[Enum.GetValues(typeof(GameConstants.UnitEffectId)).Cast<int>().Max() + 1];
+            units.damageColor = new[] { Color.white, Color.white };
+            units.towerFlashColor = new[] { Color.white, Color.white };
+            units.deathColor = Color.black;
             coordinator.unitVisualizerFactory = unitFactory;
 
             GameObject projectileFactory = new GameObject("ProjectileVisualizerFactory");

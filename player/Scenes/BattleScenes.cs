@@ -11,23 +11,19 @@ namespace Dalvodor.Siege.Start
     /// </summary>
     public static class BattleScenes
     {
-        public const int RelayBuildIndex = 2;
-        public const int TrainerBuildIndex = 3;
-        public const int ReplayBuildIndex = 4;
-
         public static void Register()
         {
-            SceneManager.RegisterScene(RelayBuildIndex, "BattleRelay", () =>
+            SceneManager.RegisterScene(GameConstants.relayScene, "BattleRelay", () =>
             {
                 BattleRelayGameCoordinator coordinator = Coordinator<BattleRelayGameCoordinator>("BattleRelay");
                 coordinator.sceneCameraControls = new[] { BattleParts.Camera("GameCamera", 0) };
             });
-            SceneManager.RegisterScene(TrainerBuildIndex, "Trainer", () =>
+            SceneManager.RegisterScene(GameConstants.trainerScene, "Trainer", () =>
             {
                 TrainerGameCoordinator coordinator = Coordinator<TrainerGameCoordinator>("Trainer");
                 coordinator.sceneCameraControls = new[] { BattleParts.Camera("GameCamera", 0) };
             });
-            SceneManager.RegisterScene(ReplayBuildIndex, "Replay", () =>
+            SceneManager.RegisterScene(GameConstants.replayScene, "Replay", () =>
             {
                 ReplayGameCoordinator coordinator = Coordinator<ReplayGameCoordinator>("Replay");
                 coordinator.sceneCameraControls = new[] { BattleParts.Camera("GameCamera", 0) };

@@ -33,9 +33,9 @@ namespace Dalvodor.Siege.Start
             tracker.backTowers = new KingdomTowerVisualizer[2];
             for (int player = 0; player < 2; player++)
             {
-                tracker.castles[player] = BootScene.Child(field, "Castle" + player).AddComponent<KingdomCastleVisualizer>();
-                tracker.frontTowers[player] = BootScene.Child(field, "FrontTower" + player).AddComponent<KingdomTowerVisualizer>();
-                tracker.backTowers[player] = BootScene.Child(field, "BackTower" + player).AddComponent<KingdomTowerVisualizer>();
+                tracker.castles[player] = SceneObjects.Child(field, "Castle" + player).AddComponent<KingdomCastleVisualizer>();
+                tracker.frontTowers[player] = SceneObjects.Child(field, "FrontTower" + player).AddComponent<KingdomTowerVisualizer>();
+                tracker.backTowers[player] = SceneObjects.Child(field, "BackTower" + player).AddComponent<KingdomTowerVisualizer>();
             }
             tracker.destructibleObjects = new DestructibleObject[0];
         }

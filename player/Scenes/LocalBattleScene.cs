@@ -49,12 +49,12 @@ namespace Dalvodor.Siege.Start
             gameMaster.offlineMode = true;
             gameMaster.pmc = coordinator.pmcPlayer0;
 
-            BootScene.Child(null, "SplashLoadingUI").AddComponent<SplashLoadingUI>();
-            BootScene.LoadingScreen(null);
+            new GameObject("SplashLoadingUI").AddComponent<SplashLoadingUI>();
+            SceneObjects.LoadingScreen();
             new GameObject("BootErrorCanvas").AddComponent<BootErrorCanvas>();
             new GameObject("NetworkIssueDisplay").AddComponent<NetworkIssueDisplay>();
             new GameObject("AudioManager").AddComponent<AudioManager>();
-            new GameObject("SpriteManager").AddComponent<SpriteManager>();
+            ArtSet.Build();
             new GameObject("SocialManager").AddComponent<SocialManager>();
             new GameObject("AdsManager").AddComponent<AdsManager>();
             new GameObject("NotificationManager").AddComponent<NotificationManager>();

@@ -5,22 +5,23 @@ using UnityEngine.SceneManagement;
 namespace Dalvodor.Siege.Start
 {
     /// <summary>
-    /// Build index 1: the menu scene, loaded once the player is logged in. The menus themselves are
-    /// built by the player-model coordinator's UIFactory; the scene holds the art singleton they
-    /// read.
+    /// Build index 1: the menu scene, loaded once the player is logged in and kept under every
+    /// battle. The menus themselves are built by the player-model coordinator's UIFactory; the
+    /// scene holds the art they read, the loading screen that battles show and the notification
+    /// manager that the chest screens reschedule.
     /// </summary>
     public static class MenuScene
     {
-        public const int BuildIndex = 1;
-
         public static void Register()
         {
-            SceneManager.RegisterScene(BuildIndex, "MainMenu", Build);
+            SceneManager.RegisterScene(GameConstants.menuScene, "MainMenu", Build);
         }
 
         static void Build()
         {
-            new GameObject("SpriteManager").AddComponent<SpriteManager>();
+            ArtSet.Build();
+            SceneObjects.LoadingScreen();
+            new GameObject("NotificationManager").AddComponent<NotificationManager>();
         }
     }
 }

@@ -184,10 +184,10 @@ namespace Dalvodor.Siege.GameServer
         }
 
         /// <summary>
-        /// The match's rewards, through the shared rules: victory points (ranked battles only),
-        /// gold by destruction and tier up to the daily limit, the next chest of the chest rotation
-        /// for a win, the stats, the rune cooldown, and a challenge run's wins, losses and one-time
-        /// rewards.
+        /// The match's rewards, through the shared rules. A ranked battle: victory points, gold by
+        /// destruction and tier up to the daily limit, the next chest of the chest rotation for a
+        /// win. A challenge battle: the run's wins and losses and its one-time rewards (the run's
+        /// chest comes with openchallengechest). Both: the stats and the rune cooldown.
         /// </summary>
         public static void Settle(ServerState state, BattleRelay.Match match)
         {
@@ -209,7 +209,8 @@ namespace Dalvodor.Siege.GameServer
                     achievementPayloads = new List<AchievementReportPayload>()
                 };
 
-                if (ticket.challengeId == null)
+                bool ranked = ticket.challengeId == null;
+                if (ranked)
                 {
                     int points = won ? winVictoryPoints : lost && player.PlayerProgress.Tier >= meta.TierLossThreshold ? -lossVictoryPoints : 0;
                     int before = player.PlayerProgress.VictoryPoints;
@@ -228,7 +229,7 @@ namespace Dalvodor.Siege.GameServer
                     record.goldBattles = 0;
                 }
                 List<int>[] goldTable = meta.GoldRewardForDestructionByTier;
-                if (destruction > 0 && goldTable != null && goldTable.Length > 0 && record.goldBattles < meta.MaximumDailyGoldRewardedBattles)
+                if (ranked && destruction > 0 && goldTable != null && goldTable.Length > 0 && record.goldBattles < meta.MaximumDailyGoldRewardedBattles)
                 {
                     List<int> byDestruction = goldTable[Math.Min(player.PlayerProgress.Tier, goldTable.Length - 1)];
                     payload.GoldAward = byDestruction[Math.Min(destruction, byDestruction.Count) - 1];
@@ -236,7 +237,7 @@ namespace Dalvodor.Siege.GameServer
                     record.goldBattles++;
                 }
 
-                if (won)
+                if (won && ranked)
                 {
                     List<int> rotation = meta.ChestRewardRuleset.ChestRotation;
                     if (rotation != null && rotation.Count > 0)
@@ -247,6 +248,9 @@ namespace Dalvodor.Siege.GameServer
                             payload.Chest = player.PlayerProgress.CurrentChests.Last(c => c != null && c.Rarity == chestId);
                         }
                     }
+                }
+                if (won)
+                {
                     player.Stats.Wins++;
                     player.Stats.WeeklyWins++;
                     player.Stats.CurrentWinStreak++;
@@ -322,8 +326,11 @@ namespace Dalvodor.Siege.GameServer
                     rewards.CardPayloads.Add(PlayerApi.GiveCard(state, player, card.Key, card.Value));
                 }
             }
-            rewards.Player = player;
-            payload.ChallengeRewards = rewards;
+            if (rewards.GoldAwarded > 0 || rewards.GemsAwarded > 0 || rewards.DustAwarded > 0 || rewards.ChestPayloads.Count > 0 || rewards.CardPayloads.Count > 0)
+            {
+                rewards.Player = player;
+                payload.ChallengeRewards = rewards;
+            }
         }
 
         static List<BattleHeader> Headers(ServerState state, string profileId, int max)

@@ -99,11 +99,12 @@ namespace Dalvodor.Siege.GameServer
                 }
                 ChestContentsRarityRule contents = challenge.ChestContents;
                 int chestId = contents != null && contents.ChestId > 0 ? contents.ChestId : state.meta.GetChestIDByName("Challenge");
-                if (chestId < 0 || state.meta.GetChestById(chestId) == null)
+                if (state.meta.GetChestById(chestId) == null)
                 {
                     chestId = state.meta.GetChestIDByName("ChallengeDraft");
                 }
-                ChestOpenPayload payload = Open(state, call.player, chestId, Math.Min(record.challengeWins, challenge.MaxWins), 0);
+                bool ownContents = contents != null && (contents.CardCountBase > 0 || contents.GoldMinBase > 0);
+                ChestOpenPayload payload = Open(state, call.player, ownContents ? contents : state.meta.GetChestById(chestId), chestId, Math.Min(record.challengeWins, challenge.MaxWins), 0);
                 record.joinedChallengeId = null;
                 record.challengeWins = 0;
                 record.challengeLosses = 0;
@@ -162,7 +163,12 @@ namespace Dalvodor.Siege.GameServer
         /// </summary>
         public static ChestOpenPayload Open(ServerState state, Player player, int chestId, int tier, int gemsSpent)
         {
-            ChestReward reward = MakeReward(state, player, chestId, tier);
+            return Open(state, player, state.meta.GetChestById(chestId), chestId, tier, gemsSpent);
+        }
+
+        public static ChestOpenPayload Open(ServerState state, Player player, ChestContentsRarityRule chest, int chestId, int tier, int gemsSpent)
+        {
+            ChestReward reward = MakeReward(state, player, chest, chestId, tier);
             reward.GemsSpent = gemsSpent;
             reward.ApplyRewardsToPlayer(player);
             return new ChestOpenPayload
@@ -183,11 +189,10 @@ namespace Dalvodor.Siege.GameServer
         /// rarities by the rules' guaranteed counts, drawn from the cards that drop in chests at
         /// that tier. A chest with drafts offers its cards as picks of three instead.
         /// </summary>
-        public static ChestReward MakeReward(ServerState state, Player player, int chestId, int tier)
+        public static ChestReward MakeReward(ServerState state, Player player, ChestContentsRarityRule chest, int chestId, int tier)
         {
             MetaRuleset rules = state.meta;
             Random random = state.random;
-            ChestContentsRarityRule chest = rules.GetChestById(chestId);
             ChestReward reward = new ChestReward { ChestId = chestId, ChestTier = tier };
             if (chest == null)
             {
@@ -195,6 +200,10 @@ namespace Dalvodor.Siege.GameServer
                 return reward;
             }
 
+            if (chest.FixedCardAwards == null)
+            {
+                chest.FixedCardAwards = new List<BonusCardAward>();
+            }
             reward.Gold = random.Next(chest.GoldMinForTier(tier), Math.Max(chest.GoldMinForTier(tier), chest.GoldMaxForTier(tier)) + 1);
             if (random.NextDouble() < chest.GemsChance)
             {
@@ -220,26 +229,35 @@ namespace Dalvodor.Siege.GameServer
                 }
             }
 
+            // Each rarity above the chest's priority rarity gets its expected share of the cards
+            // by the rules' formula (the one MinimumCardCountForRarity floors), its fraction as a
+            // chance of one more card; the priority rarity gets the rest.
             int randomCount = Math.Max(0, chest.CardCountForTier(tier) - fixedCount);
+            int cappedTier = Math.Min(8, tier);
+            Rarity priority = SharedConstants.ToRarity(chestId == rules.GetChestIDByName("Magic") ? RarityPriority.Uncommon : RarityPriority.Common);
             Dictionary<Rarity, int> byRarity = new Dictionary<Rarity, int>();
             int shared = 0;
             foreach (Rarity rarity in Enum.GetValues(typeof(Rarity)))
             {
-                int count = Math.Max(0, chest.MinimumCardCountForRarity(chestId, rarity, tier, rules, player));
+                byRarity[rarity] = 0;
+                int index = (int)SharedConstants.ToRarityPriority(rarity);
+                if (rarity == priority || chest.RarityConstant == null || index >= chest.RarityConstant.Length || chest.RarityConstant[index] == 0f)
+                {
+                    continue;
+                }
+                int available = rules.CardsOfRarityAvailableByTier(cappedTier, rarity, player, true, false);
+                double share = 1.0 / chest.RarityConstant[index] * (chest.CardCountBase + chest.CardCountPerTier * cappedTier) * available / rules.ChestRewardRuleset.UniversalRarityConstant[cappedTier];
+                int count = (int)share + (random.NextDouble() < share - Math.Floor(share) ? 1 : 0);
                 count = Math.Min(count, randomCount - shared);
                 byRarity[rarity] = count;
                 shared += count;
             }
-            byRarity[Rarity.Common] += randomCount - shared;
+            byRarity[priority] += randomCount - shared;
 
             DateTime now = DateTime.UtcNow;
-            List<CardRewardObject> draftCards = new List<CardRewardObject>();
+            Dictionary<Rarity, List<int>> pools = new Dictionary<Rarity, List<int>>();
             foreach (var entry in byRarity)
             {
-                if (entry.Value <= 0)
-                {
-                    continue;
-                }
                 List<int> pool = rules.Cards
                     .Where(c => c.Rarity == entry.Key && c.AvailableTier <= tier && rules.DoesCardDropInChest(c.CardId, now))
                     .Select(c => c.CardId).ToList();
@@ -247,22 +265,42 @@ namespace Dalvodor.Siege.GameServer
                 {
                     pool = rules.Cards.Where(c => rules.DoesCardDropInChest(c.CardId, now) && c.AvailableTier <= tier).Select(c => c.CardId).ToList();
                 }
-                if (pool.Count == 0)
+                if (pool.Count > 0 && entry.Value > 0)
                 {
-                    continue;
+                    pools[entry.Key] = pool;
                 }
-                int unique = Math.Min(pool.Count, Math.Max(1, Math.Min(entry.Value, chest.MinUniqueCardCount > 0 ? chest.MinUniqueCardCount : 1)));
-                List<int> picked = pool.OrderBy(c => random.Next()).Take(unique).ToList();
-                for (int i = 0; i < entry.Value; i++)
+            }
+
+            if (chest.Drafts > 0 && pools.Count > 0)
+            {
+                // Each pick offers three cards of one rarity (drawn by the rarities' shares) and
+                // is worth an equal part of the card count.
+                int perPick = Math.Max(1, randomCount / chest.Drafts);
+                List<Rarity> weighted = pools.Keys.SelectMany(r => Enumerable.Repeat(r, byRarity[r])).ToList();
+                reward.CardRewardChoices = new List<List<CardRewardObject>> { new List<CardRewardObject>(), new List<CardRewardObject>(), new List<CardRewardObject>() };
+                for (int pick = 0; pick < chest.Drafts; pick++)
                 {
-                    int cardId = i < picked.Count ? picked[i] : picked[random.Next(picked.Count)];
-                    if (chest.Drafts > 0)
+                    Rarity rarity = weighted[random.Next(weighted.Count)];
+                    List<int> options = pools[rarity].OrderBy(c => random.Next()).Take(3).ToList();
+                    for (int row = 0; row < 3; row++)
                     {
-                        draftCards.Add(new CardRewardObject { CardId = cardId, Rarity = entry.Key, Quantity = 1 });
+                        int cardId = options[row % options.Count];
+                        reward.CardRewardChoices[row].Add(new CardRewardObject { CardId = cardId, Rarity = rarity, Quantity = perPick, NewCard = !player.HasCard(cardId) });
                     }
-                    else
+                }
+            }
+            else
+            {
+                // The count of each rarity is spread over at least the chest's minimum of
+                // different cards where the pool allows.
+                foreach (var entry in pools)
+                {
+                    int count = byRarity[entry.Key];
+                    int unique = Math.Min(entry.Value.Count, Math.Max(1, Math.Min(count, chest.MinUniqueCardCount)));
+                    List<int> picked = entry.Value.OrderBy(c => random.Next()).Take(unique).ToList();
+                    for (int i = 0; i < count; i++)
                     {
-                        AddCard(cards, cardId, 1);
+                        AddCard(cards, i < picked.Count ? picked[i] : picked[random.Next(picked.Count)], 1);
                     }
                 }
             }
@@ -277,21 +315,6 @@ namespace Dalvodor.Siege.GameServer
                     Quantity = card.Value,
                     NewCard = !player.HasCard(card.Key)
                 });
-            }
-
-            if (chest.Drafts > 0 && draftCards.Count > 0)
-            {
-                reward.CardRewardChoices = new List<List<CardRewardObject>>();
-                for (int row = 0; row < 3; row++)
-                {
-                    List<CardRewardObject> choiceRow = new List<CardRewardObject>();
-                    for (int pick = 0; pick < chest.Drafts; pick++)
-                    {
-                        CardRewardObject card = draftCards[random.Next(draftCards.Count)];
-                        choiceRow.Add(new CardRewardObject { CardId = card.CardId, Rarity = card.Rarity, Quantity = Math.Max(1, draftCards.Count / chest.Drafts), NewCard = !player.HasCard(card.CardId) });
-                    }
-                    reward.CardRewardChoices.Add(choiceRow);
-                }
             }
             return reward;
         }

@@ -83,7 +83,8 @@ namespace Dalvodor.Siege.GameServer
         }
 
         /// <summary>
-        /// Tutorial chest n is the n-th chest of the rules' chest rotation; each is given once.
+        /// The first tutorial chest is the free chest, the second the medium one (what the
+        /// tutorial's state checks expect in slot 0); each is given once.
         /// </summary>
         static ApiResult TutorialChest(ServerState state, ApiCall call)
         {
@@ -91,10 +92,10 @@ namespace Dalvodor.Siege.GameServer
             {
                 Player player = call.player;
                 int number = call.IntArg("number");
-                List<int> rotation = state.meta.ChestRewardRuleset.ChestRotation;
-                if (number >= 1 && rotation != null && rotation.Count > 0 && !call.record.tutorialChestsAwarded.Contains(number))
+                int chestId = number == 1 ? (int)ChestRarity.Free : (int)ChestRarity.Medium;
+                if ((number == 1 || number == 2) && state.meta.GetChestById(chestId) != null && !call.record.tutorialChestsAwarded.Contains(number))
                 {
-                    if (ServerState.AwardChest(player, rotation[(number - 1) % rotation.Count], player.PlayerProgress.Tier))
+                    if (ServerState.AwardChest(player, chestId, player.PlayerProgress.Tier))
                     {
                         call.record.tutorialChestsAwarded.Add(number);
                     }

@@ -14,7 +14,7 @@ namespace Dalvodor.Lockstep.Avoidance
     public class AvoidanceAgent
     {
         public Vector2Fixed Position;
-        public bool doAvoidance;
+        public bool doAvoidance = true;
         protected AvoidanceAgentParameters avoidanceAgentParameters;
 
         public AvoidanceAgent(AvoidanceAgentParameters avoidanceAgentParameters)

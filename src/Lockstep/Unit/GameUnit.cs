@@ -122,7 +122,7 @@ namespace Dalvodor.Lockstep.Unit
 
         /// <summary>
         /// Follows the other unit and stops when the gap between their edges is at most
-        /// arrivalDistance.
+        /// arrivalDistance. Without a unit, the current course is kept.
         /// </summary>
         public void SetSeekOther(GameUnit other, int arrivalDistance)
         {
@@ -205,7 +205,8 @@ namespace Dalvodor.Lockstep.Unit
                 case SeekBehaviors.SeekOther:
                     if (SeekOther == null)
                     {
-                        return Vector2Fixed.Zero;
+                        // Told to seek nobody: keep the course until a unit is given.
+                        return Velocity;
                     }
                     toDestination = SeekOther.Position - Position;
                     break;

@@ -36,6 +36,8 @@ namespace Dalvodor.Siege.Game
 
         private BattleRelayGameCoordinator coordinator;
         private TcpClientSerializedConnection<NetworkMessage> connection;
+        private string relayAddress;
+        private int relayPort;
         private string battleToken;
 
         private float lastSendTime;
@@ -80,8 +82,20 @@ namespace Dalvodor.Siege.Game
         public void Connect(BattleRelayGameCoordinator coordinator, string relayAddress, int relayPort, string battleToken)
         {
             this.coordinator = coordinator;
+            this.relayAddress = relayAddress;
+            this.relayPort = relayPort;
             this.battleToken = battleToken;
 
+            state = ConnectionState.Connecting;
+            OpenConnection();
+        }
+
+        /// <summary>
+        /// Every attempt gets a new connection: one that failed keeps the byte counts of its
+        /// half-sent and half-read messages, which would corrupt the stream of the next.
+        /// </summary>
+        private void OpenConnection()
+        {
             if (connection != null)
             {
                 connection.Dispose();
@@ -96,8 +110,6 @@ namespace Dalvodor.Siege.Game
             connection.onConnectionFailed += ConnectionLost;
             connection.onConnectionError += ConnectionError;
             connection.onConnectionLog += ConnectionLog;
-
-            state = ConnectionState.Connecting;
             connection.Connect();
         }
 
@@ -153,7 +165,7 @@ namespace Dalvodor.Siege.Game
             else if (state == ConnectionState.Reconnecting && now >= nextReconnectTime)
             {
                 nextReconnectTime = now + reconnectInterval;
-                connection.Connect();
+                OpenConnection();
             }
         }
 
@@ -206,12 +218,10 @@ namespace Dalvodor.Siege.Game
                 return;
             }
 
-            // A hash lost while the connection is down is not sent later: the relay compares the
-            // turns both players reported.
             HashValueCommand hashCommand = command as HashValueCommand;
             if (hashCommand != null)
             {
-                Send(new NetworkMessage
+                SendOrKeep(new NetworkMessage
                 {
                     messageType = NetworkMessage.MessageType.HashValueCommand,
                     playerIndex = localPlayerIndex,

@@ -760,6 +760,7 @@ namespace Dalvodor.Siege.Game {
             LockstepCommand command = this.simulationCommands.Dequeue();
             command.Process(context);
             this.LockStepTurnID = LockStepTurnID + 1;
+            context.lockstepSimulation.LockStepTurnID = LockStepTurnID;
             hashValue.simulationHashValue = context.lockstepSimulation.frameHashValue;
             context.networkMessenger.AskPlayersToConfirmCommand(LockStepTurnID, hashValue);
             this.simulationFramesCompleted = 0;

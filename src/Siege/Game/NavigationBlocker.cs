@@ -7,7 +7,7 @@ using Dalvodor.Lockstep.SpatialSystem;
 namespace Dalvodor.Siege.Game
 {
     /// <summary>
-    /// A fixed circle on the field that units steer around (a wall on the spatial WALL layer);
+    /// A fixed circle on the ground that units steer around (also on the spatial WALL layer);
     /// it belongs to no team, so no search takes it for a target.
     /// </summary>
     public class NavigationBlocker : ILockstepSimulant, ISpatialObject
@@ -24,7 +24,7 @@ namespace Dalvodor.Siege.Game
         {
             spPosition = position;
             spRadius = radius;
-            objectFlags = (int)SpatialFlags.WALL;
+            objectFlags = (int)(SpatialFlags.GROUND | SpatialFlags.WALL);
             gameSimulationContext.lockstepSimulation.AddSimulant(this);
         }
 

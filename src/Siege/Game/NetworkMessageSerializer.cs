@@ -79,7 +79,12 @@ namespace Dalvodor.Siege.Game
 
             byte[] body = new byte[length];
             ReadExactly(source, body, length);
-            return JsonConvert.DeserializeObject<NetworkMessage>(Encoding.UTF8.GetString(body), settings);
+            NetworkMessage message = JsonConvert.DeserializeObject<NetworkMessage>(Encoding.UTF8.GetString(body), settings);
+            if (message == null)
+            {
+                throw new InvalidDataException("Empty relay message.");
+            }
+            return message;
         }
 
         private static void ReadExactly(Stream source, byte[] buffer, int count)

@@ -19,6 +19,9 @@ namespace Dalvodor.Siege.Game
         const int PageCount = 5;
         const int ChestSlotCount = 4;
         const int DeckCount = 3;
+        const int NewsTabCount = 2;
+        const float LeaderboardRowHeight = 100f;
+        const int LeaderboardExtraRows = 5;
 
         public GameObject mainMenuPrefab;
         public GameObject gameplayUIPrefab;
@@ -113,6 +116,20 @@ namespace Dalvodor.Siege.Game
             }
 
             Complete(menu, 0);
+            NewsUI news = battleScreen.newsUI;
+            while (news.tabs.Count < NewsTabCount)
+            {
+                news.tabs.Add(Rect(news.transform, "Tab" + news.tabs.Count).gameObject);
+                news.tabShadows.Add(Rect(news.transform, "TabShadow" + news.tabShadows.Count).gameObject);
+            }
+            SmartListScroller leaderboardList = battleScreen.leaderboardUI.listScroller;
+            if (leaderboardList.itemHeight <= 0f)
+            {
+                leaderboardList.itemHeight = LeaderboardRowHeight;
+                leaderboardList.extraLeaderboardUIEntryCount = LeaderboardExtraRows;
+            }
+            CompleteScrollViews(instantiatedMainMenuUI.transform);
+            CompleteScrollViews(PrefabHolder());
             instantiatedMainMenuUI.SetActive(true);
             menu.victoryRewardUI.gameObject.SetActive(false);
 
@@ -120,6 +137,8 @@ namespace Dalvodor.Siege.Game
             // One frame lets the new screens run Start before they are filled in.
             yield return null;
             menu.Initialize(pmc);
+            // Set again at the end: a second coordinator may have used this factory meanwhile.
+            instantiatedMainMenuUI = menu.gameObject;
         }
 
         /// <summary>
@@ -131,6 +150,7 @@ namespace Dalvodor.Siege.Game
             hud.SetActive(false);
             GameplayUI gameplayUI = hud.GetComponent<GameplayUI>();
             Complete(gameplayUI, 0);
+            CompleteScrollViews(hud.transform);
             hud.SetActive(true);
             return gameplayUI;
         }
@@ -208,6 +228,24 @@ namespace Dalvodor.Siege.Game
                     {
                         field.SetValue(owner, Array.CreateInstance(fieldType.GetElementType(), 0));
                     }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Gives every scroll view its viewport and content.
+        /// </summary>
+        static void CompleteScrollViews(Transform root)
+        {
+            foreach (ScrollRect scroll in root.GetComponentsInChildren<ScrollRect>(true))
+            {
+                if (scroll.viewport == null)
+                {
+                    scroll.viewport = Rect(scroll.transform, "Viewport");
+                }
+                if (scroll.content == null)
+                {
+                    scroll.content = Rect(scroll.viewport, "Content");
                 }
             }
         }

@@ -224,6 +224,20 @@ namespace Siege.Tests.Lockstep
         }
 
         [Fact]
+        public void A_unit_told_to_seek_nobody_keeps_its_course()
+        {
+            GameUnit unit = Spawn(0, 0, 1);
+            unit.SetSeekPoint(new Vector2Fixed(0, 20000), 0);
+            Run(4);
+
+            unit.SetSeekOther(null, 100);
+            Run(4);
+
+            Assert.Equal(new Vector2Fixed(0, 2000), unit.Velocity);
+            Assert.Equal(new Vector2Fixed(0, 800), unit.Position);
+        }
+
+        [Fact]
         public void A_unit_stops_seeking_a_unit_that_left_the_simulation()
         {
             GameUnit target = Spawn(0, 6000, 2);
