@@ -7,13 +7,15 @@ using UnityEngine.SceneManagement;
 namespace Dalvodor.Siege.Start
 {
     /// <summary>
-    /// The start: does the engine's part for a headless run. It points the game at a server (or
-    /// hands it the local rules), registers a stand-in builder for each scene of the build, loads
-    /// scene 0 and runs the frame loop until the game quits or the frame count runs out.
+    /// The start: does the engine's part for a headless run. It points the game at a server (and,
+    /// offline, hands it the local rules), registers a stand-in builder for each scene of the
+    /// build, loads scene 0 and runs the frame loop until the game quits or the frame count runs
+    /// out.
     /// </summary>
     public static class Program
     {
-        const string Usage = "usage: player (--server URL | --offline) [--frames N] [--data-path DIR]";
+        const string Usage = "usage: player (--server URL | --offline [--server URL]) [--frames N] [--data-path DIR]";
+        const string LocalServer = "http://127.0.0.1:5080/";
 
         public static int Main(string[] args)
         {
@@ -48,11 +50,28 @@ namespace Dalvodor.Siege.Start
                     return 2;
                 }
             }
-            if (offline == (serverUrl != null))
+            if (!offline && serverUrl == null)
             {
                 Console.Error.WriteLine(Usage);
                 return 2;
             }
+            if (serverUrl == null)
+            {
+                serverUrl = LocalServer;
+            }
+            Uri server;
+            if (!Uri.TryCreate(serverUrl, UriKind.Absolute, out server))
+            {
+                Console.Error.WriteLine("Not a URL: " + serverUrl);
+                return 2;
+            }
+            string root = server.AbsoluteUri.EndsWith("/") ? server.AbsoluteUri : server.AbsoluteUri + "/";
+            WebAPIRequest.serverPaths = new ServerPaths
+            {
+                APIUrl = root + "api/",
+                statusUrl = root + "status.json",
+                newsUrl = root + "news.json"
+            };
 
             Application.persistentDataPath = dataPath;
             EngineLoop.realTime = true;
@@ -73,26 +92,13 @@ namespace Dalvodor.Siege.Start
             }
             else
             {
-                Uri server;
-                if (!Uri.TryCreate(serverUrl, UriKind.Absolute, out server))
-                {
-                    Console.Error.WriteLine("Not a URL: " + serverUrl);
-                    return 2;
-                }
-                string root = server.AbsoluteUri.EndsWith("/") ? server.AbsoluteUri : server.AbsoluteUri + "/";
-                WebAPIRequest.serverPaths = new ServerPaths
-                {
-                    APIUrl = root + "api/",
-                    statusUrl = root + "status.json",
-                    newsUrl = root + "news.json"
-                };
                 BootScene.Register();
                 MenuScene.Register();
                 BattleScenes.Register();
             }
             KingdomScenes.Register();
 
-            Debug.Log("Player data in " + Application.persistentDataPath + (offline ? ", offline" : ", server " + WebAPIRequest.serverPaths.APIUrl));
+            Debug.Log("Player data in " + Application.persistentDataPath + (offline ? ", offline" : "") + ", server " + WebAPIRequest.serverPaths.APIUrl);
             SceneManager.LoadScene(0);
             int ran = EngineLoop.Run(frames);
             Debug.Log("Frame loop ended after " + ran + " frames");

@@ -54,7 +54,7 @@ namespace Dalvodor.Siege.Start
                             holder.transform.SetParent(art.transform, false);
                             prefabs = holder.transform;
                         }
-                        GameObject prefab = new GameObject(field.Name + i);
+                        GameObject prefab = new GameObject(field.Name + i, typeof(RectTransform));
                         prefab.transform.SetParent(prefabs, false);
                         entry = prefab.AddComponent(item);
                     }

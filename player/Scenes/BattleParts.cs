@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Dalvodor.Siege.Game;
 using Dalvodor.Siege.SharedDataDefinitions;
 using UnityEngine;
@@ -15,7 +16,8 @@ namespace Dalvodor.Siege.Start
     {
         /// <summary>
         /// The unit prefabs by unit name, for the units with a visualizer of their own; every other
-        /// unit gets the plain one.
+        /// unit gets TrebuchetUnitVisualizer, which adds nothing to UnitVisualizer's behaviour but a
+        /// sound.
         /// </summary>
         static readonly Dictionary<string, Type> unitVisualizerTypes = new Dictionary<string, Type>
         {
@@ -72,26 +74,54 @@ namespace Dalvodor.Siege.Start
             coordinator.unitVisualizerFactory = unitFactory;
 
             GameObject projectileFactory = new GameObject("ProjectileVisualizerFactory");
-            projectileFactory.AddComponent<ProjectileVisualizerFactory>();
+            GivePrefabs(projectileFactory.AddComponent<ProjectileVisualizerFactory>());
             coordinator.projectileVisualizerFactory = projectileFactory;
 
             GameObject spellFactory = new GameObject("SpellVisualizerFactory");
-            spellFactory.AddComponent<SpellVisualizerFactory>();
+            SpellVisualizerFactory spells = spellFactory.AddComponent<SpellVisualizerFactory>();
+            GivePrefabs(spells);
+            // Paratroopers come as a spawn card, whose stats have no radius to scale a field effect by.
+            spells.paratroopersVisualizer.fieldEffectPrefab = null;
             coordinator.spellVisualizerFactory = spellFactory;
 
             coordinator.kingdomLoader = new GameObject("KingdomLoader").AddComponent<KingdomLoader>();
         }
 
         /// <summary>
-        /// One player's battle camera rig, a root object of the scene being built.
+        /// One player's battle camera rig, a root object of the scene being built: behind the
+        /// player's own end of the field, looking down on it toward the enemy.
         /// </summary>
-        public static SiegeCameraControl Camera(string name, int playerIndex)
+        public static SiegeCameraControl CameraRig(string name, int playerIndex)
         {
             GameObject rig = new GameObject(name);
+            rig.transform.position = new Vector3(0f, 35f, playerIndex == 0 ? -55f : 55f);
+            rig.transform.rotation = Quaternion.Euler(50f, playerIndex == 0 ? 0f : 180f, 0f);
             rig.AddComponent<Camera>();
             SiegeCameraControl control = rig.AddComponent<SiegeCameraControl>();
             control.playerIndex = playerIndex;
             return control;
+        }
+
+        /// <summary>
+        /// Sets each of the factory's prefab fields (a visualizer of the game's own) to a prefab
+        /// carrying that visualizer, kept under an inactive holder.
+        /// </summary>
+        static void GivePrefabs(MonoBehaviour factory)
+        {
+            GameObject holder = new GameObject("Prefabs");
+            holder.SetActive(false);
+            holder.transform.SetParent(factory.transform, false);
+            foreach (FieldInfo field in factory.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+            {
+                Type type = field.FieldType;
+                if (!typeof(MonoBehaviour).IsAssignableFrom(type) || type.IsAbstract || type.Assembly != typeof(GameCoordinator).Assembly || field.GetValue(factory) as UnityEngine.Object != null)
+                {
+                    continue;
+                }
+                GameObject prefab = new GameObject(field.Name);
+                prefab.transform.SetParent(holder.transform, false);
+                field.SetValue(factory, prefab.AddComponent(type));
+            }
         }
 
         /// <summary>
@@ -115,6 +145,12 @@ namespace Dalvodor.Siege.Start
                 GameObject prefab = new GameObject(unitName);
                 prefab.transform.SetParent(holder.transform, false);
                 prefabs[unitId] = (MonoBehaviour)prefab.AddComponent(visualizerType);
+                LandmineUnitVisualizer mine = prefabs[unitId] as LandmineUnitVisualizer;
+                if (mine != null)
+                {
+                    // The effect a mine plays when it goes off, one for each team side.
+                    mine.triggeredEffects = new[] { SceneObjects.Child(prefab, "TriggeredEffect0").AddComponent<ParticleSystem>(), SceneObjects.Child(prefab, "TriggeredEffect1").AddComponent<ParticleSystem>() };
+                }
             }
             return prefabs;
         }

@@ -9,7 +9,8 @@ namespace Dalvodor.Siege.Start
     /// <summary>
     /// Build indexes 5 to 13: the battlefield of each kingdom, in KingdomId order, that
     /// KingdomLoader adds beside a battle. Each holds its KingdomAssetTracker with both players'
-    /// castle and towers.
+    /// castle and towers, and the DestructionManager that vehicles knock the scenery through, with
+    /// a decal pool for each kind of mark.
     /// </summary>
     public static class KingdomScenes
     {
@@ -38,6 +39,15 @@ namespace Dalvodor.Siege.Start
                 tracker.backTowers[player] = SceneObjects.Child(field, "BackTower" + player).AddComponent<KingdomTowerVisualizer>();
             }
             tracker.destructibleObjects = new DestructibleObject[0];
+
+            DestructionManager destruction = new GameObject("DestructionManager").AddComponent<DestructionManager>();
+            destruction.decalPools = new DecalPool[Enum.GetValues(typeof(DestructionManager.DecalType)).Length];
+            for (int i = 0; i < destruction.decalPools.Length; i++)
+            {
+                GameObject pool = SceneObjects.Child(destruction.gameObject, ((DestructionManager.DecalType)i) + "Decals");
+                pool.AddComponent<ParticleSystem>();
+                destruction.decalPools[i] = pool.AddComponent<DecalPool>();
+            }
         }
     }
 }

@@ -36,14 +36,13 @@ namespace Dalvodor.Siege.Start
             LocalGameCoordinator coordinator = new GameObject("LocalGameCoordinator").AddComponent<LocalGameCoordinator>();
             coordinator.sceneName = SceneName;
             BattleParts.Equip(coordinator);
-            SiegeCameraControl camera0 = BattleParts.Camera("Player0Camera", 0);
-            SiegeCameraControl camera1 = BattleParts.Camera("Player1Camera", 1);
+            SiegeCameraControl camera0 = BattleParts.CameraRig("Player0Camera", 0);
+            SiegeCameraControl camera1 = BattleParts.CameraRig("Player1Camera", 1);
             coordinator.sceneCameraControls = new[] { camera0, camera1 };
             coordinator.sceneUIFactory = MenuFactory("Player0UIFactory", camera0, coordinator.sceneCameraControls);
             coordinator.player2UIFactory = MenuFactory("Player1UIFactory", camera1, new[] { camera1 });
             coordinator.pmcPlayer0 = Seat(0, coordinator.sceneUIFactory);
             coordinator.pmcPlayer1 = Seat(1, coordinator.player2UIFactory);
-            coordinator.playerModelProvider = coordinator.pmcPlayer0.gameObject;
 
             GameMaster gameMaster = new GameObject("GameMaster").AddComponent<GameMaster>();
             gameMaster.offlineMode = true;

@@ -2,9 +2,9 @@ namespace Dalvodor.Siege.Game
 {
     public enum AttackPhase
     {
+        StartTargetSearch,
         NoState,
         NotAttacking,
-        StartTargetSearch,
         WaitingForTarget,
         ApproachingTarget,
         StartingAttack,

@@ -38,6 +38,8 @@ namespace Dalvodor.Siege.Game
         public void Initialize()
         {
             hasInitialized = true;
+            // Once per menu build: a restart builds the menus again.
+            GoogleCloudMessagingManager.registrationSucceededEvent -= OnGMCRegistration;
             GoogleCloudMessagingManager.registrationSucceededEvent += OnGMCRegistration;
             GoogleCloudMessaging.register("YOUR_GCM_SENDER_ID");
         }

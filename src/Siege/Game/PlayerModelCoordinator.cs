@@ -237,6 +237,10 @@ namespace Dalvodor.Siege.Game
             {
                 SocialManager.instance.Initialize();
             }
+            if (NotificationManager.instance != null)
+            {
+                NotificationManager.instance.Initialize();
+            }
 
             ShowLoadProgress(1f, "Main menu ready");
             GameMaster.RecordInteractibleDeviceEvent();

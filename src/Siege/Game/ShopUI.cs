@@ -138,11 +138,11 @@ namespace Dalvodor.Siege.Game
         }
 
         public void Initialize(PlayerModelCoordinator coordinator) {
+			pmc = coordinator;
 			if( GameMaster.instance.offlineMode ) {
 				return;
 			}
 
-			pmc = coordinator;
 			for( int i=0; i < shopCardUIs.Length; i++ ) {
 				shopCardUIs[i].cardUI.SetPMC(coordinator);
 			}

@@ -34,6 +34,14 @@ namespace Dalvodor.Siege.Game
 
         public bool isReadyForPushnotifications { get; set; }
 
+        private void Start()
+        {
+            if (instance == this)
+            {
+                GameMaster.instance.menuSceneActivated += OnMainMenuLoaded;
+            }
+        }
+
         private void Awake()
         {			
             myFriends = new Dictionary<string, SocialUserProfile>();

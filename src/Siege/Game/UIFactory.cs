@@ -19,6 +19,11 @@ namespace Dalvodor.Siege.Game
         const int PageCount = 5;
         const int ChestSlotCount = 4;
         const int DeckCount = 3;
+        const int DealSlotCount = 6;
+        const int HandSize = 3;
+        const int TroopSlotCount = 4;
+        const int SpellSlotCount = 8;
+        const int ManaCrystalCount = 10;
         const int NewsTabCount = 2;
         const float LeaderboardRowHeight = 100f;
         const int LeaderboardExtraRows = 5;
@@ -49,6 +54,8 @@ namespace Dalvodor.Siege.Game
             if (menuCanvas.transform.parent != null)
             {
                 menuCanvas.transform.SetParent(null, false);
+                // Into the scene being shown, so a restart's scene load clears the old menus.
+                UnityEngine.SceneManagement.SceneManager.MoveGameObjectToScene(menuCanvas.gameObject, UnityEngine.SceneManagement.SceneManager.GetActiveScene());
             }
             if (menuCanvas.worldCamera == null)
             {
@@ -79,6 +86,20 @@ namespace Dalvodor.Siege.Game
             BuildScreen<InfoPopupUI>(InfoPopupUI.instance, menu.transform);
             BuildScreen<NotEnoughGemsPopup>(NotEnoughGemsPopup.instance, menu.transform);
             BuildScreen<PurchaseCoinsForGemsPopup>(PurchaseCoinsForGemsPopup.instance, menu.transform);
+            BuildScreen<GPGSUI>(GPGSUI.instance, menu.transform);
+            BuildScreen<TutorialUI>(TutorialUI.instance, menu.transform);
+            AssociateDeviceUI associate = BuildScreen<AssociateDeviceUI>(AssociateDeviceUI.instance, menu.transform);
+            if (associate.Name == null || associate.Name.Length == 0)
+            {
+                // This device's character and the other one, side by side.
+                associate.BGColors = new[] { Color.white, Color.grey };
+                associate.Name = Pair<ui.EmojiText>(associate.transform, "Name");
+                associate.TierLabel = Pair<TMPro.TextMeshProUGUI>(associate.transform, "Tier");
+                associate.LevelText = Pair<TMPro.TextMeshProUGUI>(associate.transform, "Level");
+                associate.SelectButton = Array.ConvertAll(Pair<RectTransform>(associate.transform, "Select"), select => select.gameObject);
+                associate.Arrow = Pair<Image>(associate.transform, "Arrow");
+                associate.CharBackground = Pair<Image>(associate.transform, "Background");
+            }
 
             if (menu.pageButtons.Length == 0)
             {
@@ -96,6 +117,22 @@ namespace Dalvodor.Siege.Game
                 {
                     battleScreen.chests[i] = Build<BattleChestSlotUI>(battleScreen.transform, "ChestSlot" + i, 1);
                 }
+            }
+            ShopUI shop = menu.Shop;
+            if (shop.shopCardUIs.Length == 0)
+            {
+                // The six deal slots, each with its lock, and a gold and a gem package per rule.
+                shop.shopCardUIs = new ShopCardUI[DealSlotCount];
+                shop.locksprites = new GameObject[DealSlotCount];
+                shop.lockTexts = new TMPro.TextMeshProUGUI[DealSlotCount];
+                for (int i = 0; i < DealSlotCount; i++)
+                {
+                    shop.shopCardUIs[i] = Build<ShopCardUI>(shop.transform, "DealSlot" + i, 1, typeof(Animator), typeof(CanvasGroup), typeof(Button));
+                    shop.locksprites[i] = Rect(shop.transform, "DealLock" + i).gameObject;
+                    shop.lockTexts[i] = shop.locksprites[i].AddComponent<TMPro.TextMeshProUGUI>();
+                }
+                shop.goldUIItems = Items<GoldUIItem>(GameMaster.instance.MetaRuleset.StoreRules.GoldItems.Count, shop.transform);
+                shop.gemUIItems = Items<GemUIItem>(GameMaster.instance.MetaRuleset.StoreRules.GemItems.Count, shop.transform);
             }
             DeckBuildingUI deckBuilder = menu.deckBuilder;
             deckBuilder.spellTabUI.deckBuilderUI = deckBuilder;
@@ -116,6 +153,17 @@ namespace Dalvodor.Siege.Game
             }
 
             Complete(menu, 0);
+            ReplayDisplayItem replayItem = battleScreen.replayPopup.replayPrefab;
+            if (replayItem.replayProfiles.Length == 0)
+            {
+                // The battle's two sides, each with a card per slot of its deck.
+                replayItem.replayProfiles = Pair<ReplayProfileUIItem>(replayItem.transform, "Profile");
+                foreach (ReplayProfileUIItem profile in replayItem.replayProfiles)
+                {
+                    profile.warriorCards = ProfileCards(profile.transform, "WarriorCard", TroopSlotCount);
+                    profile.spellCards = ProfileCards(profile.transform, "SpellCard", SpellSlotCount);
+                }
+            }
             NewsUI news = battleScreen.newsUI;
             while (news.tabs.Count < NewsTabCount)
             {
@@ -127,6 +175,7 @@ namespace Dalvodor.Siege.Game
             {
                 leaderboardList.itemHeight = LeaderboardRowHeight;
                 leaderboardList.extraLeaderboardUIEntryCount = LeaderboardExtraRows;
+                leaderboardList.scrollRect.onValueChanged.AddListener(leaderboardList.OnScroll);
             }
             CompleteScrollViews(instantiatedMainMenuUI.transform);
             CompleteScrollViews(PrefabHolder());
@@ -149,10 +198,75 @@ namespace Dalvodor.Siege.Game
             GameObject hud = Instantiate(gameplayUIPrefab, gameCanvas.transform);
             hud.SetActive(false);
             GameplayUI gameplayUI = hud.GetComponent<GameplayUI>();
+            built[typeof(GameplayUI)] = gameplayUI;
             Complete(gameplayUI, 0);
+            if (gameplayUI.cardDisplays.Length == 0)
+            {
+                // The hand's cards, a spawn button per troop card of the deck, and the mana bar's crystals.
+                gameplayUI.cardDisplays = new CardUI[HandSize];
+                gameplayUI.spawnButtons = new SpawnUnitButton[TroopSlotCount];
+                for (int i = 0; i < HandSize; i++)
+                {
+                    gameplayUI.cardDisplays[i] = Build<CardUI>(hud.transform, "Card" + i, 1);
+                    gameplayUI.cardDisplays[i].cardIndex = i;
+                }
+                for (int i = 0; i < TroopSlotCount; i++)
+                {
+                    gameplayUI.spawnButtons[i] = Build<SpawnUnitButton>(hud.transform, "SpawnButton" + i, 1);
+                }
+                gameplayUI.filledManaSlots = new Image[ManaCrystalCount];
+                gameplayUI.manaCrystalFill = new Image[ManaCrystalCount];
+                for (int i = 0; i < ManaCrystalCount; i++)
+                {
+                    gameplayUI.filledManaSlots[i] = Rect(hud.transform, "FilledManaSlot" + i).gameObject.AddComponent<Image>();
+                    gameplayUI.manaCrystalFill[i] = Rect(hud.transform, "ManaCrystalFill" + i).gameObject.AddComponent<Image>();
+                }
+            }
             CompleteScrollViews(hud.transform);
             hud.SetActive(true);
             return gameplayUI;
+        }
+
+        /// <summary>
+        /// Plain items of a screen's list, each widget of theirs a new object under parent.
+        /// </summary>
+        static T[] Items<T>(int count, Transform parent) where T : new()
+        {
+            T[] items = new T[count];
+            for (int i = 0; i < count; i++)
+            {
+                items[i] = new T();
+                foreach (FieldInfo field in typeof(T).GetFields())
+                {
+                    GameObject widget = field.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(field.FieldType) ? Rect(parent, typeof(T).Name + i + field.Name).gameObject : null;
+                    if (widget != null)
+                    {
+                        field.SetValue(items[i], field.FieldType == typeof(GameObject) ? (object)widget : (widget.GetComponent(field.FieldType) ?? widget.AddComponent(field.FieldType)));
+                    }
+                }
+            }
+            return items;
+        }
+
+        ProfileCardUI[] ProfileCards(Transform parent, string name, int count)
+        {
+            ProfileCardUI[] cards = new ProfileCardUI[count];
+            for (int i = 0; i < count; i++)
+            {
+                cards[i] = Build<ProfileCardUI>(parent, name + i, 1);
+            }
+            return cards;
+        }
+
+        static T[] Pair<T>(Transform parent, string name) where T : Component
+        {
+            T[] pair = new T[2];
+            for (int i = 0; i < pair.Length; i++)
+            {
+                GameObject go = Rect(parent, name + i).gameObject;
+                pair[i] = go.GetComponent<T>() ?? go.AddComponent<T>();
+            }
+            return pair;
         }
 
         static RectTransform Rect(Transform parent, string name)

@@ -7,22 +7,11 @@ namespace UnityEngine.Events
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
     [Serializable]
     public abstract class UnityEventBase
     {
         internal readonly List<Delegate> m_Listeners = new List<Delegate>();
-
-        public void RemoveAllListeners()
-        {
-            m_Listeners.Clear();
-        }
-
-        public int GetPersistentEventCount()
-        {
-            return 0;
-        }
 
         internal Delegate[] Snapshot()
         {
@@ -33,16 +22,6 @@ namespace UnityEngine.Events
     [Serializable]
     public class UnityEvent : UnityEventBase
     {
-        public void AddListener(UnityAction call)
-        {
-            m_Listeners.Add(call);
-        }
-
-        public void RemoveListener(UnityAction call)
-        {
-            m_Listeners.Remove(call);
-        }
-
         public void Invoke()
         {
             foreach (Delegate d in Snapshot())
@@ -60,38 +39,11 @@ namespace UnityEngine.Events
             m_Listeners.Add(call);
         }
 
-        public void RemoveListener(UnityAction<T0> call)
-        {
-            m_Listeners.Remove(call);
-        }
-
         public void Invoke(T0 arg0)
         {
             foreach (Delegate d in Snapshot())
             {
                 ((UnityAction<T0>)d)(arg0);
-            }
-        }
-    }
-
-    [Serializable]
-    public abstract class UnityEvent<T0, T1> : UnityEventBase
-    {
-        public void AddListener(UnityAction<T0, T1> call)
-        {
-            m_Listeners.Add(call);
-        }
-
-        public void RemoveListener(UnityAction<T0, T1> call)
-        {
-            m_Listeners.Remove(call);
-        }
-
-        public void Invoke(T0 arg0, T1 arg1)
-        {
-            foreach (Delegate d in Snapshot())
-            {
-                ((UnityAction<T0, T1>)d)(arg0, arg1);
             }
         }
     }

@@ -32,24 +32,11 @@ namespace UnityEngine.SceneManagement
         }
 
         public int handle { get { return m_Data == null ? 0 : m_Data.handle; } }
-        public string name { get { return m_Data == null ? null : m_Data.name; } }
-        public string path { get { return m_Data == null ? "" : "Assets/Scenes/" + m_Data.name + ".unity"; } }
-        public int buildIndex { get { return m_Data == null ? -1 : m_Data.buildIndex; } }
-        public bool isLoaded { get { return m_Data != null && m_Data.isLoaded; } }
-        public int rootCount { get { return m_Data == null ? 0 : m_Data.roots.Count; } }
-
-        public bool IsValid()
-        {
-            return m_Data != null;
-        }
 
         public GameObject[] GetRootGameObjects()
         {
             return m_Data == null ? new GameObject[0] : m_Data.roots.ToArray();
         }
-
-        public static bool operator ==(Scene a, Scene b) { return a.m_Data == b.m_Data; }
-        public static bool operator !=(Scene a, Scene b) { return a.m_Data != b.m_Data; }
         public override bool Equals(object other) { return other is Scene s && s.m_Data == m_Data; }
         public override int GetHashCode() { return handle; }
     }
@@ -82,8 +69,6 @@ namespace UnityEngine.SceneManagement
         private static SceneData building;
 
         public static event UnityAction<Scene, Scene> activeSceneChanged;
-        public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
-        public static event UnityAction<Scene> sceneUnloaded;
 
         // Stand-in only: the start registers each scene's builder, which creates that scene's root objects.
         public static void RegisterScene(int buildIndex, string name, Action build)
@@ -92,8 +77,6 @@ namespace UnityEngine.SceneManagement
         }
 
         public static int sceneCount { get { return loaded.Count; } }
-
-        public static int sceneCountInBuildSettings { get { return byIndex.Count; } }
 
         public static Scene GetActiveScene()
         {
@@ -127,18 +110,6 @@ namespace UnityEngine.SceneManagement
             return new Scene(null);
         }
 
-        public static Scene GetSceneByName(string name)
-        {
-            foreach (SceneData s in loaded)
-            {
-                if (s.name == name)
-                {
-                    return new Scene(s);
-                }
-            }
-            return new Scene(null);
-        }
-
         public static void LoadScene(int sceneBuildIndex)
         {
             LoadScene(sceneBuildIndex, LoadSceneMode.Single);
@@ -151,11 +122,6 @@ namespace UnityEngine.SceneManagement
             {
                 immediate.Add(new Operation { op = new AsyncOperation(), scene = r, mode = mode });
             }
-        }
-
-        public static void LoadScene(string sceneName)
-        {
-            LoadScene(sceneName, LoadSceneMode.Single);
         }
 
         public static void LoadScene(string sceneName, LoadSceneMode mode)
@@ -177,16 +143,6 @@ namespace UnityEngine.SceneManagement
             return Queue(Find(sceneBuildIndex), mode);
         }
 
-        public static AsyncOperation LoadSceneAsync(string sceneName)
-        {
-            return LoadSceneAsync(sceneName, LoadSceneMode.Single);
-        }
-
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
-        {
-            return Queue(Find(sceneName), mode);
-        }
-
         public static AsyncOperation UnloadSceneAsync(Scene scene)
         {
             if (scene.m_Data == null || !loaded.Contains(scene.m_Data))
@@ -197,16 +153,6 @@ namespace UnityEngine.SceneManagement
             Operation o = new Operation { op = new AsyncOperation(), unload = scene.m_Data, startFrame = Time.frameCount };
             operations.Add(o);
             return o.op;
-        }
-
-        public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex)
-        {
-            return UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex));
-        }
-
-        public static AsyncOperation UnloadSceneAsync(string sceneName)
-        {
-            return UnloadSceneAsync(GetSceneByName(sceneName));
         }
 
         public static void MoveGameObjectToScene(GameObject go, Scene scene)
@@ -328,11 +274,6 @@ namespace UnityEngine.SceneManagement
             {
                 RaiseActiveChanged(oldActive, active);
             }
-            UnityAction<Scene, LoadSceneMode> onLoaded = sceneLoaded;
-            if (onLoaded != null)
-            {
-                Engine.Call(() => onLoaded(new Scene(scene), mode));
-            }
         }
 
         private static void Unload(SceneData scene)
@@ -349,11 +290,6 @@ namespace UnityEngine.SceneManagement
             scene.roots.Clear();
             scene.isLoaded = false;
             loaded.Remove(scene);
-            UnityAction<Scene> onUnloaded = sceneUnloaded;
-            if (onUnloaded != null)
-            {
-                Engine.Call(() => onUnloaded(new Scene(scene)));
-            }
             if (pickActive && active == scene)
             {
                 SceneData old = active;

@@ -16,19 +16,6 @@ namespace UnityEngine
         LinuxEditor = 16
     }
 
-    public enum NetworkReachability
-    {
-        NotReachable = 0,
-        ReachableViaCarrierDataNetwork = 1,
-        ReachableViaLocalAreaNetwork = 2
-    }
-
-    public enum SystemLanguage
-    {
-        English = 10,
-        Unknown = 42
-    }
-
     public static class Application
     {
         private static string s_PersistentDataPath = Path.Combine(Path.GetTempPath(), "Siege", "persistent");
@@ -50,47 +37,13 @@ namespace UnityEngine
             }
         }
 
-        public static string temporaryCachePath
-        {
-            get
-            {
-                string path = Path.Combine(Path.GetTempPath(), "Siege", "cache");
-                Directory.CreateDirectory(path);
-                return path;
-            }
-        }
-
-        public static string dataPath { get { return AppContext.BaseDirectory; } }
-        public static string streamingAssetsPath { get { return Path.Combine(AppContext.BaseDirectory, "StreamingAssets"); } }
-
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.Android;
-        public static bool isEditor { get { return false; } }
-        public static bool isMobilePlatform { get { return platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer; } }
-        public static bool isPlaying { get { return true; } }
-        public static bool isFocused { get; internal set; } = true;
-        public static string version { get; set; } = "1.0";
-        public static string identifier { get; set; } = "com.dalvodor.siege";
-        public static string productName { get; set; } = "Siege";
-        public static string companyName { get; set; } = "Dalvodor";
-        public static string unityVersion { get { return "2018.4.0f1"; } }
-        public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
-        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
         public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; } = true;
-
-        // Stand-in only: true once Quit() was called.
-        public static bool isQuitting { get { return s_QuitRequested; } }
 
         // Ends EngineLoop.Run after the current frame; OnApplicationQuit is sent then.
         public static void Quit()
         {
             s_QuitRequested = true;
-        }
-
-        public static void Quit(int exitCode)
-        {
-            Environment.ExitCode = exitCode;
-            Quit();
         }
 
         public static void OpenURL(string url)
@@ -112,12 +65,10 @@ namespace UnityEngine
         private static string s_DeviceUniqueIdentifier;
 
         public static string deviceModel { get; set; } = "Headless";
-        public static string deviceName { get { return Environment.MachineName; } }
         public static string operatingSystem { get { return Environment.OSVersion.ToString(); } }
         public static DeviceType deviceType { get; set; } = DeviceType.Handheld;
         public static int systemMemorySize { get { return (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024)); } }
         public static int graphicsMemorySize { get { return 0; } }
-        public static int processorCount { get { return Environment.ProcessorCount; } }
 
         // Kept beside PlayerPrefs so that one install keeps one id.
         public static string deviceUniqueIdentifier
@@ -148,37 +99,15 @@ namespace UnityEngine
         public const int SystemSetting = -2;
     }
 
-    public enum ScreenOrientation
-    {
-        Portrait = 1,
-        PortraitUpsideDown = 2,
-        LandscapeLeft = 3,
-        LandscapeRight = 4,
-        AutoRotation = 5
-    }
-
     public static class Screen
     {
         public static int width { get; set; } = 1080;
         public static int height { get; set; } = 1920;
-        public static float dpi { get { return 326f; } }
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
-        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
-        public static bool fullScreen { get; set; } = true;
     }
 
     public static class QualitySettings
     {
-        public static int GetQualityLevel()
-        {
-            return s_Level;
-        }
-
-        public static void SetQualityLevel(int index)
-        {
-            s_Level = index;
-        }
-
         public static void SetQualityLevel(int index, bool applyExpensiveChanges)
         {
             s_Level = index;

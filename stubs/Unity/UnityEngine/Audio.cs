@@ -9,9 +9,6 @@ namespace UnityEngine
         }
 
         public float length { get; internal set; }
-        public int frequency { get { return 44100; } }
-        public int channels { get { return 2; } }
-        public int samples { get { return (int)(length * frequency); } }
     }
 
     // Plays in game time: isPlaying holds for the clip's length (times pitch) unless it loops.
@@ -26,14 +23,12 @@ namespace UnityEngine
         public float volume { get; set; } = 1f;
         public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
-        public bool mute { get; set; }
         public bool playOnAwake { get; set; } = true;
         public float spatialBlend { get; set; }
         public float minDistance { get; set; } = 1f;
         public float maxDistance { get; set; } = 500f;
         public float spread { get; set; }
         public float dopplerLevel { get; set; } = 1f;
-        public int priority { get; set; } = 128;
         public UnityEngine.Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
 
         private float Length
@@ -42,27 +37,6 @@ namespace UnityEngine
             {
                 float p = pitch == 0f ? 1f : System.Math.Abs(pitch);
                 return clip == null ? 0f : clip.length / p;
-            }
-        }
-
-        public float time
-        {
-            get
-            {
-                if (!m_Playing)
-                {
-                    return 0f;
-                }
-                float t = (m_Paused ? m_PausedAt : Time.time) - m_StartTime;
-                if (t < 0f)
-                {
-                    return 0f;
-                }
-                return loop && Length > 0f ? t % Length : System.Math.Min(t, Length);
-            }
-            set
-            {
-                m_StartTime = Time.time - value;
             }
         }
 
@@ -82,11 +56,6 @@ namespace UnityEngine
         public void Play()
         {
             Play(0f);
-        }
-
-        public void Play(ulong delay)
-        {
-            Play(delay / 44100f);
         }
 
         private void Play(float delay)
@@ -132,16 +101,6 @@ namespace UnityEngine
                 m_Paused = false;
             }
         }
-
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position)
-        {
-        }
-    }
-
-    public class AudioListener : Behaviour
-    {
-        public static float volume { get; set; } = 1f;
-        public static bool pause { get; set; }
     }
 }
 

@@ -3,21 +3,6 @@ using System;
 
 namespace UnityEngine
 {
-    public enum RenderMode
-    {
-        ScreenSpaceOverlay = 0,
-        ScreenSpaceCamera = 1,
-        WorldSpace = 2
-    }
-
-    public enum CameraClearFlags
-    {
-        Skybox = 1,
-        SolidColor = 2,
-        Depth = 3,
-        Nothing = 4
-    }
-
     // Projects with its transform and the screen size: the points the code reads back are real.
     public class Camera : Behaviour
     {
@@ -25,28 +10,17 @@ namespace UnityEngine
 
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5f;
-        public float depth { get; set; }
-        public int cullingMask { get; set; } = -1;
-        public Color backgroundColor { get; set; } = Color.black;
-        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
 
         public int pixelWidth { get { return (int)(Screen.width * rect.width); } }
         public int pixelHeight { get { return (int)(Screen.height * rect.height); } }
-        public Rect pixelRect { get { return new Rect(0f, 0f, pixelWidth, pixelHeight); } }
 
         public float aspect
         {
             get { return m_Aspect > 0f ? m_Aspect : pixelHeight == 0 ? 1f : (float)pixelWidth / pixelHeight; }
             set { m_Aspect = value; }
-        }
-
-        public void ResetAspect()
-        {
-            m_Aspect = -1f;
         }
 
         private float HalfHeightAt(float depth)
@@ -78,19 +52,9 @@ namespace UnityEngine
             return transform.position + transform.rotation * local;
         }
 
-        public Vector3 ScreenToWorldPoint(Vector3 position)
-        {
-            return ViewportToWorldPoint(ScreenToViewportPoint(position));
-        }
-
         public Vector3 ScreenToViewportPoint(Vector3 position)
         {
             return new Vector3(pixelWidth == 0 ? 0f : position.x / pixelWidth, pixelHeight == 0 ? 0f : position.y / pixelHeight, position.z);
-        }
-
-        public Vector3 ViewportToScreenPoint(Vector3 position)
-        {
-            return new Vector3(position.x * pixelWidth, position.y * pixelHeight, position.z);
         }
 
         public Ray ViewportPointToRay(Vector3 position)
@@ -112,23 +76,16 @@ namespace UnityEngine
 
     public static class GL
     {
-        public const int LINES = 1;
-        public const int LINE_STRIP = 2;
         public const int TRIANGLES = 4;
-        public const int TRIANGLE_STRIP = 5;
-        public const int QUADS = 7;
 
         public static void PushMatrix() { }
         public static void PopMatrix() { }
         public static void LoadOrtho() { }
         public static void LoadPixelMatrix() { }
-        public static void LoadIdentity() { }
         public static void Begin(int mode) { }
         public static void End() { }
         public static void Vertex(Vector3 v) { }
-        public static void Vertex3(float x, float y, float z) { }
         public static void Color(Color c) { }
-        public static void TexCoord2(float x, float y) { }
     }
 
     public enum TextAnchor
@@ -156,7 +113,6 @@ namespace UnityEngine
     public class GUIStyleState
     {
         public Color textColor { get; set; } = Color.black;
-        public Texture2D background { get; set; }
     }
 
     [Serializable]
@@ -171,26 +127,15 @@ namespace UnityEngine
         public int fontSize { get; set; }
         public TextAnchor alignment { get; set; }
         public FontStyle fontStyle { get; set; }
-        public bool wordWrap { get; set; }
-        public bool richText { get; set; }
     }
 
     public static class GUI
     {
-        public static Color color { get; set; } = Color.white;
-        public static int depth { get; set; }
-
-        public static void Label(Rect position, string text) { }
         public static void Label(Rect position, string text, GUIStyle style) { }
-        public static void Box(Rect position, string text) { }
-        public static void DrawTexture(Rect position, Texture image) { }
     }
 
     public static class Graphics
     {
-        public static void DrawTexture(Rect screenRect, Texture texture) { }
-        public static void DrawTexture(Rect screenRect, Texture texture, Material mat) { }
-        public static void DrawTexture(Rect screenRect, Texture texture, Rect sourceRect, int leftBorder, int rightBorder, int topBorder, int bottomBorder, Color color) { }
         public static void DrawTexture(Rect screenRect, Texture texture, Rect sourceRect, int leftBorder, int rightBorder, int topBorder, int bottomBorder, Color color, Material mat) { }
     }
 
@@ -198,37 +143,10 @@ namespace UnityEngine
     public sealed class Canvas : Behaviour
     {
         internal override bool requiresRectTransform { get { return true; } }
-
-        public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
         public Camera worldCamera { get; set; }
         public float scaleFactor { get; set; } = 1f;
-        public float referencePixelsPerUnit { get; set; } = 100f;
         public bool overrideSorting { get; set; }
-        public bool pixelPerfect { get; set; }
         public string sortingLayerName { get; set; } = "Default";
-        public int sortingLayerID { get; set; }
-        public int sortingOrder { get; set; }
-        public float planeDistance { get; set; } = 100f;
-        public bool isRootCanvas { get { return transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null; } }
-
-        public Canvas rootCanvas
-        {
-            get
-            {
-                Canvas root = this;
-                for (Transform t = transform.parent; t != null; t = t.parent)
-                {
-                    Canvas c = t.gameObject.GetComponent<Canvas>();
-                    if (c != null)
-                    {
-                        root = c;
-                    }
-                }
-                return root;
-            }
-        }
-
-        public Rect pixelRect { get { return new Rect(0f, 0f, Screen.width, Screen.height); } }
 
         public static void ForceUpdateCanvases()
         {
@@ -244,10 +162,7 @@ namespace UnityEngine
             get { return m_Alpha; }
             set { m_Alpha = Mathf.Clamp01(value); }
         }
-
-        public bool interactable { get; set; } = true;
         public bool blocksRaycasts { get; set; } = true;
-        public bool ignoreParentGroups { get; set; }
     }
 
     public static class RectTransformUtility
@@ -290,17 +205,6 @@ namespace UnityEngine
             }
             localPoint = Vector2.zero;
             return false;
-        }
-
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint)
-        {
-            return RectangleContainsScreenPoint(rect, screenPoint, null);
-        }
-
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
-        {
-            Vector2 local;
-            return ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out local) && rect.rect.Contains(local);
         }
     }
 }

@@ -38,10 +38,6 @@ namespace UnityEngine
     {
     }
 
-    public sealed class WaitForFixedUpdate : YieldInstruction
-    {
-    }
-
     public abstract class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
@@ -104,54 +100,20 @@ namespace UnityEngine
         public override bool keepWaiting { get { return !m_Predicate(); } }
     }
 
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> m_Predicate;
-
-        public WaitWhile(Func<bool> predicate)
-        {
-            m_Predicate = predicate;
-        }
-
-        public override bool keepWaiting { get { return m_Predicate(); } }
-    }
-
     public class AsyncOperation : YieldInstruction
     {
         internal bool m_IsDone;
         internal float m_Progress;
         private bool m_AllowSceneActivation = true;
-        private Action<AsyncOperation> m_Completed;
 
         public bool isDone { get { return m_IsDone; } }
 
         public float progress { get { return m_Progress; } }
 
-        public int priority { get; set; }
-
         public bool allowSceneActivation
         {
             get { return m_AllowSceneActivation; }
             set { m_AllowSceneActivation = value; }
-        }
-
-        public event Action<AsyncOperation> completed
-        {
-            add
-            {
-                if (m_IsDone)
-                {
-                    value(this);
-                }
-                else
-                {
-                    m_Completed += value;
-                }
-            }
-            remove
-            {
-                m_Completed -= value;
-            }
         }
 
         internal void Complete()
@@ -162,12 +124,6 @@ namespace UnityEngine
             }
             m_Progress = 1f;
             m_IsDone = true;
-            Action<AsyncOperation> handler = m_Completed;
-            m_Completed = null;
-            if (handler != null)
-            {
-                Engine.Call(() => handler(this));
-            }
         }
     }
 }

@@ -3,21 +3,10 @@ using System;
 
 namespace UnityEngine
 {
-    public enum LogType
-    {
-        Error = 0,
-        Assert = 1,
-        Warning = 2,
-        Log = 3,
-        Exception = 4
-    }
-
     // The game's log goes to the console (stdout).
     public static class Debug
     {
         private static readonly object gate = new object();
-
-        public static bool isDebugBuild { get { return true; } }
 
         private static void Write(string prefix, object message)
         {
@@ -31,37 +20,10 @@ namespace UnityEngine
 
         public static void Log(object message) { Write("", message); }
         public static void Log(object message, Object context) { Write("", message); }
-        public static void LogFormat(string format, params object[] args) { Write("", string.Format(format, args)); }
         public static void LogWarning(object message) { Write("Warning: ", message); }
-        public static void LogWarning(object message, Object context) { Write("Warning: ", message); }
-        public static void LogWarningFormat(string format, params object[] args) { Write("Warning: ", string.Format(format, args)); }
         public static void LogError(object message) { Write("Error: ", message); }
         public static void LogError(object message, Object context) { Write("Error: ", message); }
-        public static void LogErrorFormat(string format, params object[] args) { Write("Error: ", string.Format(format, args)); }
         public static void LogException(Exception exception) { Write("Exception: ", exception); }
-        public static void LogException(Exception exception, Object context) { Write("Exception: ", exception); }
-
-        public static void Assert(bool condition)
-        {
-            if (!condition)
-            {
-                Write("Assertion failed", "");
-            }
-        }
-
-        public static void Assert(bool condition, object message)
-        {
-            if (!condition)
-            {
-                Write("Assertion failed: ", message);
-            }
-        }
-
-        public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
     }
 }

@@ -71,22 +71,13 @@ namespace UnityEngine
         }
     }
 
-    internal sealed class Invoker
-    {
-        internal MonoBehaviour owner;
-        internal string method;
-        internal float due;
-        internal float repeat;
-        internal bool cancelled;
-    }
-
     internal sealed class TimedDestroy
     {
         internal Object target;
         internal float due;
     }
 
-    // The behaviours, coroutines, invokes and destructions that the frame loop drives.
+    // The behaviours, coroutines and destructions that the frame loop drives.
     internal static class Engine
     {
         private static readonly List<MonoBehaviour> updaters = new List<MonoBehaviour>();
@@ -95,10 +86,8 @@ namespace UnityEngine
         private static List<MonoBehaviour> startQueue = new List<MonoBehaviour>();
         private static List<Coroutine> coroutines = new List<Coroutine>();
         private static List<Coroutine> endOfFrame = new List<Coroutine>();
-        private static readonly List<Invoker> invokes = new List<Invoker>();
         private static List<Object> destroyQueue = new List<Object>();
         private static readonly List<TimedDestroy> timedDestroys = new List<TimedDestroy>();
-        private static readonly Dictionary<Type, Dictionary<string, MethodInfo>> invokeMethods = new Dictionary<Type, Dictionary<string, MethodInfo>>();
         private static int suspended;
         private static readonly List<MonoBehaviour> pending = new List<MonoBehaviour>();
         private static int awakeGarbage;
@@ -547,89 +536,6 @@ namespace UnityEngine
             }
         }
 
-        // Invoke / InvokeRepeating
-
-        internal static void AddInvoke(MonoBehaviour owner, string method, float time, float repeat)
-        {
-            invokes.Add(new Invoker { owner = owner, method = method, due = Time.time + time, repeat = repeat });
-        }
-
-        internal static void CancelInvoke(MonoBehaviour owner, string method)
-        {
-            foreach (Invoker inv in invokes)
-            {
-                if (inv.owner == owner && (method == null || inv.method == method))
-                {
-                    inv.cancelled = true;
-                }
-            }
-            invokes.RemoveAll(i => i.cancelled);
-        }
-
-        internal static bool IsInvoking(MonoBehaviour owner, string method)
-        {
-            return invokes.Exists(i => !i.cancelled && i.owner == owner && i.method == method);
-        }
-
-        internal static void RunInvokes()
-        {
-            if (invokes.Count == 0)
-            {
-                return;
-            }
-            foreach (Invoker inv in invokes.ToArray())
-            {
-                if (inv.cancelled)
-                {
-                    continue;
-                }
-                if (inv.owner.m_Destroyed)
-                {
-                    inv.cancelled = true;
-                    continue;
-                }
-                if (Time.time < inv.due || !inv.owner.m_GameObject.activeInHierarchy)
-                {
-                    continue;
-                }
-                if (inv.repeat > 0f)
-                {
-                    inv.due += inv.repeat;
-                }
-                else
-                {
-                    inv.cancelled = true;
-                }
-                Call(inv.owner, InvokeMethod(inv.owner.GetType(), inv.method), null);
-            }
-            invokes.RemoveAll(i => i.cancelled);
-        }
-
-        private static MethodInfo InvokeMethod(Type type, string name)
-        {
-            Dictionary<string, MethodInfo> byName;
-            if (!invokeMethods.TryGetValue(type, out byName))
-            {
-                byName = new Dictionary<string, MethodInfo>();
-                invokeMethods[type] = byName;
-            }
-            MethodInfo m;
-            if (!byName.TryGetValue(name, out m))
-            {
-                const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-                for (Type t = type; t != null && m == null; t = t.BaseType)
-                {
-                    m = t.GetMethod(name, flags, null, Type.EmptyTypes, null);
-                }
-                if (m == null)
-                {
-                    Debug.LogError("Trying to Invoke method: " + type.Name + "." + name + " couldn't be called.");
-                }
-                byName[name] = m;
-            }
-            return m;
-        }
-
         // Destruction
 
         internal static void QueueDestroy(Object obj, float t)
@@ -770,7 +676,6 @@ namespace UnityEngine
                     Call(mb, mb.m_Messages.OnDestroy, null);
                     awakeGarbage++;
                 }
-                CancelInvoke(mb, null);
             }
             c.m_Destroyed = true;
             c.OnDestroyed();

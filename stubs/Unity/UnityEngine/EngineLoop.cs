@@ -46,7 +46,6 @@ namespace UnityEngine
             Engine.RunStarts();
             Engine.RunUpdates();
             Engine.RunCoroutines();
-            Engine.RunInvokes();
             Engine.RunStarts();
             Action tick = Tick;
             if (tick != null)

@@ -109,11 +109,6 @@ namespace UnityEngine
             Engine.RefreshSubtree(this);
         }
 
-        public bool CompareTag(string tag)
-        {
-            return this.tag == tag;
-        }
-
         public static GameObject Find(string name)
         {
             foreach (GameObject root in SceneManager.AllRoots())
@@ -272,33 +267,6 @@ namespace UnityEngine
             return null;
         }
 
-        public bool TryGetComponent<T>(out T component)
-        {
-            foreach (Component c in m_Components)
-            {
-                if (c is T found)
-                {
-                    component = found;
-                    return true;
-                }
-            }
-            component = default(T);
-            return false;
-        }
-
-        public T[] GetComponents<T>()
-        {
-            List<T> found = new List<T>();
-            foreach (Component c in m_Components)
-            {
-                if (c is T t)
-                {
-                    found.Add(t);
-                }
-            }
-            return found.ToArray();
-        }
-
         public T GetComponentInChildren<T>()
         {
             return GetComponentInChildren<T>(false);
@@ -394,24 +362,6 @@ namespace UnityEngine
                 t = t.m_Parent;
             }
             return default(T);
-        }
-
-        public T[] GetComponentsInParent<T>()
-        {
-            List<T> found = new List<T>();
-            Transform t = m_Transform;
-            while (t != null)
-            {
-                foreach (Component c in t.m_GameObject.m_Components)
-                {
-                    if (c is T item)
-                    {
-                        found.Add(item);
-                    }
-                }
-                t = t.m_Parent;
-            }
-            return found.ToArray();
         }
     }
 }

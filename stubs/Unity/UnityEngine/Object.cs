@@ -45,11 +45,6 @@ namespace UnityEngine
             m_Name = value ?? "";
         }
 
-        public int GetInstanceID()
-        {
-            return RuntimeHelpers.GetHashCode(this);
-        }
-
         internal static bool IsNull(Object o)
         {
             return ReferenceEquals(o, null) || o.m_Destroyed;
@@ -132,15 +127,6 @@ namespace UnityEngine
             Engine.QueueDestroy(obj, t);
         }
 
-        public static void DestroyImmediate(Object obj)
-        {
-            if (IsNull(obj))
-            {
-                return;
-            }
-            Engine.DestroyNow(obj);
-        }
-
         public static void DontDestroyOnLoad(Object target)
         {
             if (IsNull(target))
@@ -172,12 +158,6 @@ namespace UnityEngine
                 Collect(root, type, found);
             }
             return found.ToArray();
-        }
-
-        public static T FindObjectOfType<T>() where T : Object
-        {
-            Object[] all = FindObjectsOfType(typeof(T));
-            return all.Length > 0 ? (T)all[0] : null;
         }
 
         public static T[] FindObjectsOfType<T>() where T : Object
@@ -222,11 +202,6 @@ namespace UnityEngine
             return Cloner.Instantiate(original, null, true, true, position, rotation);
         }
 
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
-        {
-            return Cloner.Instantiate(original, parent, true, true, position, rotation);
-        }
-
         public static Object Instantiate(Object original, Transform parent)
         {
             return Cloner.Instantiate(original, parent, false, false, default(Vector3), default(Quaternion));
@@ -245,11 +220,6 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
             return (T)Instantiate((Object)original, position, rotation);
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            return (T)Instantiate((Object)original, position, rotation, parent);
         }
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object

@@ -30,8 +30,6 @@ namespace UnityEngine
     public struct ParticleCollisionEvent
     {
         public Vector3 intersection { get; internal set; }
-        public Vector3 normal { get; internal set; }
-        public Vector3 velocity { get; internal set; }
     }
 
     public static class ParticlePhysicsExtensions
@@ -43,8 +41,7 @@ namespace UnityEngine
         }
     }
 
-    // Plays in game time: a system plays for its duration plus the particles' lifetime, unless it loops.
-    // A blank system does not loop. The modules are views that write through to their system.
+    // Plays in game time: a system plays for its duration plus the particles' lifetime. The modules are views that write through to their system.
     public sealed class ParticleSystem : Component
     {
         public struct MinMaxCurve
@@ -58,14 +55,7 @@ namespace UnityEngine
                 m_Max = constant;
             }
 
-            public MinMaxCurve(float min, float max)
-            {
-                m_Min = min;
-                m_Max = max;
-            }
-
             public float constant { get { return m_Max; } set { m_Min = value; m_Max = value; } }
-            public float constantMin { get { return m_Min; } set { m_Min = value; } }
             public float constantMax { get { return m_Max; } set { m_Max = value; } }
 
             public static implicit operator MinMaxCurve(float constant)
@@ -85,16 +75,6 @@ namespace UnityEngine
                 m_Max = color;
             }
 
-            public MinMaxGradient(Color min, Color max)
-            {
-                m_Min = min;
-                m_Max = max;
-            }
-
-            public Color color { get { return m_Max; } set { m_Min = value; m_Max = value; } }
-            public Color colorMin { get { return m_Min; } set { m_Min = value; } }
-            public Color colorMax { get { return m_Max; } set { m_Max = value; } }
-
             public static implicit operator MinMaxGradient(Color color)
             {
                 return new MinMaxGradient(color);
@@ -104,11 +84,8 @@ namespace UnityEngine
         public struct Particle
         {
             public Vector3 position { get; set; }
-            public Vector3 velocity { get; set; }
             public float rotation { get; set; }
-            public Vector3 rotation3D { get; set; }
             public float startSize { get; set; }
-            public Vector3 startSize3D { get; set; }
             public float startLifetime { get; set; }
             public float remainingLifetime { get; set; }
         }
@@ -123,18 +100,11 @@ namespace UnityEngine
             }
 
             public float duration { get { return m_System.m_Duration; } set { m_System.m_Duration = value; } }
-            public bool loop { get { return m_System.m_Loop; } set { m_System.m_Loop = value; } }
             public bool playOnAwake { get { return m_System.m_PlayOnAwake; } set { m_System.m_PlayOnAwake = value; } }
             public MinMaxCurve startLifetime { get { return m_System.m_StartLifetime; } set { m_System.m_StartLifetime = value; } }
-            public float startLifetimeMultiplier { get { return m_System.m_StartLifetime.constant; } set { m_System.m_StartLifetime.constant = value; } }
             public MinMaxCurve startSize { get { return m_System.m_StartSize; } set { m_System.m_StartSize = value; } }
-            public float startSizeMultiplier { get { return m_System.m_StartSize.constant; } set { m_System.m_StartSize.constant = value; } }
-            public MinMaxCurve startSpeed { get { return m_System.m_StartSpeed; } set { m_System.m_StartSpeed = value; } }
             public MinMaxCurve startDelay { get { return m_System.m_StartDelay; } set { m_System.m_StartDelay = value; } }
-            public MinMaxCurve startRotation { get { return m_System.m_StartRotation; } set { m_System.m_StartRotation = value; } }
             public MinMaxGradient startColor { get { return m_System.m_StartColor; } set { m_System.m_StartColor = value; } }
-            public float simulationSpeed { get { return m_System.m_SimulationSpeed; } set { m_System.m_SimulationSpeed = value; } }
-            public bool useUnscaledTime { get { return m_System.m_UseUnscaledTime; } set { m_System.m_UseUnscaledTime = value; } }
             public int maxParticles { get { return m_System.m_MaxParticles; } set { m_System.m_MaxParticles = value; } }
         }
 
@@ -146,9 +116,6 @@ namespace UnityEngine
             {
                 m_System = system;
             }
-
-            public bool enabled { get { return m_System.m_EmissionEnabled; } set { m_System.m_EmissionEnabled = value; } }
-            public MinMaxCurve rateOverTime { get { return m_System.m_RateOverTime; } set { m_System.m_RateOverTime = value; } }
             public float rateOverTimeMultiplier { get { return m_System.m_RateOverTime.constant; } set { m_System.m_RateOverTime.constant = value; } }
         }
 
@@ -160,37 +127,24 @@ namespace UnityEngine
             {
                 m_System = system;
             }
-
-            public bool enabled { get { return m_System.m_ShapeEnabled; } set { m_System.m_ShapeEnabled = value; } }
             public ParticleSystemShapeType shapeType { get { return m_System.m_ShapeType; } set { m_System.m_ShapeType = value; } }
             public float radius { get { return m_System.m_ShapeRadius; } set { m_System.m_ShapeRadius = value; } }
             public Vector3 scale { get { return m_System.m_ShapeScale; } set { m_System.m_ShapeScale = value; } }
-            public Vector3 position { get { return m_System.m_ShapePosition; } set { m_System.m_ShapePosition = value; } }
             public SkinnedMeshRenderer skinnedMeshRenderer { get { return m_System.m_ShapeSkinnedMeshRenderer; } set { m_System.m_ShapeSkinnedMeshRenderer = value; } }
-            public MeshRenderer meshRenderer { get { return m_System.m_ShapeMeshRenderer; } set { m_System.m_ShapeMeshRenderer = value; } }
         }
 
         internal float m_Duration = 1f;
-        internal bool m_Loop;
         internal bool m_PlayOnAwake = true;
         internal MinMaxCurve m_StartLifetime = 1f;
         internal MinMaxCurve m_StartSize = 1f;
-        internal MinMaxCurve m_StartSpeed = 5f;
         internal MinMaxCurve m_StartDelay = 0f;
-        internal MinMaxCurve m_StartRotation = 0f;
         internal MinMaxGradient m_StartColor = Color.white;
-        internal float m_SimulationSpeed = 1f;
-        internal bool m_UseUnscaledTime;
         internal int m_MaxParticles = 1000;
-        internal bool m_EmissionEnabled = true;
         internal MinMaxCurve m_RateOverTime = 10f;
-        internal bool m_ShapeEnabled = true;
         internal ParticleSystemShapeType m_ShapeType = ParticleSystemShapeType.Cone;
         internal float m_ShapeRadius = 1f;
         internal Vector3 m_ShapeScale = Vector3.one;
-        internal Vector3 m_ShapePosition;
         internal SkinnedMeshRenderer m_ShapeSkinnedMeshRenderer;
-        internal MeshRenderer m_ShapeMeshRenderer;
 
         private bool m_Playing;
         private bool m_Paused;
@@ -203,8 +157,6 @@ namespace UnityEngine
         public EmissionModule emission { get { return new EmissionModule(this); } }
         public ShapeModule shape { get { return new ShapeModule(this); } }
 
-        private float Now { get { return m_UseUnscaledTime ? Time.unscaledTime : Time.time; } }
-
         private float Elapsed
         {
             get
@@ -213,8 +165,8 @@ namespace UnityEngine
                 {
                     return m_Simulated;
                 }
-                float t = (m_Paused ? m_PausedTime : Now) - m_StartTime;
-                return m_Simulated + t * m_SimulationSpeed - m_StartDelay.constant;
+                float t = (m_Paused ? m_PausedTime : Time.time) - m_StartTime;
+                return m_Simulated + t - m_StartDelay.constant;
             }
         }
 
@@ -222,27 +174,23 @@ namespace UnityEngine
         {
             get
             {
-                return m_Playing && (m_Loop || Elapsed < m_Duration + m_StartLifetime.constantMax);
+                return m_Playing && Elapsed < m_Duration + m_StartLifetime.constantMax;
             }
         }
 
         public bool isPlaying { get { return Alive && !m_Paused && gameObject.activeInHierarchy; } }
-        public bool isEmitting { get { return isPlaying && (m_Loop || Elapsed < m_Duration); } }
-        public bool isStopped { get { return !Alive; } }
-        public bool isPaused { get { return m_Paused; } }
-        public int particleCount { get { return isPlaying ? Math.Max(m_Particles.Length, 1) : m_Particles.Length; } }
 
         public float time
         {
             get
             {
                 float e = Math.Max(0f, Elapsed);
-                return m_Loop && m_Duration > 0f ? e % m_Duration : Math.Min(e, m_Duration);
+                return Math.Min(e, m_Duration);
             }
             set
             {
                 m_Simulated = value;
-                m_StartTime = Now;
+                m_StartTime = Time.time;
             }
         }
 
@@ -263,14 +211,14 @@ namespace UnityEngine
         {
             if (m_Paused)
             {
-                m_StartTime += Now - m_PausedTime;
+                m_StartTime += Time.time - m_PausedTime;
                 m_Paused = false;
             }
             else if (!isPlaying)
             {
                 m_Playing = true;
                 m_Simulated = 0f;
-                m_StartTime = Now;
+                m_StartTime = Time.time;
             }
             if (withChildren)
             {
@@ -303,24 +251,6 @@ namespace UnityEngine
             }
         }
 
-        public void Pause()
-        {
-            Pause(true);
-        }
-
-        public void Pause(bool withChildren)
-        {
-            if (m_Playing && !m_Paused)
-            {
-                m_Paused = true;
-                m_PausedTime = Now;
-            }
-            if (withChildren)
-            {
-                ForChildren(ps => ps.Pause(false));
-            }
-        }
-
         public void Clear()
         {
             Clear(true);
@@ -345,8 +275,8 @@ namespace UnityEngine
             m_Playing = true;
             m_Paused = true;
             m_Simulated = restart ? t : m_Simulated + t;
-            m_StartTime = Now;
-            m_PausedTime = Now;
+            m_StartTime = Time.time;
+            m_PausedTime = Time.time;
             if (withChildren)
             {
                 ForChildren(ps => ps.Simulate(t, false, restart));

@@ -15,17 +15,6 @@ namespace UnityEngine
             { "UI", 5 }
         };
 
-        private int m_Mask;
-
-        public int value
-        {
-            get { return m_Mask; }
-            set { m_Mask = value; }
-        }
-
-        public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
-        public static implicit operator LayerMask(int intVal) { LayerMask m; m.m_Mask = intVal; return m; }
-
         // Layers the project names get the free user slots (8 and up) in the order first asked for.
         public static int NameToLayer(string layerName)
         {
@@ -44,35 +33,6 @@ namespace UnityEngine
                 return layer;
             }
         }
-
-        public static string LayerToName(int layer)
-        {
-            lock (layers)
-            {
-                foreach (KeyValuePair<string, int> pair in layers)
-                {
-                    if (pair.Value == layer)
-                    {
-                        return pair.Key;
-                    }
-                }
-            }
-            return "";
-        }
-
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (string n in layerNames)
-            {
-                int layer = NameToLayer(n);
-                if (layer >= 0)
-                {
-                    mask |= 1 << layer;
-                }
-            }
-            return mask;
-        }
     }
 
     public class Collider : Component
@@ -86,7 +46,6 @@ namespace UnityEngine
     public class SphereCollider : Collider
     {
         public float radius { get; set; } = 0.5f;
-        public Vector3 center { get; set; }
 
         internal override float Reach
         {
@@ -96,14 +55,6 @@ namespace UnityEngine
                 return radius * Math.Max(Math.Abs(s.x), Math.Max(Math.Abs(s.y), Math.Abs(s.z)));
             }
         }
-    }
-
-    public class BoxCollider : Collider
-    {
-        public Vector3 size { get; set; } = Vector3.one;
-        public Vector3 center { get; set; }
-
-        internal override float Reach { get { return Vector3.Scale(size, transform.lossyScale).magnitude * 0.5f; } }
     }
 
     public enum ForceMode
@@ -121,14 +72,7 @@ namespace UnityEngine
         public bool useGravity { get; set; } = true;
         public bool detectCollisions { get; set; } = true;
         public float mass { get; set; } = 1f;
-        public float drag { get; set; }
         public Vector3 velocity { get; set; }
-        public Vector3 angularVelocity { get; set; }
-
-        public void AddForce(Vector3 force)
-        {
-            AddForce(force, ForceMode.Force);
-        }
 
         public void AddForce(Vector3 force, ForceMode mode)
         {
@@ -156,34 +100,11 @@ namespace UnityEngine
             direction.y += upwardsModifier;
             AddForce(direction.normalized * explosionForce * falloff, ForceMode.Force);
         }
-
-        public void Sleep()
-        {
-            velocity = Vector3.zero;
-            angularVelocity = Vector3.zero;
-        }
-    }
-
-    public struct RaycastHit
-    {
-        public Vector3 point { get; set; }
-        public Vector3 normal { get; set; }
-        public float distance { get; set; }
-        public Collider collider { get; set; }
-        public Transform transform { get { return collider == null ? null : collider.transform; } }
     }
 
     // Overlaps find the enabled colliders of active objects by distance; rays hit nothing.
     public static class Physics
     {
-        public const int DefaultRaycastLayers = -5;
-        public const int AllLayers = -1;
-
-        public static Collider[] OverlapSphere(Vector3 position, float radius)
-        {
-            return OverlapSphere(position, radius, AllLayers);
-        }
-
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask)
         {
             List<Collider> hits = new List<Collider>();
@@ -200,24 +121,6 @@ namespace UnityEngine
                 }
             }
             return hits.ToArray();
-        }
-
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo)
-        {
-            hitInfo = default(RaycastHit);
-            return false;
-        }
-
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
-        {
-            hitInfo = default(RaycastHit);
-            return false;
-        }
-
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
-        {
-            hitInfo = default(RaycastHit);
-            return false;
         }
     }
 }

@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine): state only, nothing is drawn.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine.Events;
@@ -9,9 +8,10 @@ namespace UnityEngine
 {
     // Missing art and prefabs. When a project component is added, each serialized field (public or
     // [SerializeField]) that nothing set and whose type is the engine's gets a blank object, as a scene or
-    // prefab would have given it: a blank GameObject (a child of the component's own), a blank GameObject
-    // carrying that component, or a plain new asset; serialized arrays and lists start empty, as Unity's
-    // serializer leaves them; curves and events start empty. Fields of the project's own component types stay null.
+    // prefab would have given it: a blank GameObject or a blank GameObject carrying that component (under the
+    // component's own object, through two holders), or a plain new asset; serialized arrays and lists start empty,
+    // as Unity's serializer leaves them; curves and events start empty. Fields of the project's own component
+    // types stay null.
     internal static class Placeholders
     {
         private enum Kind
@@ -30,6 +30,8 @@ namespace UnityEngine
             internal Kind kind;
             internal Type make;
         }
+
+        private const int HolderLevels = 2;
 
         private static readonly Dictionary<Type, Slot[]> cache = new Dictionary<Type, Slot[]>();
 
@@ -205,10 +207,19 @@ namespace UnityEngine
             }
         }
 
+        // A widget in a prefab sits inside holders of its own, which the code shows and hides through the
+        // widget's parent or grandparent: each blank widget gets two blank holders between it and its owner.
         private static GameObject Child(Component owner, string name)
         {
+            Transform parent = owner.transform;
+            for (int i = 0; i < HolderLevels; i++)
+            {
+                GameObject holder = GameObject.CreateBlank(name + " Holder");
+                holder.m_Transform.SetParent(parent, false);
+                parent = holder.m_Transform;
+            }
             GameObject go = GameObject.CreateBlank(name);
-            go.m_Transform.SetParent(owner.transform, false);
+            go.m_Transform.SetParent(parent, false);
             return go;
         }
 

@@ -69,37 +69,11 @@ namespace UnityEngine
             Set(key, "int", value.ToString(CultureInfo.InvariantCulture));
         }
 
-        public static int GetInt(string key)
-        {
-            return GetInt(key, 0);
-        }
-
         public static int GetInt(string key, int defaultValue)
         {
             Entry e = Get(key);
             int result;
             if (e != null && e.type == "int" && int.TryParse(e.value, NumberStyles.Integer, CultureInfo.InvariantCulture, out result))
-            {
-                return result;
-            }
-            return defaultValue;
-        }
-
-        public static void SetFloat(string key, float value)
-        {
-            Set(key, "float", value.ToString("R", CultureInfo.InvariantCulture));
-        }
-
-        public static float GetFloat(string key)
-        {
-            return GetFloat(key, 0f);
-        }
-
-        public static float GetFloat(string key, float defaultValue)
-        {
-            Entry e = Get(key);
-            float result;
-            if (e != null && e.type == "float" && float.TryParse(e.value, NumberStyles.Float, CultureInfo.InvariantCulture, out result))
             {
                 return result;
             }

@@ -5,11 +5,6 @@ namespace UnityEngine
     {
         private static System.Random generator = new System.Random();
 
-        public static void InitState(int seed)
-        {
-            generator = new System.Random(seed);
-        }
-
         public static float value { get { return (float)generator.NextDouble(); } }
 
         public static float Range(float min, float max)
@@ -67,11 +62,6 @@ namespace UnityEngine
                 while (v.sqrMagnitude > 1f);
                 return v;
             }
-        }
-
-        public static Quaternion rotation
-        {
-            get { return Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f)); }
         }
     }
 }

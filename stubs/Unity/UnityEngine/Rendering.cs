@@ -11,12 +11,6 @@ namespace UnityEngine
         Trilinear = 2
     }
 
-    public enum TextureWrapMode
-    {
-        Repeat = 0,
-        Clamp = 1
-    }
-
     public enum TextureFormat
     {
         Alpha8 = 1,
@@ -65,7 +59,6 @@ namespace UnityEngine
     public class Material : Object
     {
         private Dictionary<int, object> m_Properties = new Dictionary<int, object>();
-        private static readonly int ColorId = Shader.PropertyToID("_Color");
         private static readonly int MainTexId = Shader.PropertyToID("_MainTex");
 
         internal Material()
@@ -94,12 +87,6 @@ namespace UnityEngine
         public Shader shader { get; set; }
         public int renderQueue { get; set; } = 2000;
 
-        public Color color
-        {
-            get { return GetColor(ColorId); }
-            set { SetColor(ColorId, value); }
-        }
-
         public Texture mainTexture
         {
             get { return GetTexture(MainTexId); }
@@ -120,24 +107,12 @@ namespace UnityEngine
         public Color GetColor(int nameID) { return Get(nameID, Color.white); }
         public void SetFloat(string name, float value) { SetFloat(Shader.PropertyToID(name), value); }
         public void SetFloat(int nameID, float value) { m_Properties[nameID] = value; }
-        public float GetFloat(string name) { return GetFloat(Shader.PropertyToID(name)); }
-        public float GetFloat(int nameID) { return Get(nameID, 0f); }
         public void SetInt(string name, int value) { SetInt(Shader.PropertyToID(name), value); }
         public void SetInt(int nameID, int value) { m_Properties[nameID] = value; }
-        public int GetInt(string name) { return GetInt(Shader.PropertyToID(name)); }
-        public int GetInt(int nameID) { return Get(nameID, 0); }
-        public void SetVector(string name, Vector4 value) { m_Properties[Shader.PropertyToID(name)] = value; }
-        public Vector4 GetVector(string name) { return Get(Shader.PropertyToID(name), Vector4.zero); }
         public void SetTexture(string name, Texture value) { SetTexture(Shader.PropertyToID(name), value); }
         public void SetTexture(int nameID, Texture value) { m_Properties[nameID] = value; }
-        public Texture GetTexture(string name) { return GetTexture(Shader.PropertyToID(name)); }
         public Texture GetTexture(int nameID) { return Get<Texture>(nameID, null); }
-        public void SetTextureOffset(string name, Vector2 value) { m_Properties[Shader.PropertyToID(name + "_ST_Offset")] = value; }
-        public Vector2 GetTextureOffset(string name) { return Get(Shader.PropertyToID(name + "_ST_Offset"), Vector2.zero); }
         public bool SetPass(int pass) { return true; }
-        public void EnableKeyword(string keyword) { m_Properties[Shader.PropertyToID("keyword:" + keyword)] = true; }
-        public void DisableKeyword(string keyword) { m_Properties.Remove(Shader.PropertyToID("keyword:" + keyword)); }
-        public bool IsKeywordEnabled(string keyword) { return m_Properties.ContainsKey(Shader.PropertyToID("keyword:" + keyword)); }
     }
 
     public class Texture : Object
@@ -152,7 +127,6 @@ namespace UnityEngine
         public virtual int width { get { return m_Width; } set { m_Width = value; } }
         public virtual int height { get { return m_Height; } set { m_Height = value; } }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-        public TextureWrapMode wrapMode { get; set; }
     }
 
     public class Texture2D : Texture
@@ -215,15 +189,6 @@ namespace UnityEngine
             }
             return false;
         }
-
-        public byte[] EncodeToPNG()
-        {
-            return m_Data;
-        }
-
-        public void Apply()
-        {
-        }
     }
 
     public class Sprite : Object
@@ -273,20 +238,11 @@ namespace UnityEngine
         }
 
         public string text { get { return m_Text; } }
-        public byte[] bytes { get { return System.Text.Encoding.UTF8.GetBytes(m_Text); } }
 
         public override string ToString()
         {
             return m_Text;
         }
-    }
-
-    public class Mesh : Object
-    {
-    }
-
-    public class Font : Object
-    {
     }
 
     public class Renderer : Component
@@ -296,9 +252,6 @@ namespace UnityEngine
 
         public bool enabled { get; set; } = true;
         public string sortingLayerName { get; set; } = "Default";
-        public int sortingLayerID { get; set; }
-        public int sortingOrder { get; set; }
-        public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
 
         public Material sharedMaterial
         {
@@ -332,18 +285,6 @@ namespace UnityEngine
             }
         }
 
-        public Material[] sharedMaterials
-        {
-            get { return m_SharedMaterial == null ? new Material[0] : new[] { m_SharedMaterial }; }
-            set { sharedMaterial = value != null && value.Length > 0 ? value[0] : null; }
-        }
-
-        public Material[] materials
-        {
-            get { return new[] { material }; }
-            set { material = value != null && value.Length > 0 ? value[0] : null; }
-        }
-
         internal override void OnCloned()
         {
             m_Instance = null;
@@ -356,7 +297,6 @@ namespace UnityEngine
 
     public class SkinnedMeshRenderer : Renderer
     {
-        public Mesh sharedMesh { get; set; }
     }
 
     public class LineRenderer : Renderer
@@ -366,10 +306,7 @@ namespace UnityEngine
         public bool useWorldSpace { get; set; } = true;
         public Color startColor { get; set; } = Color.white;
         public Color endColor { get; set; } = Color.white;
-        public float startWidth { get; set; } = 1f;
-        public float endWidth { get; set; } = 1f;
         public float widthMultiplier { get; set; } = 1f;
-        public bool loop { get; set; }
 
         public int positionCount
         {
@@ -395,19 +332,6 @@ namespace UnityEngine
             return m_Positions[index];
         }
 
-        public void SetPositions(Vector3[] positions)
-        {
-            positionCount = positions.Length;
-            Array.Copy(positions, m_Positions, positions.Length);
-        }
-
-        public int GetPositions(Vector3[] positions)
-        {
-            int n = Math.Min(positions.Length, m_Positions.Length);
-            Array.Copy(m_Positions, positions, n);
-            return n;
-        }
-
         internal override void OnCloned()
         {
             base.OnCloned();
@@ -418,11 +342,6 @@ namespace UnityEngine
     public class TrailRenderer : Renderer
     {
         public bool autodestruct { get; set; }
-        public bool emitting { get; set; } = true;
-        public float time { get; set; } = 5f;
-        public Color startColor { get; set; } = Color.white;
-        public Color endColor { get; set; } = Color.white;
-        public float widthMultiplier { get; set; } = 1f;
 
         public void Clear()
         {
@@ -432,33 +351,16 @@ namespace UnityEngine
     public struct LOD
     {
         public float screenRelativeTransitionHeight;
-        public float fadeTransitionWidth;
-        public Renderer[] renderers;
-
-        public LOD(float screenRelativeTransitionHeight, Renderer[] renderers)
-        {
-            this.screenRelativeTransitionHeight = screenRelativeTransitionHeight;
-            fadeTransitionWidth = 0f;
-            this.renderers = renderers;
-        }
     }
 
     public class LODGroup : Component
     {
         private LOD[] m_LODs = new LOD[0];
-
-        public bool enabled { get; set; } = true;
-        public int lodCount { get { return m_LODs.Length; } }
         public int forcedLOD { get; private set; } = -1;
 
         public LOD[] GetLODs()
         {
             return (LOD[])m_LODs.Clone();
-        }
-
-        public void SetLODs(LOD[] lods)
-        {
-            m_LODs = lods == null ? new LOD[0] : (LOD[])lods.Clone();
         }
 
         public void ForceLOD(int index)
@@ -480,29 +382,9 @@ namespace UnityEngine
         public static float fogDensity { get; set; } = 0.01f;
         public static float fogStartDistance { get; set; }
         public static float fogEndDistance { get; set; } = 300f;
-        public static Color ambientLight { get; set; } = Color.gray;
-    }
-
-    public enum LightType
-    {
-        Spot = 0,
-        Directional = 1,
-        Point = 2
-    }
-
-    public class Light : Behaviour
-    {
-        public LightType type { get; set; } = LightType.Point;
-        public Color color { get; set; } = Color.white;
-        public float intensity { get; set; } = 1f;
-        public float range { get; set; } = 10f;
     }
 
     public class WindZone : Component
     {
-        public float windMain { get; set; } = 1f;
-        public float windTurbulence { get; set; } = 1f;
-        public float windPulseMagnitude { get; set; } = 0.5f;
-        public float windPulseFrequency { get; set; } = 0.01f;
     }
 }

@@ -14,11 +14,6 @@ namespace UnityEngine
             return (T)Load(path, typeof(T));
         }
 
-        public static Object Load(string path)
-        {
-            return Load(path, typeof(Object));
-        }
-
         public static Object Load(string path, Type systemTypeInstance)
         {
             Type type = systemTypeInstance == typeof(Object) ? typeof(GameObject) : systemTypeInstance;
@@ -32,11 +27,6 @@ namespace UnityEngine
             asset = Placeholders.Asset(type, name);
             loaded[key] = asset;
             return asset;
-        }
-
-        public static T[] LoadAll<T>(string path) where T : Object
-        {
-            return new T[0];
         }
 
         public static AsyncOperation UnloadUnusedAssets()

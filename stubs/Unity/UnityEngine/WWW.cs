@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine): real HTTP through System.Net.Http; the result lands on the frame loop.
 using System;
 using System.Net.Http;
-using System.Text;
 using System.Threading.Tasks;
 
 namespace UnityEngine
@@ -24,20 +23,9 @@ namespace UnityEngine
             Send(new HttpRequestMessage(HttpMethod.Get, url));
         }
 
-        public WWW(string url, byte[] postData)
-        {
-            this.url = url;
-            HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, url);
-            request.Content = new ByteArrayContent(postData ?? new byte[0]);
-            Send(request);
-        }
-
         public string url { get; private set; }
-        public bool isDone { get { return m_IsDone; } }
-        public float progress { get { return m_IsDone ? 1f : 0f; } }
         public string error { get { return m_Error; } }
         public byte[] bytes { get { return m_Bytes; } }
-        public string text { get { return Encoding.UTF8.GetString(m_Bytes); } }
 
         public Texture2D texture
         {

@@ -24,48 +24,10 @@ namespace Siege.Tests.Lockstep
             higherPriorityContribution = 100
         };
 
-        private class Blocker : ILockstepSimulant, ISpatialObject
-        {
-            public Vector2Fixed spPosition { get; set; }
-            public long spRadius { get; set; }
-            public int objectFlags { get; set; }
-
-            public void SimulationPreUpdate(long elapsedMilliseconds)
-            {
-            }
-
-            public void SimulationUpdate(long elapsedMilliseconds)
-            {
-            }
-
-            public void SimulationPostUpdate(long elapsedMilliseconds)
-            {
-            }
-
-            public void RemovedFromSimulation()
-            {
-            }
-
-            public void CleanupReferences(IList<ILockstepSimulant> others)
-            {
-            }
-        }
-
         public GameUnitTests()
         {
             context.lockstepSimulation = new LockstepSimulation();
-            context.spatialPartition = new SpatialPartition();
-            context.spatialPartition.InitializePartition(new SpatialPartitionParameters
-            {
-                boxDimension = 2000,
-                boxesPerRow = 10,
-                boxesPerColumn = 80,
-                xCoordinateOffset = 10000,
-                yCoordinateOffset = 80000,
-                maximumSmallObjectRadius = 1000,
-                minimumHugeObjectRadius = 4000,
-                doDistanceCheckForNeighbors = true
-            }, context.lockstepSimulation);
+            context.spatialPartition = SpatialPartitionTests.Partition(context.lockstepSimulation);
         }
 
         private GameUnit Spawn(long x, long y, int team)
@@ -169,7 +131,7 @@ namespace Siege.Tests.Lockstep
 
         private long ClosestApproachWalkingPast(int blockerFlags)
         {
-            Blocker blocker = new Blocker { spPosition = Vector2Fixed.Zero, spRadius = 1000, objectFlags = blockerFlags };
+            Thing blocker = new Thing { spPosition = Vector2Fixed.Zero, spRadius = 1000, objectFlags = blockerFlags };
             context.lockstepSimulation.AddSimulant(blocker);
             GameUnit walker = Spawn(0, -5000, 1);
             walker.SetSeekPoint(new Vector2Fixed(0, 5000), 0);

@@ -196,22 +196,13 @@ namespace Siege.Tests.Lockstep
         }
 
         [Fact]
-        public void Two_identical_runs_give_the_same_hash()
+        public void The_hash_is_the_same_for_the_same_run_and_differs_with_the_input_or_frame()
         {
-            Assert.Equal(RunAndHash(1, 0, 20), RunAndHash(1, 0, 20));
-        }
-
-        [Fact]
-        public void A_different_input_gives_another_hash()
-        {
-            Assert.NotEqual(RunAndHash(1, 0, 20), RunAndHash(2, 0, 20));
-            Assert.NotEqual(RunAndHash(1, 0, 20), RunAndHash(1, 5, 20));
-        }
-
-        [Fact]
-        public void The_hash_changes_every_frame()
-        {
-            Assert.NotEqual(RunAndHash(1, 0, 20), RunAndHash(1, 0, 21));
+            ulong hash = RunAndHash(1, 0, 20);
+            Assert.Equal(hash, RunAndHash(1, 0, 20));
+            Assert.NotEqual(hash, RunAndHash(2, 0, 20));
+            Assert.NotEqual(hash, RunAndHash(1, 5, 20));
+            Assert.NotEqual(hash, RunAndHash(1, 0, 21));
         }
 
         [Fact]

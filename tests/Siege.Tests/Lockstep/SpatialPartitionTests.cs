@@ -13,42 +13,16 @@ namespace Siege.Tests.Lockstep
         private const int BLUE_GROUND = 2 | 4;
         private const int BLUE_AIR = 2 | 8;
 
-        private class Thing : ILockstepSimulant, ISpatialObject
-        {
-            public string name;
-            public Vector2Fixed spPosition { get; set; }
-            public long spRadius { get; set; }
-            public int objectFlags { get; set; }
-
-            public void SimulationPreUpdate(long elapsedMilliseconds)
-            {
-            }
-
-            public void SimulationUpdate(long elapsedMilliseconds)
-            {
-            }
-
-            public void SimulationPostUpdate(long elapsedMilliseconds)
-            {
-            }
-
-            public void RemovedFromSimulation()
-            {
-            }
-
-            public void CleanupReferences(IList<ILockstepSimulant> others)
-            {
-            }
-        }
-
         private static Thing At(string name, long x, long y, long radius, int flags)
         {
             return new Thing { name = name, spPosition = new Vector2Fixed(x, y), spRadius = radius, objectFlags = flags };
         }
 
-        private static SpatialPartition Partition(params Thing[] things)
+        /// <summary>
+        /// A partition of 10 by 80 boxes of 2 m over the simulation, its things added first.
+        /// </summary>
+        internal static SpatialPartition Partition(ILockstepSimulation simulation, params Thing[] things)
         {
-            LockstepSimulation simulation = new LockstepSimulation();
             foreach (Thing thing in things)
             {
                 simulation.AddSimulant(thing);
@@ -102,7 +76,7 @@ namespace Siege.Tests.Lockstep
         [Fact]
         public void Overlap_lists_the_objects_in_the_shape_with_matching_flags()
         {
-            SpatialPartition partition = Partition(At("near", 1000, 0, 300, BLUE_GROUND), At("red", 500, 0, 300, RED_GROUND), At("far", 9000, 0, 300, BLUE_GROUND));
+            SpatialPartition partition = Partition(new LockstepSimulation(), At("near", 1000, 0, 300, BLUE_GROUND), At("red", 500, 0, 300, RED_GROUND), At("far", 9000, 0, 300, BLUE_GROUND));
             OverlapCircle circle = new OverlapCircle { centerPoint = Vector2Fixed.Zero, shapeRadius = 2000 };
 
             IEnumerable<ISpatialObject> found = partition.ListOverlappedObjects(circle, IsBlue);
@@ -113,7 +87,7 @@ namespace Siege.Tests.Lockstep
         [Fact]
         public void Nearest_takes_the_closest_edge_with_matching_flags()
         {
-            SpatialPartition partition = Partition(At("red", 500, 0, 300, RED_GROUND), At("blue", 3000, 0, 300, BLUE_GROUND), At("big", 0, 5000, 2000, BLUE_GROUND));
+            SpatialPartition partition = Partition(new LockstepSimulation(), At("red", 500, 0, 300, RED_GROUND), At("blue", 3000, 0, 300, BLUE_GROUND), At("big", 0, 5000, 2000, BLUE_GROUND));
 
             Assert.Equal("blue", ((Thing)partition.GetNearestObjectInRadius(Vector2Fixed.Zero, 6000, IsBlue)).name);
             Assert.Equal("big", ((Thing)partition.GetNearestObjectInRadius(new Vector2Fixed(0, 2000), 6000, IsBlue)).name);
@@ -123,7 +97,7 @@ namespace Siege.Tests.Lockstep
         [Fact]
         public void Nearest_honours_the_object_filter_and_the_minimum_radius()
         {
-            SpatialPartition partition = Partition(At("close", 1000, 0, 0, BLUE_GROUND), At("air", 2000, 0, 0, BLUE_AIR), At("ground", 3000, 0, 0, BLUE_GROUND));
+            SpatialPartition partition = Partition(new LockstepSimulation(), At("close", 1000, 0, 0, BLUE_GROUND), At("air", 2000, 0, 0, BLUE_AIR), At("ground", 3000, 0, 0, BLUE_GROUND));
 
             Assert.Equal("ground", ((Thing)partition.GetNearestObjectInRadius(Vector2Fixed.Zero, 5000, IsBlue, o => o.objectFlags != BLUE_AIR && ((Thing)o).name != "close")).name);
             Assert.Equal("air", ((Thing)partition.GetNearestObjectInRadius(Vector2Fixed.Zero, 5000, IsBlue, 1500L)).name);
@@ -132,7 +106,7 @@ namespace Siege.Tests.Lockstep
         [Fact]
         public void Priority_objects_in_the_priority_radius_come_first()
         {
-            SpatialPartition partition = Partition(At("troop", 1000, 0, 0, BLUE_GROUND), At("building", 4000, 0, 0, BLUE_GROUND));
+            SpatialPartition partition = Partition(new LockstepSimulation(), At("troop", 1000, 0, 0, BLUE_GROUND), At("building", 4000, 0, 0, BLUE_GROUND));
             System.Predicate<ISpatialObject> isBuilding = o => ((Thing)o).name == "building";
 
             Assert.Equal("building", ((Thing)partition.GetNearestObjectInRadiusPriority(Vector2Fixed.Zero, 6000, IsBlue, null, 5000, isBuilding)).name);
@@ -143,7 +117,7 @@ namespace Siege.Tests.Lockstep
         [Fact]
         public void The_highest_priority_value_in_the_priority_radius_wins()
         {
-            SpatialPartition partition = Partition(At("weak", 1000, 0, 0, BLUE_GROUND), At("strong", 4000, 0, 0, BLUE_GROUND), At("strongest", 9000, 0, 0, BLUE_GROUND));
+            SpatialPartition partition = Partition(new LockstepSimulation(), At("weak", 1000, 0, 0, BLUE_GROUND), At("strong", 4000, 0, 0, BLUE_GROUND), At("strongest", 9000, 0, 0, BLUE_GROUND));
 
             ISpatialObject best = partition.GetPriorityValueObjectInRadius(Vector2Fixed.Zero, 10000, IsBlue, null, 5000, o => o.spPosition.X);
 
@@ -153,7 +127,7 @@ namespace Siege.Tests.Lockstep
         [Fact]
         public void Queries_find_objects_anywhere_on_the_field_and_beyond_it()
         {
-            SpatialPartition partition = Partition(At("corner", 9500, 79500, 0, BLUE_GROUND), At("outside", -15000, -90000, 0, BLUE_GROUND));
+            SpatialPartition partition = Partition(new LockstepSimulation(), At("corner", 9500, 79500, 0, BLUE_GROUND), At("outside", -15000, -90000, 0, BLUE_GROUND));
 
             Assert.Equal("corner", ((Thing)partition.GetNearestObjectInRadius(new Vector2Fixed(9000, 79000), 1000, IsBlue)).name);
             Assert.Equal("outside", ((Thing)partition.GetNearestObjectInRadius(new Vector2Fixed(-14000, -90000), 1000, IsBlue)).name);

@@ -5,8 +5,6 @@ namespace UnityEngine.SocialPlatforms
     {
         string id { get; }
 
-        double percentCompleted { get; }
-
         bool completed { get; }
     }
 }

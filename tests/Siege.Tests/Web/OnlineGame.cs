@@ -1,0 +1,203 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Text;
+using Dalvodor.Siege.Game;
+using Dalvodor.Siege.SharedDataDefinitions;
+using Dalvodor.Siege.Start;
+using Newtonsoft.Json;
+using UnityEngine;
+
+namespace Siege.Tests.Web
+{
+    /// <summary>
+    /// The server stand-in as a child process on a free loopback port, and the client started
+    /// against it by the start's own Main, for one frame; the constructor runs frames on until the
+    /// player is logged in and the menu is built. What the game logs is kept in Log.
+    /// </summary>
+    public sealed class OnlineGame : StartedGame
+    {
+        readonly Process server;
+        readonly StringBuilder serverErrors = new StringBuilder();
+        readonly StringBuilder serverLog = new StringBuilder();
+        readonly TextWriter console;
+        readonly LogWriter log;
+        public readonly string Root;
+
+        public OnlineGame()
+        {
+            int port = FreePort();
+            Root = "http://127.0.0.1:" + port + "/";
+            server = Process.Start(new ProcessStartInfo("dotnet")
+            {
+                ArgumentList = { Path.Combine(AppContext.BaseDirectory, "GameServer.dll"), "--port", port.ToString(), "--relay-port", FreePort().ToString(), "--data", Path.GetDirectoryName(Data("meta.json")) },
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                UseShellExecute = false
+            });
+            server.OutputDataReceived += (s, e) => { lock (serverLog) { serverLog.AppendLine(e.Data); } };
+            server.ErrorDataReceived += (s, e) => { lock (serverErrors) { serverErrors.AppendLine(e.Data); } };
+            server.BeginOutputReadLine();
+            server.BeginErrorReadLine();
+            try
+            {
+                WaitForServer();
+            }
+            catch (Exception)
+            {
+                server.Kill(true);
+                throw;
+            }
+
+            console = Console.Out;
+            log = new LogWriter(console);
+            Console.SetOut(log);
+
+            if (Program.Main(new[] { "--server", Root, "--frames", "1", "--data-path", DataPath }) != 0)
+            {
+                throw new InvalidOperationException("The start did not start against " + Root);
+            }
+            EngineLoop.realTime = false;
+            RunUntil(() => Pmc != null && Pmc.mainMenu != null && Pmc.gameplayUI != null && GameMaster.instance.ReadyToJoinBattle);
+        }
+
+        public PlayerModelCoordinator Pmc { get { return GameMaster.instance != null ? GameMaster.instance.pmc : null; } }
+        public Player Player { get { return Pmc.player; } }
+        public string Log { get { return log.Text; } }
+
+        /// <summary>
+        /// The server's own log: a line "METHOD /path -> status" for each request it answered.
+        /// </summary>
+        public string ServerLog { get { lock (serverLog) { return serverLog.ToString(); } } }
+
+        /// <summary>
+        /// Runs frames until the server has answered a request whose path contains path.
+        /// </summary>
+        public void RunUntilServed(string path)
+        {
+            int from = ServerLog.Length;
+            RunUntil(() => ServerLog.IndexOf(path, from, StringComparison.Ordinal) >= 0);
+        }
+
+        public int LogMark { get { return log.Length; } }
+
+        public string LogSince(int mark)
+        {
+            return log.Text.Substring(mark);
+        }
+
+        /// <summary>
+        /// Another device's call to the server, made without the client: logs in as a new player
+        /// on deviceId and returns the login reply.
+        /// </summary>
+        public LoginPayload LoginOtherDevice(string deviceId)
+        {
+            string passcode = (string)Newtonsoft.Json.Linq.JObject.Parse(Get("status.json"))["key"];
+            return JsonConvert.DeserializeObject<LoginPayload>(Post("api/login/" + GameMaster.instance.GameVersion + "/Android/" + passcode,
+                new Dictionary<string, string> { { "deviceID", deviceId }, { "platform", "Android" }, { "osVersion", "test" }, { "deviceModel", "test" } }));
+        }
+
+        public string Get(string path)
+        {
+            using (HttpClient client = new HttpClient())
+            {
+                return client.GetStringAsync(Root + path).Result;
+            }
+        }
+
+        public string Post(string path, Dictionary<string, string> fields)
+        {
+            using (HttpClient client = new HttpClient())
+            {
+                return client.PostAsync(Root + path, new FormUrlEncodedContent(fields)).Result.Content.ReadAsStringAsync().Result;
+            }
+        }
+
+        public override void Dispose()
+        {
+            base.Dispose();
+            Console.SetOut(console);
+            try
+            {
+                server.Kill(true);
+                server.WaitForExit(5000);
+            }
+            catch (InvalidOperationException)
+            {
+            }
+            server.Dispose();
+        }
+
+        void WaitForServer()
+        {
+            Stopwatch clock = Stopwatch.StartNew();
+            while (true)
+            {
+                try
+                {
+                    Get("status.json");
+                    return;
+                }
+                catch (Exception) when (clock.Elapsed < Cap && !server.HasExited)
+                {
+                    System.Threading.Thread.Sleep(100);
+                }
+                catch (Exception e)
+                {
+                    throw new InvalidOperationException("The server stand-in did not start: " + serverErrors, e);
+                }
+            }
+        }
+
+        public static int FreePort()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
+        /// <summary>
+        /// Keeps what the game writes to the console and passes it on.
+        /// </summary>
+        sealed class LogWriter : TextWriter
+        {
+            readonly TextWriter inner;
+            readonly StringBuilder text = new StringBuilder();
+
+            public LogWriter(TextWriter inner)
+            {
+                this.inner = inner;
+            }
+
+            public override Encoding Encoding { get { return Encoding.UTF8; } }
+
+            public string Text { get { lock (text) { return text.ToString(); } } }
+
+            public int Length { get { lock (text) { return text.Length; } } }
+
+            public override void Write(char value)
+            {
+                lock (text)
+                {
+                    text.Append(value);
+                }
+                inner.Write(value);
+            }
+
+            public override void Write(string value)
+            {
+                lock (text)
+                {
+                    text.Append(value);
+                }
+                inner.Write(value);
+            }
+        }
+    }
+}
