@@ -132,24 +132,20 @@ namespace Siege.Tests.Web
             server.Dispose();
         }
 
+        /// <summary>
+        /// Waits for the server's first line, printed once it listens: a connection made while its
+        /// listener starts can make that start throw.
+        /// </summary>
         void WaitForServer()
         {
             Stopwatch clock = Stopwatch.StartNew();
-            while (true)
+            while (ServerLog.IndexOf("Game server stand-in on", StringComparison.Ordinal) < 0)
             {
-                try
+                if (clock.Elapsed > Cap || server.HasExited)
                 {
-                    Get("status.json");
-                    return;
+                    throw new InvalidOperationException("The server stand-in did not start: " + serverErrors);
                 }
-                catch (Exception) when (clock.Elapsed < Cap && !server.HasExited)
-                {
-                    System.Threading.Thread.Sleep(100);
-                }
-                catch (Exception e)
-                {
-                    throw new InvalidOperationException("The server stand-in did not start: " + serverErrors, e);
-                }
+                System.Threading.Thread.Sleep(100);
             }
         }
 
