@@ -13,7 +13,6 @@ namespace Dalvodor.Siege.Game
     public class SimpleDamage : IUnitDamage
     {
         private readonly Dictionary<int, IDamageEffect> damageEffects = new Dictionary<int, IDamageEffect>();
-        private readonly OverlapCircle splashCircle = new OverlapCircle();
 
         public void Initialize(Unit unit)
         {
@@ -28,27 +27,10 @@ namespace Dalvodor.Siege.Game
         {
             IDamageEffect damageEffect;
             damageEffects.TryGetValue(damageIndex, out damageEffect);
-            long splashRadius = unit.unitStatsModifier.damageStat.splashRadius;
-            if (splashRadius <= 0)
+            List<Unit> targets = SplashTargets(unit, toUnit, unit.unitStatsModifier.damageStat.splashRadius);
+            for (int i = 0; i < targets.Count; i++)
             {
-                HitWithKnockback(unit, toUnit, damageEffect);
-                return;
-            }
-            splashCircle.centerPoint = toUnit.Position;
-            splashCircle.shapeRadius = splashRadius;
-            List<Unit> splashTargets = new List<Unit>();
-            foreach (ISpatialObject spatialObject in unit.gameSimulationContext.spatialPartition.ListOverlappedObjects(splashCircle, unit.unitStatsModifier.targetSearchStat.splashTargetPredicate))
-            {
-                Unit splashTarget = spatialObject as Unit;
-                if (splashTarget != null && splashTarget != toUnit)
-                {
-                    splashTargets.Add(splashTarget);
-                }
-            }
-            HitWithKnockback(unit, toUnit, damageEffect);
-            for (int i = 0; i < splashTargets.Count; i++)
-            {
-                HitWithKnockback(unit, splashTargets[i], damageEffect);
+                HitWithKnockback(unit, targets[i], damageEffect);
             }
         }
 
@@ -109,12 +91,30 @@ namespace Dalvodor.Siege.Game
             toUnit.currentAttacker = unit;
             toUnit.unitLife.TakeDamage(toUnit, damage);
         }
+
         /// <summary>
         /// Deals the typed damage to the target and to every valid splash target within
         /// splashRadius of it (the target alone when splashRadius is 0), with the damage effect on
         /// each one hit.
         /// </summary>
         public static void ApplySplashDamage(Unit unit, Unit toUnit, long damage, long damageVsBuilding, long damageVsTitan, long splashRadius, IDamageEffect damageEffect)
+        {
+            List<Unit> targets = SplashTargets(unit, toUnit, splashRadius);
+            for (int i = 0; i < targets.Count; i++)
+            {
+                DealDamage(unit, targets[i], GetDamageBasedOnTargetType(unit, targets[i], damage, damageVsBuilding, damageVsTitan));
+                if (damageEffect != null)
+                {
+                    damageEffect.ApplyDamageEffect(unit, targets[i]);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The target, then every valid splash target within splashRadius of it (none when
+        /// splashRadius is 0).
+        /// </summary>
+        private static List<Unit> SplashTargets(Unit unit, Unit toUnit, long splashRadius)
         {
             List<Unit> targets = new List<Unit>();
             targets.Add(toUnit);
@@ -132,14 +132,7 @@ namespace Dalvodor.Siege.Game
                     }
                 }
             }
-            for (int i = 0; i < targets.Count; i++)
-            {
-                DealDamage(unit, targets[i], GetDamageBasedOnTargetType(unit, targets[i], damage, damageVsBuilding, damageVsTitan));
-                if (damageEffect != null)
-                {
-                    damageEffect.ApplyDamageEffect(unit, targets[i]);
-                }
-            }
+            return targets;
         }
     }
 }
