@@ -297,6 +297,13 @@ public class DeckBuildingUI : MonoBehaviour
 		AnimateChangeDeckIcon(deckIndex);
 	}
 
+	public void CopyDeck(int deckIndex)
+	{
+		// The deck on show goes into the other one; the server checks the index and the cards.
+		Deck deck = pmc.player.Decks[pmc.player.CurrentDeck];
+		new CopyDeckWebRequest().Send(deckIndex, new System.Collections.Generic.List<int>(deck.SpellCards), new System.Collections.Generic.List<int>(deck.TroopCards));
+	}
+
 	public void AnimateDeckChange()
 	{
 		spellTabUI.AnimateDeckChange();

@@ -1,4 +1,4 @@
-// Stand-in for the game's server: decks, kingdom, card upgrades, tutorial steps and rewards, inbox, action queue, card of the day.
+// Stand-in for the game's server: decks, kingdom, card and rune upgrades, tutorial steps and rewards, inbox, action queue, card of the day.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -42,6 +42,8 @@ namespace Dalvodor.Siege.GameServer
             }));
             router.Add("player/{token}/levelupcard/{cardId}/{spendGems}", call => AccountApi.Locked(state, () =>
                 ApiResult.Json(call.player.LevelUpCard(state.meta, call.IntArg("cardId"), call.BoolArg("spendGems")))));
+            router.Add("player/{token}/upgraderune/{runeId}", call => AccountApi.Locked(state, () =>
+                ApiResult.Json(call.player.UpgradeRune(state.meta, state.rules.battle, call.IntArg("runeId")))));
 
             router.Add("player/{token}/updatetutorial/{tutorial}/{step}", call => Tutorial(state, call));
             router.Add("player/{token}/fixtutorial/{tutorial}/{step}", call => Tutorial(state, call));

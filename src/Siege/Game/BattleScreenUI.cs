@@ -32,6 +32,7 @@ namespace Dalvodor.Siege.Game
         public TextMeshProUGUI championChestLabel;
         public TextMeshProUGUI playerNameLabel;
         public TextMeshProUGUI tierLabel;
+        public TextMeshProUGUI freeChestLabel;
         public Image playerAvatar;
         public Image kingdomBanner;
         public GameObject newsNotification;
@@ -81,6 +82,7 @@ namespace Dalvodor.Siege.Game
                 return;
             }
             nextTimerUpdate = Time.unscaledTime + 1f;
+            RefreshFreeChest();
             ChestSlot[] slots = pmc.player.PlayerProgress.CurrentChests;
             for (int i = 0; i < chests.Length && i < slots.Length; i++)
             {
@@ -178,6 +180,25 @@ namespace Dalvodor.Siege.Game
             ChestContentsRarityRule rule = rules.GetChestById(chest.Rarity);
             string chestName = rule != null ? ScriptLocalization.Get(rule.ChestName + "_Name") : string.Empty;
             pmc.mainMenu.unlockChestPopup.Show(pmc, chestName, chest.Rarity, chest.Tier, slotIndex, !chest.IsUnlocking && !anotherUnlocking, true);
+        }
+
+        /// <summary>
+        /// The free chests waiting, or the time until the next one comes.
+        /// </summary>
+        void RefreshFreeChest()
+        {
+            Player player = pmc.player;
+            freeChestLabel.text = player.FreeChestCount > 0 ? player.FreeChestCount.ToString() : UIStringUtils.TimeStringForSeconds(player.NextFreeChest - GameMaster.instance.ClientTimeUTC(), true, true);
+        }
+
+        public void OpenFreeChest()
+        {
+            new OpenFreeChestWebRequest().Send();
+        }
+
+        public void SetKingdom(int kingdom)
+        {
+            pmc.SetPlayerKingdom((KingdomId)kingdom);
         }
 
         public void StartBattle()

@@ -9,8 +9,8 @@ namespace Dalvodor.Siege.Game
 {
     /// <summary>
     /// The chest opening: the chest appears, and once its reward is in, each press shows the next
-    /// thing inside (gold, gems, dust, then the cards) until the popup closes. Rewards queued from
-    /// purchases and the inbox open one after another.
+    /// thing inside (gold, gems, dust, the draft picks, then the cards) until the popup closes.
+    /// Rewards queued from purchases and the inbox open one after another.
     /// </summary>
     public class ChestPopupUI : MonoBehaviour
     {
@@ -24,6 +24,8 @@ namespace Dalvodor.Siege.Game
         public DeckBuildingCardUI cardDisplay;
         public TextMeshProUGUI cardQuantityLabel;
         public GameObject newCardLabel;
+        public GameObject draftDisplay;
+        public DeckBuildingCardUI[] draftCards;
 
         private readonly Queue<string> currencyItems = new Queue<string>();
         private readonly Queue<CardRewardObject> cardItems = new Queue<CardRewardObject>();
@@ -32,6 +34,8 @@ namespace Dalvodor.Siege.Game
         private Player queuedPlayer;
         private SpecialOfferUI queuedSource;
         private bool rewardReceived;
+        private List<ChestReward> draftRewards;
+        private List<List<int>> draftChoices;
 
         public void Initialize(int chestId, int tier = 0)
         {
@@ -45,6 +49,7 @@ namespace Dalvodor.Siege.Game
             itemsLeftLabel.text = string.Empty;
             currencyDisplay.SetActive(false);
             cardDisplay.gameObject.SetActive(false);
+            draftDisplay.SetActive(false);
             disabler.Show();
         }
 
@@ -73,6 +78,13 @@ namespace Dalvodor.Siege.Game
                 {
                     cardItems.Enqueue(card);
                 }
+            }
+            // The server keeps every draft reward not yet picked from; the picks go back for all
+            // of them, in their order.
+            if (reward.CardRewardChoices != null && reward.CardRewardChoices.Count > 0 && player != null && player.PendingDraftRewards != null)
+            {
+                draftRewards = player.PendingDraftRewards;
+                draftChoices = new List<List<int>> { new List<int>() };
             }
             rewardReceived = true;
             if (gameObject.activeInHierarchy)
@@ -159,6 +171,11 @@ namespace Dalvodor.Siege.Game
                 currencyLabel.text = currencyItems.Dequeue();
                 return;
             }
+            if (draftRewards != null)
+            {
+                ShowDraftPick();
+                return;
+            }
             if (cardItems.Count > 0)
             {
                 CardRewardObject card = cardItems.Dequeue();
@@ -173,10 +190,66 @@ namespace Dalvodor.Siege.Game
             CloseUI();
         }
 
+        /// <summary>
+        /// The cards of the next pick, one from each row of choices.
+        /// </summary>
+        void ShowDraftPick()
+        {
+            List<List<CardRewardObject>> choices = draftRewards[draftChoices.Count - 1].CardRewardChoices;
+            int pick = draftChoices[draftChoices.Count - 1].Count;
+            currencyDisplay.SetActive(false);
+            cardDisplay.gameObject.SetActive(false);
+            draftDisplay.SetActive(true);
+            for (int row = 0; row < draftCards.Length; row++)
+            {
+                draftCards[row].gameObject.SetActive(row < choices.Count);
+                if (row < choices.Count)
+                {
+                    draftCards[row].SetPMC(GameMaster.instance.pmc);
+                    draftCards[row].RefreshUI(choices[row][pick].CardId, true);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Takes the card of the given row for this pick; after the last pick the choices are
+        /// sent, and the cards taken show with the others.
+        /// </summary>
+        public void OnDraftPick(int row)
+        {
+            if (draftRewards == null)
+            {
+                return;
+            }
+            List<List<CardRewardObject>> choices = draftRewards[draftChoices.Count - 1].CardRewardChoices;
+            List<int> picks = draftChoices[draftChoices.Count - 1];
+            if (row < 0 || row >= choices.Count)
+            {
+                return;
+            }
+            cardItems.Enqueue(choices[row][picks.Count]);
+            picks.Add(row);
+            if (picks.Count == choices[0].Count)
+            {
+                if (draftChoices.Count < draftRewards.Count)
+                {
+                    draftChoices.Add(new List<int>());
+                }
+                else
+                {
+                    new ApplyDraftChoices().Send(draftChoices);
+                    draftRewards = null;
+                    draftDisplay.SetActive(false);
+                }
+            }
+            OnNextClick();
+        }
+
         public void CloseUI()
         {
             StopAllCoroutines();
             rewardReceived = false;
+            draftRewards = null;
             currencyItems.Clear();
             cardItems.Clear();
             disabler.Hide();

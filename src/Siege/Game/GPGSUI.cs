@@ -1,9 +1,11 @@
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace Dalvodor.Siege.Game
 {
     /// <summary>
-    /// Shows whether the player is signed in to Google Play Games.
+    /// Shows whether the player is signed in to Google Play Games, and links devices by a code:
+    /// the code asked for here, entered on another device, makes that device this player's.
     /// </summary>
     public class GPGSUI : MonoBehaviour
     {
@@ -11,6 +13,7 @@ namespace Dalvodor.Siege.Game
 
         public GameObject signedInDisplay;
         public GameObject signedOutDisplay;
+        public InputField linkCodeField;
 
         void Awake()
         {
@@ -24,6 +27,16 @@ namespace Dalvodor.Siege.Game
             {
                 instance = null;
             }
+        }
+
+        public void OnGenerateLinkPress()
+        {
+            new GenerateDeviceLinkWebRequest().Send();
+        }
+
+        public void OnLinkDevicePress()
+        {
+            new LinkDeviceWebRequest().Send(linkCodeField.text);
         }
 
         public void SetGPGConnectionState(bool connected)

@@ -77,6 +77,15 @@ namespace Dalvodor.Siege.Game
             Close();
         }
 
+        /// <summary>
+        /// Spends the player's rune points on the rune's next level; the list behind shows it.
+        /// </summary>
+        public void OnUpgradePress()
+        {
+            new UpgradeRuneWebRequest().Send(runeInfo.RuneId);
+            Close();
+        }
+
         public void OnContributePress(int index)
         {
             PlayerModelCoordinator pmc = GameMaster.instance.pmc;

@@ -18,6 +18,7 @@ namespace Dalvodor.Siege.Game
         const int MaxBuildDepth = 4;
         const int PageCount = 5;
         const int ChestSlotCount = 4;
+        const int DraftRowCount = 3;
         const int DeckCount = 3;
         const int DealSlotCount = 6;
         const int HandSize = 3;
@@ -116,6 +117,16 @@ namespace Dalvodor.Siege.Game
                 for (int i = 0; i < ChestSlotCount; i++)
                 {
                     battleScreen.chests[i] = Build<BattleChestSlotUI>(battleScreen.transform, "ChestSlot" + i, 1);
+                }
+            }
+            ChestPopupUI chestPopup = menu.chestPopupUI;
+            if (chestPopup.draftCards.Length == 0)
+            {
+                // A card of each row of draft choices, side by side.
+                chestPopup.draftCards = new DeckBuildingCardUI[DraftRowCount];
+                for (int i = 0; i < DraftRowCount; i++)
+                {
+                    chestPopup.draftCards[i] = Build<DeckBuildingCardUI>(chestPopup.draftDisplay.transform, "DraftCard" + i, 1);
                 }
             }
             ShopUI shop = menu.Shop;
