@@ -113,6 +113,7 @@ namespace Dalvodor.Siege.Game
             if (gameplayUI.victoryRewardUI != null)
             {
                 gameplayUI.victoryRewardUI.victory = winState == WinState.Win;
+                gameplayUI.victoryRewardUI.defeat = winState == WinState.Lose;
             }
 
             gameplayUI.MoveEmoteContainerToEndgame();
