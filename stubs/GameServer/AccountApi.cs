@@ -244,7 +244,7 @@ namespace Dalvodor.Siege.GameServer
                     CheckFreeChests = player.FreeChestCount != freeChests,
                     CheckChampionChests = player.ChampionChestCount > 0,
                     CheckActionQueue = false,
-                    CheckChallenges = call.record.joinedChallengeId != null,
+                    CheckChallenges = call.player.ChallengeState.ChallengeId != null,
                     CheckChallengeRules = false
                 });
             }

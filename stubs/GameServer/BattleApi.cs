@@ -24,6 +24,8 @@ namespace Dalvodor.Siege.GameServer
         {
             router.Add("player/{token}/joinbattle/{runeId}", call => JoinBattle(state, call, false));
             router.Add("player/{token}/joinchallengebattle/{runeId}", call => JoinBattle(state, call, true));
+            router.Add("player/{token}/joinchallenge/{challengeId}", call => JoinChallenge(state, call));
+            router.Add("player/{token}/leavechallenge", call => LeaveChallenge(state, call));
             router.Add("player/{token}/increasematchmaking/{battleToken}/{count}", call => IncreaseMatchmaking(state, call));
             router.Add("player/{token}/cancelbattle/{battleToken}", call => CancelBattle(state, call));
             router.Add("player/{token}/getmatchreward/{bracket}/{matchGuid}", call => MatchReward(state, call));
@@ -58,12 +60,17 @@ namespace Dalvodor.Siege.GameServer
                 string challengeId = null;
                 if (challenge)
                 {
-                    string refusal = EnterChallenge(state, call.record, now);
-                    if (refusal != null)
+                    ChallengeState run = player.ChallengeState;
+                    ChallengeRule current = run.ChallengeId != null ? state.rules.challenges.FindChallenge(run.ChallengeId) : null;
+                    if (current == null || now >= current.EndDate)
                     {
-                        return ApiResult.Error(409, refusal);
+                        return ApiResult.Error(409, "Not on a challenge run");
                     }
-                    challengeId = call.record.joinedChallengeId;
+                    if (current.IsRunOver(run.Wins, run.Losses))
+                    {
+                        return ApiResult.Error(409, "The challenge run is over: its chest waits");
+                    }
+                    challengeId = current.Id;
                 }
 
                 PlayerProfile profile = AccountApi.Profile(state, player);
@@ -84,43 +91,66 @@ namespace Dalvodor.Siege.GameServer
             }
         }
 
-        /// <summary>
-        /// The client names no challenge: a player not on a run enters the first open challenge
-        /// of the rules, paying its gem entry fee unless the first entry is free. Null when the
-        /// player is on a run of an open challenge, else why not.
-        /// </summary>
-        static string EnterChallenge(ServerState state, PlayerRecord record, DateTime now)
+        static ApiResult JoinChallenge(ServerState state, ApiCall call)
         {
-            Player player = record.player;
-            ChallengeRule current = record.joinedChallengeId != null ? state.rules.challenges.FindChallenge(record.joinedChallengeId) : null;
+            lock (state.sync)
+            {
+                int fee;
+                string refusal = EnterChallenge(state, call.player, call.Arg("challengeId"), DateTime.UtcNow, out fee);
+                return ApiResult.Json(new JoinChallengePayload { Succeeded = refusal == null, EntryFee = fee, ErrorMessage = refusal, Player = call.player });
+            }
+        }
+
+        /// <summary>
+        /// A player not on a run of an open challenge enters the open challenge named, paying its
+        /// gem entry fee unless the first entry is free. Null when the player entered, else why
+        /// not.
+        /// </summary>
+        static string EnterChallenge(ServerState state, Player player, string challengeId, DateTime now, out int fee)
+        {
+            fee = 0;
+            ChallengeRule current = player.ChallengeState.ChallengeId != null ? state.rules.challenges.FindChallenge(player.ChallengeState.ChallengeId) : null;
             if (current != null && now < current.EndDate)
             {
-                bool runOver = record.challengeWins >= current.MaxWins || record.challengeLosses >= current.MaxLosses;
-                return runOver ? "The challenge run is over: its chest waits" : null;
+                return "Already on a challenge run";
             }
-            record.joinedChallengeId = null;
             if (player.DisplayLevel() < state.rules.challenges.MinPlayerLevel)
             {
                 return "Challenges open at level " + state.rules.challenges.MinPlayerLevel;
             }
-            ChallengeRule challenge = state.rules.CurrentChallenges(now).FirstOrDefault();
+            ChallengeRule challenge = state.rules.CurrentChallenges(now).FirstOrDefault(c => c.Id == challengeId);
             if (challenge == null)
             {
                 return "No open challenge";
             }
             int entries;
             player.ChallengeHistory.ChallengeEntryCount.TryGetValue(challenge.Id, out entries);
-            int fee = challenge.FirstEntryFree && entries == 0 ? 0 : challenge.GemEntryFee;
+            fee = challenge.FirstEntryFree && entries == 0 ? 0 : challenge.GemEntryFee;
             if (player.PlayerProgress.Gems < fee)
             {
                 return "Not enough gems for the entry fee";
             }
             player.PlayerProgress.Gems -= fee;
             player.ChallengeHistory.ChallengeEntryCount[challenge.Id] = entries + 1;
-            record.joinedChallengeId = challenge.Id;
-            record.challengeWins = 0;
-            record.challengeLosses = 0;
+            player.ChallengeState = new ChallengeState { ChallengeId = challenge.Id };
             return null;
+        }
+
+        /// <summary>
+        /// Ends the player's run without its chest.
+        /// </summary>
+        static ApiResult LeaveChallenge(ServerState state, ApiCall call)
+        {
+            lock (state.sync)
+            {
+                Player player = call.player;
+                if (player.ChallengeState.ChallengeId == null)
+                {
+                    return ApiResult.Json(new LeaveChallengePayload { ErrorMessage = "Not on a challenge run", Player = player });
+                }
+                player.ChallengeState = new ChallengeState();
+                return ApiResult.Json(new LeaveChallengePayload { Succeeded = true, Player = player });
+            }
         }
 
         static BattleTokenPayload TokenPayload(ServerState state, BattleRelay.Ticket ticket)
@@ -220,7 +250,7 @@ namespace Dalvodor.Siege.GameServer
                 }
                 else
                 {
-                    SettleChallenge(state, record, ticket.challengeId, won, lost, payload);
+                    SettleChallenge(state, player, ticket.challengeId, won, lost, payload);
                 }
 
                 if (record.goldBattlesDay != now.Date)
@@ -278,23 +308,23 @@ namespace Dalvodor.Siege.GameServer
             }
         }
 
-        static void SettleChallenge(ServerState state, PlayerRecord record, string challengeId, bool won, bool lost, PlayerBattleRewardPayload payload)
+        static void SettleChallenge(ServerState state, Player player, string challengeId, bool won, bool lost, PlayerBattleRewardPayload payload)
         {
             ChallengeRule rule = state.rules.challenges.FindChallenge(challengeId);
-            if (rule == null || record.joinedChallengeId != challengeId)
+            ChallengeState run = player.ChallengeState;
+            if (rule == null || run.ChallengeId != challengeId)
             {
                 return;
             }
-            Player player = record.player;
             if (won)
             {
-                record.challengeWins++;
+                run.Wins++;
             }
             else if (lost)
             {
-                record.challengeLosses++;
+                run.Losses++;
             }
-            payload.ChallengeCompleted = record.challengeWins >= rule.MaxWins || record.challengeLosses >= rule.MaxLosses;
+            payload.ChallengeCompleted = rule.IsRunOver(run.Wins, run.Losses);
 
             GenericRewardPayload rewards = new GenericRewardPayload
             {
@@ -306,7 +336,7 @@ namespace Dalvodor.Siege.GameServer
             {
                 OneTimeChallengeRewardRule reward = rule.OneTimeRewards[i];
                 string key = challengeId + ":" + i;
-                if (!won || record.challengeWins != reward.WinsRequired || player.ChallengeHistory.ClaimedChallengeRewards.Contains(key))
+                if (!won || run.Wins != reward.WinsRequired || player.ChallengeHistory.ClaimedChallengeRewards.Contains(key))
                 {
                     continue;
                 }

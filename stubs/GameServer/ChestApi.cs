@@ -91,8 +91,8 @@ namespace Dalvodor.Siege.GameServer
         {
             lock (state.sync)
             {
-                PlayerRecord record = call.record;
-                ChallengeRule challenge = record.joinedChallengeId != null ? state.rules.challenges.FindChallenge(record.joinedChallengeId) : null;
+                ChallengeState run = call.player.ChallengeState;
+                ChallengeRule challenge = run.ChallengeId != null ? state.rules.challenges.FindChallenge(run.ChallengeId) : null;
                 if (challenge == null)
                 {
                     return ApiResult.Json(Failed(call.player, "No challenge run to close"));
@@ -104,10 +104,8 @@ namespace Dalvodor.Siege.GameServer
                     chestId = state.meta.GetChestIDByName("ChallengeDraft");
                 }
                 bool ownContents = contents != null && (contents.CardCountBase > 0 || contents.GoldMinBase > 0);
-                ChestOpenPayload payload = Open(state, call.player, ownContents ? contents : state.meta.GetChestById(chestId), chestId, Math.Min(record.challengeWins, challenge.MaxWins), 0);
-                record.joinedChallengeId = null;
-                record.challengeWins = 0;
-                record.challengeLosses = 0;
+                ChestOpenPayload payload = Open(state, call.player, ownContents ? contents : state.meta.GetChestById(chestId), chestId, Math.Min(run.Wins, challenge.MaxWins), 0);
+                call.player.ChallengeState = new ChallengeState();
                 return ApiResult.Json(payload);
             }
         }

@@ -76,9 +76,6 @@ namespace Dalvodor.Siege.GameServer
         public int deviceEvents;
         public bool tutorialGemsAwarded;
         public List<int> tutorialChestsAwarded = new List<int>();
-        public string joinedChallengeId;
-        public int challengeWins;
-        public int challengeLosses;
         /// <summary>
         /// The DailyDealID of the rule behind each daily deal slot of the current rotation.
         /// </summary>

@@ -8,7 +8,8 @@ namespace Dalvodor.Siege.Game
 {
     /// <summary>
     /// The running challenge: wins and losses so far, its chest, and the rune point and champion
-    /// chest meters the victory sequence flies rewards into.
+    /// chest meters the victory sequence flies rewards into. The run is the player's
+    /// ChallengeState; a result whose animation is pending is not counted yet.
     /// </summary>
     public class ChallengeProgressUI : MonoBehaviour
     {
@@ -21,6 +22,11 @@ namespace Dalvodor.Siege.Game
         public TextMeshProUGUI descriptionLabel;
         public TextMeshProUGUI winsLabel;
         public TextMeshProUGUI lossesLabel;
+        public TextMeshProUGUI entryLabel;
+        public GameObject joinButton;
+        public GameObject battleButton;
+        public GameObject leaveButton;
+        public GameObject chestButton;
         public RectTransform content;
         public RectTransform winMarker;
         public RectTransform lossMarker;
@@ -35,14 +41,14 @@ namespace Dalvodor.Siege.Game
         public bool openPending { get; set; }
 
         private ChallengeRule challenge;
+        private bool joined;
         private int wins;
         private int losses;
 
         public void SetChallenge(ChallengeRule challenge)
         {
             this.challenge = challenge;
-            wins = 0;
-            losses = 0;
+            entryLabel.text = string.Empty;
         }
 
         public void Show(bool animate)
@@ -53,6 +59,10 @@ namespace Dalvodor.Siege.Game
                 nameLabel.text = challenge.GetDisplayName(language);
                 descriptionLabel.text = challenge.GetDescription(language);
             }
+            ChallengeState run = GameMaster.instance.pmc.player.ChallengeState;
+            joined = challenge != null && run.ChallengeId == challenge.Id;
+            wins = joined ? run.Wins - (victoryPending ? 1 : 0) : 0;
+            losses = joined ? run.Losses - (lossPending ? 1 : 0) : 0;
             RefreshLabels();
             HideRunePoints();
             HideChampionChestProgress();
@@ -68,6 +78,11 @@ namespace Dalvodor.Siege.Game
         {
             winsLabel.text = challenge != null ? wins + "/" + challenge.MaxWins : wins.ToString();
             lossesLabel.text = challenge != null ? losses + "/" + challenge.MaxLosses : losses.ToString();
+            bool runOver = joined && challenge.IsRunOver(wins, losses);
+            joinButton.SetActive(!joined);
+            battleButton.SetActive(joined && !runOver);
+            leaveButton.SetActive(joined && !runOver);
+            chestButton.SetActive(runOver);
         }
 
         public void ShowRunePoints()
@@ -109,6 +124,29 @@ namespace Dalvodor.Siege.Game
         public void OnBattlePress()
         {
             GameMaster.instance.pmc.mainMenu.runeSelectionUI.Show(true, () => GameMaster.instance.LoadBattleRelayScene(true, null));
+        }
+
+        public void OnJoinPress()
+        {
+            new JoinChallengeWebRequest().Send(challenge.Id, payload =>
+            {
+                entryLabel.text = payload.Succeeded ? payload.EntryFee.ToString() : payload.ErrorMessage;
+                Show(false);
+            });
+        }
+
+        public void OnLeavePress()
+        {
+            new LeaveChallengeWebRequest().Send(payload =>
+            {
+                entryLabel.text = payload.Succeeded ? string.Empty : payload.ErrorMessage;
+                Show(false);
+            });
+        }
+
+        public void OnOpenChestPress()
+        {
+            new OpenChallengeChestWebRequest().Send(challenge.ChestContents != null && challenge.ChestContents.Drafts > 0);
         }
     }
 }

@@ -106,6 +106,14 @@ namespace Dalvodor.Siege.SharedDataDefinitions
         #endregion
 
         /// <summary>
+        /// A run ends at the challenge's wins or at its losses.
+        /// </summary>
+        public bool IsRunOver(int wins, int losses)
+        {
+            return wins >= MaxWins || losses >= MaxLosses;
+        }
+
+        /// <summary>
         /// Only adds empty entries for missing keys. Text that already exists is never overwritten.
         /// </summary>
         public void FillOutLanguages()
