@@ -48,6 +48,13 @@ namespace Dalvodor.Siege.Game
 				// added to the header animation.
 				c.BattleResultsFromServer(serverResult);
 
+				ChallengeProgressUI.pendingOneTimeReward = serverResult.ChallengeRewards;
+				// The run is over: the menu comes back on the challenge's page, with its chest.
+				if (serverResult.ChallengeCompleted)
+				{
+					MainMenuUI.startingPage = MainMenuUI.ChallengesPage;
+				}
+
 				if (serverResult.ChallengeRewards != null && serverResult.ChallengeRewards.ChestPayloads != null)
 				{
 					foreach (ChestOpenPayload payload in serverResult.ChallengeRewards.ChestPayloads)
