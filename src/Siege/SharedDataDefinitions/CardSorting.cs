@@ -6,6 +6,7 @@ namespace Dalvodor.Siege.SharedDataDefinitions
     public enum CardSorting
     {
         Cost,
+        Rarity,
         Max
     }
 }
