@@ -19,6 +19,7 @@ namespace Dalvodor.Siege.GameServer
         const int lossVictoryPoints = 20;
         const int leaderboardLength = 100;
         const int headerCount = 25;
+        const int featuredCount = 10;
 
         public static void Register(ApiRouter router, ServerState state)
         {
@@ -30,7 +31,7 @@ namespace Dalvodor.Siege.GameServer
             router.Add("player/{token}/cancelbattle/{battleToken}", call => CancelBattle(state, call));
             router.Add("player/{token}/getmatchreward/{bracket}/{matchGuid}", call => MatchReward(state, call));
 
-            router.Add("getplayerbattleheaders/{profileId}", call => AccountApi.Locked(state, () => ApiResult.Json(Headers(state, call.Arg("profileId"), headerCount))));
+            router.Add("getplayerbattleheaders/{profileId}", call => AccountApi.Locked(state, () => ApiResult.Json(HeadersWithFeatured(state, call.Arg("profileId")))));
             router.Add("getplayerbattleheaderscount/{profileId}/{max}/{version}", call => AccountApi.Locked(state, () =>
                 string.IsNullOrEmpty(call.Field("secretKey"))
                     ? ApiResult.Error(403, "No key")
@@ -361,6 +362,21 @@ namespace Dalvodor.Siege.GameServer
                 rewards.Player = player;
                 payload.ChallengeRewards = rewards;
             }
+        }
+
+        /// <summary>
+        /// The player's battles, then the most recent battles of other players for the featured
+        /// replays.
+        /// </summary>
+        static List<BattleHeader> HeadersWithFeatured(ServerState state, string profileId)
+        {
+            List<BattleHeader> headers = Headers(state, profileId, headerCount);
+            headers.AddRange(state.battleLogs.Values
+                .Select(l => l.header)
+                .Where(h => h.players != null && !headers.Contains(h))
+                .OrderByDescending(h => h.matchTime)
+                .Take(featuredCount));
+            return headers;
         }
 
         static List<BattleHeader> Headers(ServerState state, string profileId, int max)
