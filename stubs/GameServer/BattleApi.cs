@@ -24,6 +24,7 @@ namespace Dalvodor.Siege.GameServer
         {
             router.Add("player/{token}/joinbattle/{runeId}", call => JoinBattle(state, call, false));
             router.Add("player/{token}/joinchallengebattle/{runeId}", call => JoinBattle(state, call, true));
+            router.Add("player/{token}/joinfriendlybattle/{challengeId}/{runeId}", call => JoinBattle(state, call, false));
             router.Add("player/{token}/increasematchmaking/{battleToken}/{count}", call => IncreaseMatchmaking(state, call));
             router.Add("player/{token}/cancelbattle/{battleToken}", call => CancelBattle(state, call));
             router.Add("player/{token}/getmatchreward/{bracket}/{matchGuid}", call => MatchReward(state, call));
@@ -71,6 +72,15 @@ namespace Dalvodor.Siege.GameServer
                 {
                     return ApiResult.Error(409, "The current deck holds a card the player does not own");
                 }
+                string friendlyBattleId = call.Arg("challengeId");
+                if (friendlyBattleId != null)
+                {
+                    string refusal = ClanApi.JoinFriendlyBattle(state, player, friendlyBattleId);
+                    if (refusal != null)
+                    {
+                        return ApiResult.Error(409, refusal);
+                    }
+                }
                 int runeId = call.IntArg("runeId");
                 MetaRuneRule runeRule = runeId > 0 ? state.meta.GetRuneRule(runeId) : null;
                 if (runeRule != null && player.IsRuneReady(state.meta, runeRule, runeId, now))
@@ -79,7 +89,7 @@ namespace Dalvodor.Siege.GameServer
                     profile.ActiveDeck.RuneLevel = player.GetRuneLevel(runeId);
                 }
 
-                BattleRelay.Ticket ticket = state.relay.CreateTicket(call.record, profile, challengeId);
+                BattleRelay.Ticket ticket = state.relay.CreateTicket(call.record, profile, challengeId, friendlyBattleId);
                 return ApiResult.Json(TokenPayload(state, ticket));
             }
         }
@@ -186,8 +196,9 @@ namespace Dalvodor.Siege.GameServer
         /// <summary>
         /// The match's rewards, through the shared rules. A ranked battle: victory points, gold by
         /// destruction and tier up to the daily limit, the next chest of the chest rotation for a
-        /// win. A challenge battle: the run's wins and losses and its one-time rewards (the run's
-        /// chest comes with openchallengechest). Both: the stats and the rune cooldown.
+        /// win, and the destruction points as shields for the clan chest. A challenge battle: the
+        /// run's wins and losses and its one-time rewards (the run's chest comes with
+        /// openchallengechest). A friendly battle: neither. All: the stats and the rune cooldown.
         /// </summary>
         public static void Settle(ServerState state, BattleRelay.Match match)
         {
@@ -209,7 +220,8 @@ namespace Dalvodor.Siege.GameServer
                     achievementPayloads = new List<AchievementReportPayload>()
                 };
 
-                bool ranked = ticket.challengeId == null;
+                bool friendly = ticket.friendlyBattleId != null;
+                bool ranked = ticket.challengeId == null && !friendly;
                 if (ranked)
                 {
                     int points = won ? winVictoryPoints : lost && player.PlayerProgress.Tier >= meta.TierLossThreshold ? -lossVictoryPoints : 0;
@@ -217,8 +229,9 @@ namespace Dalvodor.Siege.GameServer
                     payload.TierChanged = player.AddVictoryPoints(meta, new ServerRuleset(), points);
                     payload.VictoryPoints = player.PlayerProgress.VictoryPoints - before;
                     match.header.playerVictoryPointDelta[i] = payload.VictoryPoints;
+                    ClanApi.AddChestShields(state, player, destruction, now);
                 }
-                else
+                else if (!friendly)
                 {
                     SettleChallenge(state, record, ticket.challengeId, won, lost, payload);
                 }

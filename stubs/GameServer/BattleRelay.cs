@@ -39,6 +39,10 @@ namespace Dalvodor.Siege.GameServer
             public PlayerRecord record;
             public PlayerProfile profile;
             public string challengeId;
+            /// <summary>
+            /// The clan challenge a friendly battle was taken from.
+            /// </summary>
+            public string friendlyBattleId;
             public int increaseCount;
             public DateTime created = DateTime.UtcNow;
             public Connection connection;
@@ -105,7 +109,7 @@ namespace Dalvodor.Siege.GameServer
         /// A new token for a player looking for a battle. A player already in an unfinished
         /// match gets that match's token back.
         /// </summary>
-        public Ticket CreateTicket(PlayerRecord record, PlayerProfile profile, string challengeId)
+        public Ticket CreateTicket(PlayerRecord record, PlayerProfile profile, string challengeId, string friendlyBattleId)
         {
             Ticket active = ActiveTicket(record.player.id);
             if (active != null)
@@ -116,7 +120,7 @@ namespace Dalvodor.Siege.GameServer
             {
                 DropTicket(old);
             }
-            Ticket ticket = new Ticket { token = Guid.NewGuid().ToString("N"), record = record, profile = profile, challengeId = challengeId };
+            Ticket ticket = new Ticket { token = Guid.NewGuid().ToString("N"), record = record, profile = profile, challengeId = challengeId, friendlyBattleId = friendlyBattleId };
             tickets[ticket.token] = ticket;
             return ticket;
         }
@@ -376,7 +380,8 @@ namespace Dalvodor.Siege.GameServer
         /// <summary>
         /// Pairs the ticket with the waiting ticket nearest in victory points within the search
         /// range, which widens with each matchmaking increase; challenge tickets pair only within
-        /// their challenge.
+        /// their challenge, and the two of a friendly battle only with each other, whatever their
+        /// points.
         /// </summary>
         void TryPair(Ticket ticket)
         {
@@ -384,13 +389,13 @@ namespace Dalvodor.Siege.GameServer
             int bestDistance = int.MaxValue;
             foreach (Ticket other in tickets.Values)
             {
-                if (other == ticket || other.match != null || other.connection == null || other.record == ticket.record || other.challengeId != ticket.challengeId)
+                if (other == ticket || other.match != null || other.connection == null || other.record == ticket.record || other.challengeId != ticket.challengeId || other.friendlyBattleId != ticket.friendlyBattleId)
                 {
                     continue;
                 }
                 int distance = Math.Abs(other.profile.VictoryPoints - ticket.profile.VictoryPoints);
                 int range = matchRangeStep * (1 + Math.Max(other.increaseCount, ticket.increaseCount));
-                if (distance <= range && distance < bestDistance)
+                if ((distance <= range || ticket.friendlyBattleId != null) && distance < bestDistance)
                 {
                     best = other;
                     bestDistance = distance;

@@ -1,4 +1,4 @@
-// Stand-in for the game's server: clans (create, join, info) and their chat (send, history, long poll).
+// Stand-in for the game's server: clans (create, join, info, rune points, the clan chest, friendly battle challenges) and their chat (send, history, long poll).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -234,13 +234,21 @@ namespace Dalvodor.Siege.GameServer
             string lastId = call.Field("lastMessageId");
             DateTime until = DateTime.UtcNow + longPoll;
             int seen = -1;
+            ClanRecord clan = null;
             while (true)
             {
                 lock (state.sync)
                 {
-                    ClanRecord clan = ClanOf(state, call.player);
+                    // The poll follows the player into a new clan; a player put out of its clan,
+                    // since its last message or during the poll, still gets the message that did it.
+                    ClanRecord member = ClanOf(state, call.player);
+                    bool moved = member != null && member != clan;
+                    if (seen < 0 || moved)
+                    {
+                        clan = member ?? state.clans.Values.FirstOrDefault(c => c.messages.Exists(m => m.id == lastId));
+                    }
                     List<ClanMessage> messages = clan != null ? clan.messages : new List<ClanMessage>();
-                    if (seen < 0)
+                    if (seen < 0 || moved)
                     {
                         int index = string.IsNullOrEmpty(lastId) ? -1 : messages.FindIndex(m => m.id == lastId);
                         seen = index >= 0 ? index + 1 : messages.Count;
@@ -300,6 +308,19 @@ namespace Dalvodor.Siege.GameServer
                     case ClanMessageType.PromotePlayer:
                     case ClanMessageType.DemotePlayer:
                         error = ChangeMember(state, clan, rank, message);
+                        break;
+                    case ClanMessageType.SpendRunePoints:
+                        error = SpendRunePoints(state, clan, player, message);
+                        break;
+                    case ClanMessageType.FriendlyBattle:
+                        // A challenge, or its challenger taking back a challenge still open; only
+                        // the server names who took one.
+                        ClanMessage challenge = message.targetClanMessageId != null ? Challenge(record, message.targetClanMessageId) : null;
+                        if (message.targetClanMessageId != null && (challenge == null || challenge.InitiatingPlayer != player.PublicProfileID || ChallengeClosing(record, challenge.id) != null))
+                        {
+                            error = "NotAllowed";
+                        }
+                        message.TargetPlayerId = null;
                         break;
                     case ClanMessageType.ClanUpdated:
                         if (message.newClanOptions != null)
@@ -361,6 +382,133 @@ namespace Dalvodor.Siege.GameServer
             message.affectedPlayerId = targetId;
             message.affectedPlayerRank = clan.Members.ContainsKey(targetId) ? clan.Members[targetId] : target;
             return null;
+        }
+
+        /// <summary>
+        /// Moves the player's rune points to a clan rune of the season, season points first as
+        /// Player.UpgradeRune spends them. The rune is unlocked once its points pass the first
+        /// cost and goes up a level as they pass each next one.
+        /// </summary>
+        static string SpendRunePoints(ServerState state, Clan clan, Player player, ClanMessage message)
+        {
+            SeasonRuneInfo info = state.meta.SeasonRule.RuneInfo.FirstOrDefault(r => r.RuneId == message.RuneId);
+            if (info == null || info.Rank != RuneRank.Clan || message.RunePoints <= 0)
+            {
+                return "NotAClanRune";
+            }
+            if (player.Season.RunePoints + player.PlayerProgress.PermanentRunePoints < message.RunePoints)
+            {
+                return "NotEnoughRunePoints";
+            }
+            int fromSeason = Math.Min(player.Season.RunePoints, message.RunePoints);
+            player.Season.RunePoints -= fromSeason;
+            player.PlayerProgress.PermanentRunePoints -= message.RunePoints - fromSeason;
+
+            ClanRuneStat rune = clan.Season.Runes.FirstOrDefault(r => r.RuneId == info.RuneId);
+            if (rune == null)
+            {
+                rune = new ClanRuneStat { RuneId = info.RuneId, RuneContributions = new Dictionary<string, int>() };
+                clan.Season.Runes.Add(rune);
+            }
+            rune.RunePointsSpent += message.RunePoints;
+            int contributed;
+            rune.RuneContributions.TryGetValue(player.PublicProfileID, out contributed);
+            rune.RuneContributions[player.PublicProfileID] = contributed + message.RunePoints;
+
+            int levels = 0;
+            int cost = 0;
+            int maxLevels = Math.Min(info.Cost.Length, state.rules.battle.MatchRuleset.RuneLevels);
+            while (levels < maxLevels && rune.RunePointsSpent >= cost + info.Cost[levels])
+            {
+                cost += info.Cost[levels];
+                levels++;
+            }
+            rune.Unlocked = levels > 0;
+            rune.Level = Math.Max(0, levels - 1);
+            return null;
+        }
+
+        /// <summary>
+        /// The friendly battle challenge challengeId of the clan, and the message that closed it
+        /// (its taker's, or its challenger's taking it back).
+        /// </summary>
+        static ClanMessage Challenge(ClanRecord record, string challengeId)
+        {
+            return record.messages.FirstOrDefault(m => m.id == challengeId && m.messageType == ClanMessageType.FriendlyBattle && m.targetClanMessageId == null);
+        }
+
+        static ClanMessage ChallengeClosing(ClanRecord record, string challengeId)
+        {
+            return record.messages.FirstOrDefault(m => m.messageType == ClanMessageType.FriendlyBattle && m.targetClanMessageId == challengeId);
+        }
+
+        /// <summary>
+        /// Lets the player into the friendly battle of a challenge of its clan: another member
+        /// takes a challenge still open, and the clan hears who took it; the challenger comes once
+        /// it is taken. Null when the player may join, else why not.
+        /// </summary>
+        public static string JoinFriendlyBattle(ServerState state, Player player, string challengeId)
+        {
+            ClanRecord record = ClanOf(state, player);
+            ClanMessage challenge = record != null ? Challenge(record, challengeId) : null;
+            if (challenge == null)
+            {
+                return "No such challenge";
+            }
+            ClanMessage taken = ChallengeClosing(record, challengeId);
+            if (challenge.InitiatingPlayer == player.PublicProfileID)
+            {
+                return taken != null && taken.TargetPlayerId == player.PublicProfileID ? null : "The challenge is not taken";
+            }
+            if (taken != null)
+            {
+                return taken.InitiatingPlayer == player.PublicProfileID ? null : "The challenge is taken";
+            }
+            Post(state, record.clan, new ClanMessage
+            {
+                messageType = ClanMessageType.FriendlyBattle,
+                targetClanMessageId = challengeId,
+                TargetPlayerId = challenge.InitiatingPlayer,
+                InitiatingPlayer = player.PublicProfileID,
+                InitiatingPlayerRank = record.clan.Members[player.PublicProfileID],
+                PlayerName = player.DisplayName
+            });
+            return null;
+        }
+
+        /// <summary>
+        /// A member's battle adds its shields to the clan chest, up to the rules' last level,
+        /// until the chest's time is up. The first shields after the chest's reset start a new
+        /// chest of ClanChestDurationMinutes, reset again on the rules' day after it ends.
+        /// </summary>
+        public static void AddChestShields(ServerState state, Player player, int shields, DateTime now)
+        {
+            ClanRecord record = ClanOf(state, player);
+            ClanRuleset rules = state.meta.clanRuleset;
+            if (record == null || rules == null || shields <= 0)
+            {
+                return;
+            }
+            Clan clan = record.clan;
+            if (now >= clan.ChestNextResetTime)
+            {
+                clan.ClanChestProgress.Clear();
+                clan.ChestEndTime = now.AddMinutes(rules.ClanChestDurationMinutes);
+                DateTime reset = clan.ChestEndTime.Date.AddDays(1);
+                while ((int)reset.DayOfWeek != rules.ClanChestResetDayOfWeek)
+                {
+                    reset = reset.AddDays(1);
+                }
+                clan.ChestNextResetTime = reset;
+            }
+            int total = clan.ClanChestProgress.Values.Sum();
+            if (now >= clan.ChestEndTime || total >= rules.GetMaxShields())
+            {
+                return;
+            }
+            int earned;
+            clan.ClanChestProgress.TryGetValue(player.PublicProfileID, out earned);
+            clan.ClanChestProgress[player.PublicProfileID] = earned + Math.Min(shields, rules.GetMaxShields() - total);
         }
 
         static void ApplyOptions(Clan clan, ClanOptions options)

@@ -15,6 +15,7 @@ namespace Dalvodor.Siege.SharedDataDefinitions
         DemotePlayer,
         InvitePlayer,
         UpdateClanScore,
-        SpendRunePoints
+        SpendRunePoints,
+        FriendlyBattle
     }
 }
