@@ -442,6 +442,7 @@ namespace Dalvodor.Siege.Game
                     theGameUI.InitializeGameUI(playerCommandForwarder, sceneCameraControls[i].theCamera, gameSimulationContext);
                     sceneCameraControls[i].RegisterGameplayUI(theGameUI);
                     pmc.mainMenu.victoryRewardUI.Initialize(pmc.player);
+                    pmc.mainMenu.victoryRewardUI.inFriendlyBattle = GameMaster.instance.inFriendlyBattle;
                     theGameUI.victoryRewardUI = pmc.mainMenu.victoryRewardUI;
                 }
             }

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using Newtonsoft.Json;
 using Dalvodor.Siege.SharedDataDefinitions;
 using TMPro;
 using UnityEngine;
@@ -35,6 +37,7 @@ namespace Dalvodor.Siege.Game
 
         private PlayerModelCoordinator pmc;
         private readonly List<GameObject> chatEntries = new List<GameObject>();
+        private ClanMessage friendlyBattleChallenge;
 
         void OnEnable()
         {
@@ -64,6 +67,7 @@ namespace Dalvodor.Siege.Game
             }
             RefreshClanBanner();
             RebuildChat();
+            RefreshFriendlyBattleChallenge();
         }
 
         public void RefreshClanBanner()
@@ -82,6 +86,13 @@ namespace Dalvodor.Siege.Game
 
         void OnMessagesReceived(List<ClanMessage> messages)
         {
+            foreach (ClanMessage message in messages)
+            {
+                if (message.messageType == ClanMessageType.FriendlyBattle)
+                {
+                    OnFriendlyBattleMessage(message);
+                }
+            }
             if (gameObject.activeInHierarchy)
             {
                 RebuildChat();
@@ -164,7 +175,7 @@ namespace Dalvodor.Siege.Game
 
         public void OnClanChestPress()
         {
-            clanChestUI.Show(pmc, null);
+            RequestClanInfo(pmc.mainMenu.clanScreen.ShowChestInfo);
         }
 
         public void OnFriendlyBattlePress()
@@ -180,7 +191,17 @@ namespace Dalvodor.Siege.Game
                 waitingForFriendlyBattle = true;
                 friendlyBattleWaitingDisplay.SetActive(true);
                 GameMaster.instance.inFriendlyBattle = true;
-                GameMaster.instance.LoadBattleRelayScene(false, null);
+                pmc.SendClanMessage(new ClanMessage
+                {
+                    messageType = ClanMessageType.FriendlyBattle,
+                    MessageText = JsonConvert.SerializeObject(new FriendlyBattleMessagePayload
+                    {
+                        ChallengeText = chatInput.text.Trim(),
+                        InitiatorVictoryPoints = pmc.player.PlayerProgress.VictoryPoints,
+                        InitiatorTier = pmc.player.PlayerProgress.Tier
+                    })
+                });
+                chatInput.text = string.Empty;
             });
         }
 
@@ -189,24 +210,109 @@ namespace Dalvodor.Siege.Game
             FriendlyBattlePending = false;
             waitingForFriendlyBattle = false;
             friendlyBattleWaitingDisplay.SetActive(false);
+            GameMaster.instance.inFriendlyBattle = false;
+            ClanMessage challenge = pmc.clanMessages.FindLast(message => message.messageType == ClanMessageType.FriendlyBattle && message.targetClanMessageId == null && message.InitiatingPlayer == pmc.player.PublicProfileID);
+            if (challenge != null)
+            {
+                pmc.SendClanMessage(new ClanMessage { messageType = ClanMessageType.FriendlyBattle, targetClanMessageId = challenge.id });
+            }
+        }
+
+        /// <summary>
+        /// Takes the challenge shown on the friendly battle panel: once the rune is chosen the
+        /// server gives the battle's token and tells the challenger.
+        /// </summary>
+        public void OnAcceptFriendlyBattlePress()
+        {
+            if (friendlyBattleChallenge == null || waitingForFriendlyBattle)
+            {
+                return;
+            }
+            string challengeId = friendlyBattleChallenge.id;
+            FriendlyBattlePending = true;
+            pmc.mainMenu.runeSelectionUI.Show(true, () =>
+            {
+                FriendlyBattlePending = false;
+                friendlyBattleChallenge = null;
+                RefreshFriendlyBattleChallenge();
+                new JoinBattleWebRequest().Send(challengeId, FriendlyBattleTokenReceived, pmc.selectedRuneId);
+            });
+        }
+
+        /// <summary>
+        /// Another member's challenge shows on the friendly battle panel until someone takes it
+        /// or its challenger takes it back; the challenger, told its challenge was taken, asks
+        /// for its token too.
+        /// </summary>
+        void OnFriendlyBattleMessage(ClanMessage message)
+        {
+            string playerId = pmc.player.PublicProfileID;
+            if (message.targetClanMessageId == null)
+            {
+                if (message.InitiatingPlayer != playerId)
+                {
+                    friendlyBattleChallenge = message;
+                    RefreshFriendlyBattleChallenge();
+                }
+                return;
+            }
+            if (friendlyBattleChallenge != null && friendlyBattleChallenge.id == message.targetClanMessageId)
+            {
+                friendlyBattleChallenge = null;
+                RefreshFriendlyBattleChallenge();
+            }
+            if (message.TargetPlayerId == playerId && waitingForFriendlyBattle)
+            {
+                waitingForFriendlyBattle = false;
+                friendlyBattleWaitingDisplay.SetActive(false);
+                new JoinBattleWebRequest().Send(message.targetClanMessageId, FriendlyBattleTokenReceived, pmc.selectedRuneId);
+            }
+        }
+
+        void FriendlyBattleTokenReceived(BattleTokenPayload payload)
+        {
+            if (payload == null)
+            {
+                GameMaster.instance.inFriendlyBattle = false;
+                pmc.mainMenu.ShowFloatingText(I2.Loc.ScriptLocalization.Get("FriendlyBattleUnavailable"), Color.white);
+                return;
+            }
+            GameMaster.instance.inFriendlyBattle = true;
+            GameMaster.instance.LoadBattleRelayScene(false, payload);
+        }
+
+        void RefreshFriendlyBattleChallenge()
+        {
+            GameObject panel = pmc.mainMenu.clanScreen.friendlyBattleUI;
+            panel.SetActive(friendlyBattleChallenge != null);
+            if (friendlyBattleChallenge != null)
+            {
+                FriendlyBattleMessagePayload challenge = JsonConvert.DeserializeObject<FriendlyBattleMessagePayload>(friendlyBattleChallenge.MessageText);
+                panel.GetComponentInChildren<TextMeshProUGUI>(true).text = string.Format("{0} ({1}, {2}): {3}", friendlyBattleChallenge.PlayerName, challenge.InitiatorVictoryPoints, challenge.InitiatorTier + 1, challenge.ChallengeText);
+            }
         }
 
         public void OnClanInfoPress()
+        {
+            RequestClanInfo(pmc.mainMenu.clanScreen.ShowClanInfo);
+        }
+
+        void RequestClanInfo(Action<ClanInfoPayload> show)
         {
             if (ClanEntryUI.outstandingClanInfoRequest || string.IsNullOrEmpty(pmc.player.ClanID))
             {
                 return;
             }
             ClanEntryUI.outstandingClanInfoRequest = true;
-            new ClanInfoWebRequest().Send(pmc.player.ClanID, payload =>
+            pmc.RefreshClan(payload =>
             {
                 if (payload == null)
                 {
                     ClanEntryUI.outstandingClanInfoRequest = false;
                     return;
                 }
-                pmc.mainMenu.clanScreen.ShowClanInfo(payload);
-            }, 3);
+                show(payload);
+            });
         }
     }
 }

@@ -7,7 +7,8 @@ using UnityEngine.UI;
 namespace Dalvodor.Siege.Game
 {
     /// <summary>
-    /// A clan's page: banner, description, score, members, and the join or leave button.
+    /// A clan's page: banner, description, score, members with what the viewer's rank allows on
+    /// them, and the join or leave button.
     /// </summary>
     public class ClanInfoUI : MonoBehaviour
     {
@@ -20,13 +21,13 @@ namespace Dalvodor.Siege.Game
         public Image background;
         public Image icon;
         public RectTransform memberContainer;
-        public GameObject memberEntryPrefab;
+        public ClanMemberEntryUI memberEntryPrefab;
         public Button joinButton;
         public Button leaveButton;
 
         private PlayerModelCoordinator pmc;
         private ClanInfoPayload payload;
-        private readonly List<GameObject> memberEntries = new List<GameObject>();
+        private readonly List<ClanMemberEntryUI> memberEntries = new List<ClanMemberEntryUI>();
 
         public void Show(PlayerModelCoordinator pmc, ClanInfoPayload payload)
         {
@@ -59,23 +60,30 @@ namespace Dalvodor.Siege.Game
             minimumTierLabel.text = (clan.MinimumTier + 1).ToString();
             SpriteManager.instance.SetClanArt(clan, border, background, icon);
 
-            foreach (GameObject entry in memberEntries)
+            bool ownClan = pmc.player.ClanID == clan.id;
+            ClanRank viewerRank;
+            if (!ownClan || !clan.Members.TryGetValue(pmc.player.PublicProfileID, out viewerRank))
             {
-                Destroy(entry);
+                viewerRank = ClanRank.Member;
+            }
+            foreach (ClanMemberEntryUI entry in memberEntries)
+            {
+                Destroy(entry.gameObject);
             }
             memberEntries.Clear();
             if (payload.members != null)
             {
                 foreach (PlayerProfile member in payload.members)
                 {
-                    GameObject entry = Instantiate(memberEntryPrefab, memberContainer);
+                    ClanMemberEntryUI entry = Instantiate(memberEntryPrefab, memberContainer);
                     entry.transform.localScale = Vector3.one;
-                    entry.GetComponentInChildren<TextMeshProUGUI>().text = member.GetDisplayName();
+                    ClanRank rank;
+                    clan.Members.TryGetValue(member.PlayerProfileID, out rank);
+                    entry.Initialize(pmc, member, rank, viewerRank);
                     memberEntries.Add(entry);
                 }
             }
 
-            bool ownClan = pmc.player.ClanID == clan.id;
             joinButton.gameObject.SetActive(!ownClan && string.IsNullOrEmpty(pmc.player.ClanID));
             joinButton.interactable = pmc.player.PlayerProgress.Tier >= clan.MinimumTier;
             leaveButton.gameObject.SetActive(ownClan);

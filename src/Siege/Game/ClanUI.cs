@@ -137,9 +137,9 @@ namespace Dalvodor.Siege.Game
 
         public void ShowClanBrowser()
         {
-            // Only the info and locked screens are hidden here. The hub, options and creation
-            // screens keep their state.
+            // The hub goes with the clan; the options and creation screens keep their state.
             clanInfo.Hide();
+            clanHub.gameObject.SetActive(false);
             clanBrowser.Show();
             lockedScreen.gameObject.SetActive(false);
         }

@@ -555,8 +555,87 @@ namespace Dalvodor.Siege.Game
 
             if (!historical)
             {
+                ActOnClanMessages(received);
                 clanChatConnected = false;
                 ConnectClanChat();
+            }
+        }
+
+        /// <summary>
+        /// What members did to the clan: the player put out of it, or leaving it, loses the clan
+        /// and sees the clan browser; any other change to the clan or its members fetches the clan
+        /// again.
+        /// </summary>
+        private void ActOnClanMessages(List<ClanMessage> messages)
+        {
+            bool clanChanged = false;
+            foreach (ClanMessage message in messages)
+            {
+                switch (message.messageType)
+                {
+                    case ClanMessageType.KickPlayer:
+                    case ClanMessageType.LeaveClan:
+                        string leaverId = message.messageType == ClanMessageType.KickPlayer ? message.affectedPlayerId : message.InitiatingPlayer;
+                        if (leaverId == player.PublicProfileID)
+                        {
+                            LeftClan();
+                            return;
+                        }
+                        clanChanged = true;
+                        break;
+                    case ClanMessageType.ClanUpdated:
+                    case ClanMessageType.PromotePlayer:
+                    case ClanMessageType.DemotePlayer:
+                    case ClanMessageType.SpendRunePoints:
+                        clanChanged = true;
+                        break;
+                }
+            }
+            if (clanChanged)
+            {
+                RefreshClan(ClanRefreshed);
+            }
+        }
+
+        private void LeftClan()
+        {
+            player.ClanID = null;
+            player.ClanName = null;
+            playerClan = null;
+            clanMessages.Clear();
+            if (mainMenu != null)
+            {
+                mainMenu.clanScreen.ShowHomeScreen();
+            }
+        }
+
+        /// <summary>
+        /// Fetches the player's clan again and keeps it; then hands on the clan's info, or null
+        /// when it did not come.
+        /// </summary>
+        public void RefreshClan(Action<ClanInfoPayload> then)
+        {
+            new ClanInfoWebRequest().Send(player.ClanID, payload =>
+            {
+                if (payload != null && payload.clan.id == player.ClanID)
+                {
+                    playerClan = payload.clan;
+                }
+                then(payload);
+            }, 3);
+        }
+
+        private void ClanRefreshed(ClanInfoPayload payload)
+        {
+            if (payload == null || mainMenu == null)
+            {
+                return;
+            }
+            ClanUI clanScreen = mainMenu.clanScreen;
+            clanScreen.RefreshUI();
+            if (clanScreen.clanInfo.gameObject.activeSelf)
+            {
+                clanScreen.clanInfo.RefreshUI(payload);
             }
         }
 

@@ -35,6 +35,10 @@ namespace Dalvodor.Siege.Game
             if (payload == null || !payload.Succeeded)
             {
                 Debug.LogWarning("Clan message refused: " + (payload != null ? payload.ErrorMessage : resp.StatusCode.ToString()));
+                if (payload != null)
+                {
+                    InfoPopupUI.instance.ShowInfo(payload.ErrorMessage, I2.Loc.ScriptLocalization.Get("GenericProblemHeader"), false);
+                }
             }
         }
     }

@@ -164,6 +164,18 @@ namespace Dalvodor.Siege.Game
                     profile.spellCards = ProfileCards(profile.transform, "SpellCard", SpellSlotCount);
                 }
             }
+            RuneInfoPopupUI runeInfoPopup = menu.runeSelectionUI.runeInfoPopup;
+            if (runeInfoPopup.contributeButtons.Length == 0)
+            {
+                // A button per contribution amount, greyed through its image.
+                runeInfoPopup.contributeButtons = new Button[runeInfoPopup.contributeAmounts.Length];
+                for (int i = 0; i < runeInfoPopup.contributeButtons.Length; i++)
+                {
+                    GameObject button = Rect(runeInfoPopup.transform, "ContributeButton" + i).gameObject;
+                    button.AddComponent<Image>();
+                    runeInfoPopup.contributeButtons[i] = button.AddComponent<Button>();
+                }
+            }
             NewsUI news = battleScreen.newsUI;
             while (news.tabs.Count < NewsTabCount)
             {
