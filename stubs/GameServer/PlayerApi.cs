@@ -75,9 +75,14 @@ namespace Dalvodor.Siege.GameServer
             {
                 Player player = call.player;
                 Tutorial tutorial = (Tutorial)call.IntArg("tutorial");
+                int step = Math.Max(0, call.IntArg("step"));
+                if (!new B17TutorialProvider().TutorialStateIsValid(state.meta, player, tutorial, step, DateTime.UtcNow))
+                {
+                    return ApiResult.Json(new TutorialUpdatePayload { Player = player });
+                }
                 bool changed = player.currentActiveTutorial != tutorial;
                 player.currentActiveTutorial = tutorial;
-                player.completedTutorialActions = Math.Max(0, call.IntArg("step"));
+                player.completedTutorialActions = step;
                 return ApiResult.Json(new TutorialUpdatePayload { Player = player, NewTutorialAvailable = changed && tutorial != Dalvodor.Siege.SharedDataDefinitions.Tutorial.None });
             }
         }
