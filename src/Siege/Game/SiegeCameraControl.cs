@@ -140,6 +140,11 @@ namespace Dalvodor.Siege.Game
             }
 
             SetFocus(focus + direction * scrollSpeed * Time.unscaledDeltaTime);
+            // The first tutorial match waits for the player to look back at their own base.
+            if (focus <= Mathf.Clamp(-castleFocus, minFocus, maxFocus) && TutorialUI.instance != null)
+            {
+                TutorialUI.instance.TriggerTutorialEvent(Tutorial.TutorialFirstMatch, TutorialUI.TutorialAction.ScrollToBase);
+            }
         }
 
         public void MoveToCenter(float duration, Action onComplete)

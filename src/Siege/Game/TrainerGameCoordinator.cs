@@ -183,6 +183,11 @@ namespace Dalvodor.Siege.Game
 
             float secondsToComplete = (float)gameSimulationContext.lockstepSimulation.SimulationFrame / (float)gameSimulationContext.lockstepSimulation.SimulationFramesPerSecond;
             GameMaster.instance.pmc.gameplayUI.EndGame(gameSimulationContext, gameSimulationContext.winner == WinningPlayer.Player0, secondsToComplete, rewardPayload);
+
+            if (tutorialIndex >= 0 && TutorialUI.instance != null)
+            {
+                TutorialUI.instance.TriggerTutorialEvent(TutorialUI.activeTutorial, TutorialUI.TutorialAction.MatchComplete);
+            }
         }
 
         public override void OnShowPlayerEmote(int playerIndex, int emoteIndex)

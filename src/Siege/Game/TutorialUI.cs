@@ -613,6 +613,9 @@ namespace Dalvodor.Siege.Game {
 						StopCardHighlights();
 						// Moves past step 9. InBattleHandholdingMode then reports false.
 						this.completedTutorialActions++;
+						// Step 10 starts the first metagame tutorial, back in the menu.
+						activeTutorial = Tutorial.TutorialFirstMetagame;
+						(new UpdateTutorialWebRequest()).Send(Tutorial.TutorialFirstMetagame, this.completedTutorialActions);
 					}
 					break;
 			}
@@ -1260,6 +1263,15 @@ namespace Dalvodor.Siege.Game {
 						StopUnitHighlights();
 						StopCardHighlights();
 						this.completedTutorialActions++;
+						// A lost match is played again; a won one goes on to the second metagame
+						// tutorial at step 42.
+						lostSecondTutorial = this.context.winner != WinningPlayer.Player0;
+						if (lostSecondTutorial) {
+							ResetSecondMatchState();
+						} else {
+							activeTutorial = Tutorial.TutorialSecondMetagame;
+							(new UpdateTutorialWebRequest()).Send(Tutorial.TutorialSecondMetagame, this.completedTutorialActions);
+						}
 					}
 					break;
 			}

@@ -87,7 +87,7 @@ namespace Dalvodor.Siege.Game
             BuildScreen<NotEnoughGemsPopup>(NotEnoughGemsPopup.instance, menu.transform);
             BuildScreen<PurchaseCoinsForGemsPopup>(PurchaseCoinsForGemsPopup.instance, menu.transform);
             BuildScreen<GPGSUI>(GPGSUI.instance, menu.transform);
-            BuildScreen<TutorialUI>(TutorialUI.instance, menu.transform);
+            BuildScreen<TutorialUI>(TutorialUI.instance, menuCanvas.transform);
             AssociateDeviceUI associate = BuildScreen<AssociateDeviceUI>(AssociateDeviceUI.instance, menu.transform);
             if (associate.Name == null || associate.Name.Length == 0)
             {
