@@ -159,8 +159,9 @@ namespace Dalvodor.Siege.GameServer
         }
 
         /// <summary>
-        /// A new player: the meta rules' starting hand in each of three decks, the kingdom of the
-        /// first tier, the season's runes listed but locked, and the free chest timer started.
+        /// A new player: in the first tutorial match with the meta rules' tutorial hand in each of
+        /// three decks, the kingdom of the first tier, the season's runes listed but locked, and
+        /// the free chest timer started.
         /// </summary>
         public PlayerRecord NewPlayer(string deviceId)
         {
@@ -177,17 +178,17 @@ namespace Dalvodor.Siege.GameServer
             player.AssociatedDeviceHashes = new List<string>();
             player.AssociatedDevices = new Dictionary<string, DeviceAssociation>();
             player.PendingDraftRewards = new List<ChestReward>();
-            player.currentActiveTutorial = Tutorial.None;
+            player.currentActiveTutorial = Tutorial.TutorialFirstMatch;
 
             player.PlayerProgress = new PlayerProgress();
-            foreach (int cardId in rules.StartingHand.Cards)
+            foreach (int cardId in rules.StartingTutorialHand.Cards)
             {
                 player.PlayerProgress.AddCard(cardId);
             }
             player.Decks = new List<Deck>();
             for (int i = 0; i < 3; i++)
             {
-                player.Decks.Add(new Deck { SpellCards = rules.StartingHand.SpellCards.ToArray(), TroopCards = rules.StartingHand.TroopCards.ToArray() });
+                player.Decks.Add(new Deck { SpellCards = rules.StartingTutorialHand.SpellCards.ToArray(), TroopCards = rules.StartingTutorialHand.TroopCards.ToArray() });
             }
             player.CurrentDeck = 0;
 

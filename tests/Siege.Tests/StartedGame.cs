@@ -4,6 +4,7 @@ using System.IO;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using Dalvodor.Siege.Game;
+using Dalvodor.Siege.SharedDataDefinitions;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -88,6 +89,7 @@ namespace Siege.Tests
             GameMaster.loadInProgress = false;
             GameMaster.playingTrainer = false;
             GameMaster.hasAlreadyStartedUp = false;
+            TutorialUI.activeTutorial = Tutorial.None;
             Directory.Delete(DataPath, true);
         }
     }

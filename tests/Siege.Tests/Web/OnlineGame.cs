@@ -17,7 +17,9 @@ namespace Siege.Tests.Web
     /// <summary>
     /// The server stand-in as a child process on a free loopback port, and the client started
     /// against it by the start's own Main, for one frame; the constructor runs frames on until the
-    /// player is logged in and the menu is built. What the game logs is kept in Log.
+    /// player is logged in and the menu is built. The device's player has been through the
+    /// tutorial before, unless the game is made for a new player. What the game logs is kept in
+    /// Log.
     /// </summary>
     public sealed class OnlineGame : StartedGame
     {
@@ -28,7 +30,11 @@ namespace Siege.Tests.Web
         readonly LogWriter log;
         public readonly string Root;
 
-        public OnlineGame()
+        public OnlineGame() : this(false)
+        {
+        }
+
+        internal OnlineGame(bool newPlayer)
         {
             int port = FreePort();
             Root = "http://127.0.0.1:" + port + "/";
@@ -62,7 +68,15 @@ namespace Siege.Tests.Web
                 throw new InvalidOperationException("The start did not start against " + Root);
             }
             EngineLoop.realTime = false;
-            RunUntil(() => Pmc != null && Pmc.mainMenu != null && Pmc.gameplayUI != null && GameMaster.instance.ReadyToJoinBattle);
+            if (!newPlayer)
+            {
+                // Before the client's login: this device's player, as an earlier run left it with
+                // the tutorial done.
+                LoginPayload earlier = LoginOtherDevice(SystemInfo.deviceUniqueIdentifier);
+                Get("api/player/" + earlier.sessionToken + "/updatetutorial/" + (int)Tutorial.None + "/200");
+            }
+            // A new player's tutorial match takes the battle gate as soon as the menu is built.
+            RunUntil(() => Pmc != null && Pmc.mainMenu != null && Pmc.gameplayUI != null && (newPlayer || GameMaster.instance.ReadyToJoinBattle));
         }
 
         public PlayerModelCoordinator Pmc { get { return GameMaster.instance != null ? GameMaster.instance.pmc : null; } }

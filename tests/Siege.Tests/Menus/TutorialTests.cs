@@ -1,0 +1,89 @@
+using Dalvodor.Siege.Game;
+using Dalvodor.Siege.SharedDataDefinitions;
+using Siege.Tests.Web;
+using UnityEngine;
+using Xunit;
+
+namespace Siege.Tests.Menus
+{
+    /// <summary>
+    /// The tutorial of a new player against the server stand-in, driven by the player's taps.
+    /// </summary>
+    [Collection("Engine")]
+    public class TutorialTests
+    {
+        [Fact]
+        public void NewPlayerPlaysTheFirstTutorialMatchToItsRecordedEnd()
+        {
+            using (OnlineGame game = new OnlineGame(true))
+            {
+                Assert.Equal(Tutorial.TutorialFirstMatch, game.Player.currentActiveTutorial);
+                StartedGame.RunUntil(() => Battle() != null && Battle().gameRunning, 3000);
+                Assert.IsType<TrainerGameCoordinator>(GameCoordinator.instance);
+                GameSimulationContext context = Battle();
+                GameplayUI hud = game.Pmc.gameplayUI;
+                SiegeCameraControl camera = SiegeCameraControl.siegeCameras[0];
+
+                // The opening tours both bases, then points the player back to their own; the
+                // battle pauses on the first unit button once there is mana for it.
+                StartedGame.RunUntil(() => TutorialUI.instance.GetComponentInChildren<UIPointer>() != null, 2500);
+                StartedGame.RunUntil(() =>
+                {
+                    camera.ScrollDown();
+                    return Time.timeScale == 0f;
+                }, 500);
+
+                // Two riflemen and two rocket launchers, each tapped when the battle pauses on its
+                // button; a tap on a button still dark for want of mana is refused and tapped again.
+                foreach (int slot in new[] { 0, 0, 1, 1 })
+                {
+                    Assert.True(hud.spawnButtons[slot].myButton.enabled);
+                    StartedGame.RunUntil(() =>
+                    {
+                        hud.spawnButtons[slot].SpawnOnButtonPress();
+                        return Time.timeScale == 1f;
+                    }, 10);
+                    StartedGame.RunUntil(() => Time.timeScale == 0f, 1500);
+                }
+
+                // The spell, staged from the hand and cast on the field, hands the battle over.
+                StartedGame.RunUntil(() => hud.cardDisplays[0].interactable, 100);
+                hud.cardDisplays[0].PlayCard();
+                hud.PlayfieldClicked(camera.theCamera.WorldToScreenPoint(new Vector3(0f, 0f, 10f)));
+                Assert.Equal(1f, Time.timeScale);
+                Assert.False(TutorialUI.instance.InBattleHandholdingMode());
+
+                StartedGame.RunUntil(() =>
+                {
+                    hud.spawnButtons[3].SpawnOnButtonPress();
+                    return context.gameComplete;
+                }, 15000);
+                Assert.Equal(WinningPlayer.Player0, context.winner);
+                StartedGame.RunUntil(() => game.ServerLog.Contains("/updatetutorial/" + (int)Tutorial.TutorialFirstMetagame + "/10 -> 200"));
+
+                // Back in the menu the metagame tutorial goes on from step 10: its chest, then step 11.
+                EndGameUI end = hud.GetComponentInChildren<EndGameUI>(true);
+                StartedGame.RunUntil(() => end.continueButton.activeSelf, 1000);
+                end.OnContinuePress();
+                StartedGame.RunUntil(() => game.Player.completedTutorialActions == 11);
+                Assert.Equal(Tutorial.TutorialFirstMetagame, game.Player.currentActiveTutorial);
+                Assert.NotNull(game.Player.PlayerProgress.CurrentChests[0]);
+                Assert.True(game.Pmc.mainMenu.gameObject.activeInHierarchy);
+                Assert.Null(GameCoordinator.instance);
+
+                // A restart logs in to the menu, not to the first match again.
+                PlayerModelCoordinator before = game.Pmc;
+                GameMaster.instance.TryARestart();
+                StartedGame.RunUntil(() => game.Pmc != null && game.Pmc != before && game.Pmc.gameplayUI != null && GameMaster.instance.ReadyToJoinBattle);
+                Assert.Null(GameCoordinator.instance);
+                // Lets the menu's requests come back before the game is torn down.
+                StartedGame.RunUntil(() => GameMaster.instance.OutstandingQueuedRequests == 0);
+            }
+        }
+
+        static GameSimulationContext Battle()
+        {
+            return GameCoordinator.instance != null ? GameCoordinator.instance.gameSimulationContext : null;
+        }
+    }
+}
