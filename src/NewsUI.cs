@@ -439,7 +439,7 @@ public class NewsUI : MonoBehaviour
         string buttonTitle = string.Format(ScriptLocalization.Get("ClanInviteHeader"), message.ClanName);
         string bodyText = string.Format(ScriptLocalization.Get("ClanInviteMessage"), message.ClanName, message.PlayerName);
 
-        newInboxItem.Setup(message.Created, buttonTitle, bodyText, null, ScriptLocalization.Get("Accept"),
+        newInboxItem.Setup(message.Created, buttonTitle, bodyText, null, UIStringUtils.Text("Accept", "Accept"),
             () =>
             {
                 // Accepting is refused with a popup while the player already has a clan. Otherwise
@@ -453,7 +453,7 @@ public class NewsUI : MonoBehaviour
                     new JoinClanWebRequest().Send(message.ClanID, message.id);
                 }
             },
-            ScriptLocalization.Get("Decline"),
+            UIStringUtils.Text("Decline", "Decline"),
             () =>
             {
                 RemoveInboxMessage(message.id, newInboxItem);
@@ -465,7 +465,7 @@ public class NewsUI : MonoBehaviour
     private void DisplayKickNotification(PlayerInboxEntry message, NewsItem newInboxItem)
     {
         newInboxItem.Setup(message.Created, ScriptLocalization.Get("KickNotificationTitle"), string.Format(ScriptLocalization.Get("KickNotification"), message.ClanName, message.PlayerName),
-            null, ScriptLocalization.Get("Accept"), () =>
+            null, UIStringUtils.Text("Accept", "Accept"), () =>
             {
                 RemoveInboxMessage(message.id, newInboxItem);
             });
@@ -480,7 +480,7 @@ public class NewsUI : MonoBehaviour
 		int runeAward = message.RuneAward;
 
         newInboxItem.Setup(message.Created, ExtractLocalizedMessage.Extract(message.UserHeading), ExtractLocalizedMessage.Extract(message.UserText),
-            null, ScriptLocalization.Get("Accept"), () =>
+            null, UIStringUtils.Text("Accept", "Accept"), () =>
             {
                 RemoveInboxMessage(message.id, newInboxItem);
                 if (message.ChestAwards.Length > 0 || message.CardAwards.Length > 0)
@@ -537,7 +537,7 @@ public class NewsUI : MonoBehaviour
         }
 
         newInboxItem.Setup(message.Created, heading, bodyText,
-            null, ScriptLocalization.Get("Accept"), () =>
+            null, UIStringUtils.Text("Accept", "Accept"), () =>
             {
                 RemoveInboxMessage(message.id, newInboxItem);
             }, null,
@@ -552,7 +552,7 @@ public class NewsUI : MonoBehaviour
         string description = string.Format(ScriptLocalization.Get("PrestigeRewardDescription"), chestTier);
 
         newInboxItem.Setup(message.Created, ScriptLocalization.Get("PrestigeRewardTitle"), description,
-            null, ScriptLocalization.Get("Accept"), () =>
+            null, UIStringUtils.Text("Accept", "Accept"), () =>
             { 
                 pmc.mainMenu.chestPopupUI.Initialize(message.ChestAwards[0], message.ChestAwardTiers[0]);
                 RemoveInboxMessage(message.id, newInboxItem); 
@@ -566,13 +566,13 @@ public class NewsUI : MonoBehaviour
         string buttonTitle = string.Format(ScriptLocalization.Get("JoinRequestHeader"), message.PlayerName);
         string bodyText = string.Format(ScriptLocalization.Get("JoinRequest"), message.PlayerName);
 
-        newInboxItem.Setup(message.Created, buttonTitle, bodyText, null, ScriptLocalization.Get("Accept"), 
+        newInboxItem.Setup(message.Created, buttonTitle, bodyText, null, UIStringUtils.Text("Accept", "Accept"), 
             () =>
             {
                 GameMaster.instance.pmc.SendInviteMessage(player, message.PlayerPublicProfileID);
                 RemoveInboxMessage(message.id, newInboxItem);
             },
-            ScriptLocalization.Get("Decline"), 
+            UIStringUtils.Text("Decline", "Decline"), 
             () => 
             {
                 RemoveInboxMessage(message.id, newInboxItem);

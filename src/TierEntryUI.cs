@@ -296,7 +296,8 @@ public class TierEntryUI : MonoBehaviour {
 				removeCard.Initialize(GameMaster.instance.pmc, GameMaster.instance.MetaRuleset.GetCardRule(removeCard.cardId), GameMaster.instance.BattleRuleset.GetCardRule(removeCard.cardId), 0, DeckBuildingCardUI.DisplayLocation.TierUI);
 				if(!GameMaster.instance.pmc.player.PlayerProgress.HasCard(removeCard.cardId))
 					removeCard.MarkCardUnfound();
-				upcomingCards.Remove(removeCard.cardId);
+				if(upcomingCards.Remove(removeCard.cardId))
+					CardReleasePopup.instance.Show(removeCard.cardId);
 			}
 		}
 	}

@@ -541,6 +541,10 @@ namespace Dalvodor.Siege.Game
                 return;
             }
 
+            if (ClientWonBattle() && SocialManager.instance != null)
+            {
+                SocialManager.instance.GamesWonThisSession++;
+            }
             float secondsToComplete = (float)gameSimulationContext.lockstepSimulation.SimulationFrame / (float)gameSimulationContext.lockstepSimulation.SimulationFramesPerSecond;
             GameMaster.instance.pmc.gameplayUI.EndGame(gameSimulationContext, ClientWonBattle(), secondsToComplete, rewardPayload);
         }

@@ -48,12 +48,8 @@ namespace Dalvodor.Siege.Game
         {
             this.pmc = pmc;
             Player player = pmc.player;
-            playerNameLabel.text = player.GetDisplayName();
+            RefreshPlayerBanner();
             tierLabel.text = string.Format(ScriptLocalization.Get("TierNumber"), player.DisplayTier());
-            if (SpriteManager.instance != null && (int)player.CurrentKingdom >= 0 && (int)player.CurrentKingdom < SpriteManager.instance.kingdomBanners.Count)
-            {
-                kingdomBanner.sprite = SpriteManager.instance.kingdomBanners[(int)player.CurrentKingdom];
-            }
             victoryPointAmtLabel.text = player.PlayerProgress.VictoryPoints.ToString("N0");
             RefreshRunePoints(player.Season.RunePoints + player.PlayerProgress.PermanentRunePoints, false);
             RefreshChampionChest(false);
@@ -71,6 +67,19 @@ namespace Dalvodor.Siege.Game
                 rewardSequenceRunning = true;
                 pendingHeaderUpdate = true;
                 victoryReward.AnimateRewards(this);
+            }
+        }
+
+        /// <summary>
+        /// The player's name and kingdom banner, redrawn after a rename or a kingdom change.
+        /// </summary>
+        public void RefreshPlayerBanner()
+        {
+            Player player = pmc.player;
+            playerNameLabel.text = player.GetDisplayName();
+            if (SpriteManager.instance != null && (int)player.CurrentKingdom >= 0 && (int)player.CurrentKingdom < SpriteManager.instance.kingdomBanners.Count)
+            {
+                kingdomBanner.sprite = SpriteManager.instance.kingdomBanners[(int)player.CurrentKingdom];
             }
         }
 

@@ -56,7 +56,7 @@ namespace Dalvodor.Siege.Game
             upgradeButton.interactable = canUpgrade;
             if (progress != null && !progress.IsMaxLevel())
             {
-                upgradeCostLabel.text = metaRules.GetNextCardUpgradeCost(card.CardId, progress.Level + 1).ToString("N0");
+                upgradeCostLabel.text = metaRules.GetNextCardUpgradeCost(card.CardId, progress.DisplayLevel() + 1).ToString("N0");
             }
             disabler.Show();
         }

@@ -78,6 +78,7 @@ namespace Dalvodor.Siege.Game
         private Tweener pageTween;
         private Sequence floatingTextSequence;
         private bool scrollToGemsSlow;
+        private int headerCountsRunning;
 
         /// <summary>
         /// Sets every page up for the player; UIFactory calls it once the menu is built.
@@ -129,7 +130,8 @@ namespace Dalvodor.Siege.Game
             {
                 return;
             }
-            if (!battleScreen.pendingHeaderUpdate)
+            // A count into the header runs from the totals it shows up to the new ones.
+            if (!battleScreen.pendingHeaderUpdate && headerCountsRunning == 0)
             {
                 headerUI.Refresh(pmc.player);
             }
@@ -140,6 +142,7 @@ namespace Dalvodor.Siege.Game
                 battleScreen.InitializeChestSlot(i, false);
             }
             battleScreen.SetNewsNotification();
+            battleScreen.RefreshPlayerBanner();
         }
 
         public void SetScrollLock(bool locked, int id = 0)
@@ -268,8 +271,18 @@ namespace Dalvodor.Siege.Game
             }
         }
 
+        void OnDisable()
+        {
+            // The counts stop with the menu, which refreshes the header when it shows again.
+            headerCountsRunning = 0;
+        }
+
         void Update()
         {
+            if (SocialManager.instance != null && SocialManager.instance.isReadyForRatingPrompt)
+            {
+                SocialManager.instance.DoAppRating();
+            }
             // Deep links set their flag just after asking for the shop page, which may already be
             // in view.
             if (currentTierPage == ShopPage && pageTween == null && !GameMaster.instance.offlineMode && (scrollToGold || scrollToGems || scrollToDeals || scrollToChests))
@@ -305,6 +318,7 @@ namespace Dalvodor.Siege.Game
             FlyStatIcon(xp, xpFrom, headerUI.xpLabel.transform);
             FlyStatIcon(dust, dustFrom, deckBuilder.dustAmt.transform);
             FlyStatIcon(runes, runesFrom, battleScreen.runePointIcon);
+            headerCountsRunning++;
             StartCoroutine(CountHeaderStats(gold, gems, xp, dust, runes, onComplete));
         }
 
@@ -336,6 +350,11 @@ namespace Dalvodor.Siege.Game
                 battleScreen.RefreshRunePoints(pmc.player.Season.RunePoints + pmc.player.PlayerProgress.PermanentRunePoints, true);
             }
             yield return new WaitForSeconds(headerUI.countDuration);
+            headerCountsRunning--;
+            if (headerCountsRunning == 0 && !battleScreen.pendingHeaderUpdate)
+            {
+                headerUI.Refresh(pmc.player);
+            }
             if (onComplete != null)
             {
                 onComplete();

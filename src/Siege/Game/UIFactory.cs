@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
+using Dalvodor.Siege.SharedDataDefinitions;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -88,6 +89,8 @@ namespace Dalvodor.Siege.Game
             BuildScreen<PurchaseCoinsForGemsPopup>(PurchaseCoinsForGemsPopup.instance, menu.transform);
             BuildScreen<GPGSUI>(GPGSUI.instance, menu.transform);
             BuildScreen<TutorialUI>(TutorialUI.instance, menu.transform);
+            BuildScreen<LoginUI>(LoginUI.instance, menu.transform).disabler.SetActive(false);
+            BuildScreen<CardReleasePopup>(CardReleasePopup.instance, menu.transform);
             AssociateDeviceUI associate = BuildScreen<AssociateDeviceUI>(AssociateDeviceUI.instance, menu.transform);
             if (associate.Name == null || associate.Name.Length == 0)
             {
@@ -121,7 +124,8 @@ namespace Dalvodor.Siege.Game
             ShopUI shop = menu.Shop;
             if (shop.shopCardUIs.Length == 0)
             {
-                // The six deal slots, each with its lock, and a gold and a gem package per rule.
+                // The six deal slots, each with its lock, a gold and a gem package per rule, and
+                // each chest the store sells.
                 shop.shopCardUIs = new ShopCardUI[DealSlotCount];
                 shop.locksprites = new GameObject[DealSlotCount];
                 shop.lockTexts = new TMPro.TextMeshProUGUI[DealSlotCount];
@@ -133,6 +137,12 @@ namespace Dalvodor.Siege.Game
                 }
                 shop.goldUIItems = Items<GoldUIItem>(GameMaster.instance.MetaRuleset.StoreRules.GoldItems.Count, shop.transform);
                 shop.gemUIItems = Items<GemUIItem>(GameMaster.instance.MetaRuleset.StoreRules.GemItems.Count, shop.transform);
+                List<ChestContentsRarityRule> storeChests = GameMaster.instance.MetaRuleset.ChestRewardRuleset.ChestRewardsV2.FindAll(chest => chest.BaseStoreCost > 0);
+                shop.chestUIItems = Items<ChestUIItem>(storeChests.Count, shop.transform);
+                for (int i = 0; i < storeChests.Count; i++)
+                {
+                    shop.chestUIItems[i].chestId = storeChests[i].ChestId;
+                }
             }
             DeckBuildingUI deckBuilder = menu.deckBuilder;
             deckBuilder.spellTabUI.deckBuilderUI = deckBuilder;
@@ -164,7 +174,14 @@ namespace Dalvodor.Siege.Game
                     profile.spellCards = ProfileCards(profile.transform, "SpellCard", SpellSlotCount);
                 }
             }
+            GameObject sharePopup = battleScreen.replayPopup.shareReplayPopup;
+            if (sharePopup.transform.childCount == 0)
+            {
+                Rect(sharePopup.transform, "Window");
+            }
             NewsUI news = battleScreen.newsUI;
+            news.NewsItemPrefab = NewsItemTemplate("NewsItem");
+            news.InboxItemPrefab = NewsItemTemplate("InboxItem");
             while (news.tabs.Count < NewsTabCount)
             {
                 news.tabs.Add(Rect(news.transform, "Tab" + news.tabs.Count).gameObject);
@@ -246,6 +263,16 @@ namespace Dalvodor.Siege.Game
                 }
             }
             return items;
+        }
+
+        /// <summary>
+        /// A news or inbox item; its reward chest sits in two holders, which the item shows and hides.
+        /// </summary>
+        GameObject NewsItemTemplate(string name)
+        {
+            NewsItem item = Build<NewsItem>(PrefabHolder(), name, 1);
+            item.chestRewardChestUI.transform.SetParent(Rect(Rect(item.transform, "Chest Holder"), "Chest Holder"), false);
+            return item.gameObject;
         }
 
         ProfileCardUI[] ProfileCards(Transform parent, string name, int count)

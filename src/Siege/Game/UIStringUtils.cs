@@ -66,7 +66,10 @@ namespace Dalvodor.Siege.Game
             return Text(term, fallback);
         }
 
-        static string Text(string term, string fallback)
+        /// <summary>
+        /// The term's text, or fallback for a term that has none.
+        /// </summary>
+        public static string Text(string term, string fallback)
         {
             string text = ScriptLocalization.Get(term);
             return string.IsNullOrEmpty(text) ? fallback : text;
