@@ -191,6 +191,8 @@ namespace Dalvodor.Siege.Game {
             lockstepSimulation.AddHashContributor(frameHashAddition);   // adds the random value to the update hash contribution
 
             kingdomBonusFrameHandlers = new KingdomBonusFrameHandler[2];
+            CreateKingdomBonusHandler(0);
+            CreateKingdomBonusHandler(1);
             unitFactory.LoadRequiredUnits();
             
             prevPlayZones = new long[2];
@@ -212,6 +214,31 @@ namespace Dalvodor.Siege.Game {
         }
 
         void CreateKingdomBonusHandler(int playerIndex) {
+            KingdomId kingdomId = (KingdomId)playerProfiles[playerIndex].CurrentKingdom;
+            Dictionary<string, int> stats = ruleset.GetKingdomRule(kingdomId).Stats;
+            KingdomBonusFrameHandler handler;
+            if (stats.ContainsKey("manaIncreasePerTick")) {
+                handler = new ExtraManaKingdomBonus();
+            }
+            else if (stats.ContainsKey("healthMultiplierIncrease")) {
+                handler = new HealthBoostKingdomBonus();
+            }
+            else if (stats.ContainsKey("speedMultiplierIncrease")) {
+                handler = new SpeedBoostKingdomBonus();
+            }
+            else if (stats.ContainsKey("damageMultiplierIncrease")) {
+                handler = new TowerAttackBoostKingdomBonus();
+            }
+            else {
+                return;
+            }
+            handler.Initialize(this, kingdomId, playerIndex);
+            kingdomBonusFrameHandlers[playerIndex] = handler;
+            unitFactory.OnUnitSpawned += unit => {
+                if (unit.playerIndex == playerIndex) {
+                    handler.TryAddBonusToUnit(unit);
+                }
+            };
         }
 
         public void CreateCastlesAndTowers() {

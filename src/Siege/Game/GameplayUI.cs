@@ -490,6 +490,11 @@ namespace Dalvodor.Siege.Game
 					opponentKingdomBenefit.Disable(true);
 				}
 			}
+			else if (TutorialUI.instance == null || !TutorialUI.instance.delayKingdomBenefitUI)
+			{
+				InitializeKingdomBenefitUI(playerId, playerKingdomBenefit);
+				InitializeKingdomBenefitUI(1 - playerId, opponentKingdomBenefit);
+			}
 			//Just incase we get stuck in endgame
 			if(emoteButtonGrid.transform.parent != gameplayEmoteContainer)
 			{
