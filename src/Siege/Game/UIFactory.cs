@@ -164,6 +164,11 @@ namespace Dalvodor.Siege.Game
                     profile.spellCards = ProfileCards(profile.transform, "SpellCard", SpellSlotCount);
                 }
             }
+            PlayerProfileUI playerProfile = menu.playerProfileUI;
+            if (playerProfile.deckCards.Length == 0)
+            {
+                playerProfile.deckCards = ProfileCards(playerProfile.transform, "DeckCard", SpellSlotCount + TroopSlotCount);
+            }
             NewsUI news = battleScreen.newsUI;
             while (news.tabs.Count < NewsTabCount)
             {
