@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 
 namespace Dalvodor.Siege.Game
@@ -83,9 +84,9 @@ namespace Dalvodor.Siege.Game
             menu.runeSelectionUI = BuildScreen<RuneSelectionUI>(menu.runeSelectionUI, menu.transform);
             menu.launchCarousel = BuildScreen<SpecialOfferCarouselUI>(menu.launchCarousel, menu.transform);
             menu.cardOfTheDayUI = BuildScreen<CardOfTheDayUI>(menu.cardOfTheDayUI, menu.transform);
-            BuildScreen<InfoPopupUI>(InfoPopupUI.instance, menu.transform);
-            BuildScreen<NotEnoughGemsPopup>(NotEnoughGemsPopup.instance, menu.transform);
-            BuildScreen<PurchaseCoinsForGemsPopup>(PurchaseCoinsForGemsPopup.instance, menu.transform);
+            InfoPopupUI infoPopup = BuildScreen<InfoPopupUI>(InfoPopupUI.instance, menu.transform);
+            NotEnoughGemsPopup notEnoughGems = BuildScreen<NotEnoughGemsPopup>(NotEnoughGemsPopup.instance, menu.transform);
+            PurchaseCoinsForGemsPopup coinsForGems = BuildScreen<PurchaseCoinsForGemsPopup>(PurchaseCoinsForGemsPopup.instance, menu.transform);
             BuildScreen<GPGSUI>(GPGSUI.instance, menu.transform);
             BuildScreen<TutorialUI>(TutorialUI.instance, menu.transform);
             AssociateDeviceUI associate = BuildScreen<AssociateDeviceUI>(AssociateDeviceUI.instance, menu.transform);
@@ -169,6 +170,21 @@ namespace Dalvodor.Siege.Game
             {
                 playerProfile.deckCards = ProfileCards(playerProfile.transform, "DeckCard", SpellSlotCount + TroopSlotCount);
             }
+            CloseOnBackButton(menu.tierUI.disabler, menu.tierUI.Hide);
+            CloseOnBackButton(battleScreen.leaderboardUI.disabler, battleScreen.leaderboardUI.Hide);
+            CloseOnBackButton(battleScreen.newsUI.disabler, battleScreen.newsUI.Hide);
+            CloseOnBackButton(battleScreen.replayPopup.disabler, battleScreen.replayPopup.Hide);
+            CloseOnBackButton(playerProfile.disabler, playerProfile.Hide);
+            CloseOnBackButton(menu.infoPanel.disabler, menu.infoPanel.OnClosePress);
+            CloseOnBackButton(menu.cardLeveUpUI.disabler, menu.cardLeveUpUI.CloseWindow);
+            CloseOnBackButton(menu.unlockChestPopup.disabler, menu.unlockChestPopup.Hide);
+            CloseOnBackButton(menu.runeSelectionUI.disabler, menu.runeSelectionUI.Hide);
+            CloseOnBackButton(menu.runeSelectionUI.runeInfoPopup.disabler, menu.runeSelectionUI.runeInfoPopup.Close);
+            CloseOnBackButton(shop.purchaseCoinsPopup.disabler, shop.purchaseCoinsPopup.Hide);
+            CloseOnBackButton(infoPopup.disabler, infoPopup.Close);
+            CloseOnBackButton(notEnoughGems.disabler, notEnoughGems.CloseWindow);
+            CloseOnBackButton(coinsForGems.disabler, coinsForGems.CloseWindow);
+            CloseOnBackButton(associate.disabler, associate.BackButton);
             NewsUI news = battleScreen.newsUI;
             while (news.tabs.Count < NewsTabCount)
             {
@@ -261,6 +277,19 @@ namespace Dalvodor.Siege.Game
                 cards[i] = Build<ProfileCardUI>(parent, name + i, 1);
             }
             return cards;
+        }
+
+        /// <summary>
+        /// The back key closes the popup while it is up: the popup starts hidden and its
+        /// BackButtonComponent registers each time it shows.
+        /// </summary>
+        static void CloseOnBackButton(PopupHandler popup, UnityAction close)
+        {
+            if (popup.GetComponent<BackButtonComponent>() == null)
+            {
+                popup.gameObject.SetActive(popup.IsDisplayed);
+                popup.gameObject.AddComponent<BackButtonComponent>().OnBackButton.AddListener(close);
+            }
         }
 
         static T[] Pair<T>(Transform parent, string name) where T : Component

@@ -22,6 +22,11 @@ namespace UnityEngine.Events
     [Serializable]
     public class UnityEvent : UnityEventBase
     {
+        public void AddListener(UnityAction call)
+        {
+            m_Listeners.Add(call);
+        }
+
         public void Invoke()
         {
             foreach (Delegate d in Snapshot())

@@ -1,4 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine): state only, nothing is drawn.
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
     public enum KeyCode
@@ -53,15 +55,44 @@ namespace UnityEngine
         Mouse1 = 324
     }
 
-    // No device: nothing is pressed and the pointer rests where it was last put.
+    // No device: a key is held from SetKey(key, true) to SetKey(key, false), and the pointer
+    // rests where it was last put.
     public static class Input
     {
+        private static readonly Dictionary<KeyCode, int> pressedFrames = new Dictionary<KeyCode, int>();
+        private static readonly Dictionary<KeyCode, int> releasedFrames = new Dictionary<KeyCode, int>();
+
         public static Vector3 mousePosition { get; set; }
         public static bool multiTouchEnabled { get; set; } = true;
 
-        public static bool GetKey(KeyCode key) { return false; }
-        public static bool GetKeyDown(KeyCode key) { return false; }
-        public static bool GetKeyUp(KeyCode key) { return false; }
+        public static bool GetKey(KeyCode key) { return pressedFrames.ContainsKey(key); }
+        public static bool GetKeyDown(KeyCode key) { return IsThisFrame(pressedFrames, key); }
+        public static bool GetKeyUp(KeyCode key) { return IsThisFrame(releasedFrames, key); }
         public static string[] GetJoystickNames() { return new string[0]; }
+
+        // Stand-in only: presses or releases a key, as a device does; GetKeyDown or GetKeyUp
+        // answers true in the frame that follows.
+        public static void SetKey(KeyCode key, bool pressed)
+        {
+            if (pressed == pressedFrames.ContainsKey(key))
+            {
+                return;
+            }
+            if (pressed)
+            {
+                pressedFrames[key] = Time.frameCount + 1;
+            }
+            else
+            {
+                pressedFrames.Remove(key);
+                releasedFrames[key] = Time.frameCount + 1;
+            }
+        }
+
+        private static bool IsThisFrame(Dictionary<KeyCode, int> frames, KeyCode key)
+        {
+            int frame;
+            return frames.TryGetValue(key, out frame) && frame == Time.frameCount;
+        }
     }
 }

@@ -2,6 +2,7 @@ using System.Linq;
 using Dalvodor.Siege.Game;
 using Dalvodor.Siege.SharedDataDefinitions;
 using Siege.Tests.Web;
+using UnityEngine;
 using Xunit;
 
 namespace Siege.Tests.Menus
@@ -35,6 +36,36 @@ namespace Siege.Tests.Menus
                 Assert.True(menu.infoPanel.disabler.IsDisplayed);
                 Assert.Equal(deck.SpellCards[0], menu.infoPanel.cardId);
             }
+        }
+
+        [Fact]
+        public void BackKeyClosesTheTopScreenOnePerPress()
+        {
+            using (OnlineGame game = new OnlineGame())
+            {
+                MainMenuUI menu = game.Pmc.mainMenu;
+                LeaderboardUI leaderboard = menu.battleScreen.leaderboardUI;
+                menu.battleScreen.OpenLeaderboard();
+                menu.tierUI.Show(game.Pmc);
+                EngineLoop.Run(5);
+
+                PressBack();
+                Assert.False(menu.tierUI.disabler.IsDisplayed);
+                Assert.True(leaderboard.disabler.IsDisplayed);
+                PressBack();
+                Assert.False(leaderboard.disabler.IsDisplayed);
+            }
+        }
+
+        /// <summary>
+        /// A press as a device makes one: the key is down for a few frames.
+        /// </summary>
+        static void PressBack()
+        {
+            Input.SetKey(KeyCode.Escape, true);
+            EngineLoop.Run(3);
+            Input.SetKey(KeyCode.Escape, false);
+            EngineLoop.Run(1);
         }
     }
 }
