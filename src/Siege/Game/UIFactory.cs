@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using Dalvodor.Siege.SharedDataDefinitions;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 
 namespace Dalvodor.Siege.Game
@@ -85,9 +86,9 @@ namespace Dalvodor.Siege.Game
             menu.runeSelectionUI = BuildScreen<RuneSelectionUI>(menu.runeSelectionUI, menu.transform);
             menu.launchCarousel = BuildScreen<SpecialOfferCarouselUI>(menu.launchCarousel, menu.transform);
             menu.cardOfTheDayUI = BuildScreen<CardOfTheDayUI>(menu.cardOfTheDayUI, menu.transform);
-            BuildScreen<InfoPopupUI>(InfoPopupUI.instance, menu.transform);
-            BuildScreen<NotEnoughGemsPopup>(NotEnoughGemsPopup.instance, menu.transform);
-            BuildScreen<PurchaseCoinsForGemsPopup>(PurchaseCoinsForGemsPopup.instance, menu.transform);
+            InfoPopupUI infoPopup = BuildScreen<InfoPopupUI>(InfoPopupUI.instance, menu.transform);
+            NotEnoughGemsPopup notEnoughGems = BuildScreen<NotEnoughGemsPopup>(NotEnoughGemsPopup.instance, menu.transform);
+            PurchaseCoinsForGemsPopup coinsForGems = BuildScreen<PurchaseCoinsForGemsPopup>(PurchaseCoinsForGemsPopup.instance, menu.transform);
             BuildScreen<GPGSUI>(GPGSUI.instance, menu.transform);
             BuildScreen<TutorialUI>(TutorialUI.instance, menuCanvas.transform);
             BuildScreen<LoginUI>(LoginUI.instance, menu.transform).disabler.SetActive(false);
@@ -202,6 +203,26 @@ namespace Dalvodor.Siege.Game
             {
                 Rect(sharePopup.transform, "Window");
             }
+            PlayerProfileUI playerProfile = menu.playerProfileUI;
+            if (playerProfile.deckCards.Length == 0)
+            {
+                playerProfile.deckCards = ProfileCards(playerProfile.transform, "DeckCard", SpellSlotCount + TroopSlotCount);
+            }
+            CloseOnBackButton(menu.tierUI.disabler, menu.tierUI.Hide);
+            CloseOnBackButton(battleScreen.leaderboardUI.disabler, battleScreen.leaderboardUI.Hide);
+            CloseOnBackButton(battleScreen.newsUI.disabler, battleScreen.newsUI.Hide);
+            CloseOnBackButton(battleScreen.replayPopup.disabler, battleScreen.replayPopup.Hide);
+            CloseOnBackButton(playerProfile.disabler, playerProfile.Hide);
+            CloseOnBackButton(menu.infoPanel.disabler, menu.infoPanel.OnClosePress);
+            CloseOnBackButton(menu.cardLeveUpUI.disabler, menu.cardLeveUpUI.CloseWindow);
+            CloseOnBackButton(menu.unlockChestPopup.disabler, menu.unlockChestPopup.Hide);
+            CloseOnBackButton(menu.runeSelectionUI.disabler, menu.runeSelectionUI.Hide);
+            CloseOnBackButton(menu.runeSelectionUI.runeInfoPopup.disabler, menu.runeSelectionUI.runeInfoPopup.Close);
+            CloseOnBackButton(shop.purchaseCoinsPopup.disabler, shop.purchaseCoinsPopup.Hide);
+            CloseOnBackButton(infoPopup.disabler, infoPopup.Close);
+            CloseOnBackButton(notEnoughGems.disabler, notEnoughGems.CloseWindow);
+            CloseOnBackButton(coinsForGems.disabler, coinsForGems.CloseWindow);
+            CloseOnBackButton(associate.disabler, associate.BackButton);
             NewsUI news = battleScreen.newsUI;
             news.NewsItemPrefab = NewsItemTemplate("NewsItem");
             news.InboxItemPrefab = NewsItemTemplate("InboxItem");
@@ -306,6 +327,19 @@ namespace Dalvodor.Siege.Game
                 cards[i] = Build<ProfileCardUI>(parent, name + i, 1);
             }
             return cards;
+        }
+
+        /// <summary>
+        /// The back key closes the popup while it is up: the popup starts hidden and its
+        /// BackButtonComponent registers each time it shows.
+        /// </summary>
+        static void CloseOnBackButton(PopupHandler popup, UnityAction close)
+        {
+            if (popup.GetComponent<BackButtonComponent>() == null)
+            {
+                popup.gameObject.SetActive(popup.IsDisplayed);
+                popup.gameObject.AddComponent<BackButtonComponent>().OnBackButton.AddListener(close);
+            }
         }
 
         static T[] Pair<T>(Transform parent, string name) where T : Component
