@@ -15,8 +15,6 @@ namespace Dalvodor.Siege.GameServer
         /// Seconds between the client's requests to widen the search for an opponent.
         /// </summary>
         const int increaseRangeInterval = 10;
-        const int winVictoryPoints = 30;
-        const int lossVictoryPoints = 20;
         const int leaderboardLength = 100;
         const int headerCount = 25;
 
@@ -212,7 +210,7 @@ namespace Dalvodor.Siege.GameServer
                 bool ranked = ticket.challengeId == null;
                 if (ranked)
                 {
-                    int points = won ? winVictoryPoints : lost && player.PlayerProgress.Tier >= meta.TierLossThreshold ? -lossVictoryPoints : 0;
+                    int points = won ? meta.VictoryPointRewardRuleset.WinVictoryPoints : lost && player.PlayerProgress.Tier >= meta.TierLossThreshold ? -meta.VictoryPointRewardRuleset.LossVictoryPoints : 0;
                     int before = player.PlayerProgress.VictoryPoints;
                     payload.TierChanged = player.AddVictoryPoints(meta, new ServerRuleset(), points);
                     payload.VictoryPoints = player.PlayerProgress.VictoryPoints - before;
@@ -347,8 +345,22 @@ namespace Dalvodor.Siege.GameServer
         {
             lock (state.sync)
             {
+                LeaderboardView view = (LeaderboardView)call.IntArg("view");
                 LeaderboardFilter filter = (LeaderboardFilter)call.IntArg("filter");
                 string code = call.Arg("code");
+                if (view == LeaderboardView.Clans)
+                {
+                    IEnumerable<Clan> clans = state.clans.Values.Select(r => r.clan);
+                    if (code != "null" && (filter == LeaderboardFilter.Country || filter == LeaderboardFilter.Regional))
+                    {
+                        clans = clans.Where(c => c.Location == code);
+                    }
+                    return ApiResult.Json(ClanRanking(state, clans));
+                }
+                if (view != LeaderboardView.Players)
+                {
+                    return ApiResult.Error(404, "No such leaderboard");
+                }
                 IEnumerable<PlayerRecord> players = state.players.Values;
                 if (filter == LeaderboardFilter.Country && code != "null")
                 {
@@ -360,6 +372,20 @@ namespace Dalvodor.Siege.GameServer
                 }
                 return ApiResult.Json(Ranking(state, players));
             }
+        }
+
+        /// <summary>
+        /// Clans by their score, each row as the leaderboard reads it.
+        /// </summary>
+        static JArray ClanRanking(ServerState state, IEnumerable<Clan> clans)
+        {
+            JArray ranking = new JArray();
+            int rank = 1;
+            foreach (var entry in clans.Select(c => new { clan = c, score = ClanApi.ClanScore(state, c) }).OrderByDescending(e => e.score).ThenBy(e => e.clan.Name).Take(leaderboardLength))
+            {
+                ranking.Add(new JObject { { "id", entry.clan.id }, { "name", entry.clan.Name }, { "victoryPoints", entry.score }, { "Rank", rank++ } });
+            }
+            return ranking;
         }
 
         /// <summary>

@@ -119,9 +119,9 @@ namespace Dalvodor.Siege.GameServer
                 Player player = call.player;
                 int chestId = call.IntArg("chestId");
                 int cost = player.PlayerProgress.GetChestCost(state.meta, chestId);
-                if (cost < 0)
+                if (cost <= 0)
                 {
-                    return ApiResult.Json(Failed(player, "No such chest"));
+                    return ApiResult.Json(Failed(player, "That chest is not sold"));
                 }
                 if (player.PlayerProgress.Gems < cost)
                 {
@@ -229,30 +229,41 @@ namespace Dalvodor.Siege.GameServer
                 }
             }
 
-            // Each rarity above the chest's priority rarity gets its expected share of the cards
-            // by the rules' formula (the one MinimumCardCountForRarity floors), its fraction as a
-            // chance of one more card; the priority rarity gets the rest.
+            // Each rarity gets the count the rules guarantee; the cards left over are drawn one
+            // by one by the chest's rarity constants, among the rarities still below the rules'
+            // maximum. The rules count the fixed cards in, which are drawn above.
             int randomCount = Math.Max(0, chest.CardCountForTier(tier) - fixedCount);
-            int cappedTier = Math.Min(8, tier);
-            Rarity priority = SharedConstants.ToRarity(chestId == rules.GetChestIDByName("Magic") ? RarityPriority.Uncommon : RarityPriority.Common);
             Dictionary<Rarity, int> byRarity = new Dictionary<Rarity, int>();
-            int shared = 0;
+            Dictionary<Rarity, int> room = new Dictionary<Rarity, int>();
+            int left = randomCount;
             foreach (Rarity rarity in Enum.GetValues(typeof(Rarity)))
             {
-                byRarity[rarity] = 0;
-                int index = (int)SharedConstants.ToRarityPriority(rarity);
-                if (rarity == priority || chest.RarityConstant == null || index >= chest.RarityConstant.Length || chest.RarityConstant[index] == 0f)
-                {
-                    continue;
-                }
-                int available = rules.CardsOfRarityAvailableByTier(cappedTier, rarity, player, true, false);
-                double share = 1.0 / chest.RarityConstant[index] * (chest.CardCountBase + chest.CardCountPerTier * cappedTier) * available / rules.ChestRewardRuleset.UniversalRarityConstant[cappedTier];
-                int count = (int)share + (random.NextDouble() < share - Math.Floor(share) ? 1 : 0);
-                count = Math.Min(count, randomCount - shared);
-                byRarity[rarity] = count;
-                shared += count;
+                int fixedOfRarity = chest.FixedCardAwards.Where(a => rules.GetCardRule(a.CardId) != null && rules.GetCardRule(a.CardId).Rarity == rarity).Sum(a => a.CardQuantity);
+                byRarity[rarity] = Math.Min(left, Math.Max(0, chest.MinimumCardCountForRarity(chestId, rarity, tier, rules, player) - fixedOfRarity));
+                room[rarity] = chest.MaximumCardCountForRarity(chestId, rarity, tier, rules) - fixedOfRarity - byRarity[rarity];
+                left -= byRarity[rarity];
             }
-            byRarity[priority] += randomCount - shared;
+            for (; left > 0; left--)
+            {
+                List<Rarity> open = room.Keys.Where(r => room[r] > 0).ToList();
+                if (open.Count == 0)
+                {
+                    break;
+                }
+                double pick = random.NextDouble() * open.Sum(r => RarityWeight(chest, r));
+                Rarity drawn = open.Last();
+                foreach (Rarity rarity in open)
+                {
+                    pick -= RarityWeight(chest, rarity);
+                    if (pick < 0)
+                    {
+                        drawn = rarity;
+                        break;
+                    }
+                }
+                byRarity[drawn]++;
+                room[drawn]--;
+            }
 
             DateTime now = DateTime.UtcNow;
             Dictionary<Rarity, List<int>> pools = new Dictionary<Rarity, List<int>>();
@@ -317,6 +328,15 @@ namespace Dalvodor.Siege.GameServer
                 });
             }
             return reward;
+        }
+
+        /// <summary>
+        /// A rarity's constant is how much rarer than the chest's base rarity (constant 0) it is.
+        /// </summary>
+        static double RarityWeight(ChestContentsRarityRule chest, Rarity rarity)
+        {
+            float constant = chest.RarityConstant[(int)SharedConstants.ToRarityPriority(rarity)];
+            return constant == 0f ? 1.0 : 1.0 / constant;
         }
 
         static void AddCard(Dictionary<int, int> cards, int cardId, int quantity)

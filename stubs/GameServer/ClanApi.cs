@@ -137,7 +137,7 @@ namespace Dalvodor.Siege.GameServer
         /// <summary>
         /// The sum of the members' victory points.
         /// </summary>
-        static int ClanScore(ServerState state, Clan clan)
+        public static int ClanScore(ServerState state, Clan clan)
         {
             int score = 0;
             foreach (string id in clan.Members.Keys)

@@ -213,6 +213,7 @@ namespace Dalvodor.Siege.GameServer
                 }
             }
             player.ProcessFreeChests(rules);
+            player.NextChampionChest = DateTime.UtcNow + TimeSpan.FromMinutes(rules.ChestRewardRuleset.ChampionChestMinutes);
 
             PlayerRecord record = new PlayerRecord { player = player, deviceId = deviceId };
             players[player.id] = record;

@@ -5,6 +5,8 @@ namespace Dalvodor.Siege.SharedDataDefinitions
     /// </summary>
     public enum LeaderboardView
     {
-        Friends
+        Friends,
+        Players,
+        Clans
     }
 }

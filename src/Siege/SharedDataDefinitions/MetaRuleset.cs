@@ -9,6 +9,8 @@ namespace Dalvodor.Siege.SharedDataDefinitions
         public VictoryPointRewardRuleset()
         {
         }
+        public int WinVictoryPoints { get; set; }
+        public int LossVictoryPoints { get; set; }
     }
 
     //Challenges

@@ -483,6 +483,7 @@ namespace Dalvodor.Siege.SharedDataDefinitions
 		public int TierLossThreshold { get; set; }
 		public int TierLossLimit { get; set; }
 		public int TierLossLimitMaxTier { get; set; }
+		public VictoryPointRewardRuleset VictoryPointRewardRuleset { get; set; }
 		
 		public List<LoginDayReward> ConsecutiveLoginDayRewards { get; set; }
 		
