@@ -19,7 +19,8 @@ namespace Dalvodor.Siege.GameServer
                 bool rotated = RotateIfDue(state, call.record, DateTime.UtcNow);
                 return ApiResult.Json(new StoreContentsPayload { Player = call.player, NewStoreContent = rotated });
             }));
-            router.Add("player/{token}/checknewoffers", call => ApiResult.Text(string.Empty));
+            router.Add("player/{token}/checknewoffers", call => AccountApi.Locked(state, () =>
+                OfferNew(state, call.player) ? ApiResult.Json(call.player) : ApiResult.Text(string.Empty)));
 
             // Receipts would be checked with the store, which this stand-in cannot reach: every
             // real-money purchase is refused.
@@ -61,7 +62,8 @@ namespace Dalvodor.Siege.GameServer
 
         /// <summary>
         /// A new rotation once the last one is a day old: one deal for each slot of the store
-        /// rules, drawn by the slot's weights.
+        /// rules, drawn by the slot's weights, a tier bundle by the rules' odds, and the offers
+        /// not yet made.
         /// </summary>
         public static bool RotateIfDue(ServerState state, PlayerRecord record, DateTime now)
         {
@@ -72,13 +74,15 @@ namespace Dalvodor.Siege.GameServer
             }
 
             StoreContents old = player.StoreContents;
+            TierBundleRuleV2 bundle = TierBundle(state, player);
             StoreContents contents = new StoreContents
             {
                 ChestDiscounts = old.ChestDiscounts,
                 GoldDiscounts = old.GoldDiscounts,
                 RotationCount = old.RotationCount + 1,
                 NextStoreRotation = now.Date.AddDays(1),
-                tierBundleOffer = string.Empty
+                tierBundleOffer = bundle != null ? bundle.bundleID : string.Empty,
+                isNewOffer = bundle != null && bundle.Tier == player.PlayerProgress.Tier
             };
             player.PreviousStoreContents = old;
             player.StoreContents = contents;
@@ -107,7 +111,44 @@ namespace Dalvodor.Siege.GameServer
                 contents.DailyDeals.Add(deal);
                 record.dealRuleIds.Add(rule.DailyDealID);
             }
+            OfferNew(state, player);
             return true;
+        }
+
+        /// <summary>
+        /// By the odds of the store rules, the bundle of the player's tier or, missed, of the
+        /// highest tier below it. Bundles kept for players who have spent money are left out:
+        /// nothing is paid here.
+        /// </summary>
+        static TierBundleRuleV2 TierBundle(ServerState state, Player player)
+        {
+            StoreRule rules = state.meta.StoreRules;
+            if (rules.TierBundleItemsV2 == null || state.random.NextDouble() >= rules.OddsForTierBundle)
+            {
+                return null;
+            }
+            return rules.TierBundleItemsV2
+                .Where(b => b.Tier <= player.PlayerProgress.Tier && b.MinSpenderAmount <= 0f)
+                .OrderByDescending(b => b.Tier)
+                .FirstOrDefault();
+        }
+
+        /// <summary>
+        /// The common offers of the store rules not yet made to the player, each on a track of
+        /// its own. True when there are new ones.
+        /// </summary>
+        static bool OfferNew(ServerState state, Player player)
+        {
+            bool added = false;
+            foreach (string sku in state.meta.StoreRules.CommonOfferSKUs ?? new List<string>())
+            {
+                if (!string.IsNullOrEmpty(sku) && player.OfferState.GetCurrentOffer(sku) == null)
+                {
+                    player.OfferState.CurrentOffers[sku] = new CurrentOffer { Type = CurrentOffer.OfferPurchaseType.IAP };
+                    added = true;
+                }
+            }
+            return added;
         }
 
         static int DealCard(ServerState state, Player player, DailyDealRule rule, CardOfTheDayPayload cardOfTheDay, DateTime now)

@@ -144,6 +144,21 @@ namespace Dalvodor.Siege.Game
                 }
                 shop.goldUIItems = Items<GoldUIItem>(GameMaster.instance.MetaRuleset.StoreRules.GoldItems.Count, shop.transform);
                 shop.gemUIItems = Items<GemUIItem>(GameMaster.instance.MetaRuleset.StoreRules.GemItems.Count, shop.transform);
+                shop.tierBundleChest = Items<ChestUIItem>(1, shop.tierBundleContainer.transform)[0];
+            }
+            foreach (SpecialOfferCarouselUI carousel in new[] { shop.specialOfferCarouselA, shop.specialOfferCarouselB, menu.launchCarousel })
+            {
+                if (carousel.offerUIs.Length == 0)
+                {
+                    // An offer for each of the rules' common offer products.
+                    List<string> products = GameMaster.instance.MetaRuleset.StoreRules.CommonOfferSKUs;
+                    carousel.offerUIs = new SpecialOfferUI[products.Count];
+                    for (int i = 0; i < products.Count; i++)
+                    {
+                        carousel.offerUIs[i] = Build<SpecialOfferUI>(carousel.specialOfferContainer.transform, "Offer" + i, 1);
+                        carousel.offerUIs[i].productId = products[i];
+                    }
+                }
             }
             DeckBuildingUI deckBuilder = menu.deckBuilder;
             deckBuilder.spellTabUI.deckBuilderUI = deckBuilder;
