@@ -25,7 +25,6 @@ namespace UnityEngine.UI
         private float m_Value;
 
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
-        public bool wholeNumbers { get; set; }
 
         public float value
         {
@@ -35,8 +34,7 @@ namespace UnityEngine.UI
 
         private float Clamp(float input)
         {
-            float v = Mathf.Clamp(input, 0f, 1f);
-            return wholeNumbers ? Mathf.Round(v) : v;
+            return Mathf.Clamp(input, 0f, 1f);
         }
 
         private void Set(float input)
@@ -61,7 +59,6 @@ namespace UnityEngine.UI
         private string m_Text = "";
 
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
-        public int characterLimit { get; set; }
 
         public string text
         {
@@ -72,10 +69,6 @@ namespace UnityEngine.UI
             set
             {
                 string v = value ?? "";
-                if (characterLimit > 0 && v.Length > characterLimit)
-                {
-                    v = v.Substring(0, characterLimit);
-                }
                 if (m_Text == v)
                 {
                     return;

@@ -6,12 +6,11 @@ namespace UnityEngine
     // Projects with its transform and the screen size: the points the code reads back are real.
     public class Camera : Behaviour
     {
+        // A perspective camera with the engine's default field of view, in degrees.
+        private const float FieldOfView = 60f;
+
         private float m_Aspect = -1f;
 
-        public float fieldOfView { get; set; } = 60f;
-        public float nearClipPlane { get; set; } = 0.3f;
-        public bool orthographic { get; set; }
-        public float orthographicSize { get; set; } = 5f;
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
 
         public int pixelWidth { get { return (int)(Screen.width * rect.width); } }
@@ -25,7 +24,7 @@ namespace UnityEngine
 
         private float HalfHeightAt(float depth)
         {
-            return orthographic ? orthographicSize : depth * (float)Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+            return depth * (float)Math.Tan(FieldOfView * 0.5f * Mathf.Deg2Rad);
         }
 
         public Vector3 WorldToViewportPoint(Vector3 position)
@@ -59,11 +58,6 @@ namespace UnityEngine
 
         public Ray ViewportPointToRay(Vector3 position)
         {
-            if (orthographic)
-            {
-                Vector3 origin = ViewportToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
-                return new Ray(origin, transform.forward);
-            }
             Vector3 far = ViewportToWorldPoint(new Vector3(position.x, position.y, 1f));
             return new Ray(transform.position, far - transform.position);
         }

@@ -96,8 +96,6 @@ namespace UnityEngine
             GameObject go = new GameObject(source.name, source.m_Transform is RectTransform, false);
             go.m_ActiveSelf = source.m_ActiveSelf;
             go.layer = source.layer;
-            go.tag = source.tag;
-            go.isStatic = source.isStatic;
             go.m_Blank = source.m_Blank;
             go.hideFlags = source.hideFlags;
             map[source] = go;

@@ -71,14 +71,13 @@ namespace UnityEngine
         public bool isKinematic { get; set; }
         public bool useGravity { get; set; } = true;
         public bool detectCollisions { get; set; } = true;
-        public float mass { get; set; } = 1f;
         public Vector3 velocity { get; set; }
 
         public void AddForce(Vector3 force, ForceMode mode)
         {
             if (!isKinematic)
             {
-                velocity += mode == ForceMode.Impulse || mode == ForceMode.Force ? force / Math.Max(mass, 1E-06f) : force;
+                velocity += force;
             }
         }
 
