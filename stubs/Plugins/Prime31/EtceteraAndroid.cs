@@ -6,45 +6,17 @@ namespace Prime31
 {
     public static class EtceteraAndroid
     {
-        sealed class Alert
-        {
-            internal string positiveButton;
-            internal string negativeButton;
-        }
-
-        static readonly List<Alert> openAlerts = new List<Alert>();
         static readonly HashSet<int> scheduledNotifications = new HashSet<int>();
         static int lastNotificationId;
 
         /// <summary>
-        /// Nobody can press a button of the logged alert: it stays open until AnswerAlert.
-        /// An empty negativeButton shows a single button.
+        /// Nobody can press a button of the logged alert. An empty negativeButton shows a single
+        /// button.
         /// </summary>
         public static void showAlert(string title, string message, string positiveButton, string negativeButton)
         {
             string buttons = string.IsNullOrEmpty(negativeButton) ? "[" + positiveButton + "]" : "[" + positiveButton + "] [" + negativeButton + "]";
             Debug.Log("Native alert: " + title + " | " + message + " | " + buttons);
-            openAlerts.Add(new Alert { positiveButton = positiveButton, negativeButton = negativeButton });
-        }
-
-        /// <summary>
-        /// For tests only: presses the button with this text on the newest open alert that has it,
-        /// and raises EtceteraAndroidManager.alertButtonClickedEvent. False when no open alert has it.
-        /// </summary>
-        public static bool AnswerAlert(string button)
-        {
-            for (int i = openAlerts.Count - 1; i >= 0; i--)
-            {
-                Alert alert = openAlerts[i];
-                bool matches = alert.positiveButton == button || (!string.IsNullOrEmpty(alert.negativeButton) && alert.negativeButton == button);
-                if (!matches)
-                    continue;
-                openAlerts.RemoveAt(i);
-                Debug.Log("Native alert answered: [" + button + "]");
-                EtceteraAndroidManager.RaiseAlertButtonClicked(button);
-                return true;
-            }
-            return false;
         }
 
         /// <summary>

@@ -7,15 +7,9 @@ namespace Prime31
     public class EtceteraAndroidManager : MonoBehaviour
     {
         /// <summary>
-        /// Raised with the text of the alert button that was pressed.
+        /// Raised with the text of the alert button that was pressed: never, as nobody presses one,
+        /// so no handler is kept.
         /// </summary>
-        public static event Action<string> alertButtonClickedEvent;
-
-        internal static void RaiseAlertButtonClicked(string button)
-        {
-            Action<string> handler = alertButtonClickedEvent;
-            if (handler != null)
-                handler(button);
-        }
+        public static event Action<string> alertButtonClickedEvent { add { } remove { } }
     }
 }

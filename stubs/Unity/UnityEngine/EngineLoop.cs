@@ -103,13 +103,7 @@ namespace UnityEngine
             return frames;
         }
 
-        // Stand-in only: sends OnApplicationPause(paused) to every awake behaviour, as a device does.
-        public static void SendApplicationPause(bool paused)
-        {
-            Engine.SendToAll("OnApplicationPause", paused);
-        }
-
-        // Stand-in only: sends OnApplicationFocus(focused) to every awake behaviour.
+        // Stand-in only: sends OnApplicationFocus(focused) to every awake behaviour, as a device does.
         public static void SendApplicationFocus(bool focused)
         {
             Engine.SendToAll("OnApplicationFocus", focused);

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using Dalvodor.Siege.Game;
 using Dalvodor.Siege.SharedDataDefinitions;
+using Newtonsoft.Json;
 using UnityEngine;
 using Xunit;
 
@@ -33,10 +35,14 @@ namespace Siege.Tests.Web
         [Fact]
         public void DeviceEventWithDetailsIsRecordedOnce()
         {
+            string recorded = "Device event CLIENT_START from " + GameMaster.DeviceIdentifier();
+            int from = game.ServerLog.Length;
             PlayerPrefs.DeleteKey("SentDeviceDetailMetric");
             new SendDeviceEvent().Send("CLIENT_START", new UserData { Device = new DeviceDetails { Model = SystemInfo.deviceModel } });
-            game.RunUntilServed("Device event CLIENT_START from " + GameMaster.DeviceIdentifier());
+            GameMaster.RecordStartDeviceEvent();
+            game.RunUntilServed(recorded);
             OnlineGame.RunUntil(() => PlayerPrefs.GetInt("SentDeviceDetailMetric", 0) == 1);
+            Assert.Single(game.ServerLog.Substring(from).Split('\n'), line => line.Contains(recorded));
         }
 
         [Fact]
@@ -51,6 +57,8 @@ namespace Siege.Tests.Web
         {
             SocialManager.instance.AppRateLater();
             game.RunUntilServed("/hasratedgame/1.10.30 -> 200");
+            ProcessActionQueuePayload served = JsonConvert.DeserializeObject<ProcessActionQueuePayload>(game.Get("api/player/" + game.Pmc.sessionToken + "/processactionqueue"));
+            Assert.Equal("1.10.30", served.Player.Stats.LastRatedVersion);
         }
 
         [Fact]
@@ -62,14 +70,31 @@ namespace Siege.Tests.Web
             {
                 new AchievementReportPayload { Succeeded = true, NewProgress = true, JustCompleted = true, AchievementId = AchievementId.LevelA, GoldReward = 25 }
             });
-            OnlineGame.RunUntil(() => gold.text == (game.Player.PlayerProgress.Gold + 25).ToString("N0"));
+            EngineLoop.Run((int)(HeaderStatAnimationUI.instance.countDuration / EngineLoop.step) + 5);
+            Assert.Equal((game.Player.PlayerProgress.Gold + 25).ToString("N0"), gold.text);
         }
 
         [Fact]
         public void MessageNavigationOpensTheGoldShop()
         {
+            MainMenuUI menu = game.Pmc.mainMenu;
+            menu.Shop.scrollerTransform.sizeDelta = new Vector2(100f, 1000f);
+            menu.Shop.goldContainer.anchoredPosition = new Vector2(0f, -400f);
             GameMaster.instance.InAppMessageAction(new Dictionary<string, string> { { "NAV", "SHOP:GOLD" } }, "{\"NAV\":\"SHOP:GOLD\"}");
-            Assert.True(game.Pmc.mainMenu.scrollToGold);
+            EngineLoop.Run((int)((menu.pageScrollDuration + ShopUI.gemScrollDuration) / EngineLoop.step) + 5);
+            Assert.Equal(MainMenuUI.ShopPage, menu.currentTierPage);
+            Assert.Equal(400f, menu.Shop.scrollerTransform.anchoredPosition.y);
+        }
+
+        [Fact]
+        public void RemindersAreScheduledWhenTheAppLosesFocusAndCancelledOnItsReturn()
+        {
+            int mark = game.LogMark;
+            EngineLoop.SendApplicationFocus(false);
+            Match scheduled = Regex.Match(game.LogSince(mark), "Local notification (\\d+) in ");
+            Assert.True(scheduled.Success);
+            EngineLoop.SendApplicationFocus(true);
+            Assert.Contains("Local notification " + scheduled.Groups[1].Value + " cancelled", game.LogSince(mark));
         }
     }
 }

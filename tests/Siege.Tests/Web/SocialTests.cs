@@ -1,8 +1,10 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Dalvodor.Siege.Game;
 using Dalvodor.Siege.SharedDataDefinitions;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Siege.Tests.Web
@@ -49,9 +51,13 @@ namespace Siege.Tests.Web
         [Fact]
         public void NewsIsFetchedAndRead()
         {
+            DateTime newest = JObject.Parse(game.Get("news.json"))["news"].Select(item => item["date"].Value<DateTime>()).Where(date => date <= DateTime.UtcNow).Max();
             NewsUI.instance.hasNews = false;
+            game.Pmc.mainMenu.newsFetched = false;
             NewsUI.instance.FetchTheNews();
-            OnlineGame.RunUntil(() => NewsUI.instance.hasNews);
+            OnlineGame.RunUntil(() => game.Pmc.mainMenu.newsFetched);
+            Assert.True(NewsUI.instance.hasNews);
+            Assert.Equal((int)(newest - new DateTime(2001, 1, 1)).TotalMinutes, NewsUI.instance.latestSeenNews);
         }
 
         [Fact]

@@ -1,4 +1,4 @@
-// Stand-in for Unity IAP (UnityEngine.Purchasing): the store offers the products asked for and answers every purchase as failed (unpaid), unless a test has called StandInStore.CompleteNextPurchase.
+// Stand-in for Unity IAP (UnityEngine.Purchasing): the store offers the products asked for and answers every purchase as failed (unpaid).
 namespace UnityEngine.Purchasing
 {
     public class Product
@@ -13,11 +13,11 @@ namespace UnityEngine.Purchasing
 
         public ProductMetadata metadata { get; private set; }
 
-        public string transactionID { get; internal set; }
+        public string transactionID { get; }
 
         /// <summary>
-        /// The unified receipt: {"Store", "TransactionID", "Payload"}; null until the product is bought.
+        /// The unified receipt: {"Store", "TransactionID", "Payload"}; null, as nothing is bought.
         /// </summary>
-        public string receipt { get; internal set; }
+        public string receipt { get; }
     }
 }
