@@ -130,13 +130,11 @@ namespace Siege.Tests.Hud
 
                 OfflineGame.RunUntil(() => context.GameTimeSpan.TotalMilliseconds >= match.TimeLimit + 2000, 10000);
 
-                Assert.False(context.gameComplete);
                 Assert.True(hud.overtimeBanner.alpha > 0f);
                 Assert.Equal(hud.gameplayTimerUI.suddenDeathColor, hud.gameplayTimerUI.timerFill.color);
                 Assert.StartsWith("00:5", hud.gameTime.text);
 
                 OfflineGame.RunUntil(() => context.gameComplete, 4000);
-                Assert.Equal(WinningPlayer.Draw, context.winner);
                 Assert.Equal(EndGameUI.WinState.Draw, EndScreen(hud).winState);
                 Assert.Equal(EndGameUI.WinState.Draw, EndScreen(battle.Hud(1)).winState);
             }

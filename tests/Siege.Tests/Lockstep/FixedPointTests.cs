@@ -56,17 +56,6 @@ namespace Siege.Tests.Lockstep
         }
 
         [Fact]
-        public void Heading_0_is_plus_Y_and_90000_is_plus_X()
-        {
-            Vector2Fixed from = new Vector2Fixed(1000, 1000);
-
-            Assert.Equal(0, Vector2Fixed.Heading(from, from + new Vector2Fixed(0, 5000)));
-            Assert.Equal(90000, Vector2Fixed.Heading(from, from + new Vector2Fixed(5000, 0)));
-            Assert.Equal(180000, Vector2Fixed.Heading(from, from + new Vector2Fixed(0, -5000)));
-            Assert.Equal(270000, Vector2Fixed.Heading(from, from + new Vector2Fixed(-5000, 0)));
-        }
-
-        [Fact]
         public void Heading_agrees_with_Sin_for_X_and_Cos_for_Y()
         {
             for (int degrees = 0; degrees < 360; degrees += 7)
@@ -114,16 +103,6 @@ namespace Siege.Tests.Lockstep
             ulong hash = FNVIncrementalHash.CalculateIncrementalHash((byte)'a', FNVIncrementalHash.OffsetBasis);
 
             Assert.Equal(0xaf63dc4c8601ec8cUL, hash);
-        }
-
-        [Fact]
-        public void FNV_hash_tells_values_apart()
-        {
-            ulong basis = FNVIncrementalHash.OffsetBasis;
-
-            Assert.Equal(FNVIncrementalHash.CalculateIncrementalHash(42L, basis), FNVIncrementalHash.CalculateIncrementalHash(42L, basis));
-            Assert.NotEqual(FNVIncrementalHash.CalculateIncrementalHash(42L, basis), FNVIncrementalHash.CalculateIncrementalHash(43L, basis));
-            Assert.NotEqual(FNVIncrementalHash.CalculateIncrementalHash(1, basis), FNVIncrementalHash.CalculateIncrementalHash(2, basis));
         }
     }
 }

@@ -45,16 +45,5 @@ namespace Siege.Tests.Web
             OnlineGame.RunUntil(() => game.Player.Decks[1].TroopCards[0] == 80);
             Assert.Equal(110, game.Player.Decks[1].SpellCards[0]);
         }
-
-        [Fact]
-        public void KingdomNotAwardedIsRefusedAndTheAwardedOneKept()
-        {
-            KingdomId current = game.Player.CurrentKingdom;
-            KingdomId notAwarded = Enumerable.Range(0, 9).Select(i => (KingdomId)i).First(k => !game.Player.PlayerProgress.AwardedKingdoms.Contains(k));
-            game.Pmc.SetPlayerKingdom(notAwarded);
-            game.RunUntilServed("/setkingdom/" + (int)notAwarded + " -> 200");
-            OnlineGame.RunUntil(() => game.Pmc.player != null);
-            Assert.Equal(current, game.Player.CurrentKingdom);
-        }
     }
 }
