@@ -57,7 +57,7 @@ namespace Siege.Tests.Battle
         }
 
         [Fact]
-        public void Two_bots_play_a_battle_to_its_end()
+        public void TwoBotsPlayABattleToItsEnd()
         {
             NetworkMessage.CompletionInfo completion = bots.game.completionInfo;
             MatchRuleset match = bots.rules.MatchRuleset;
@@ -83,7 +83,7 @@ namespace Siege.Tests.Battle
         }
 
         [Fact]
-        public void Replaying_the_log_gives_the_same_end_and_frame_hashes()
+        public void ReplayingTheLogGivesTheSameEndAndFrameHashes()
         {
             BattleLog stored = JsonConvert.DeserializeObject<BattleLog>(bots.log.ToString());
             GameReplayer replay = new GameReplayer();
@@ -98,7 +98,7 @@ namespace Siege.Tests.Battle
         }
 
         [Fact]
-        public void A_log_of_another_ruleset_version_is_not_replayed()
+        public void ALogOfAnotherRulesetVersionIsNotReplayed()
         {
             BattleLog stored = JsonConvert.DeserializeObject<BattleLog>(bots.log.ToString());
             stored.rulesetId = bots.rules.RulesetVersion + "-old";

@@ -18,7 +18,7 @@ namespace Siege.Tests.Battle
         }
 
         [Fact]
-        public void A_tower_takes_damage_and_falls_giving_its_opponent_a_point_and_its_owner_mana()
+        public void ATowerTakesDamageAndFallsGivingItsOpponentAPointAndItsOwnerMana()
         {
             BattleRuleset rules = RulesData.Battle();
             Battlefield battle = new Battlefield(rules);
@@ -44,7 +44,7 @@ namespace Siege.Tests.Battle
         }
 
         [Fact]
-        public void A_castle_that_falls_ends_the_battle_for_its_opponent()
+        public void ACastleThatFallsEndsTheBattleForItsOpponent()
         {
             Battlefield battle = new Battlefield(RulesData.Battle());
             GameSimulationContext context = battle.context;

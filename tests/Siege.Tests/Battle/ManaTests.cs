@@ -10,7 +10,7 @@ namespace Siege.Tests.Battle
     public class ManaTests
     {
         [Fact]
-        public void Mana_accrues_from_the_starting_mana_at_the_match_rate_up_to_the_cap()
+        public void ManaAccruesFromTheStartingManaAtTheMatchRateUpToTheCap()
         {
             BattleRuleset rules = RulesData.Battle();
             MatchRuleset match = rules.MatchRuleset;
@@ -31,7 +31,7 @@ namespace Siege.Tests.Battle
         }
 
         [Fact]
-        public void A_card_played_spends_its_cost_and_deploys_and_one_beyond_the_mana_left_costs_nothing()
+        public void ACardPlayedSpendsItsCostAndDeploysAndOneBeyondTheManaLeftCostsNothing()
         {
             Battlefield battle = new Battlefield(RulesData.Battle());
             GameSimulationContext context = battle.context;

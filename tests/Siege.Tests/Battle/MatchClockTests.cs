@@ -25,7 +25,7 @@ namespace Siege.Tests.Battle
         }
 
         [Fact]
-        public void A_tie_at_the_time_limit_plays_overtime_and_is_a_draw_at_its_end()
+        public void ATieAtTheTimeLimitPlaysOvertimeAndIsADrawAtItsEnd()
         {
             Battlefield battle = new Battlefield(ShortMatch());
 
@@ -40,7 +40,7 @@ namespace Siege.Tests.Battle
         }
 
         [Fact]
-        public void The_first_tower_to_fall_in_overtime_decides_the_battle()
+        public void TheFirstTowerToFallInOvertimeDecidesTheBattle()
         {
             Battlefield battle = new Battlefield(ShortMatch());
             battle.RunSeconds(5);
@@ -54,7 +54,7 @@ namespace Siege.Tests.Battle
         }
 
         [Fact]
-        public void A_lead_at_the_time_limit_ends_the_battle_there()
+        public void ALeadAtTheTimeLimitEndsTheBattleThere()
         {
             Battlefield battle = new Battlefield(ShortMatch());
             Destroy(battle.context.redForeTowerUnit);
@@ -67,7 +67,7 @@ namespace Siege.Tests.Battle
         }
 
         [Fact]
-        public void From_the_end_game_start_units_speed_up_to_the_end_game_speed_at_the_time_limit()
+        public void FromTheEndGameStartUnitsSpeedUpToTheEndGameSpeedAtTheTimeLimit()
         {
             BattleRuleset rules = ShortMatch();
             Battlefield battle = new Battlefield(rules);

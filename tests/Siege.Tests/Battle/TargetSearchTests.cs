@@ -31,7 +31,7 @@ namespace Siege.Tests.Battle
         }
 
         [Fact]
-        public void An_enemy_near_a_tower_targets_the_tower_and_the_tower_shoots_it_down()
+        public void AnEnemyNearATowerTargetsTheTowerAndTheTowerShootsItDown()
         {
             Battlefield battle = new Battlefield(RulesData.Battle());
             GameSimulationContext context = battle.context;
@@ -48,7 +48,7 @@ namespace Siege.Tests.Battle
         }
 
         [Fact]
-        public void Searches_beyond_the_limits_of_a_frame_wait_for_the_next_frame()
+        public void SearchesBeyondTheLimitsOfAFrameWaitForTheNextFrame()
         {
             Battlefield battle = new Battlefield(RulesData.Battle());
             Unit tower = battle.context.redForeTowerUnit;

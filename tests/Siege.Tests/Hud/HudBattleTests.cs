@@ -24,7 +24,7 @@ namespace Siege.Tests.Hud
         }
 
         [Fact]
-        public void The_unit_buttons_show_the_deck_and_one_spawns_its_unit_with_a_visualizer()
+        public void TheUnitButtonsShowTheDeckAndOneSpawnsItsUnitWithAVisualizer()
         {
             using (OfflineGame battle = new OfflineGame())
             {
@@ -44,7 +44,7 @@ namespace Siege.Tests.Hud
         }
 
         [Fact]
-        public void A_hand_card_dropped_on_the_field_is_played_and_its_slot_refilled()
+        public void AHandCardDroppedOnTheFieldIsPlayedAndItsSlotRefilled()
         {
             using (OfflineGame battle = new OfflineGame())
             {
@@ -66,7 +66,7 @@ namespace Siege.Tests.Hud
         }
 
         [Fact]
-        public void Unit_buttons_and_hand_cards_send_nothing_until_mana_allows()
+        public void UnitButtonsAndHandCardsSendNothingUntilManaAllows()
         {
             using (OfflineGame battle = new OfflineGame())
             {
@@ -97,7 +97,7 @@ namespace Siege.Tests.Hud
         }
 
         [Fact]
-        public void The_end_screen_shows_each_seat_its_result()
+        public void TheEndScreenShowsEachSeatItsResult()
         {
             using (OfflineGame battle = new OfflineGame())
             {
@@ -119,7 +119,7 @@ namespace Siege.Tests.Hud
         }
 
         [Fact]
-        public void A_tie_at_the_time_limit_goes_to_sudden_death_then_a_draw()
+        public void ATieAtTheTimeLimitGoesToSuddenDeathThenADraw()
         {
             using (OfflineGame battle = new OfflineGame())
             {
@@ -141,7 +141,7 @@ namespace Siege.Tests.Hud
         }
 
         [Fact]
-        public void An_emote_button_shows_the_emote_and_closes_the_grid()
+        public void AnEmoteButtonShowsTheEmoteAndClosesTheGrid()
         {
             using (OfflineGame battle = new OfflineGame())
             {

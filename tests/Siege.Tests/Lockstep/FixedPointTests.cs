@@ -6,7 +6,7 @@ namespace Siege.Tests.Lockstep
     public class FixedPointTests
     {
         [Fact]
-        public void One_unit_is_1000()
+        public void OneUnitIs1000()
         {
             Vector2Fixed v = new Vector2Fixed(3000, 4000);
 
@@ -16,7 +16,7 @@ namespace Siege.Tests.Lockstep
         }
 
         [Fact]
-        public void A_long_scalar_is_itself_fixed_point()
+        public void ALongScalarIsItselfFixedPoint()
         {
             Vector2Fixed v = new Vector2Fixed(3000, -4000);
 
@@ -27,7 +27,7 @@ namespace Siege.Tests.Lockstep
         }
 
         [Fact]
-        public void Vector_times_vector_is_the_dot_product()
+        public void VectorTimesVectorIsTheDotProduct()
         {
             Vector2Fixed moved = new Vector2Fixed(3000, 4000);
 
@@ -36,14 +36,14 @@ namespace Siege.Tests.Lockstep
         }
 
         [Fact]
-        public void Normalized_has_length_1000_and_zero_stays_zero()
+        public void NormalizedHasLength1000AndZeroStaysZero()
         {
             Assert.Equal(new Vector2Fixed(600, 800), new Vector2Fixed(3000, 4000).Normalized);
             Assert.Equal(Vector2Fixed.Zero, Vector2Fixed.Zero.Normalized);
         }
 
         [Fact]
-        public void Sin_and_Cos_take_degrees_and_scale_by_1000()
+        public void SinAndCosTakeDegreesAndScaleBy1000()
         {
             Assert.Equal(0, Trig.Sin(0));
             Assert.Equal(500, Trig.Sin(30));
@@ -56,7 +56,7 @@ namespace Siege.Tests.Lockstep
         }
 
         [Fact]
-        public void Heading_agrees_with_Sin_for_X_and_Cos_for_Y()
+        public void HeadingAgreesWithSinForXAndCosForY()
         {
             for (int degrees = 0; degrees < 360; degrees += 7)
             {
@@ -69,7 +69,7 @@ namespace Siege.Tests.Lockstep
         }
 
         [Fact]
-        public void Atan2Deg_gives_millidegrees_from_plus_X()
+        public void Atan2DegGivesMillidegreesFromPlusX()
         {
             Assert.Equal(0, Trig.Atan2Deg(0, 5000));
             Assert.Equal(90000, Trig.Atan2Deg(5000, 0));
@@ -80,7 +80,7 @@ namespace Siege.Tests.Lockstep
         }
 
         [Fact]
-        public void ISqrtFixed_is_the_square_root_in_fixed_point()
+        public void ISqrtFixedIsTheSquareRootInFixedPoint()
         {
             Assert.Equal(2000, IntExtensions.ISqrtFixed(4000));
             Assert.Equal(2500, IntExtensions.ISqrtFixed(6250));
@@ -89,7 +89,7 @@ namespace Siege.Tests.Lockstep
         }
 
         [Fact]
-        public void Clamp_and_Max_work_as_long_extensions()
+        public void ClampAndMaxWorkAsLongExtensions()
         {
             Assert.Equal(0, (-5L).Clamp(0, 10));
             Assert.Equal(10, 50L.Clamp(0, 10));
@@ -98,7 +98,7 @@ namespace Siege.Tests.Lockstep
         }
 
         [Fact]
-        public void FNV_hash_folds_bytes_as_FNV_1a()
+        public void FNVHashFoldsBytesAsFNV1a()
         {
             ulong hash = FNVIncrementalHash.CalculateIncrementalHash((byte)'a', FNVIncrementalHash.OffsetBasis);
 

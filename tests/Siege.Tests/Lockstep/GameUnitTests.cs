@@ -53,7 +53,7 @@ namespace Siege.Tests.Lockstep
         }
 
         [Fact]
-        public void A_unit_seeking_a_point_reaches_it_and_stops()
+        public void AUnitSeekingAPointReachesItAndStops()
         {
             GameUnit unit = Spawn(0, -5000, 1);
             unit.SetSeekPoint(new Vector2Fixed(3000, 5000), 0);
@@ -66,7 +66,7 @@ namespace Siege.Tests.Lockstep
         }
 
         [Fact]
-        public void A_unit_moves_no_faster_than_its_maximum_velocity()
+        public void AUnitMovesNoFasterThanItsMaximumVelocity()
         {
             GameUnit unit = Spawn(0, 0, 1);
             unit.SetSeekPoint(new Vector2Fixed(0, 20000), 0);
@@ -77,7 +77,7 @@ namespace Siege.Tests.Lockstep
         }
 
         [Fact]
-        public void A_unit_seeking_another_stops_at_its_edge()
+        public void AUnitSeekingAnotherStopsAtItsEdge()
         {
             GameUnit target = Spawn(0, 6000, 2);
             target.MaxVelocityFixed = 0;
@@ -91,7 +91,7 @@ namespace Siege.Tests.Lockstep
         }
 
         [Fact]
-        public void Two_units_that_meet_head_on_avoid_each_other()
+        public void TwoUnitsThatMeetHeadOnAvoidEachOther()
         {
             GameUnit a = Spawn(0, -6000, 1);
             GameUnit b = Spawn(0, 6000, 2);
@@ -111,7 +111,7 @@ namespace Siege.Tests.Lockstep
         }
 
         [Fact]
-        public void A_unit_walks_around_one_that_stands_still()
+        public void AUnitWalksAroundOneThatStandsStill()
         {
             GameUnit walker = Spawn(0, -5000, 1);
             GameUnit post = Spawn(0, 0, 1);
@@ -146,20 +146,20 @@ namespace Siege.Tests.Lockstep
         }
 
         [Fact]
-        public void A_unit_walks_around_an_obstacle_on_its_layer()
+        public void AUnitWalksAroundAnObstacleOnItsLayer()
         {
             Assert.True(ClosestApproachWalkingPast((int)SpatialFlags.GROUND) >= 1450);
         }
 
         [Fact]
-        public void A_unit_walks_through_what_is_off_its_layers()
+        public void AUnitWalksThroughWhatIsOffItsLayers()
         {
             Assert.True(ClosestApproachWalkingPast((int)SpatialFlags.IN_AIR) < 100);
             Assert.True(new GameUnitTests().ClosestApproachWalkingPast((int)SpatialFlags.WALL | 3) < 100);
         }
 
         [Fact]
-        public void Two_identical_battles_hash_alike()
+        public void TwoIdenticalBattlesHashAlike()
         {
             GameUnitTests first = new GameUnitTests();
             GameUnitTests second = new GameUnitTests();
@@ -174,7 +174,7 @@ namespace Siege.Tests.Lockstep
         }
 
         [Fact]
-        public void Rotation_turns_toward_the_heading_at_the_turn_speed()
+        public void RotationTurnsTowardTheHeadingAtTheTurnSpeed()
         {
             GameUnit unit = new GameUnit(avoidance);
             Vector2Fixed east = new Vector2Fixed(1000, 0);
@@ -186,7 +186,7 @@ namespace Siege.Tests.Lockstep
         }
 
         [Fact]
-        public void A_unit_told_to_seek_nobody_keeps_its_course()
+        public void AUnitToldToSeekNobodyKeepsItsCourse()
         {
             GameUnit unit = Spawn(0, 0, 1);
             unit.SetSeekPoint(new Vector2Fixed(0, 20000), 0);
@@ -200,7 +200,7 @@ namespace Siege.Tests.Lockstep
         }
 
         [Fact]
-        public void A_unit_stops_seeking_a_unit_that_left_the_simulation()
+        public void AUnitStopsSeekingAUnitThatLeftTheSimulation()
         {
             GameUnit target = Spawn(0, 6000, 2);
             GameUnit seeker = Spawn(0, 0, 1);

@@ -90,7 +90,7 @@ namespace Siege.Tests.Lockstep
         }
 
         [Fact]
-        public void A_frame_runs_FrameBegin_the_three_passes_then_FrameEnd_in_order_added()
+        public void AFrameRunsFrameBeginTheThreePassesThenFrameEndInOrderAdded()
         {
             List<string> log = new List<string>();
             LockstepSimulation simulation = new LockstepSimulation();
@@ -104,7 +104,7 @@ namespace Siege.Tests.Lockstep
         }
 
         [Fact]
-        public void A_frame_lasts_1000_over_the_frame_rate_and_counts_from_1()
+        public void AFrameLasts1000OverTheFrameRateAndCountsFrom1()
         {
             List<string> log = new List<string>();
             LockstepSimulation simulation = new LockstepSimulation();
@@ -118,7 +118,7 @@ namespace Siege.Tests.Lockstep
         }
 
         [Fact]
-        public void A_removed_simulant_leaves_at_frame_end_and_the_rest_clean_up()
+        public void ARemovedSimulantLeavesAtFrameEndAndTheRestCleanUp()
         {
             List<string> log = new List<string>();
             LockstepSimulation simulation = new LockstepSimulation();
@@ -146,7 +146,7 @@ namespace Siege.Tests.Lockstep
         }
 
         [Fact]
-        public void A_simulant_added_during_a_frame_joins_the_next()
+        public void ASimulantAddedDuringAFrameJoinsTheNext()
         {
             List<string> log = new List<string>();
             LockstepSimulation simulation = new LockstepSimulation();
@@ -166,7 +166,7 @@ namespace Siege.Tests.Lockstep
         }
 
         [Fact]
-        public void A_frame_handler_may_remove_itself_in_FrameEnd()
+        public void AFrameHandlerMayRemoveItselfInFrameEnd()
         {
             List<string> log = new List<string>();
             LockstepSimulation simulation = new LockstepSimulation();
@@ -196,7 +196,7 @@ namespace Siege.Tests.Lockstep
         }
 
         [Fact]
-        public void The_hash_is_the_same_for_the_same_run_and_differs_with_the_input_or_frame()
+        public void TheHashIsTheSameForTheSameRunAndDiffersWithTheInputOrFrame()
         {
             ulong hash = RunAndHash(1, 0, 20);
             Assert.Equal(hash, RunAndHash(1, 0, 20));
@@ -206,7 +206,7 @@ namespace Siege.Tests.Lockstep
         }
 
         [Fact]
-        public void A_one_shot_contribution_is_folded_into_the_running_hash_at_once()
+        public void AOneShotContributionIsFoldedIntoTheRunningHashAtOnce()
         {
             LockstepSimulation simulation = new LockstepSimulation();
             ulong before = simulation.frameHashValue;

@@ -46,7 +46,7 @@ namespace Siege.Tests.Lockstep
         }
 
         [Fact]
-        public void Nothing_runs_before_the_players_are_ready()
+        public void NothingRunsBeforeThePlayersAreReady()
         {
             CountingQueue queue = new CountingQueue();
             SideBySideSimulationManager manager;
@@ -58,7 +58,7 @@ namespace Siege.Tests.Lockstep
         }
 
         [Fact]
-        public void Each_200_ms_turn_runs_4_frames_then_takes_the_queues_command()
+        public void Each200MsTurnRuns4FramesThenTakesTheQueuesCommand()
         {
             CountingQueue queue = new CountingQueue();
             SideBySideSimulationManager manager;
@@ -75,7 +75,7 @@ namespace Siege.Tests.Lockstep
         }
 
         [Fact]
-        public void A_paused_game_runs_no_frames()
+        public void APausedGameRunsNoFrames()
         {
             CountingQueue queue = new CountingQueue();
             SideBySideSimulationManager manager;

@@ -49,14 +49,14 @@ namespace Siege.Tests.Lockstep
         }
 
         [Fact]
-        public void Distance_is_DnD_style_longer_axis_plus_half_the_shorter()
+        public void DistanceIsDnDStyleLongerAxisPlusHalfTheShorter()
         {
             Assert.Equal(5500, SpatialPartition.GetDnDStyleDistance(new Vector2Fixed(3000, -4000)));
             Assert.Equal(2000, SpatialPartition.GetDistanceBetweenObjects(At("a", 0, 0, 500, 0), At("b", 3000, 0, 500, 0)));
         }
 
         [Fact]
-        public void An_object_is_in_a_radius_when_its_edge_is()
+        public void AnObjectIsInARadiusWhenItsEdgeIs()
         {
             Assert.True(SpatialPartition.ObjectInRadius(Vector2Fixed.Zero, 1000, At("a", 1500, 0, 500, 0)));
             Assert.False(SpatialPartition.ObjectInRadius(Vector2Fixed.Zero, 1000, At("a", 1500, 0, 400, 0)));
@@ -64,7 +64,7 @@ namespace Siege.Tests.Lockstep
         }
 
         [Fact]
-        public void A_rectangle_holds_objects_that_reach_inside_it()
+        public void ARectangleHoldsObjectsThatReachInsideIt()
         {
             OverlapRect rect = new OverlapRect { centerPoint = new Vector2Fixed(1000, 1000), width = 4000, height = 2000 };
 
@@ -74,7 +74,7 @@ namespace Siege.Tests.Lockstep
         }
 
         [Fact]
-        public void Overlap_lists_the_objects_in_the_shape_with_matching_flags()
+        public void OverlapListsTheObjectsInTheShapeWithMatchingFlags()
         {
             SpatialPartition partition = Partition(new LockstepSimulation(), At("near", 1000, 0, 300, BLUE_GROUND), At("red", 500, 0, 300, RED_GROUND), At("far", 9000, 0, 300, BLUE_GROUND));
             OverlapCircle circle = new OverlapCircle { centerPoint = Vector2Fixed.Zero, shapeRadius = 2000 };
@@ -85,7 +85,7 @@ namespace Siege.Tests.Lockstep
         }
 
         [Fact]
-        public void Nearest_takes_the_closest_edge_with_matching_flags()
+        public void NearestTakesTheClosestEdgeWithMatchingFlags()
         {
             SpatialPartition partition = Partition(new LockstepSimulation(), At("red", 500, 0, 300, RED_GROUND), At("blue", 3000, 0, 300, BLUE_GROUND), At("big", 0, 5000, 2000, BLUE_GROUND));
 
@@ -95,7 +95,7 @@ namespace Siege.Tests.Lockstep
         }
 
         [Fact]
-        public void Nearest_honours_the_object_filter_and_the_minimum_radius()
+        public void NearestHonoursTheObjectFilterAndTheMinimumRadius()
         {
             SpatialPartition partition = Partition(new LockstepSimulation(), At("close", 1000, 0, 0, BLUE_GROUND), At("air", 2000, 0, 0, BLUE_AIR), At("ground", 3000, 0, 0, BLUE_GROUND));
 
@@ -104,7 +104,7 @@ namespace Siege.Tests.Lockstep
         }
 
         [Fact]
-        public void Priority_objects_in_the_priority_radius_come_first()
+        public void PriorityObjectsInThePriorityRadiusComeFirst()
         {
             SpatialPartition partition = Partition(new LockstepSimulation(), At("troop", 1000, 0, 0, BLUE_GROUND), At("building", 4000, 0, 0, BLUE_GROUND));
             System.Predicate<ISpatialObject> isBuilding = o => ((Thing)o).name == "building";
@@ -115,7 +115,7 @@ namespace Siege.Tests.Lockstep
         }
 
         [Fact]
-        public void The_highest_priority_value_in_the_priority_radius_wins()
+        public void TheHighestPriorityValueInThePriorityRadiusWins()
         {
             SpatialPartition partition = Partition(new LockstepSimulation(), At("weak", 1000, 0, 0, BLUE_GROUND), At("strong", 4000, 0, 0, BLUE_GROUND), At("strongest", 9000, 0, 0, BLUE_GROUND));
 
@@ -125,7 +125,7 @@ namespace Siege.Tests.Lockstep
         }
 
         [Fact]
-        public void Queries_find_objects_anywhere_on_the_field_and_beyond_it()
+        public void QueriesFindObjectsAnywhereOnTheFieldAndBeyondIt()
         {
             SpatialPartition partition = Partition(new LockstepSimulation(), At("corner", 9500, 79500, 0, BLUE_GROUND), At("outside", -15000, -90000, 0, BLUE_GROUND));
 

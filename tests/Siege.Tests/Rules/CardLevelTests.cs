@@ -8,7 +8,7 @@ namespace Siege.Tests.Rules
         private const int CommonCard = 70;
 
         [Fact]
-        public void Levelling_a_card_takes_its_copies_and_gold_and_earns_experience()
+        public void LevellingACardTakesItsCopiesAndGoldAndEarnsExperience()
         {
             MetaRuleset meta = RulesData.Meta();
             Player player = RulesData.NewPlayer(meta, "Patton");
@@ -44,7 +44,7 @@ namespace Siege.Tests.Rules
         }
 
         [Fact]
-        public void Gems_pay_the_gold_a_card_lacks_only_when_the_player_allows_it()
+        public void GemsPayTheGoldACardLacksOnlyWhenThePlayerAllowsIt()
         {
             MetaRuleset meta = RulesData.Meta();
             Player player = RulesData.NewPlayer(meta, "Monty");

@@ -8,7 +8,7 @@ namespace Siege.Tests.Rules
     public class ChestTests
     {
         [Fact]
-        public void One_chest_unlocks_at_a_time_over_its_rule_time_and_gems_may_cut_it_short()
+        public void OneChestUnlocksAtATimeOverItsRuleTimeAndGemsMayCutItShort()
         {
             MetaRuleset meta = RulesData.Meta();
             Player player = RulesData.NewPlayer(meta, "Zhukov");
@@ -33,7 +33,7 @@ namespace Siege.Tests.Rules
         }
 
         [Fact]
-        public void An_opened_chest_pays_within_its_rule_and_a_draft_waits_for_the_choice()
+        public void AnOpenedChestPaysWithinItsRuleAndADraftWaitsForTheChoice()
         {
             MetaRuleset meta = RulesData.Meta();
             Player player = RulesData.NewPlayer(meta, "Bradley");

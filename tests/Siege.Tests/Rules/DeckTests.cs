@@ -8,7 +8,7 @@ namespace Siege.Tests.Rules
     public class DeckTests
     {
         [Fact]
-        public void Switching_deck_takes_another_existing_deck_only()
+        public void SwitchingDeckTakesAnotherExistingDeckOnly()
         {
             MetaRuleset meta = RulesData.Meta();
             Player player = RulesData.NewPlayer(meta, "Slim");
@@ -22,7 +22,7 @@ namespace Siege.Tests.Rules
         }
 
         [Fact]
-        public void A_deck_is_copied_only_from_four_troops_and_eight_spells_the_player_owns_once_each()
+        public void ADeckIsCopiedOnlyFromFourTroopsAndEightSpellsThePlayerOwnsOnceEach()
         {
             MetaRuleset meta = RulesData.Meta();
             Player player = RulesData.NewPlayer(meta, "Auchinleck");

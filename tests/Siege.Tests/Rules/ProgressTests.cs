@@ -6,7 +6,7 @@ namespace Siege.Tests.Rules
     public class ProgressTests
     {
         [Fact]
-        public void The_kingdom_set_is_the_one_the_profile_takes_to_battle()
+        public void TheKingdomSetIsTheOneTheProfileTakesToBattle()
         {
             MetaRuleset meta = RulesData.Meta();
             Player player = RulesData.NewPlayer(meta, "Rokossovsky");
@@ -23,7 +23,7 @@ namespace Siege.Tests.Rules
         }
 
         [Fact]
-        public void Victory_points_move_the_tier_and_its_kingdom_both_ways_and_never_below_zero()
+        public void VictoryPointsMoveTheTierAndItsKingdomBothWaysAndNeverBelowZero()
         {
             MetaRuleset meta = RulesData.Meta();
             Player player = RulesData.NewPlayer(meta, "Eisenhower");
@@ -52,7 +52,7 @@ namespace Siege.Tests.Rules
         }
 
         [Fact]
-        public void A_name_too_short_too_long_or_reserved_is_refused_and_a_good_one_is_trimmed()
+        public void ANameTooShortTooLongOrReservedIsRefusedAndAGoodOneIsTrimmed()
         {
             Player player = RulesData.NewPlayer(RulesData.Meta(), "Guderian");
             string error;
