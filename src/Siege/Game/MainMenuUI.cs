@@ -91,6 +91,7 @@ namespace Dalvodor.Siege.Game
             Shop.Initialize(pmc);
             clanScreen.Initialize(pmc);
             battleScreen.Initialize(pmc);
+            runeSelectionUI.Initialize(pmc);
             if (GameMaster.instance.CurrentChallenges != null)
             {
                 RefreshSpecialChallengeCallout(GameMaster.instance.CurrentChallenges.Challenges);

@@ -38,7 +38,7 @@ namespace Dalvodor.Siege.Game
             string key = "Rune_" + runeInfo.RuneId;
             nameLabel.text = ScriptLocalization.Get(key + "_Name");
             descriptionLabel.text = ScriptLocalization.Get(key + "_Desc");
-            Player player = GameMaster.instance.pmc.player;
+            Player player = runeUI.pmc.player;
             runePointsLabel.text = (player.Season.RunePoints + player.PlayerProgress.PermanentRunePoints).ToString("N0");
             selectButton.gameObject.SetActive(runeUI.battlePending && player.IsRuneUnlocked(runeInfo.RuneId) && rule != null);
             SetContributeButtonsGreyscale();

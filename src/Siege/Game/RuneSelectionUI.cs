@@ -19,9 +19,18 @@ namespace Dalvodor.Siege.Game
         public Button battleButton;
 
         public bool battlePending { get; private set; }
+        public PlayerModelCoordinator pmc { get; private set; }
 
         private readonly List<RuneProgressEntryUI> entries = new List<RuneProgressEntryUI>();
         private Action onBattle;
+
+        /// <summary>
+        /// The player-model coordinator of the menu this screen belongs to; MainMenuUI hands it on.
+        /// </summary>
+        public void Initialize(PlayerModelCoordinator pmc)
+        {
+            this.pmc = pmc;
+        }
 
         public void Show(bool battlePending, Action onBattle)
         {
@@ -41,7 +50,7 @@ namespace Dalvodor.Siege.Game
             entries.Clear();
 
             MetaRuleset metaRules = GameMaster.instance.MetaRuleset;
-            Player player = GameMaster.instance.pmc.player;
+            Player player = pmc.player;
             if (metaRules.SeasonRule == null || metaRules.SeasonRule.RuneInfo == null)
             {
                 return;
@@ -58,7 +67,7 @@ namespace Dalvodor.Siege.Game
 
         public void SelectRune(int runeId)
         {
-            GameMaster.instance.pmc.selectedRuneId = runeId;
+            pmc.selectedRuneId = runeId;
             foreach (RuneProgressEntryUI entry in entries)
             {
                 entry.RefreshSelection();
