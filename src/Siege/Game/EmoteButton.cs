@@ -5,7 +5,7 @@ namespace Dalvodor.Siege.Game
 {
     /// <summary>
     /// One button of the emote grid. Pressing it sends the emote to the opponent, shows it on this
-    /// player's side and closes the grid; the buttons then wait out a short cooldown so emotes
+    /// player's side and closes the grid; the button then waits out a short cooldown so emotes
     /// can't be spammed.
     /// </summary>
     public class EmoteButton : MonoBehaviour
@@ -14,7 +14,7 @@ namespace Dalvodor.Siege.Game
         public Button button;
         public float cooldown = 2f;
 
-        private static float lastEmoteTime = float.MinValue;
+        private float lastEmoteTime = float.MinValue;
 
         private int emoteIndex;
         private GameSimulationContext context;

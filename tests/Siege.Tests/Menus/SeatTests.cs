@@ -36,5 +36,26 @@ namespace Siege.Tests.Menus
                 Assert.Equal(seat0Rune, offline.Context.playerProfiles[0].ActiveDeck.RuneId);
             }
         }
+
+        [Fact]
+        public void EachSeatsEmoteIsRefusedOnlyByItsOwnCooldown()
+        {
+            using (OfflineGame offline = new OfflineGame())
+            {
+                offline.StartBattle();
+                GameplayUI hud0 = offline.Hud(0);
+                GameplayUI hud1 = offline.Hud(1);
+                EmoteButton emote0 = hud0.emoteButtonGrid.GetComponentsInChildren<EmoteButton>(true)[0];
+                EmoteButton emote1 = hud1.emoteButtonGrid.GetComponentsInChildren<EmoteButton>(true)[0];
+
+                emote0.OnEmotePress();
+                emote1.OnEmotePress();
+                Assert.Single(hud0.selfActiveEmotes);
+                Assert.Single(hud1.selfActiveEmotes);
+
+                emote0.OnEmotePress();
+                Assert.Single(hud0.selfActiveEmotes);
+            }
+        }
     }
 }
