@@ -94,8 +94,8 @@ namespace Dalvodor.Siege.Start
             {
                 BootScene.Register();
                 MenuScene.Register();
-                BattleScenes.Register();
             }
+            BattleScenes.Register();
             KingdomScenes.Register();
 
             Debug.Log("Player data in " + Application.persistentDataPath + (offline ? ", offline" : "") + ", server " + WebAPIRequest.serverPaths.APIUrl);

@@ -1,9 +1,9 @@
 using System;
 using Dalvodor.Siege.Game;
 using Dalvodor.Siege.SharedDataDefinitions;
+using Dalvodor.Siege.Start;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Siege.Tests.Menus
@@ -115,9 +115,7 @@ namespace Siege.Tests.Menus
         {
             using (OfflineGame offline = new OfflineGame())
             {
-                // The offline start has no trainer scene: this one records that it was loaded.
-                bool trainerLoaded = false;
-                SceneManager.RegisterScene(GameConstants.trainerScene, "Trainer", () => trainerLoaded = true);
+                BattleScenes.Register();
                 MetaRuleset rules = GameMaster.instance.MetaRuleset;
                 offline.Pmc.player.PlayerProgress.Level = rules.RuneUnlockLevel;
                 RuneSelectionUI runeSelection = offline.Menu.runeSelectionUI;
@@ -125,7 +123,7 @@ namespace Siege.Tests.Menus
                 EngineLoop.Run(5);
                 Assert.True(DeckBuildingUI.PlayTrainerPending);
                 Assert.True(runeSelection.disabler.IsDisplayed);
-                Assert.False(trainerLoaded);
+                Assert.Null(GameCoordinator.instance as TrainerGameCoordinator);
                 RuneProgressEntryUI[] entries = runeSelection.entryContainer.GetComponentsInChildren<RuneProgressEntryUI>();
                 Assert.Equal(rules.SeasonRule.RuneInfo.Length, entries.Length);
 
@@ -138,7 +136,7 @@ namespace Siege.Tests.Menus
                 Assert.True(entries[1].runeSelectedGlow.activeSelf);
                 Assert.False(entries[0].runeSelectedGlow.activeSelf);
                 runeSelection.OnBattlePress();
-                OfflineGame.RunUntil(() => trainerLoaded, 60);
+                OfflineGame.RunUntil(() => GameCoordinator.instance is TrainerGameCoordinator && GameCoordinator.instance.gameSimulationContext != null, 60);
 
                 Assert.False(runeSelection.disabler.IsDisplayed);
                 Assert.False(DeckBuildingUI.PlayTrainerPending);
