@@ -10,7 +10,7 @@ namespace Dalvodor.Siege.Start
     /// The start: does the engine's part for a headless run. It points the game at a server (and,
     /// offline, hands it the local rules), registers a stand-in builder for each scene of the
     /// build, loads scene 0 and runs the frame loop until the game quits or the frame count runs
-    /// out.
+    /// out, which quits it too.
     /// </summary>
     public static class Program
     {
@@ -102,6 +102,10 @@ namespace Dalvodor.Siege.Start
             SceneManager.LoadScene(0);
             int ran = EngineLoop.Run(frames);
             Debug.Log("Frame loop ended after " + ran + " frames");
+            // Out of frames, the game quits as Application.Quit makes it quit: the loop runs no
+            // further frame, sends OnApplicationQuit and saves PlayerPrefs.
+            Application.Quit();
+            EngineLoop.Run(0);
             return Environment.ExitCode;
         }
 

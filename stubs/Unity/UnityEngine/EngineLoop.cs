@@ -71,9 +71,14 @@ namespace UnityEngine
             }
         }
 
-        // Runs frames until Application.Quit() or maxFrames; returns the count run.
+        // Runs frames until Application.Quit() or maxFrames; returns the count run. A quit an earlier run has sent is over: this run goes on until one of its own.
         public static int Run(int maxFrames = int.MaxValue)
         {
+            if (Application.s_QuitSent)
+            {
+                Application.s_QuitRequested = false;
+                Application.s_QuitSent = false;
+            }
             int frames = 0;
             if (!clock.IsRunning)
             {
