@@ -27,6 +27,7 @@ namespace Dalvodor.Siege.Game {
         public static bool hasAlreadyStartedUp;
         public static bool isMainlandChina;
         public static bool chinaChecked;
+        public static bool shouldIgnoreInAppProducts;
         public string GameVersion { get; set; }
         public bool offlineMode;
         public bool useLocalWebServer;

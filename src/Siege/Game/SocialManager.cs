@@ -114,7 +114,7 @@ namespace Dalvodor.Siege.Game
                     return GameMaster.shouldIgnoreInAppProducts == false;
                 #elif _WINDOWS
                 	return false;
-                #elif UNITY_ANDRIOD
+                #elif UNITY_ANDROID
                     return GameMaster.shouldIgnoreInAppProducts == false;
                 #else
                     return true;

@@ -39,6 +39,7 @@ namespace UnityEngine
 
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.Android;
         public static int targetFrameRate { get; set; } = -1;
+        public static string identifier { get; } = "com.example.player";
 
         // Ends EngineLoop.Run after the current frame; OnApplicationQuit is sent then.
         public static void Quit()

@@ -1,13 +1,19 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
+using Dalvodor.Siege.Game;
+using Dalvodor.Siege.SharedDataDefinitions;
+using GooglePlayGames;
+using UnityEngine;
 using Xunit;
 
 namespace Siege.Tests.Web
 {
     /// <summary>
-    /// The device the client runs on: what the player's runs leave in its data folder.
+    /// The device the client runs on: its game platform's sign-in and achievements, and what the
+    /// player's runs leave in its data folder.
     /// </summary>
     [Collection("Engine")]
     public class PlatformTests : IClassFixture<OnlineGame>
@@ -17,6 +23,31 @@ namespace Siege.Tests.Web
         public PlatformTests(OnlineGame game)
         {
             this.game = game;
+        }
+
+        /// <summary>
+        /// The tutorial's chest, opened with the tutorial's gems, gives cards and gold enough for a
+        /// first upgrade, which counts toward the upgrade achievements.
+        /// </summary>
+        [Fact]
+        public void PlayGamesSignsInAtStartAndACardUpgradeIsReportedToIt()
+        {
+            OnlineGame.RunUntil(() => SocialManager.instance.sociallyAuthenticated);
+            Assert.Same(PlayGamesPlatform.Instance, Social.Active);
+            Assert.True(PlayGamesPlatform.Instance.localUser.authenticated);
+
+            new AwardTutorialChestWebRequest().Send(2);
+            OnlineGame.RunUntil(() => game.Player.PlayerProgress.CurrentChests[0] != null);
+            new AwardTutorialGemsWebRequest().Send();
+            OnlineGame.RunUntil(() => game.Player.PlayerProgress.Gems > 0);
+            new OpenChestWebRequest().Send(0, true);
+            OnlineGame.RunUntil(() => game.Player.PlayerProgress.CurrentChests[0] == null);
+            Card card = game.Player.PlayerProgress.Cards.First(c => c.CanUpgrade(GameMaster.instance.MetaRuleset));
+            int mark = game.LogMark;
+            game.Pmc.mainMenu.infoPanel.InitializeCardUI(new PublicCard { CardId = card.CardId, Level = card.Level }, true);
+            game.Pmc.mainMenu.infoPanel.UpgradeCard();
+            OnlineGame.RunUntil(() => game.LogSince(mark).Contains("Reported achievement UpgradeA increment to GooglePlay: "));
+            Assert.Contains("Reported achievement UpgradeA increment to GooglePlay: True", game.LogSince(mark));
         }
 
         /// <summary>

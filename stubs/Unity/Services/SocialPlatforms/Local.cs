@@ -7,12 +7,13 @@ namespace UnityEngine.SocialPlatforms
 {
     /// <summary>
     /// The platform on the device itself: achievement progress is kept in memory and answered on
-    /// a later frame. Reports fail while the local user is signed out.
+    /// a later frame. Reports fail while the local user is signed out. The device has one local
+    /// account, the same for every platform built on it.
     /// </summary>
     public class Local : ISocialPlatform
     {
-        readonly LocalUser m_LocalUser = new LocalUser();
-        readonly List<Achievement> m_Achievements = new List<Achievement>();
+        static readonly LocalUser m_LocalUser = new LocalUser();
+        static readonly List<Achievement> m_Achievements = new List<Achievement>();
 
         public ILocalUser localUser
         {
