@@ -76,8 +76,6 @@ namespace Siege.Tests.Menus
                 GameMaster.instance.TryARestart();
                 StartedGame.RunUntil(() => game.Pmc != null && game.Pmc != before && game.Pmc.gameplayUI != null && GameMaster.instance.ReadyToJoinBattle);
                 Assert.Null(GameCoordinator.instance);
-                // Lets the menu's requests come back before the game is torn down.
-                StartedGame.RunUntil(() => GameMaster.instance.OutstandingQueuedRequests == 0);
             }
         }
 

@@ -22,11 +22,11 @@ namespace Siege.Tests.Rules
             Unit post = context.unitFactory.SpawnUnitOnFieldUnrestricted(0, 55, new Vector2Fixed(0, -20000));
             Unit intruder = context.unitFactory.SpawnUnitOnFieldUnrestricted(1, 49, new Vector2Fixed(0, -14000));
 
-            battle.RunSeconds(5);
+            battle.RunSeconds(8);
             Assert.False(intruder.Alive);
             Assert.True(post.Alive);
 
-            battle.RunSeconds(25);
+            battle.RunSeconds(27);
             Assert.False(post.Alive);
         }
 

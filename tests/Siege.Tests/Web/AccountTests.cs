@@ -37,7 +37,7 @@ namespace Siege.Tests.Web
         public void SignInOwnedByAnotherPlayerLetsThePlayerChooseThatOne()
         {
             LoginPayload other = game.LoginOtherDevice("signed-in-elsewhere");
-            game.Post("api/player/" + other.sessionToken + "/associatesocialidV2/GP", new Dictionary<string, string> { { "socialID", "local-player" } });
+            game.Post("api/player/" + other.sessionToken + "/movesocialidtoplayer/GP", new Dictionary<string, string> { { "socialID", "local-player" } });
             game.Get("api/clearsessiontoken/" + other.sessionToken);
 
             SocialManager.instance.DoSocialAuthentication();

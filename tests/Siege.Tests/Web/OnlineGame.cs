@@ -76,7 +76,8 @@ namespace Siege.Tests.Web
                 Get("api/player/" + earlier.sessionToken + "/updatetutorial/" + (int)Tutorial.None + "/200");
             }
             // A new player's tutorial match takes the battle gate as soon as the menu is built.
-            RunUntil(() => Pmc != null && Pmc.mainMenu != null && Pmc.gameplayUI != null && (newPlayer || GameMaster.instance.ReadyToJoinBattle));
+            RunUntil(() => Pmc != null && Pmc.mainMenu != null && Pmc.gameplayUI != null && (newPlayer || GameMaster.instance.ReadyToJoinBattle
+                && SocialManager.instance.sociallyAuthenticated && GameMaster.instance.OutstandingQueuedRequests == 0));
         }
 
         public PlayerModelCoordinator Pmc { get { return GameMaster.instance != null ? GameMaster.instance.pmc : null; } }
@@ -133,6 +134,8 @@ namespace Siege.Tests.Web
 
         public override void Dispose()
         {
+            // An answer that came after the game is gone would find no GameMaster.
+            RunUntil(() => GameMaster.instance == null || GameMaster.instance.OutstandingQueuedRequests == 0);
             base.Dispose();
             Console.SetOut(console);
             try
