@@ -227,24 +227,34 @@ namespace Dalvodor.Siege.GameServer
 
         /// <summary>
         /// Answers with the messages after lastMessageId as soon as there are any, or with none
-        /// after the long poll.
+        /// after the long poll. A player who has joined another clan since lastMessageId gets that
+        /// clan's messages from their joining on.
         /// </summary>
         static ApiResult ClanChat(ServerState state, ApiCall call)
         {
             string lastId = call.Field("lastMessageId");
             DateTime until = DateTime.UtcNow + longPoll;
             int seen = -1;
+            ClanRecord polled = null;
             while (true)
             {
                 lock (state.sync)
                 {
                     ClanRecord clan = ClanOf(state, call.player);
                     List<ClanMessage> messages = clan != null ? clan.messages : new List<ClanMessage>();
-                    if (seen < 0)
+                    if (seen < 0 && !string.IsNullOrEmpty(lastId) && messages.Exists(m => m.id == lastId))
                     {
-                        int index = string.IsNullOrEmpty(lastId) ? -1 : messages.FindIndex(m => m.id == lastId);
-                        seen = index >= 0 ? index + 1 : messages.Count;
+                        seen = messages.FindIndex(m => m.id == lastId) + 1;
                     }
+                    else if (seen < 0 && string.IsNullOrEmpty(lastId))
+                    {
+                        seen = messages.Count;
+                    }
+                    else if (seen < 0 || clan != polled)
+                    {
+                        seen = messages.Count(m => m.Date < call.player.ClanJoinDate);
+                    }
+                    polled = clan;
                     if (messages.Count > seen || DateTime.UtcNow >= until)
                     {
                         return ApiResult.Json(new ClanChatPayload { chatMessages = messages.Skip(seen).ToList() });

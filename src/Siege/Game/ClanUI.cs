@@ -106,6 +106,9 @@ namespace Dalvodor.Siege.Game
 
             // Runs last because it touches the locked screen, browser, hub and info screen.
             ShowHomeScreen();
+            // A player in a clan, whichever screen shows, has the clan's chat and its old messages.
+            pmc.ConnectClanChat();
+            pmc.GetOldClanMessages();
         }
 
         /// <summary>

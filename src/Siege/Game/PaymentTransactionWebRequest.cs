@@ -796,7 +796,7 @@ namespace Dalvodor.Siege.Game
 				GameMaster.instance.pmc.playerClan = payload.Clan;
 				GameMaster.instance.pmc.RefreshRemotePlayer(payload.Player);
 				GameMaster.instance.pmc.mainMenu.clanScreen.Initialize(GameMaster.instance.pmc);
-				new JoinClanChatWebRequest().Send();
+				GameMaster.instance.pmc.ConnectClanChat();
 			}
 		}
 	}

@@ -164,6 +164,12 @@ namespace Dalvodor.Siege.Game
                     profile.spellCards = ProfileCards(profile.transform, "SpellCard", SpellSlotCount);
                 }
             }
+            ClanUI clanScreen = menu.clanScreen;
+            // The clan screen shows its sub-screens one at a time, each once it is asked for.
+            foreach (Component clanSubScreen in new Component[] { clanScreen.clanHubPrefab, clanScreen.browseClansPrefab, clanScreen.clanInfoPrefab, clanScreen.clanCreationPrefab, clanScreen.clanOptionsPrefab, clanScreen.cardRequestPrefab, clanScreen.languageSelectionPrefab })
+            {
+                clanSubScreen.gameObject.SetActive(false);
+            }
             NewsUI news = battleScreen.newsUI;
             while (news.tabs.Count < NewsTabCount)
             {

@@ -1,0 +1,93 @@
+using System.Collections.Generic;
+using System.Linq;
+using Dalvodor.Siege.Game;
+using Dalvodor.Siege.SharedDataDefinitions;
+using Newtonsoft.Json;
+using Xunit;
+
+namespace Siege.Tests.Web
+{
+    /// <summary>
+    /// The clan screens' jobs: search, chat, creation, shared replays and card donations. The other
+    /// players are other devices that talk to the server directly. The fixture's new player is
+    /// below the clan screen's level, so a test opens a sub-screen as the home screen would from
+    /// that level on.
+    /// </summary>
+    [Collection("Engine")]
+    public class ClanJobTests : IClassFixture<OnlineGame>
+    {
+        readonly OnlineGame game;
+
+        public ClanJobTests(OnlineGame game)
+        {
+            this.game = game;
+        }
+
+        ClanUI Clans { get { return game.Pmc.mainMenu.clanScreen; } }
+
+        /// <summary>
+        /// Another device's player founds a clan with the tutorial's gems; returns its session.
+        /// </summary>
+        string FoundClan(string deviceId, string clanName, string location, out Clan clan)
+        {
+            string token = game.LoginOtherDevice(deviceId).sessionToken;
+            game.Get("api/player/" + token + "/awardtutorialgems");
+            clan = JsonConvert.DeserializeObject<CreateClanPayload>(game.Post("api/clans/createclan/" + token, new Dictionary<string, string>
+            {
+                { "clanName", clanName }, { "locationType", "International" }, { "location", location }, { "clanDesc", "d" }, { "icon", "0" },
+                { "background", "0" }, { "border", "0" }, { "minTier", "0" }, { "recruitment", "Open" }, { "useGems", "true" }
+            })).Clan;
+            return token;
+        }
+
+        void Send(string token, ClanMessage message)
+        {
+            Assert.Contains("\"Succeeded\":true", game.Post("api/clans/sendmessage/" + token, new Dictionary<string, string> { { "message", JsonConvert.SerializeObject(message) } }));
+        }
+
+        void Join(Clan clan)
+        {
+            new JoinClanWebRequest().Send(clan.id, null);
+            OnlineGame.RunUntil(() => game.Player.ClanID == clan.id);
+        }
+
+        /// <summary>
+        /// This device moves to the other player by its link code and logs in again.
+        /// </summary>
+        void LogInAs(string token, string publicProfileId)
+        {
+            new LinkDeviceWebRequest().Send(game.Get("api/player/" + token + "/generatedevicelink"));
+            OnlineGame.RunUntil(() => game.Pmc != null && game.Pmc.player != null && game.Pmc.player.PublicProfileID == publicProfileId
+                && game.Pmc.mainMenu != null && GameMaster.instance.ReadyToJoinBattle);
+        }
+
+        bool HasChat(string text)
+        {
+            return game.Pmc.clanMessages.Any(m => m.messageType == ClanMessageType.Chat && m.MessageText == text);
+        }
+
+        [Fact]
+        public void ChatReachesAPlayerWhoJoinsAndAMemberWhoLogsIn()
+        {
+            Clan clan;
+            string founder = FoundClan("chat-founder", "Chatters", "_International", out clan);
+            string member = game.LoginOtherDevice("chat-member").sessionToken;
+            game.Get("api/clans/joinclan/" + clan.id + "/" + member);
+            Send(member, new ClanMessage { messageType = ClanMessageType.Chat, MessageText = "before" });
+
+            Join(clan);
+            OnlineGame.RunUntil(() => HasChat("before"));
+            Send(member, new ClanMessage { messageType = ClanMessageType.Chat, MessageText = "after" });
+            OnlineGame.RunUntil(() => HasChat("after"));
+
+            // The founder's player logs in on this device: a member from the start.
+            LogInAs(founder, clan.Members.Keys.Single());
+            OnlineGame.RunUntil(() => HasChat("before") && HasChat("after"));
+            Send(member, new ClanMessage { messageType = ClanMessageType.Chat, MessageText = "later" });
+            OnlineGame.RunUntil(() => HasChat("later"));
+            // Below the clan level only the locked notice shows.
+            Assert.False(Clans.clanHub.gameObject.activeSelf);
+            Assert.False(Clans.clanBrowser.gameObject.activeSelf);
+        }
+    }
+}
