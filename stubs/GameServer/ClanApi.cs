@@ -1,9 +1,10 @@
-// Stand-in for the game's server: clans (create, join, info) and their chat (send, history, long poll).
+// Stand-in for the game's server: clans (create, join, info, search) and their chat (send, history, long poll).
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Newtonsoft.Json;
+using Dalvodor.Siege.Game;
 using Dalvodor.Siege.SharedDataDefinitions;
 
 namespace Dalvodor.Siege.GameServer
@@ -15,12 +16,14 @@ namespace Dalvodor.Siege.GameServer
         /// </summary>
         static readonly TimeSpan longPoll = TimeSpan.FromSeconds(15);
         const int historyLength = 50;
+        const int searchLength = 50;
 
         public static void Register(ApiRouter router, ServerState state)
         {
             router.Add("clans/createclan/{token}", call => CreateClan(state, call));
             router.Add("clans/joinclan/{clanId}/{token}", call => JoinClan(state, call));
             router.Add("clans/claninfo/{clanId}/{token}", call => ClanInfo(state, call));
+            router.Add("clans/searchclans/{token}", call => SearchClans(state, call));
             router.Add("clans/clanchathistory/{token}", call => AccountApi.Locked(state, () =>
             {
                 ClanRecord clan = ClanOf(state, call.player);
@@ -222,6 +225,43 @@ namespace Dalvodor.Siege.GameServer
                     onlineCount = online.Count,
                     timeCreated = record.clan.CreationDate
                 });
+            }
+        }
+
+        /// <summary>
+        /// The clans within the browser's member and score ranges, in its location (any for
+        /// "_International") and, for "CanJoin", open to the player; sorted as it asks.
+        /// </summary>
+        static ApiResult SearchClans(ServerState state, ApiCall call)
+        {
+            lock (state.sync)
+            {
+                int minMembers = ParseInt(call.Field("minMembers"));
+                int maxMembers = ParseInt(call.Field("maxMembers"));
+                int minScore = ParseInt(call.Field("minScore"));
+                int maxScore = ParseInt(call.Field("maxScore"));
+                string location = call.Field("location");
+                int memberLimit = state.meta.clanRuleset != null ? state.meta.clanRuleset.maxMembers : int.MaxValue;
+                bool canJoin = call.Field("recruitment") == BrowseClansUI.RecruitmentSearch.CanJoin.ToString();
+                IEnumerable<Clan> clans = state.clans.Values.Select(r => r.clan).Where(c =>
+                    c.MemberCount >= minMembers && c.MemberCount <= maxMembers && c.Score >= minScore && c.Score <= maxScore
+                    && (location == "_International" || c.Location == location)
+                    && (!canJoin || (c.MemberCount < memberLimit && call.player.PlayerProgress.Tier >= c.MinimumTier)));
+                BrowseClansUI.SortOrder sortOrder;
+                Enum.TryParse(call.Field("sortOrder"), out sortOrder);
+                switch (sortOrder)
+                {
+                    case BrowseClansUI.SortOrder.Members:
+                        clans = clans.OrderByDescending(c => c.MemberCount);
+                        break;
+                    case BrowseClansUI.SortOrder.Name:
+                        clans = clans.OrderBy(c => c.Name, StringComparer.OrdinalIgnoreCase);
+                        break;
+                    default:
+                        clans = clans.OrderByDescending(c => c.Score);
+                        break;
+                }
+                return ApiResult.Json(new SearchClanPayload { Clans = clans.Take(searchLength).ToList() });
             }
         }
 

@@ -60,6 +60,7 @@ namespace Dalvodor.Siege.Game
                 options.SetupItemData(optionsEntry);
             }
             ForceDisplayRefresh();
+            Search();
         }
 
         public void Hide()
@@ -167,6 +168,17 @@ namespace Dalvodor.Siege.Game
                 advancedOptionsContainer.SetupItemData(optionsEntry);
             }
             ForceDisplayRefresh();
+            Search();
+        }
+
+        void Search()
+        {
+            if (GameMaster.instance.offlineMode)
+            {
+                return;
+            }
+            int[] thresholds = SharedConstants.clanScoreSearchThresholds;
+            new SearchClanWebRequest().Send(sortOrder, recruitmentSearch, minMembers, maxMembers, thresholds[minScoreIndex], thresholds[maxScoreIndex], locationString, GotSearchResults);
         }
 
         public void OnClansICanJoinPress()

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Dalvodor.Siege.Game;
@@ -88,6 +89,31 @@ namespace Siege.Tests.Web
             // Below the clan level only the locked notice shows.
             Assert.False(Clans.clanHub.gameObject.activeSelf);
             Assert.False(Clans.clanBrowser.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void BrowserSearchesWhenOpenedAndWhenAnOptionChanges()
+        {
+            Clan small;
+            Clan large;
+            FoundClan("search-small", "Search Small", "Country_FR", out small);
+            FoundClan("search-large", "Search Large", "Country_FR", out large);
+            game.Get("api/clans/joinclan/" + large.id + "/" + game.LoginOtherDevice("search-member").sessionToken);
+            BrowseClansUI browser = Clans.clanBrowser;
+            Func<string[]> shown = () => browser.GetComponentsInChildren<ClanEntryUI>().Where(e => e != null).Select(e => e.nameLabel.text).OrderBy(n => n).ToArray();
+
+            Clans.ShowClanBrowser();
+            OnlineGame.RunUntil(() => shown().Contains("Search Small") && shown().Contains("Search Large"));
+
+            // The location list has a row per location, in the order of the game's list.
+            browser.advancedOptionsContainer.OnLocationPress();
+            OnlineGame.RunUntil(() => Clans.selectionUI.GetComponentsInChildren<ListSelectionEntryUI>().Length > 0);
+            Clans.selectionUI.GetComponentsInChildren<ListSelectionEntryUI>()[GameMaster.GetLocationCodeStrings().Keys.ToList().IndexOf("Country_FR")].OnButtonPress();
+            OnlineGame.RunUntil(() => shown().SequenceEqual(new[] { "Search Large", "Search Small" }));
+
+            int served = game.ServerLog.Length;
+            browser.advancedOptionsContainer.OnMinMemberIncrementPress();
+            OnlineGame.RunUntil(() => game.ServerLog.IndexOf("/api/clans/searchclans/", served, StringComparison.Ordinal) >= 0 && shown().SequenceEqual(new[] { "Search Large" }));
         }
     }
 }
