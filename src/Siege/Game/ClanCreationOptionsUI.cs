@@ -115,9 +115,27 @@ namespace Dalvodor.Siege.Game
             }
             else
             {
-                new CreateClanWebRequest().Send(clanName, locationType, location, descriptionInput.text, icon, background, border, minimumTier, recruitment, false);
+                // Short of the gold, the player is offered to make it up with gems; the form stays
+                // open until the player takes the offer.
+                ClanRuleset rules = GameMaster.instance.MetaRuleset.clanRuleset;
+                PlayerProgress progress = pmc.player.PlayerProgress;
+                if (rules != null && progress.Gold < rules.creationGoldCost)
+                {
+                    PurchaseCoinsForGemsPopup.instance.ShowPopup(GameMaster.instance.MetaRuleset.StoreRules.GemsRequiredForGoldBalance(rules.creationGoldCost, progress), () =>
+                    {
+                        SendCreateClan(clanName, true);
+                        Hide();
+                    }, pmc);
+                    return;
+                }
+                SendCreateClan(clanName, false);
             }
             Hide();
+        }
+
+        void SendCreateClan(string clanName, bool useGems)
+        {
+            new CreateClanWebRequest().Send(clanName, locationType, location, descriptionInput.text, icon, background, border, minimumTier, recruitment, useGems);
         }
     }
 }

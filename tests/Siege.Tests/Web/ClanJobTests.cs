@@ -115,5 +115,30 @@ namespace Siege.Tests.Web
             browser.advancedOptionsContainer.OnMinMemberIncrementPress();
             OnlineGame.RunUntil(() => game.ServerLog.IndexOf("/api/clans/searchclans/", served, StringComparison.Ordinal) >= 0 && shown().SequenceEqual(new[] { "Search Large" }));
         }
+
+        [Fact]
+        public void ClanIsCreatedWithGemsWhenTheGoldIsShort()
+        {
+            LoginPayload fresh = game.LoginOtherDevice("clan-creator");
+            LogInAs(fresh.sessionToken, fresh.Player.PublicProfileID);
+            new AwardTutorialGemsWebRequest().Send();
+            OnlineGame.RunUntil(() => game.Player.PlayerProgress.Gems > 0);
+            PlayerProgress progress = game.Player.PlayerProgress;
+            int gems = progress.Gems;
+            int price = GameMaster.instance.MetaRuleset.StoreRules.GemsRequiredForGoldBalance(GameMaster.instance.MetaRuleset.clanRuleset.creationGoldCost, progress);
+
+            Clans.ShowClanCreation();
+            Clans.clanCreation.nameInput.text = "Gem Makers";
+            Clans.clanCreation.OnConfirmPress();
+            Assert.True(PurchaseCoinsForGemsPopup.instance.disabler.IsDisplayed);
+            Assert.Equal(price.ToString("N0"), PurchaseCoinsForGemsPopup.instance.gemsText.text);
+            PurchaseCoinsForGemsPopup.instance.UseGemsButtonClick();
+
+            OnlineGame.RunUntil(() => game.Pmc.playerClan != null);
+            Assert.Equal("Gem Makers", game.Pmc.playerClan.Name);
+            Assert.Equal(game.Pmc.playerClan.id, game.Player.ClanID);
+            Assert.Equal(gems - price, game.Player.PlayerProgress.Gems);
+            Assert.False(Clans.clanCreation.gameObject.activeSelf);
+        }
     }
 }
