@@ -7,8 +7,8 @@ using UnityEngine.UI;
 namespace Dalvodor.Siege.Game
 {
     /// <summary>
-    /// The player's clan: banner, chat with the card requests in it, the clan chest, the card
-    /// request and friendly battle buttons.
+    /// The player's clan: banner, chat with the card requests and shared replays in it, the clan
+    /// chest, the card request and friendly battle buttons.
     /// </summary>
     public class ClanHubUI : MonoBehaviour
     {
@@ -26,8 +26,10 @@ namespace Dalvodor.Siege.Game
         public RectTransform chatContainer;
         public GameObject chatMessagePrefab;
         public DonationRequestMessageUI donationRequestPrefab;
+        public SharedReplayMessageUI sharedReplayPrefab;
         public InputField chatInput;
         public ClanChestUI clanChestUI;
+        public ClanReplayPopupUI replayPopup;
         public GameObject friendlyBattleWaitingDisplay;
 
         public DonationSelectionUI donationSelectionUI { get; set; }
@@ -132,6 +134,13 @@ namespace Dalvodor.Siege.Game
                     string text = message.messageType == ClanMessageType.Chat ? message.PlayerName + ": " + message.MessageText : message.MessageText;
                     line.GetComponentInChildren<TextMeshProUGUI>().text = text;
                     chatEntries.Add(line);
+                }
+                else if (message.messageType == ClanMessageType.ShareReplay)
+                {
+                    SharedReplayMessageUI replay = Instantiate(sharedReplayPrefab, chatContainer);
+                    replay.transform.localScale = Vector3.one;
+                    replay.Initialize(message, replayPopup);
+                    chatEntries.Add(replay.gameObject);
                 }
             }
         }

@@ -165,6 +165,13 @@ namespace Dalvodor.Siege.Game
                 }
             }
             ClanUI clanScreen = menu.clanScreen;
+            ClanReplayPopupUI clanReplayPopup = clanScreen.clanHubPrefab.replayPopup;
+            if (clanReplayPopup.replayProfiles.Length == 0)
+            {
+                // The same two sides as a replay item's.
+                clanReplayPopup.replayProfiles = Array.ConvertAll(replayItem.replayProfiles, profile => Instantiate(profile, clanReplayPopup.transform));
+                clanReplayPopup.gameObject.SetActive(false);
+            }
             // The clan screen shows its sub-screens one at a time, each once it is asked for.
             foreach (Component clanSubScreen in new Component[] { clanScreen.clanHubPrefab, clanScreen.browseClansPrefab, clanScreen.clanInfoPrefab, clanScreen.clanCreationPrefab, clanScreen.clanOptionsPrefab, clanScreen.cardRequestPrefab, clanScreen.languageSelectionPrefab })
             {

@@ -4,6 +4,7 @@ using System.Linq;
 using Dalvodor.Siege.Game;
 using Dalvodor.Siege.SharedDataDefinitions;
 using Newtonsoft.Json;
+using Siege.Tests.Coordinators;
 using Xunit;
 
 namespace Siege.Tests.Web
@@ -139,6 +140,44 @@ namespace Siege.Tests.Web
             Assert.Equal(game.Pmc.playerClan.id, game.Player.ClanID);
             Assert.Equal(gems - price, game.Player.PlayerProgress.Gems);
             Assert.False(Clans.clanCreation.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void ReplaySharedInTheChatOpensItsPopupAndPlays()
+        {
+            string matchGUID;
+            using (RelayOpponent first = new RelayOpponent(game, "clan-replay-0"))
+            using (RelayOpponent second = new RelayOpponent(game, "clan-replay-1"))
+            {
+                first.Join();
+                second.Join();
+                second.ReportEnd(second.WaitFor(NetworkMessage.MessageType.NotifyConfirmCommand).lockStepTurnID, WinningPlayer.Draw);
+                second.WaitFor(NetworkMessage.MessageType.EndBattle);
+                matchGUID = second.matchGUID;
+            }
+            Clan clan;
+            string sharer = FoundClan("clan-replay-sharer", "Replayers", "_International", out clan);
+            Join(clan);
+            ClanHubUI hub = Clans.clanHub;
+            Clans.ShowClanHub();
+            Send(sharer, new ClanMessage
+            {
+                messageType = ClanMessageType.ShareReplay,
+                ReplayID = matchGUID,
+                MessageText = JsonConvert.SerializeObject(new ReplayDisplayPayload { ShareMessage = "look", P1DisplayName = "first", P2DisplayName = "second" })
+            });
+
+            OnlineGame.RunUntil(() => hub.GetComponentsInChildren<SharedReplayMessageUI>().Length == 1);
+            SharedReplayMessageUI row = hub.GetComponentInChildren<SharedReplayMessageUI>();
+            Assert.Contains("look", row.label.text);
+            row.OnReplayPress();
+            OnlineGame.RunUntil(() => hub.replayPopup.gameObject.activeSelf);
+            Assert.Equal("0 - 0", hub.replayPopup.scoreText.text);
+
+            hub.replayPopup.OnWatchPress();
+            OnlineGame.RunUntil(() => GameCoordinator.instance is ReplayGameCoordinator && GameCoordinator.instance.gameSimulationContext != null && GameCoordinator.instance.gameSimulationContext.gameComplete);
+            game.Pmc.gameplayUI.RestartGameClick();
+            OnlineGame.RunUntil(() => GameMaster.instance.ReadyToJoinBattle && GameCoordinator.instance == null);
         }
     }
 }
