@@ -227,7 +227,8 @@ namespace Dalvodor.Siege.GameServer
 
         /// <summary>
         /// The server clock, and what the client should fetch again: the shop once its rotation is
-        /// due, the free chests once one has come.
+        /// due, the free chests once one has come, the action queue once others did something for
+        /// this player.
         /// </summary>
         static ApiResult Ping(ServerState state, ApiCall call)
         {
@@ -243,7 +244,7 @@ namespace Dalvodor.Siege.GameServer
                     CheckStoreContent = now >= player.StoreContents.NextStoreRotation,
                     CheckFreeChests = player.FreeChestCount != freeChests,
                     CheckChampionChests = player.ChampionChestCount > 0,
-                    CheckActionQueue = false,
+                    CheckActionQueue = call.record.processedActions.Count > 0,
                     CheckChallenges = call.record.joinedChallengeId != null,
                     CheckChallengeRules = false
                 });

@@ -1,4 +1,4 @@
-// Stand-in for the game's server: clans (create, join, info, search) and their chat (send, history, long poll).
+// Stand-in for the game's server: clans (create, join, info, search), their chat (send, history, long poll) and the card donations between members.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -318,6 +318,7 @@ namespace Dalvodor.Siege.GameServer
                 Clan clan = record.clan;
                 ClanRank rank = clan.Members.ContainsKey(player.PublicProfileID) ? clan.Members[player.PublicProfileID] : ClanRank.Member;
                 string error = null;
+                MemberData requester = null;
 
                 switch (message.messageType)
                 {
@@ -351,6 +352,16 @@ namespace Dalvodor.Siege.GameServer
                     case ClanMessageType.DemotePlayer:
                         error = ChangeMember(state, clan, rank, message);
                         break;
+                    case ClanMessageType.DonationRequest:
+                        if (string.IsNullOrEmpty(message.targetClanMessageId))
+                        {
+                            error = RequestDonation(state, clan, player, message, out requester);
+                        }
+                        else
+                        {
+                            error = Donate(state, record, call.record, message);
+                        }
+                        break;
                     case ClanMessageType.ClanUpdated:
                         if (message.newClanOptions != null)
                         {
@@ -374,7 +385,90 @@ namespace Dalvodor.Siege.GameServer
                 message.PlayerName = player.DisplayName;
                 message.sessionToken = null;
                 Post(state, clan, message);
+                if (requester != null)
+                {
+                    requester.DonationRequestId = message.id;
+                }
                 return ApiResult.Json(new GenericResultPayload { Succeeded = true });
+            }
+        }
+
+        /// <summary>
+        /// A member asks for copies of a card they have found: as many as the clan rules allow for
+        /// its rarity at their tier, open for the rarity's hours, and no new request before then.
+        /// </summary>
+        static string RequestDonation(ServerState state, Clan clan, Player player, ClanMessage message, out MemberData requester)
+        {
+            requester = clan.MemberData.FirstOrDefault(m => m.PublicProfileId == player.PublicProfileID);
+            MetaCardRule rule = state.meta.GetCardRule(message.CardRequest);
+            DateTime now = DateTime.UtcNow;
+            if (requester == null || rule == null || player.GetCardById(message.CardRequest, false) == null)
+            {
+                return "CannotRequestCard";
+            }
+            if (now < player.NextDonationRequestTime)
+            {
+                return "DonationRequestTooSoon";
+            }
+            ClanRuleset rules = state.meta.clanRuleset;
+            int tier = player.PlayerProgress.Tier;
+            message.TotalAllowed = ByRarity(rule.Rarity, rules.commonCardRequestLimitByTier[tier], rules.uncommonCardRequestLimitByTier[tier], rules.rareCardRequestLimitByTier[tier], rules.titanCardRequestLimitByTier[tier], rules.heroicCardRequestLimitByTier[tier]);
+            message.TotalDonated = 0;
+            player.NextDonationRequestTime = now.AddHours(ByRarity(rule.Rarity, rules.commonDonationHours, rules.uncommonDonationHours, rules.rareDonationHours, rules.titanDonationHours, rules.heroicDonationHours));
+            requester.DonationExpireTime = player.NextDonationRequestTime;
+            return null;
+        }
+
+        /// <summary>
+        /// One card from the donor to a member's open request. The donor earns the rarity's gold
+        /// and experience; both players hear of it through their action queues.
+        /// </summary>
+        static string Donate(ServerState state, ClanRecord record, PlayerRecord donor, ClanMessage message)
+        {
+            ClanMessage request = record.messages.FirstOrDefault(m => m.id == message.targetClanMessageId && m.messageType == ClanMessageType.DonationRequest && string.IsNullOrEmpty(m.targetClanMessageId));
+            MemberData requester = request != null ? record.clan.MemberData.FirstOrDefault(m => m.PublicProfileId == request.InitiatingPlayer) : null;
+            if (requester == null || requester.DonationRequestId != request.id || DateTime.UtcNow >= requester.DonationExpireTime || request.TotalDonated >= request.TotalAllowed)
+            {
+                return "DonationRequestClosed";
+            }
+            PlayerRecord receiver = state.PlayerByProfileId(request.InitiatingPlayer);
+            MetaCardRule rule = state.meta.GetCardRule(request.CardRequest);
+            Card card = donor.player.GetCardById(request.CardRequest, false);
+            if (receiver == null || receiver == donor || card == null || card.Quantity < 1 || !donor.player.CanDonateCard(state.meta, rule.Rarity))
+            {
+                return "CannotDonate";
+            }
+
+            card.Quantity--;
+            receiver.player.GetCardById(request.CardRequest, true).Quantity++;
+            request.TotalDonated++;
+            message.CardRequest = request.CardRequest;
+            message.TotalDonated = 1;
+
+            ClanRuleset rules = state.meta.clanRuleset;
+            int gold = ByRarity(rule.Rarity, rules.commonCardDonationGoldReward, rules.uncommonCardDonationGoldReward, rules.rareCardDonationGoldReward, rules.titanCardDonationGoldReward, rules.heroicCardDonationGoldReward);
+            int experience = ByRarity(rule.Rarity, rules.commonCardDonationExperienceReward, rules.uncommonCardDonationExperienceReward, rules.rareCardDonationExperienceReward, rules.titanCardDonationExperienceReward, rules.heroicCardDonationExperienceReward);
+            Player player = donor.player;
+            player.PlayerProgress.Gold += gold;
+            player.AddExperience(state.meta, experience);
+            player.Stats.DonationGoldEarnedToday += gold;
+            player.Stats.TotalDonated++;
+            player.Stats.WeeklyDonated++;
+            player.Season.CardsDonated++;
+            donor.processedActions.Add(new ProcessedAction { donationGoldReward = gold, donationXPReward = experience, donationRequestID = request.id });
+            receiver.processedActions.Add(new ProcessedAction { donationRequestID = request.id });
+            return null;
+        }
+
+        static int ByRarity(Rarity rarity, int common, int uncommon, int rare, int titan, int heroic)
+        {
+            switch (rarity)
+            {
+                case Rarity.Common: return common;
+                case Rarity.Uncommon: return uncommon;
+                case Rarity.Rare: return rare;
+                case Rarity.Titan: return titan;
+                default: return heroic;
             }
         }
 

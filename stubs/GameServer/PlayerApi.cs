@@ -52,7 +52,9 @@ namespace Dalvodor.Siege.GameServer
             router.Add("player/{token}/processactionqueue", call => AccountApi.Locked(state, () =>
             {
                 call.player.LastActionQueueCheckTime = DateTime.UtcNow;
-                return ApiResult.Json(new ProcessActionQueuePayload { Player = call.player, ProcessedActions = new List<ProcessedAction>() });
+                List<ProcessedAction> processed = call.record.processedActions;
+                call.record.processedActions = new List<ProcessedAction>();
+                return ApiResult.Json(new ProcessActionQueuePayload { Player = call.player, ProcessedActions = processed });
             }));
             router.Add("player/{token}/cardoftheday", call => AccountApi.Locked(state, () => ApiResult.Json(CardOfTheDay(state, DateTime.UtcNow))));
         }

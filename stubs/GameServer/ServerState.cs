@@ -84,6 +84,10 @@ namespace Dalvodor.Siege.GameServer
         /// </summary>
         public List<int> dealRuleIds = new List<int>();
         public List<string> battleGuids = new List<string>();
+        /// <summary>
+        /// What other players did for this one (clan donations) since its last action queue check.
+        /// </summary>
+        public List<ProcessedAction> processedActions = new List<ProcessedAction>();
     }
 
     public class ClanRecord

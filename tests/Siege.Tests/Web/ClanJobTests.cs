@@ -179,5 +179,49 @@ namespace Siege.Tests.Web
             game.Pmc.gameplayUI.RestartGameClick();
             OnlineGame.RunUntil(() => GameMaster.instance.ReadyToJoinBattle && GameCoordinator.instance == null);
         }
+
+        /// <summary>
+        /// The player asks the clan for a card and another member gives one; then that member asks
+        /// for the same card and the player gives it back. Each card moves, and each player hears
+        /// of what the other did through the action queue the ping points to.
+        /// </summary>
+        [Fact]
+        public void DonatedCardsMoveAndTheDonorIsRewardedThroughTheActionQueue()
+        {
+            Clan clan;
+            FoundClan("donation-founder", "Donors", "_International", out clan);
+            LoginPayload donor = game.LoginOtherDevice("donation-donor");
+            game.Get("api/clans/joinclan/" + clan.id + "/" + donor.sessionToken);
+            game.Get("api/player/" + donor.sessionToken + "/awardtutorialchest/1");
+            game.Get("api/player/" + donor.sessionToken + "/awardtutorialgems");
+            ChestOpenPayload chest = JsonConvert.DeserializeObject<ChestOpenPayload>(game.Get("api/player/" + donor.sessionToken + "/openchest/0/True"));
+            int cardId = chest.Player.PlayerProgress.Cards.First(c => c.Quantity > 0).CardId;
+            Join(clan);
+            ClanHubUI hub = Clans.clanHub;
+            Clans.ShowClanHub();
+            int owned = game.Player.GetCardById(cardId, false).Quantity;
+
+            hub.OnRequestCardPress();
+            hub.donationSelectionUI.SelectCard(cardId);
+            hub.donationSelectionUI.OnRequestPress();
+            OnlineGame.RunUntil(() => game.Pmc.clanMessages.Any(m => m.InitiatingPlayer == game.Player.PublicProfileID && m.messageType == ClanMessageType.DonationRequest));
+            ClanMessage request = game.Pmc.clanMessages.Last(m => m.InitiatingPlayer == game.Player.PublicProfileID && m.messageType == ClanMessageType.DonationRequest);
+            Send(donor.sessionToken, new ClanMessage { messageType = ClanMessageType.DonationRequest, targetClanMessageId = request.id, TotalDonated = 1 });
+            new ServerPingWebRequest().Send();
+            OnlineGame.RunUntil(() => game.Player.GetCardById(cardId, false).Quantity == owned + 1);
+            Assert.True(game.Player.NextDonationRequestTime > GameMaster.instance.ClientTimeUTC());
+            OnlineGame.RunUntil(() => hub.GetComponentsInChildren<DonationRequestMessageUI>().Single(r => r.id == request.id).countLabel.text == "1/" + request.TotalAllowed);
+
+            Send(donor.sessionToken, new ClanMessage { messageType = ClanMessageType.DonationRequest, CardRequest = cardId });
+            OnlineGame.RunUntil(() => hub.GetComponentsInChildren<DonationRequestMessageUI>().Any(r => r.id != request.id && r.donateButton.activeSelf));
+            DonationRequestMessageUI asked = hub.GetComponentsInChildren<DonationRequestMessageUI>().Single(r => r.id != request.id);
+            int gold = game.Player.PlayerProgress.Gold;
+            asked.DonatePress();
+            OnlineGame.RunUntil(() => game.Pmc.clanMessages.Any(m => m.targetClanMessageId == asked.id));
+            new ServerPingWebRequest().Send();
+            OnlineGame.RunUntil(() => game.Player.Stats.TotalDonated == 1);
+            Assert.Equal(owned, game.Player.GetCardById(cardId, false).Quantity);
+            Assert.True(game.Player.PlayerProgress.Gold > gold);
+        }
     }
 }
