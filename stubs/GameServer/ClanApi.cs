@@ -1,9 +1,10 @@
-// Stand-in for the game's server: clans (create, join, info, rune points, the clan chest, friendly battle challenges) and their chat (send, history, long poll).
+// Stand-in for the game's server: clans (create, join, info, search, rune points, the clan chest, friendly battle challenges), their chat (send, history, long poll) and the card donations between members.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Newtonsoft.Json;
+using Dalvodor.Siege.Game;
 using Dalvodor.Siege.SharedDataDefinitions;
 
 namespace Dalvodor.Siege.GameServer
@@ -15,12 +16,14 @@ namespace Dalvodor.Siege.GameServer
         /// </summary>
         static readonly TimeSpan longPoll = TimeSpan.FromSeconds(15);
         const int historyLength = 50;
+        const int searchLength = 50;
 
         public static void Register(ApiRouter router, ServerState state)
         {
             router.Add("clans/createclan/{token}", call => CreateClan(state, call));
             router.Add("clans/joinclan/{clanId}/{token}", call => JoinClan(state, call));
             router.Add("clans/claninfo/{clanId}/{token}", call => ClanInfo(state, call));
+            router.Add("clans/searchclans/{token}", call => SearchClans(state, call));
             router.Add("clans/clanchathistory/{token}", call => AccountApi.Locked(state, () =>
             {
                 ClanRecord clan = ClanOf(state, call.player);
@@ -226,8 +229,46 @@ namespace Dalvodor.Siege.GameServer
         }
 
         /// <summary>
+        /// The clans within the browser's member and score ranges, in its location (any for
+        /// "_International") and, for "CanJoin", open to the player; sorted as it asks.
+        /// </summary>
+        static ApiResult SearchClans(ServerState state, ApiCall call)
+        {
+            lock (state.sync)
+            {
+                int minMembers = ParseInt(call.Field("minMembers"));
+                int maxMembers = ParseInt(call.Field("maxMembers"));
+                int minScore = ParseInt(call.Field("minScore"));
+                int maxScore = ParseInt(call.Field("maxScore"));
+                string location = call.Field("location");
+                int memberLimit = state.meta.clanRuleset != null ? state.meta.clanRuleset.maxMembers : int.MaxValue;
+                bool canJoin = call.Field("recruitment") == BrowseClansUI.RecruitmentSearch.CanJoin.ToString();
+                IEnumerable<Clan> clans = state.clans.Values.Select(r => r.clan).Where(c =>
+                    c.MemberCount >= minMembers && c.MemberCount <= maxMembers && c.Score >= minScore && c.Score <= maxScore
+                    && (location == "_International" || c.Location == location)
+                    && (!canJoin || (c.MemberCount < memberLimit && call.player.PlayerProgress.Tier >= c.MinimumTier)));
+                BrowseClansUI.SortOrder sortOrder;
+                Enum.TryParse(call.Field("sortOrder"), out sortOrder);
+                switch (sortOrder)
+                {
+                    case BrowseClansUI.SortOrder.Members:
+                        clans = clans.OrderByDescending(c => c.MemberCount);
+                        break;
+                    case BrowseClansUI.SortOrder.Name:
+                        clans = clans.OrderBy(c => c.Name, StringComparer.OrdinalIgnoreCase);
+                        break;
+                    default:
+                        clans = clans.OrderByDescending(c => c.Score);
+                        break;
+                }
+                return ApiResult.Json(new SearchClanPayload { Clans = clans.Take(searchLength).ToList() });
+            }
+        }
+
+        /// <summary>
         /// Answers with the messages after lastMessageId as soon as there are any, or with none
-        /// after the long poll.
+        /// after the long poll. A player who has joined another clan since lastMessageId gets that
+        /// clan's messages from their joining on.
         /// </summary>
         static ApiResult ClanChat(ServerState state, ApiCall call)
         {
@@ -239,8 +280,9 @@ namespace Dalvodor.Siege.GameServer
             {
                 lock (state.sync)
                 {
-                    // The poll follows the player into a new clan; a player put out of its clan,
-                    // since its last message or during the poll, still gets the message that did it.
+                    // The poll follows the player into a new clan, from their joining on; a player
+                    // put out of its clan, since its last message or during the poll, still gets
+                    // the message that did it.
                     ClanRecord member = ClanOf(state, call.player);
                     bool moved = member != null && member != clan;
                     if (seen < 0 || moved)
@@ -251,7 +293,7 @@ namespace Dalvodor.Siege.GameServer
                     if (seen < 0 || moved)
                     {
                         int index = string.IsNullOrEmpty(lastId) ? -1 : messages.FindIndex(m => m.id == lastId);
-                        seen = index >= 0 ? index + 1 : messages.Count;
+                        seen = index >= 0 ? index + 1 : seen < 0 && string.IsNullOrEmpty(lastId) ? messages.Count : messages.Count(m => m.Date < call.player.ClanJoinDate);
                     }
                     if (messages.Count > seen || DateTime.UtcNow >= until)
                     {
@@ -276,6 +318,7 @@ namespace Dalvodor.Siege.GameServer
                 Clan clan = record.clan;
                 ClanRank rank = clan.Members.ContainsKey(player.PublicProfileID) ? clan.Members[player.PublicProfileID] : ClanRank.Member;
                 string error = null;
+                MemberData requester = null;
 
                 switch (message.messageType)
                 {
@@ -322,6 +365,16 @@ namespace Dalvodor.Siege.GameServer
                         }
                         message.TargetPlayerId = null;
                         break;
+                    case ClanMessageType.DonationRequest:
+                        if (string.IsNullOrEmpty(message.targetClanMessageId))
+                        {
+                            error = RequestDonation(state, clan, player, message, out requester);
+                        }
+                        else
+                        {
+                            error = Donate(state, record, call.record, message);
+                        }
+                        break;
                     case ClanMessageType.ClanUpdated:
                         if (message.newClanOptions != null)
                         {
@@ -345,7 +398,90 @@ namespace Dalvodor.Siege.GameServer
                 message.PlayerName = player.DisplayName;
                 message.sessionToken = null;
                 Post(state, clan, message);
+                if (requester != null)
+                {
+                    requester.DonationRequestId = message.id;
+                }
                 return ApiResult.Json(new GenericResultPayload { Succeeded = true });
+            }
+        }
+
+        /// <summary>
+        /// A member asks for copies of a card they have found: as many as the clan rules allow for
+        /// its rarity at their tier, open for the rarity's hours, and no new request before then.
+        /// </summary>
+        static string RequestDonation(ServerState state, Clan clan, Player player, ClanMessage message, out MemberData requester)
+        {
+            requester = clan.MemberData.FirstOrDefault(m => m.PublicProfileId == player.PublicProfileID);
+            MetaCardRule rule = state.meta.GetCardRule(message.CardRequest);
+            DateTime now = DateTime.UtcNow;
+            if (requester == null || rule == null || player.GetCardById(message.CardRequest, false) == null)
+            {
+                return "CannotRequestCard";
+            }
+            if (now < player.NextDonationRequestTime)
+            {
+                return "DonationRequestTooSoon";
+            }
+            ClanRuleset rules = state.meta.clanRuleset;
+            int tier = player.PlayerProgress.Tier;
+            message.TotalAllowed = ByRarity(rule.Rarity, rules.commonCardRequestLimitByTier[tier], rules.uncommonCardRequestLimitByTier[tier], rules.rareCardRequestLimitByTier[tier], rules.titanCardRequestLimitByTier[tier], rules.heroicCardRequestLimitByTier[tier]);
+            message.TotalDonated = 0;
+            player.NextDonationRequestTime = now.AddHours(ByRarity(rule.Rarity, rules.commonDonationHours, rules.uncommonDonationHours, rules.rareDonationHours, rules.titanDonationHours, rules.heroicDonationHours));
+            requester.DonationExpireTime = player.NextDonationRequestTime;
+            return null;
+        }
+
+        /// <summary>
+        /// One card from the donor to a member's open request. The donor earns the rarity's gold
+        /// and experience; both players hear of it through their action queues.
+        /// </summary>
+        static string Donate(ServerState state, ClanRecord record, PlayerRecord donor, ClanMessage message)
+        {
+            ClanMessage request = record.messages.FirstOrDefault(m => m.id == message.targetClanMessageId && m.messageType == ClanMessageType.DonationRequest && string.IsNullOrEmpty(m.targetClanMessageId));
+            MemberData requester = request != null ? record.clan.MemberData.FirstOrDefault(m => m.PublicProfileId == request.InitiatingPlayer) : null;
+            if (requester == null || requester.DonationRequestId != request.id || DateTime.UtcNow >= requester.DonationExpireTime || request.TotalDonated >= request.TotalAllowed)
+            {
+                return "DonationRequestClosed";
+            }
+            PlayerRecord receiver = state.PlayerByProfileId(request.InitiatingPlayer);
+            MetaCardRule rule = state.meta.GetCardRule(request.CardRequest);
+            Card card = donor.player.GetCardById(request.CardRequest, false);
+            if (receiver == null || receiver == donor || card == null || card.Quantity < 1 || !donor.player.CanDonateCard(state.meta, rule.Rarity))
+            {
+                return "CannotDonate";
+            }
+
+            card.Quantity--;
+            receiver.player.GetCardById(request.CardRequest, true).Quantity++;
+            request.TotalDonated++;
+            message.CardRequest = request.CardRequest;
+            message.TotalDonated = 1;
+
+            ClanRuleset rules = state.meta.clanRuleset;
+            int gold = ByRarity(rule.Rarity, rules.commonCardDonationGoldReward, rules.uncommonCardDonationGoldReward, rules.rareCardDonationGoldReward, rules.titanCardDonationGoldReward, rules.heroicCardDonationGoldReward);
+            int experience = ByRarity(rule.Rarity, rules.commonCardDonationExperienceReward, rules.uncommonCardDonationExperienceReward, rules.rareCardDonationExperienceReward, rules.titanCardDonationExperienceReward, rules.heroicCardDonationExperienceReward);
+            Player player = donor.player;
+            player.PlayerProgress.Gold += gold;
+            player.AddExperience(state.meta, experience);
+            player.Stats.DonationGoldEarnedToday += gold;
+            player.Stats.TotalDonated++;
+            player.Stats.WeeklyDonated++;
+            player.Season.CardsDonated++;
+            donor.processedActions.Add(new ProcessedAction { donationGoldReward = gold, donationXPReward = experience, donationRequestID = request.id });
+            receiver.processedActions.Add(new ProcessedAction { donationRequestID = request.id });
+            return null;
+        }
+
+        static int ByRarity(Rarity rarity, int common, int uncommon, int rare, int titan, int heroic)
+        {
+            switch (rarity)
+            {
+                case Rarity.Common: return common;
+                case Rarity.Uncommon: return uncommon;
+                case Rarity.Rare: return rare;
+                case Rarity.Titan: return titan;
+                default: return heroic;
             }
         }
 

@@ -238,6 +238,19 @@ namespace Dalvodor.Siege.Game
             CloseOnBackButton(notEnoughGems.disabler, notEnoughGems.CloseWindow);
             CloseOnBackButton(coinsForGems.disabler, coinsForGems.CloseWindow);
             CloseOnBackButton(associate.disabler, associate.BackButton);
+            ClanUI clanScreen = menu.clanScreen;
+            ClanReplayPopupUI clanReplayPopup = clanScreen.clanHubPrefab.replayPopup;
+            if (clanReplayPopup.replayProfiles.Length == 0)
+            {
+                // The same two sides as a replay item's.
+                clanReplayPopup.replayProfiles = Array.ConvertAll(replayItem.replayProfiles, profile => Instantiate(profile, clanReplayPopup.transform));
+                clanReplayPopup.gameObject.SetActive(false);
+            }
+            // The clan screen shows its sub-screens one at a time, each once it is asked for.
+            foreach (Component clanSubScreen in new Component[] { clanScreen.clanHubPrefab, clanScreen.browseClansPrefab, clanScreen.clanInfoPrefab, clanScreen.clanCreationPrefab, clanScreen.clanOptionsPrefab, clanScreen.cardRequestPrefab, clanScreen.languageSelectionPrefab })
+            {
+                clanSubScreen.gameObject.SetActive(false);
+            }
             NewsUI news = battleScreen.newsUI;
             news.NewsItemPrefab = NewsItemTemplate("NewsItem");
             news.InboxItemPrefab = NewsItemTemplate("InboxItem");
