@@ -18,8 +18,8 @@ namespace Siege.Tests.Web
     /// The server stand-in as a child process on a free loopback port, and the client started
     /// against it by the start's own Main, for one frame; the constructor runs frames on until the
     /// player is logged in and the menu is built. The device's player has been through the
-    /// tutorial before, unless the game is made for a new player. What the game logs is kept in
-    /// Log.
+    /// tutorial before, unless the game is made for a new player. The server reads its rules from
+    /// data/ or from the folder the game is made with. What the game logs is kept in Log.
     /// </summary>
     public sealed class OnlineGame : StartedGame
     {
@@ -34,13 +34,13 @@ namespace Siege.Tests.Web
         {
         }
 
-        internal OnlineGame(bool newPlayer)
+        internal OnlineGame(bool newPlayer, string dataDir = null)
         {
             int port = FreePort();
             Root = "http://127.0.0.1:" + port + "/";
             server = Process.Start(new ProcessStartInfo("dotnet")
             {
-                ArgumentList = { Path.Combine(AppContext.BaseDirectory, "GameServer.dll"), "--port", port.ToString(), "--relay-port", FreePort().ToString(), "--data", Path.GetDirectoryName(Data("meta.json")) },
+                ArgumentList = { Path.Combine(AppContext.BaseDirectory, "GameServer.dll"), "--port", port.ToString(), "--relay-port", FreePort().ToString(), "--data", dataDir ?? Path.GetDirectoryName(Data("meta.json")) },
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
                 UseShellExecute = false
