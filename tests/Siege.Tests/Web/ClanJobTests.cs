@@ -54,10 +54,12 @@ namespace Siege.Tests.Web
         }
 
         /// <summary>
-        /// This device moves to the other player by its link code and logs in again.
+        /// This device moves to the other player by its link code and logs in again; that player
+        /// has been through the tutorial, as the fixture's has, so no tutorial match takes the menu.
         /// </summary>
         void LogInAs(string token, string publicProfileId)
         {
+            game.Get("api/player/" + token + "/updatetutorial/" + (int)Tutorial.None + "/200");
             new LinkDeviceWebRequest().Send(game.Get("api/player/" + token + "/generatedevicelink"));
             OnlineGame.RunUntil(() => game.Pmc != null && game.Pmc.player != null && game.Pmc.player.PublicProfileID == publicProfileId
                 && game.Pmc.mainMenu != null && GameMaster.instance.ReadyToJoinBattle);
