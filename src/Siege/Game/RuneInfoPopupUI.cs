@@ -50,9 +50,13 @@ namespace Dalvodor.Siege.Game
         /// </summary>
         public void SetContributeButtonsGreyscale()
         {
-            Player player = GameMaster.instance.pmc.player;
+            if (runeUI == null)
+            {
+                return;
+            }
+            Player player = runeUI.pmc.player;
             int points = player.Season.RunePoints + player.PlayerProgress.PermanentRunePoints;
-            bool clanRune = runeInfo != null && runeInfo.Rank == RuneRank.Clan && GameMaster.instance.pmc.playerClan != null;
+            bool clanRune = runeInfo != null && runeInfo.Rank == RuneRank.Clan && runeUI.pmc.playerClan != null;
             for (int i = 0; i < contributeButtons.Length; i++)
             {
                 bool usable = clanRune && pendingRunePointAnimations == 0 && i < contributeAmounts.Length && points >= contributeAmounts[i];
@@ -88,7 +92,7 @@ namespace Dalvodor.Siege.Game
 
         public void OnContributePress(int index)
         {
-            PlayerModelCoordinator pmc = GameMaster.instance.pmc;
+            PlayerModelCoordinator pmc = runeUI.pmc;
             if (pmc.playerClan == null || index < 0 || index >= contributeAmounts.Length)
             {
                 return;

@@ -57,7 +57,7 @@ namespace Dalvodor.Siege.Game {
 			this.runeInfo = runeInfo;
 			this.runeUI = runeUI;
 			var clientTime = GameMaster.instance.ClientTimeUTC();
-			var playerClan = GameMaster.instance.pmc.playerClan;
+			var playerClan = runeUI.pmc.playerClan;
 			BattleRuleset battleRules = GameMaster.instance.BattleRuleset;
 			MetaRuleset metaRules = GameMaster.instance.MetaRuleset;
 			MetaRuneRule metaRune = metaRules.GetRuneRule(runeInfo.RuneId);
@@ -70,7 +70,7 @@ namespace Dalvodor.Siege.Game {
 			int effectiveLevel = player.GetRuneDisplayLevel(runeInfo.RuneId);
 			int gemCostForCooldown = player.GetGemCostToBoostRuneCooldown(metaRules, runeInfo.RuneId, clientTime);
 
-			bool playerHasRuneSelected = GameMaster.instance.pmc.selectedRuneId == runeInfo.RuneId;
+			bool playerHasRuneSelected = runeUI.pmc.selectedRuneId == runeInfo.RuneId;
 
 			if (player.GetRuneCooldownRemaining(metaRules, metaRune, runeInfo.RuneId, clientTime).CompareTo(TimeSpan.Zero) > 0) //There is still a cooldown
             {
@@ -274,7 +274,7 @@ namespace Dalvodor.Siege.Game {
 			// the completion state appears.
 			do {
 				inCooldown = true;
-				Player player = GameMaster.instance.pmc.player;
+				Player player = runeUI.pmc.player;
 				MetaRuleset metaRules = GameMaster.instance.MetaRuleset;
 				MetaRuneRule runeRule = metaRules.GetRuneRule(runeInfo.RuneId);
 				timeRemaining = player.GetRuneCooldownRemaining(metaRules, runeRule, runeInfo.RuneId, GameMaster.instance.ClientTimeUTC());
@@ -287,7 +287,7 @@ namespace Dalvodor.Siege.Game {
 				timeLeftLabel.text = UIStringUtils.TimeStringForSeconds(timeRemaining, true, true);
 				yield return new WaitForSecondsRealtime(1f);
 			} while (timeRemaining.TotalSeconds > 0);
-			Player p = GameMaster.instance.pmc.player;
+			Player p = runeUI.pmc.player;
 			BattleRuleset battleRules = GameMaster.instance.BattleRuleset;
 			RuneStat playerRune = null;
 			foreach (RuneStat r in p.Season.Runes) {
@@ -327,7 +327,7 @@ namespace Dalvodor.Siege.Game {
 		public void RefreshSelection() {
 			// Highlight only while a battle is pending and this rune is the player's selected one;
 			// entries set up without a runeUI never highlight.
-			bool playerSelected = runeUI != null && runeUI.battlePending && runeInfo.RuneId == GameMaster.instance.pmc.selectedRuneId;
+			bool playerSelected = runeUI != null && runeUI.battlePending && runeInfo.RuneId == runeUI.pmc.selectedRuneId;
 
 			runeSelectedGlow.SetActive(playerSelected);
 			if (playerSelected) {

@@ -24,11 +24,13 @@ namespace Siege.Tests.Menus
                 Assert.True(runeSelection.disabler.IsDisplayed);
 
                 SeasonRuneInfo chosen = rules.SeasonRule.RuneInfo[1];
-                runeSelection.entryContainer.GetComponentsInChildren<RuneProgressEntryUI>()[1].OnRuneProgressPress();
+                RuneProgressEntryUI entry = runeSelection.entryContainer.GetComponentsInChildren<RuneProgressEntryUI>()[1];
+                entry.OnRuneProgressPress();
                 Assert.True(runeSelection.runeInfoPopup.selectButton.gameObject.activeSelf);
                 runeSelection.runeInfoPopup.OnSelectPress();
                 Assert.Equal(chosen.RuneId, seat1.selectedRuneId);
                 Assert.Equal(seat0Rune, offline.Pmc.selectedRuneId);
+                Assert.True(entry.runeSelectedGlow.activeSelf);
 
                 runeSelection.OnBattlePress();
                 OfflineGame.RunUntil(() => offline.Context != null && offline.Context.gameRunning, 3000);
