@@ -63,10 +63,13 @@ namespace Dalvodor.Siege.Game
 
 		public ILog log { get; private set; }
 
+		private GameCoordinator previousInstance;
+
 		private void Awake()
 		{
-			// The last coordinator to wake becomes the static instance, and destroying it clears
-			// the reference.
+			// The last coordinator to wake becomes the static instance, and destroying it hands
+			// the reference back to the one it replaced (offline, the scene's own).
+			previousInstance = instance;
 			instance = this;
 			
 			log = logObject.GetComponent<ILog>();
@@ -75,7 +78,7 @@ namespace Dalvodor.Siege.Game
 
 		private void OnDestroy()
 		{
-			instance = null;
+			instance = previousInstance;
 		}
 
 		#region Battle Flow Methods

@@ -141,6 +141,15 @@ namespace Siege.Tests.Menus
                 Assert.False(runeSelection.disabler.IsDisplayed);
                 Assert.False(DeckBuildingUI.PlayTrainerPending);
                 Assert.Equal(chosen.RuneId, TrainerGameCoordinator.playerProfiles[0].ActiveDeck.RuneId);
+
+                // The fight ends and the menus come back; a local battle still starts from them.
+                OfflineGame.RunUntil(() => GameCoordinator.instance.gameSimulationContext.gameRunning, 600);
+                GameCoordinator.instance.gameSimulationContext.EndGameSimulation(BattleCompletedReason.BadState);
+                GameMaster.instance.pmc.gameplayUI.RestartGameClick();
+                OfflineGame.RunUntil(() => GameMaster.instance.ReadyToJoinBattle, 300);
+                offline.Menu.battleScreen.StartBattle();
+                runeSelection.OnBattlePress();
+                OfflineGame.RunUntil(() => offline.Context != null && offline.Context.gameRunning, 3000);
             }
         }
 
