@@ -29,7 +29,6 @@ namespace Dalvodor.Siege.Game
             {
                 return;
             }
-            carousel.specialOfferPurchasePending = true;
             if (offer.Type == CurrentOffer.OfferPurchaseType.IAP)
             {
                 GameMaster.instance.iapManager.pendingOfferSource = this;
@@ -37,6 +36,7 @@ namespace Dalvodor.Siege.Game
             }
             else
             {
+                carousel.specialOfferPurchasePending = true;
                 new PurchaseOfferWebRequest().Send(track, productId, string.Empty, this, true);
             }
         }

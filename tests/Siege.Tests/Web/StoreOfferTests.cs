@@ -34,6 +34,8 @@ namespace Siege.Tests.Web
             int gems = game.Player.PlayerProgress.Gems;
             Refused(shop.OnTierBundlePurchasePress);
             Refused(offer.OnPurchasePress);
+            // A refused offer leaves its carousel open to another press.
+            Refused(offer.OnPurchasePress);
             Assert.DoesNotContain("/api/purchase", game.ServerLog);
             Assert.Equal(gems, game.Player.PlayerProgress.Gems);
         }
