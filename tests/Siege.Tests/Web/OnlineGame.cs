@@ -134,19 +134,25 @@ namespace Siege.Tests.Web
 
         public override void Dispose()
         {
-            // An answer that came after the game is gone would find no GameMaster.
-            RunUntil(() => GameMaster.instance == null || GameMaster.instance.OutstandingQueuedRequests == 0);
-            base.Dispose();
-            Console.SetOut(console);
             try
             {
-                server.Kill(true);
-                server.WaitForExit(5000);
+                // An answer that came after the game is gone would find no GameMaster.
+                RunUntil(() => GameMaster.instance == null || GameMaster.instance.OutstandingQueuedRequests == 0);
             }
-            catch (InvalidOperationException)
+            finally
             {
+                base.Dispose();
+                Console.SetOut(console);
+                try
+                {
+                    server.Kill(true);
+                    server.WaitForExit(5000);
+                }
+                catch (InvalidOperationException)
+                {
+                }
+                server.Dispose();
             }
-            server.Dispose();
         }
 
         /// <summary>
