@@ -87,7 +87,33 @@ namespace Dalvodor.Siege.GameServer
                 bool changed = player.currentActiveTutorial != tutorial;
                 player.currentActiveTutorial = tutorial;
                 player.completedTutorialActions = step;
+                if (tutorial == Dalvodor.Siege.SharedDataDefinitions.Tutorial.None)
+                {
+                    GiveStartingHand(state.meta, player);
+                }
                 return ApiResult.Json(new TutorialUpdatePayload { Player = player, NewTutorialAvailable = changed && tutorial != Dalvodor.Siege.SharedDataDefinitions.Tutorial.None });
+            }
+        }
+
+        /// <summary>
+        /// Out of the tutorial a player holds the rules' starting hand: its cards, and its spells in
+        /// the deck slots the tutorial hand leaves empty (a finished tutorial has filled them).
+        /// </summary>
+        static void GiveStartingHand(MetaRuleset rules, Player player)
+        {
+            foreach (int cardId in rules.StartingHand.Cards)
+            {
+                player.PlayerProgress.AddCard(cardId);
+            }
+            foreach (Deck deck in player.Decks)
+            {
+                for (int i = 0; i < deck.SpellCards.Length; i++)
+                {
+                    if (deck.SpellCards[i] == 0)
+                    {
+                        deck.SwapCardForCard(rules.StartingHand.SpellCards[i], i);
+                    }
+                }
             }
         }
 

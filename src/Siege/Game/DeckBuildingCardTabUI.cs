@@ -188,11 +188,6 @@ namespace Dalvodor.Siege.Game
                 if (TrySwapCard(slotIndex))
                 {
                     card.RefreshUI(selectedCard, true);
-                    if (TutorialUI.instance != null)
-                    {
-                        TutorialUI.instance.TriggerTutorialEvent(Tutorial.TutorialFirstMetagame, TutorialUI.TutorialAction.CardSwapped);
-                        TutorialUI.instance.TriggerTutorialEvent(Tutorial.TutorialSecondMetagame, TutorialUI.TutorialAction.CardSwapped);
-                    }
                 }
                 DeSelectEverything();
                 return;

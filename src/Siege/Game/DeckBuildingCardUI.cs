@@ -59,7 +59,7 @@ namespace Dalvodor.Siege.Game
             {
                 manaCostText.text = rule.ManaCost.ToString();
             }
-            RefreshUI(metaRule != null ? metaRule.CardId : rule.CardId, false);
+            RefreshUI(metaRule != null ? metaRule.CardId : rule != null ? rule.CardId : 0, false);
         }
 
         public void SetPMC(PlayerModelCoordinator pmc)
@@ -83,7 +83,10 @@ namespace Dalvodor.Siege.Game
             }
 
             Card card = pmc != null && pmc.player != null ? pmc.player.GetCardById(cardId, false) : null;
-            SpriteManager.instance.SetCardArt(cardId, cardArt, border, titanBorder);
+            if (metaCardRule != null)
+            {
+                SpriteManager.instance.SetCardArt(cardId, cardArt, border, titanBorder);
+            }
 
             if (card == null)
             {

@@ -29,6 +29,11 @@ namespace Dalvodor.Siege.Game
         {
             Player player = JsonConvert.DeserializeObject<Player>(resp.DataAsText);
             GameMaster.instance.pmc.RefreshRemotePlayer(player);
+            if (TutorialUI.instance != null)
+            {
+                TutorialUI.instance.TriggerTutorialEvent(Tutorial.TutorialFirstMetagame, TutorialUI.TutorialAction.CardSwapped);
+                TutorialUI.instance.TriggerTutorialEvent(Tutorial.TutorialSecondMetagame, TutorialUI.TutorialAction.CardSwapped);
+            }
         }
     }
 }

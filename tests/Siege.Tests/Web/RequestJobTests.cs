@@ -93,6 +93,7 @@ namespace Siege.Tests.Web
             InfoPopupUI.instance.Close();
 
             LoginPayload other = game.LoginOtherDevice("device-with-a-code");
+            game.Get("api/player/" + other.sessionToken + "/updatetutorial/" + (int)Tutorial.None + "/200");
             account.linkCodeField.text = game.Get("api/player/" + other.sessionToken + "/generatedevicelink");
             account.OnLinkDevicePress();
             OnlineGame.RunUntil(() => game.Pmc != null && game.Pmc.player != null && game.Pmc.player.PublicProfileID == other.Player.PublicProfileID && game.Pmc.gameplayUI != null);
