@@ -212,7 +212,11 @@ namespace Dalvodor.Siege.Game
 
         public void StartBattle()
         {
-            if (pmc.player.PlayerProgress.Level >= GameMaster.instance.MetaRuleset.RuneUnlockLevel)
+            if (TutorialUI.activeTutorial == Tutorial.TutorialSecondMatch)
+            {
+                pmc.tutorialUI.CheckForTutorialFight();
+            }
+            else if (pmc.player.PlayerProgress.Level >= GameMaster.instance.MetaRuleset.RuneUnlockLevel)
             {
                 pmc.mainMenu.runeSelectionUI.Show(true, () => GameMaster.instance.LoadBattleRelayScene(false, null));
             }

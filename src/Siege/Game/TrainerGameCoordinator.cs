@@ -103,6 +103,13 @@ namespace Dalvodor.Siege.Game
             if (tutorialIndex >= 0)
             {
                 bot = new TutorialBot(gameSimulationContext, botCommandForwarder, tutorialIndex);
+                foreach (KingdomBonusFrameHandler handler in gameSimulationContext.kingdomBonusFrameHandlers)
+                {
+                    if (handler != null)
+                    {
+                        handler.CancelKingdomBonusForTutorial();
+                    }
+                }
             }
             else
             {

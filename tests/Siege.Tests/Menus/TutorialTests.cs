@@ -48,17 +48,7 @@ namespace Siege.Tests.Menus
 
                 // The spell, staged from the hand and cast on the field, hands the battle over.
                 StartedGame.RunUntil(() => hud.cardDisplays[0].interactable, 100);
-                hud.cardDisplays[0].PlayCard();
-                hud.PlayfieldClicked(camera.theCamera.WorldToScreenPoint(new Vector3(0f, 0f, 10f)));
-                Assert.Equal(1f, Time.timeScale);
-                Assert.False(TutorialUI.instance.InBattleHandholdingMode());
-
-                StartedGame.RunUntil(() =>
-                {
-                    hud.spawnButtons[3].SpawnOnButtonPress();
-                    return context.gameComplete;
-                }, 15000);
-                Assert.Equal(WinningPlayer.Player0, context.winner);
+                CastAndWin(hud, context, 0);
                 StartedGame.RunUntil(() => game.ServerLog.Contains("/updatetutorial/" + (int)Tutorial.TutorialFirstMetagame + "/10 -> 200"));
 
                 // Back in the menu the metagame tutorial goes on from step 10: its chest, then step 11.
@@ -77,6 +67,68 @@ namespace Siege.Tests.Menus
                 StartedGame.RunUntil(() => game.Pmc != null && game.Pmc != before && game.Pmc.gameplayUI != null && GameMaster.instance.ReadyToJoinBattle);
                 Assert.Null(GameCoordinator.instance);
             }
+        }
+
+        [Fact]
+        public void LastTapOfTheFirstMetagamePlaysTheSecondTutorialMatchToItsRecordedEnd()
+        {
+            using (OnlineGame game = new OnlineGame())
+            {
+                // Through the server's own routes: the first tutorial chest opened with the
+                // tutorial's gems, its new card put in the deck, and the first metagame at its last
+                // step; a restart logs in there.
+                string player = "api/player/" + game.Pmc.sessionToken;
+                foreach (string route in new[] { "/awardtutorialchest/1", "/awardtutorialgems", "/openchest/0/True", "/swapcard/77/3", "/updatetutorial/" + (int)Tutorial.TutorialFirstMetagame + "/34" })
+                {
+                    game.Get(player + route);
+                }
+                PlayerModelCoordinator before = game.Pmc;
+                GameMaster.instance.TryARestart();
+                StartedGame.RunUntil(() => game.Pmc != null && game.Pmc != before && game.Pmc.gameplayUI != null && GameMaster.instance.ReadyToJoinBattle);
+                Assert.Equal(Tutorial.TutorialFirstMetagame, TutorialUI.activeTutorial);
+
+                // The tap on the battle button starts the second tutorial match, without the
+                // kingdoms' bonuses.
+                TutorialUI.instance.OnFauxButtonPress();
+                StartedGame.RunUntil(() => Battle() != null && Battle().gameRunning, 3000);
+                Assert.IsType<TrainerGameCoordinator>(GameCoordinator.instance);
+                GameSimulationContext context = Battle();
+                Assert.All(context.kingdomBonusFrameHandlers, handler => Assert.True(handler == null || handler.remainingBonusTimeMs == 0));
+                GameplayUI hud = game.Pmc.gameplayUI;
+
+                // After the timer's lesson, two riflemen, each tapped when the battle pauses on
+                // its button; then the barrage, staged from the hand and cast on the field.
+                for (int i = 0; i < 2; i++)
+                {
+                    StartedGame.RunUntil(() => Time.timeScale == 0f, 1000);
+                    hud.spawnButtons[0].SpawnOnButtonPress();
+                    Assert.Equal(1f, Time.timeScale);
+                }
+                StartedGame.RunUntil(() => Time.timeScale == 0f && hud.cardDisplays[2].interactable, 1500);
+                CastAndWin(hud, context, 2);
+
+                // The won match moves the player on to the second metagame tutorial.
+                StartedGame.RunUntil(() => game.ServerLog.Contains("/updatetutorial/" + (int)Tutorial.TutorialSecondMetagame + "/42 -> 200"));
+                Assert.Equal(Tutorial.TutorialSecondMetagame, TutorialUI.activeTutorial);
+            }
+        }
+
+        /// <summary>
+        /// The spell in the hand's slot, staged and cast on the field, hands the battle over;
+        /// siege units, tapped as they come, win it.
+        /// </summary>
+        static void CastAndWin(GameplayUI hud, GameSimulationContext context, int slot)
+        {
+            hud.cardDisplays[slot].PlayCard();
+            hud.PlayfieldClicked(SiegeCameraControl.siegeCameras[0].theCamera.WorldToScreenPoint(new Vector3(0f, 0f, 10f)));
+            Assert.Equal(1f, Time.timeScale);
+            Assert.False(TutorialUI.instance.InBattleHandholdingMode());
+            StartedGame.RunUntil(() =>
+            {
+                hud.spawnButtons[3].SpawnOnButtonPress();
+                return context.gameComplete;
+            }, 15000);
+            Assert.Equal(WinningPlayer.Player0, context.winner);
         }
 
         static GameSimulationContext Battle()
