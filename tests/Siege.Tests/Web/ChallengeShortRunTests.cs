@@ -1,5 +1,5 @@
-using System;
-using System.IO;
+using System.Collections.Generic;
+using System.Linq;
 using System.Net.Sockets;
 using Dalvodor.Siege.Game;
 using Dalvodor.Siege.SharedDataDefinitions;
@@ -14,38 +14,17 @@ namespace Siege.Tests.Web
     /// The client against the server stand-in on a copy of data/ whose challenge opens at level 1
     /// and ends at 2 wins or 2 losses, with its one-time reward at 2 wins.
     /// </summary>
-    public sealed class ShortChallengeGame : IDisposable
+    public sealed class ShortChallengeGame : ChangedRulesGame
     {
-        readonly string rules = ShortRules();
-        public readonly OnlineGame Game;
-
-        public ShortChallengeGame()
+        public ShortChallengeGame() : base("challenges.json", challenges =>
         {
-            Game = new OnlineGame(false, rules);
-        }
-
-        static string ShortRules()
-        {
-            string dir = Directory.CreateTempSubdirectory("siege-short-challenge").FullName;
-            foreach (string file in Directory.GetFiles(Path.GetDirectoryName(StartedGame.Data("meta.json"))))
-            {
-                File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
-            }
-            string path = Path.Combine(dir, "challenges.json");
-            JObject challenges = JObject.Parse(File.ReadAllText(path));
             challenges["MinPlayerLevel"] = 1;
             JToken challenge = challenges["Challenges"][0];
             challenge["MaxWins"] = 2;
             challenge["MaxLosses"] = 2;
             challenge["OneTimeRewards"][0]["WinsRequired"] = 2;
-            File.WriteAllText(path, challenges.ToString());
-            return dir;
-        }
-
-        public void Dispose()
+        })
         {
-            Game.Dispose();
-            Directory.Delete(rules, true);
         }
     }
 
@@ -140,10 +119,12 @@ namespace Siege.Tests.Web
         /// Win, loss, win against another player who joined the run too: each result is counted
         /// on the progress screen by its reward sequence; the last win brings the one-time
         /// reward's gold and the run's end, shown on the challenge page with the chest and again
-        /// after a restart; the chest opens and ends the run.
+        /// after a restart; the chest opens and ends the run. It is a draft chest: a row past the
+        /// three is no pick, a card taken from each row in turn shows, and the picks' cards and
+        /// the chest's gold are the player's, after a restart too.
         /// </summary>
         [Fact]
-        public void RunCountsWinsAndLossesToItsEndThenItsChestOpens()
+        public void RunCountsWinsAndLossesToItsEndThenItsDraftChestIsPicked()
         {
             LoginPayload other = game.LoginOtherDevice("challengetests-opponent");
             Assert.True(JsonConvert.DeserializeObject<JoinChallengePayload>(game.Get("api/player/" + other.sessionToken + "/joinchallenge/CHALLENGE_1")).Succeeded);
@@ -164,17 +145,49 @@ namespace Siege.Tests.Web
             Assert.Equal(MainMenuUI.ChallengesPage, game.Pmc.mainMenu.currentTierPage);
             Assert.True(progress.chestButton.activeSelf);
 
-            GameMaster restarted = GameMaster.instance;
-            restarted.TryARestart();
-            OnlineGame.RunUntil(() => GameMaster.instance != null && GameMaster.instance != restarted && game.Pmc != null && game.Pmc.mainMenu != null && game.Pmc.gameplayUI != null && GameMaster.instance.ReadyToJoinBattle);
+            Restart();
             progress = OpenChallenge();
             Assert.Equal("2/2", progress.winsLabel.text);
             Assert.Equal("1/2", progress.lossesLabel.text);
             Assert.True(progress.chestButton.activeSelf);
 
+            gold = game.Player.PlayerProgress.Gold;
             progress.OnOpenChestPress();
-            OnlineGame.RunUntil(() => game.Player.ChallengeState.ChallengeId == null);
+            ChestPopupUI chest = game.Pmc.mainMenu.chestPopupUI;
+            OnlineGame.RunUntil(() => chest.currencyDisplay.activeSelf);
+            Assert.Null(game.Player.ChallengeState.ChallengeId);
             Assert.False(progress.gameObject.activeSelf);
+            int chestGold = int.Parse(chest.currencyLabel.text.Split(' ')[0]);
+            chest.OnNextClick();
+            chest.OnDraftPick(3);
+            List<int> picked = new List<int>();
+            for (int pick = 0; pick < 3; pick++)
+            {
+                Assert.True(chest.draftDisplay.activeSelf);
+                picked.Add(chest.draftCards[pick].cardId);
+                chest.OnDraftPick(pick);
+            }
+            Assert.Equal(picked[0], chest.cardDisplay.cardId);
+            int received = Received(picked) + 3 * int.Parse(chest.cardQuantityLabel.text.Substring(1));
+            game.RunUntilServed("/draftselection -> 200");
+            OnlineGame.RunUntil(() => game.Player.PlayerProgress.Gold == gold + chestGold);
+            Assert.Equal(received, Received(picked));
+
+            Restart();
+            Assert.Equal(gold + chestGold, game.Player.PlayerProgress.Gold);
+            Assert.Equal(received, Received(picked));
+        }
+
+        int Received(List<int> cards)
+        {
+            return cards.Distinct().Sum(id => game.Player.HasCard(id) ? game.Player.GetCardById(id, false).TotalReceived : 0);
+        }
+
+        void Restart()
+        {
+            GameMaster restarted = GameMaster.instance;
+            restarted.TryARestart();
+            OnlineGame.RunUntil(() => GameMaster.instance != null && GameMaster.instance != restarted && game.Pmc != null && game.Pmc.mainMenu != null && game.Pmc.gameplayUI != null && GameMaster.instance.ReadyToJoinBattle);
         }
     }
 }
