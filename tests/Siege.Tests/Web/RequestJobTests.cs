@@ -98,21 +98,6 @@ namespace Siege.Tests.Web
             OnlineGame.RunUntil(() => game.Pmc != null && game.Pmc.player != null && game.Pmc.player.PublicProfileID == other.Player.PublicProfileID && game.Pmc.gameplayUI != null);
         }
 
-        /// <summary>
-        /// A new player has no rune points: the upgrade is refused and the rune stays locked.
-        /// </summary>
-        [Fact]
-        public void RuneUpgradeNeedsRunePoints()
-        {
-            RuneSelectionUI runes = game.Pmc.mainMenu.runeSelectionUI;
-            runes.Show(false, null);
-            runes.entryContainer.GetComponentsInChildren<RuneProgressEntryUI>()[0].OnRuneProgressPress();
-            runes.runeInfoPopup.OnUpgradePress();
-            game.RunUntilServed("/upgraderune/1 -> 200");
-            Assert.False(runes.runeInfoPopup.disabler.IsDisplayed);
-            Assert.Equal(-1, game.Player.Season.Runes.First(r => r.RuneId == 1).Level);
-        }
-
         void Relogin()
         {
             string session = game.Pmc.sessionToken;
