@@ -213,6 +213,19 @@ namespace Dalvodor.Siege.Game
                     runeInfoPopup.contributeButtons[i] = button.AddComponent<Button>();
                 }
             }
+            RuneProgressEntryUI runeEntry = menu.runeSelectionUI.entryPrefab;
+            if (runeEntry.blips.Length == 0)
+            {
+                // A blip for each rune level, its centre filled up to the rune's level.
+                int runeLevels = GameMaster.instance.BattleRuleset.MatchRuleset.RuneLevels;
+                runeEntry.blips = new GameObject[runeLevels];
+                runeEntry.blipCenters = new GameObject[runeLevels];
+                for (int i = 0; i < runeLevels; i++)
+                {
+                    runeEntry.blips[i] = Rect(runeEntry.transform, "Blip" + i).gameObject;
+                    runeEntry.blipCenters[i] = Rect(runeEntry.blips[i].transform, "BlipCenter").gameObject;
+                }
+            }
             GameObject sharePopup = battleScreen.replayPopup.shareReplayPopup;
             if (sharePopup.transform.childCount == 0)
             {

@@ -70,6 +70,7 @@ namespace Siege.Tests.Web
             Assert.True(runes.runeInfoPopup.selectButton.gameObject.activeSelf);
             Assert.Equal("0", runes.runeInfoPopup.runePointsLabel.text);
             Assert.Equal(0, game.Player.Season.RunePoints);
+            Assert.Equal(new[] { true, false, false }, runes.entryContainer.GetComponentsInChildren<RuneProgressEntryUI>()[0].blipCenters.Select(blip => blip.activeSelf));
             runes.Hide();
 
             Relogin();
