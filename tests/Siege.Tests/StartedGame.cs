@@ -89,8 +89,22 @@ namespace Siege.Tests
             GameMaster.loadInProgress = false;
             GameMaster.playingTrainer = false;
             GameMaster.hasAlreadyStartedUp = false;
+            RequestQueue.Clear();
             TutorialUI.activeTutorial = Tutorial.None;
             Directory.Delete(DataPath, true);
+        }
+
+        /// <summary>
+        /// The queue that the queued requests share in statics: a request cut off by a failed
+        /// test leaves it taken for the next game.
+        /// </summary>
+        sealed class RequestQueue : QueuedWebAPIRequest
+        {
+            public static void Clear()
+            {
+                requestEnroute = false;
+                queuedRequests.Clear();
+            }
         }
     }
 }

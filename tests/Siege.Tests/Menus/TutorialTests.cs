@@ -62,9 +62,7 @@ namespace Siege.Tests.Menus
                 Assert.Null(GameCoordinator.instance);
 
                 // A restart logs in to the menu, not to the first match again.
-                PlayerModelCoordinator before = game.Pmc;
-                GameMaster.instance.TryARestart();
-                StartedGame.RunUntil(() => game.Pmc != null && game.Pmc != before && game.Pmc.gameplayUI != null && GameMaster.instance.ReadyToJoinBattle);
+                game.Relogin();
                 Assert.Null(GameCoordinator.instance);
             }
         }
@@ -82,9 +80,7 @@ namespace Siege.Tests.Menus
                 {
                     game.Get(player + route);
                 }
-                PlayerModelCoordinator before = game.Pmc;
-                GameMaster.instance.TryARestart();
-                StartedGame.RunUntil(() => game.Pmc != null && game.Pmc != before && game.Pmc.gameplayUI != null && GameMaster.instance.ReadyToJoinBattle);
+                game.Relogin();
                 Assert.Equal(Tutorial.TutorialFirstMetagame, TutorialUI.activeTutorial);
 
                 // The tap on the battle button starts the second tutorial match, without the

@@ -145,7 +145,7 @@ namespace Siege.Tests.Web
             Assert.Equal(MainMenuUI.ChallengesPage, game.Pmc.mainMenu.currentTierPage);
             Assert.True(progress.chestButton.activeSelf);
 
-            Restart();
+            game.Relogin();
             progress = OpenChallenge();
             Assert.Equal("2/2", progress.winsLabel.text);
             Assert.Equal("1/2", progress.lossesLabel.text);
@@ -173,7 +173,7 @@ namespace Siege.Tests.Web
             OnlineGame.RunUntil(() => game.Player.PlayerProgress.Gold == gold + chestGold);
             Assert.Equal(received, Received(picked));
 
-            Restart();
+            game.Relogin();
             Assert.Equal(gold + chestGold, game.Player.PlayerProgress.Gold);
             Assert.Equal(received, Received(picked));
         }
@@ -181,13 +181,6 @@ namespace Siege.Tests.Web
         int Received(List<int> cards)
         {
             return cards.Distinct().Sum(id => game.Player.HasCard(id) ? game.Player.GetCardById(id, false).TotalReceived : 0);
-        }
-
-        void Restart()
-        {
-            GameMaster restarted = GameMaster.instance;
-            restarted.TryARestart();
-            OnlineGame.RunUntil(() => GameMaster.instance != null && GameMaster.instance != restarted && game.Pmc != null && game.Pmc.mainMenu != null && game.Pmc.gameplayUI != null && GameMaster.instance.ReadyToJoinBattle);
         }
     }
 }

@@ -49,7 +49,7 @@ namespace Siege.Tests.Web
             }
             Assert.Equal(gold, game.Player.PlayerProgress.Gold);
 
-            Relogin();
+            game.Relogin();
             Assert.Equal(gold, game.Player.PlayerProgress.Gold);
         }
 
@@ -73,7 +73,7 @@ namespace Siege.Tests.Web
             Assert.Equal(new[] { true, false, false }, runes.entryContainer.GetComponentsInChildren<RuneProgressEntryUI>()[0].blipCenters.Select(blip => blip.activeSelf));
             runes.Hide();
 
-            Relogin();
+            game.Relogin();
             Assert.Equal(new[] { 0, 0 }, new[] { 1, 6 }.Select(id => game.Player.Season.Runes.Single(rune => rune.RuneId == id).Level));
         }
 
@@ -83,13 +83,6 @@ namespace Siege.Tests.Web
             runes.runeInfoPopup.OnUpgradePress();
             game.RunUntilServed("/upgraderune/");
             OnlineGame.RunUntil(() => GameMaster.instance.OutstandingQueuedRequests == 0);
-        }
-
-        void Relogin()
-        {
-            string session = game.Pmc.sessionToken;
-            GameMaster.instance.TryARestart();
-            OnlineGame.RunUntil(() => game.Pmc != null && game.Pmc.sessionToken != session && game.Pmc.gameplayUI != null && GameMaster.instance.ReadyToJoinBattle);
         }
     }
 }

@@ -116,6 +116,19 @@ namespace Siege.Tests.Web
                 new Dictionary<string, string> { { "deviceID", deviceId }, { "platform", "Android" }, { "osVersion", "test" }, { "deviceModel", "test" } }));
         }
 
+        /// <summary>
+        /// Restarts the game as GameMaster.TryARestart does, once the queued requests on their way
+        /// are answered (an answer after the restart would find no GameMaster), and runs frames
+        /// until the player is logged in again with the menu up.
+        /// </summary>
+        public void Relogin()
+        {
+            RunUntil(() => GameMaster.instance.OutstandingQueuedRequests == 0);
+            PlayerModelCoordinator before = Pmc;
+            GameMaster.instance.TryARestart();
+            RunUntil(() => Pmc != null && Pmc != before && Pmc.mainMenu != null && Pmc.gameplayUI != null && GameMaster.instance.ReadyToJoinBattle);
+        }
+
         public string Get(string path)
         {
             using (HttpClient client = new HttpClient())

@@ -33,7 +33,7 @@ namespace Siege.Tests.Web
             Assert.Equal(0, game.Player.FreeChestCount);
             OnlineGame.RunUntil(() => Regex.IsMatch(screen.freeChestLabel.text, @"^3h 5\dm$"));
 
-            Relogin();
+            game.Relogin();
             Assert.Equal(0, game.Player.FreeChestCount);
         }
 
@@ -54,7 +54,7 @@ namespace Siege.Tests.Web
 
             deckBuilder.SelectDeck(2);
             game.RunUntilServed("/switchdeck/2 -> 200");
-            Relogin();
+            game.Relogin();
             Assert.Equal(2, game.Player.CurrentDeck);
             Assert.Equal(game.Player.Decks[0].SpellCards, game.Player.Decks[2].SpellCards);
             Assert.NotNull(game.Pmc.mainMenu.deckBuilder.warriorTabUI.GetDeckCard(80));
@@ -73,7 +73,7 @@ namespace Siege.Tests.Web
             game.RunUntilServed("/setkingdom/" + (int)awarded + " -> 200");
             Assert.Equal(awarded, game.Player.CurrentKingdom);
 
-            Relogin();
+            game.Relogin();
             Assert.Equal(awarded, game.Player.CurrentKingdom);
         }
 
@@ -97,13 +97,6 @@ namespace Siege.Tests.Web
             account.linkCodeField.text = game.Get("api/player/" + other.sessionToken + "/generatedevicelink");
             account.OnLinkDevicePress();
             OnlineGame.RunUntil(() => game.Pmc != null && game.Pmc.player != null && game.Pmc.player.PublicProfileID == other.Player.PublicProfileID && game.Pmc.gameplayUI != null);
-        }
-
-        void Relogin()
-        {
-            string session = game.Pmc.sessionToken;
-            GameMaster.instance.TryARestart();
-            OnlineGame.RunUntil(() => game.Pmc != null && game.Pmc.sessionToken != session && game.Pmc.gameplayUI != null && GameMaster.instance.ReadyToJoinBattle);
         }
     }
 }
