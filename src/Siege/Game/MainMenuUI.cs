@@ -114,6 +114,10 @@ namespace Dalvodor.Siege.Game
             }
             ScrollToPage(startingPage, 0f);
             startingPage = BattlePage;
+            if (launchCarousel.showSpecialOfferPending)
+            {
+                launchCarousel.ShowSpecialOffer();
+            }
 
             if (!DisableCOTDVoteTrigger && pmc.cardOfTheDayInfo != null)
             {

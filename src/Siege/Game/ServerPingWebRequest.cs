@@ -42,6 +42,10 @@ namespace Dalvodor.Siege.Game
             {
                 new FetchStoreContentsWebRequest().Send();
             }
+            if (payload.CheckFreeChests)
+            {
+                GameMaster.instance.pmc.player.ProcessFreeChests(GameMaster.instance.MetaRuleset);
+            }
             if (payload.CheckChallengeRules)
             {
                 new CurrentChallengesWebRequest().Send(GameMaster.instance.GotCurrentChallengeRules);

@@ -78,6 +78,11 @@ namespace Dalvodor.Siege.Game
         {
             specialOfferContainer.SetActive(false);
             specialOfferShowing = false;
+            PlayerModelCoordinator pmc = GameMaster.instance.pmc;
+            if (this == pmc.mainMenu.launchCarousel && pmc.cardOfTheDayInfo != null)
+            {
+                pmc.mainMenu.cardOfTheDayUI.ShowIfNotChangingSoon(pmc.cardOfTheDayInfo);
+            }
         }
 
         /// <summary>
