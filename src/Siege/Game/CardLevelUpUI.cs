@@ -34,6 +34,10 @@ namespace Dalvodor.Siege.Game
 
         public void CloseWindow()
         {
+            if (!disabler.IsDisplayed)
+            {
+                return;
+            }
             disabler.Hide();
             PlayerModelCoordinator pmc = GameMaster.instance.pmc;
             if (infoWasOpen)

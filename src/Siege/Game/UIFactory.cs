@@ -90,7 +90,9 @@ namespace Dalvodor.Siege.Game
             NotEnoughGemsPopup notEnoughGems = BuildScreen<NotEnoughGemsPopup>(NotEnoughGemsPopup.instance, menu.transform);
             PurchaseCoinsForGemsPopup coinsForGems = BuildScreen<PurchaseCoinsForGemsPopup>(PurchaseCoinsForGemsPopup.instance, menu.transform);
             BuildScreen<GPGSUI>(GPGSUI.instance, menu.transform);
-            BuildScreen<TutorialUI>(TutorialUI.instance, menuCanvas.transform);
+            TutorialUI tutorial = BuildScreen<TutorialUI>(TutorialUI.instance, menuCanvas.transform);
+            tutorial.clickBlock.SetActive(false);
+            tutorial.darkenFrameContainer.gameObject.SetActive(false);
             BuildScreen<LoginUI>(LoginUI.instance, menu.transform).disabler.SetActive(false);
             BuildScreen<CardReleasePopup>(CardReleasePopup.instance, menu.transform);
             AssociateDeviceUI associate = BuildScreen<AssociateDeviceUI>(AssociateDeviceUI.instance, menu.transform);

@@ -113,7 +113,7 @@ namespace Siege.Tests.Menus
         /// The spell in the hand's slot, staged and cast on the field, hands the battle over;
         /// siege units, tapped as they come, win it.
         /// </summary>
-        static void CastAndWin(GameplayUI hud, GameSimulationContext context, int slot)
+        internal static void CastAndWin(GameplayUI hud, GameSimulationContext context, int slot)
         {
             hud.cardDisplays[slot].PlayCard();
             hud.PlayfieldClicked(SiegeCameraControl.siegeCameras[0].theCamera.WorldToScreenPoint(new Vector3(0f, 0f, 10f)));
@@ -127,7 +127,7 @@ namespace Siege.Tests.Menus
             Assert.Equal(WinningPlayer.Player0, context.winner);
         }
 
-        static GameSimulationContext Battle()
+        internal static GameSimulationContext Battle()
         {
             return GameCoordinator.instance != null ? GameCoordinator.instance.gameSimulationContext : null;
         }
