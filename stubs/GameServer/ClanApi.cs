@@ -350,7 +350,7 @@ namespace Dalvodor.Siege.GameServer
                     case ClanMessageType.KickPlayer:
                     case ClanMessageType.PromotePlayer:
                     case ClanMessageType.DemotePlayer:
-                        error = ChangeMember(state, clan, rank, message);
+                        error = ChangeMember(state, clan, player, rank, message);
                         break;
                     case ClanMessageType.SpendRunePoints:
                         error = SpendRunePoints(state, clan, player, message);
@@ -485,7 +485,7 @@ namespace Dalvodor.Siege.GameServer
             }
         }
 
-        static string ChangeMember(ServerState state, Clan clan, ClanRank rank, ClanMessage message)
+        static string ChangeMember(ServerState state, Clan clan, Player player, ClanRank rank, ClanMessage message)
         {
             ClanRank target;
             string targetId = message.affectedPlayerId ?? message.TargetPlayerId;
@@ -501,6 +501,14 @@ namespace Dalvodor.Siege.GameServer
             {
                 case ClanMessageType.KickPlayer:
                     RemoveMember(state, clan, targetId);
+                    state.PlayerByProfileId(targetId).player.Inbox.entries.Add(new PlayerInboxEntry
+                    {
+                        id = Guid.NewGuid().ToString("N"),
+                        EntryType = InboxEntryType.KickNotification,
+                        Created = DateTime.UtcNow,
+                        ClanName = clan.Name,
+                        PlayerName = player.DisplayName
+                    });
                     break;
                 case ClanMessageType.PromotePlayer:
                     if (target + 1 < rank)

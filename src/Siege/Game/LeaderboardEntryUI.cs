@@ -1,3 +1,4 @@
+using Dalvodor.Siege.SharedDataDefinitions;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -6,7 +7,7 @@ namespace Dalvodor.Siege.Game
 {
     /// <summary>
     /// One reused row of the leaderboard: rank, name, victory points and picture. A press opens
-    /// the player's profile.
+    /// the player's profile, or in the Clans view the clan's info on the clan page.
     /// </summary>
     public class LeaderboardEntryUI : MonoBehaviour
     {
@@ -36,6 +37,16 @@ namespace Dalvodor.Siege.Game
         {
             if (entryData == null || string.IsNullOrEmpty(entryData.Id))
             {
+                return;
+            }
+            if (entryData.lbViewType == LeaderboardView.Clans)
+            {
+                new ClanInfoWebRequest().Send(entryData.Id, clanInfoPayload =>
+                {
+                    GameMaster.instance.pmc.mainMenu.clanScreen.ShowClanInfo(clanInfoPayload);
+                }, 0);
+                BattleScreenUi.leaderboardUI.Hide();
+                GameMaster.instance.pmc.mainMenu.ScrollToClanPage();
                 return;
             }
             new PublicProfileWebRequest().Send(entryData.Id, profile =>
