@@ -1,9 +1,9 @@
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 using Dalvodor.Siege.Game;
 using Dalvodor.Siege.SharedDataDefinitions;
 using Newtonsoft.Json;
+using UnityEngine;
 using Xunit;
 
 namespace Siege.Tests.Web
@@ -57,39 +57,29 @@ namespace Siege.Tests.Web
         }
 
         /// <summary>
-        /// The player of this device, made Moderator of another's clan, kicks a member from its
-        /// row; the kicked player's next login finds the notice in its inbox.
+        /// The player of this device, kicked from another's clan by its founder, finds the notice
+        /// in its inbox after a restart, with the clan's and the kicker's names.
         /// </summary>
         [Fact]
         public void KickedPlayerFindsTheNoticeInTheInbox()
         {
             Clan clan;
             string founder = FoundClan("kick-clan", out clan);
-            string me = game.Player.PublicProfileID;
             new JoinClanWebRequest().Send(clan.id, null);
             OnlineGame.RunUntil(() => game.Pmc.playerClan != null && game.Pmc.playerClan.id == clan.id);
-            // The chat poll, opened within a round of the server's (250 ms), hears the promotions.
-            Stopwatch clock = Stopwatch.StartNew();
-            OnlineGame.RunUntil(() => clock.ElapsedMilliseconds > 500);
-            foreach (int promotion in new[] { 1, 2 })
+            game.Post("api/clans/sendmessage/" + founder, new Dictionary<string, string>
             {
-                game.Post("api/clans/sendmessage/" + founder, new Dictionary<string, string> { { "message", JsonConvert.SerializeObject(new ClanMessage { messageType = ClanMessageType.PromotePlayer, affectedPlayerId = me }) } });
-            }
-            LoginPayload kicked = game.LoginOtherDevice("kick-member");
-            game.Post("api/player/" + kicked.sessionToken + "/setname", new Dictionary<string, string> { { "name", "kick-member" } });
-            game.Get("api/clans/joinclan/" + clan.id + "/" + kicked.sessionToken);
-            game.Player.PlayerProgress.Level = 2;
-            OnlineGame.RunUntil(() => game.Pmc.playerClan.Members[me] == ClanRank.Moderator && game.Pmc.playerClan.Members.ContainsKey(kicked.Player.PublicProfileID));
+                { "message", JsonConvert.SerializeObject(new ClanMessage { messageType = ClanMessageType.KickPlayer, affectedPlayerId = game.Player.PublicProfileID }) }
+            });
+            game.Relogin();
 
-            ClanScreen.RefreshUI();
-            ClanScreen.clanHub.OnClanInfoPress();
-            OnlineGame.RunUntil(() => ClanScreen.clanInfo.memberContainer.GetComponentsInChildren<ClanMemberEntryUI>().Length == 3);
-            ClanScreen.clanInfo.memberContainer.GetComponentsInChildren<ClanMemberEntryUI>().Single(row => row.nameLabel.text == "kick-member").OnKickPress();
-            OnlineGame.RunUntil(() => !game.Pmc.playerClan.Members.ContainsKey(kicked.Player.PublicProfileID));
-
-            PlayerInboxEntry notice = game.LoginOtherDevice("kick-member").Player.Inbox.entries.Single(e => e.EntryType == InboxEntryType.KickNotification);
+            PlayerInboxEntry notice = game.Player.Inbox.entries.Single(e => e.EntryType == InboxEntryType.KickNotification);
             Assert.Equal(clan.Name, notice.ClanName);
-            Assert.Equal(game.Player.DisplayName, notice.PlayerName);
+            Assert.Equal("kick-clan", notice.PlayerName);
+            BattleScreenUI battleScreen = game.Pmc.mainMenu.battleScreen;
+            battleScreen.OpenNews();
+            EngineLoop.Step();
+            Assert.Equal(game.Player.Inbox.entries.Count, battleScreen.newsUI.inboxContentContainer.GetComponentsInChildren<NewsItem>().Length);
         }
     }
 }
