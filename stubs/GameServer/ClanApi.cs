@@ -523,7 +523,8 @@ namespace Dalvodor.Siege.GameServer
         /// <summary>
         /// Moves the player's rune points to a clan rune of the season, season points first as
         /// Player.UpgradeRune spends them. The rune is unlocked once its points pass the first
-        /// cost and goes up a level as they pass each next one.
+        /// cost and goes up a level as they pass each next one; each member holds the rune at
+        /// the clan's level.
         /// </summary>
         static string SpendRunePoints(ServerState state, Clan clan, Player player, ClanMessage message)
         {
@@ -561,6 +562,11 @@ namespace Dalvodor.Siege.GameServer
             }
             rune.Unlocked = levels > 0;
             rune.Level = Math.Max(0, levels - 1);
+            foreach (string memberId in clan.Members.Keys)
+            {
+                RuneStat stat = state.PlayerByProfileId(memberId).player.Season.Runes.First(r => r.RuneId == info.RuneId);
+                stat.Level = Math.Max(stat.Level, levels - 1);
+            }
             return null;
         }
 

@@ -144,6 +144,7 @@ namespace Dalvodor.Siege.Game
             }
             battleScreen.SetNewsNotification();
             battleScreen.RefreshPlayerBanner();
+            runeSelectionUI.runeInfoPopup.SetContributeButtonsGreyscale();
         }
 
         public void SetScrollLock(bool locked, int id = 0)

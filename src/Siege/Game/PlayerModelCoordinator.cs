@@ -564,7 +564,7 @@ namespace Dalvodor.Siege.Game
         /// <summary>
         /// What members did to the clan: the player put out of it, or leaving it, loses the clan
         /// and sees the clan browser; any other change to the clan or its members fetches the clan
-        /// again.
+        /// again, and a rune contribution the player too (its rune points and clan rune levels).
         /// </summary>
         private void ActOnClanMessages(List<ClanMessage> messages)
         {
@@ -586,7 +586,10 @@ namespace Dalvodor.Siege.Game
                     case ClanMessageType.ClanUpdated:
                     case ClanMessageType.PromotePlayer:
                     case ClanMessageType.DemotePlayer:
+                        clanChanged = true;
+                        break;
                     case ClanMessageType.SpendRunePoints:
+                        new ProcessActionQueueWebRequest().Send();
                         clanChanged = true;
                         break;
                 }

@@ -39,14 +39,13 @@ namespace Dalvodor.Siege.Game
             nameLabel.text = ScriptLocalization.Get(key + "_Name");
             descriptionLabel.text = ScriptLocalization.Get(key + "_Desc");
             Player player = runeUI.pmc.player;
-            runePointsLabel.text = (player.Season.RunePoints + player.PlayerProgress.PermanentRunePoints).ToString("N0");
             selectButton.gameObject.SetActive(runeUI.battlePending && player.IsRuneUnlocked(runeInfo.RuneId) && rule != null);
             SetContributeButtonsGreyscale();
         }
 
         /// <summary>
-        /// Contributing takes a clan rune and enough rune points; the buttons that can't be used
-        /// are greyed out and disabled.
+        /// Shows the player's rune points. Contributing takes a clan rune and enough rune points;
+        /// the buttons that can't be used are greyed out and disabled.
         /// </summary>
         public void SetContributeButtonsGreyscale()
         {
@@ -56,6 +55,7 @@ namespace Dalvodor.Siege.Game
             }
             Player player = runeUI.pmc.player;
             int points = player.Season.RunePoints + player.PlayerProgress.PermanentRunePoints;
+            runePointsLabel.text = points.ToString("N0");
             bool clanRune = runeInfo != null && runeInfo.Rank == RuneRank.Clan && runeUI.pmc.playerClan != null;
             for (int i = 0; i < contributeButtons.Length; i++)
             {
