@@ -520,9 +520,14 @@ namespace Dalvodor.Siege.Game
 
 		public void InitializeKingdomBenefitUI(int pId, KingdomBenefitUI benefitUI)
 		{
+			if (context.kingdomBonusFrameHandlers[pId] == null || context.kingdomBonusFrameHandlers[pId].remainingBonusTimeMs <= 0)
+			{
+				benefitUI.Disable(true);
+				return;
+			}
 			Dalvodor.Siege.SharedDataDefinitions.KingdomId kingdom = (Dalvodor.Siege.SharedDataDefinitions.KingdomId)context.playerProfiles[pId].CurrentKingdom;
 			long endDisplayMs = context.ruleset.MatchRuleset.StartGameEndTime/1000;
-			benefitUI.Initialize(kingdom, context.ruleset, (int)endDisplayMs, pId != this.playerId);
+			benefitUI.Initialize(kingdom, context, (int)endDisplayMs, pId != this.playerId);
 		}
 
 		//DEBUGTEMP

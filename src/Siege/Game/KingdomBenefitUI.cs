@@ -22,14 +22,14 @@ namespace Dalvodor.Siege.Game
 
         private float displaySeconds;
         private float elapsedSeconds;
-        private float gameSpeed = 1f;
+        private GameSimulationContext context;
         private bool running;
         private Tweener fadeTween;
 
         /// <summary>
         /// endDisplayTime is in whole seconds of game time from the start of the match.
         /// </summary>
-        public void Initialize(KingdomId kingdom, BattleRuleset ruleset, int endDisplayTime, bool isOpponent)
+        public void Initialize(KingdomId kingdom, GameSimulationContext context, int endDisplayTime, bool isOpponent)
         {
             KillFade();
             gameObject.SetActive(true);
@@ -52,9 +52,7 @@ namespace Dalvodor.Siege.Game
             }
 
             displaySeconds = endDisplayTime;
-            elapsedSeconds = 0f;
-            // The bonus runs on game time, which the ruleset may speed up (1000 = normal speed).
-            gameSpeed = ruleset.MatchRuleset.GameSpeedMultiplier / 1000f;
+            this.context = context;
             running = displaySeconds > 0f;
             if (timerFill != null)
             {
@@ -99,7 +97,7 @@ namespace Dalvodor.Siege.Game
                 return;
             }
 
-            elapsedSeconds += Time.deltaTime * gameSpeed;
+            elapsedSeconds = (float)context.lockstepSimulation.SimulationFrame / context.lockstepSimulation.SimulationFramesPerSecond;
             if (timerFill != null)
             {
                 timerFill.fillAmount = Mathf.Clamp01(1f - elapsedSeconds / displaySeconds);

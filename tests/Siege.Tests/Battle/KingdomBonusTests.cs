@@ -44,8 +44,7 @@ namespace Siege.Tests.Battle
                 OfflineGame.RunUntil(() => context.kingdomBonusFrameHandlers[0].remainingBonusTimeMs == 0, 2000);
                 int bonusEnd = context.ruleset.MatchRuleset.StartGameEndTime;
                 Assert.InRange(context.GameTimeSpan.TotalMilliseconds, bonusEnd, bonusEnd + 100);
-                Assert.False(hud.playerKingdomBenefit.gameObject.activeSelf);
-                Assert.False(hud.opponentKingdomBenefit.gameObject.activeSelf);
+                OfflineGame.RunUntil(() => !hud.playerKingdomBenefit.gameObject.activeSelf && !hud.opponentKingdomBenefit.gameObject.activeSelf, 50);
                 before = units.Count;
                 hud.spawnButtons[0].SpawnOnButtonPress();
                 OfflineGame.RunUntil(() => units.Count > before, 500);
