@@ -68,6 +68,16 @@ namespace Dalvodor.Siege.Game
             {
                 return;
             }
+            int gold = GameMaster.instance.MetaRuleset.GetNextCardUpgradeCost(cardId, progress.DisplayLevel() + 1);
+            if (pmc.player.PlayerProgress.Gold < gold)
+            {
+                PurchaseCoinsForGemsPopup.instance.ShowPopup(GameMaster.instance.MetaRuleset.StoreRules.GemsRequiredForGoldBalance(gold, pmc.player.PlayerProgress), () =>
+                {
+                    upgradeButton.interactable = false;
+                    pmc.LevelUpCard(cardId, true);
+                }, pmc);
+                return;
+            }
             upgradeButton.interactable = false;
             pmc.LevelUpCard(cardId, false);
         }

@@ -53,8 +53,8 @@ namespace Dalvodor.Siege.Game
                 
                 HeaderStatAnimationUI.instance.AddXPDiff(earnedXP);
                 
-                pmc.RefreshRemotePlayer(payload.Player);
                 pmc.ReportAchievements(payload.achievementPayloads);
+                pmc.RefreshRemotePlayer(payload.Player);
                 
                 if (pmc.mainMenu != null)
                 {

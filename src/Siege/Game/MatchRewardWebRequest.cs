@@ -96,8 +96,8 @@ namespace Dalvodor.Siege.Game
 				TierUI.PreviousTier = pmc.player.PlayerProgress.Tier;
 
 			}
-            pmc.RefreshRemotePlayer(serverResult.Player);
             pmc.ReportAchievements(serverResult.achievementPayloads);
+            pmc.RefreshRemotePlayer(serverResult.Player);
         }
     }
 }

@@ -40,9 +40,9 @@ namespace Dalvodor.Siege.Game
             // alongside the new player data.
             pmc.mainMenu.chestPopupUI.ReceiveChestReward(reward, payload.Player);
 
-            pmc.RefreshRemotePlayer(payload.Player);
-
             pmc.ReportAchievements(payload.achievementPayloads);
+
+            pmc.RefreshRemotePlayer(payload.Player);
 
             if (TutorialUI.instance != null)
             {

@@ -132,8 +132,8 @@ namespace Dalvodor.Siege.Game
 					PlayerModelCoordinator pmc = GameMaster.instance.pmc;
 					pmc.mainMenu.chestPopupUI.ReceiveChestReward(reward, payload.Player);
 
-					pmc.RefreshRemotePlayer(payload.Player);
 					pmc.ReportAchievements(payload.achievementPayloads);
+					pmc.RefreshRemotePlayer(payload.Player);
 				}
 				else
 				{
@@ -223,8 +223,8 @@ namespace Dalvodor.Siege.Game
                             pmc.mainMenu.chestPopupUI.ReceiveChestReward(chestReward, rewardPayload.Player);
                         });
 
-                    pmc.RefreshRemotePlayer(rewardPayload.Player);
                     pmc.ReportAchievements(rewardPayload.achievementPayloads);
+                    pmc.RefreshRemotePlayer(rewardPayload.Player);
                 }
                 else
                 {
@@ -440,8 +440,8 @@ namespace Dalvodor.Siege.Game
 
 			// Runs on both success and failure, so the local player always takes the server's
 			// state after a purchase attempt.
-			GameMaster.instance.pmc.RefreshRemotePlayer(payload.Player);
 			GameMaster.instance.pmc.ReportAchievements(payload.AchievementPayloads);
+			GameMaster.instance.pmc.RefreshRemotePlayer(payload.Player);
 		}
 	}
 
@@ -487,11 +487,11 @@ namespace Dalvodor.Siege.Game
 					GameMaster.instance.pmc.mainMenu.chestPopupUI.CloseUI();
 				}
 
+				GameMaster.instance.pmc.ReportAchievements(payload.achievementPayloads);
 				if (payload.Player != null)
 				{
 					GameMaster.instance.pmc.RefreshRemotePlayer(payload.Player);
 				}
-				GameMaster.instance.pmc.ReportAchievements(payload.achievementPayloads);
 			}
 			else
 			{
@@ -547,11 +547,11 @@ namespace Dalvodor.Siege.Game
 					GameMaster.instance.pmc.mainMenu.chestPopupUI.CloseUI();
 				}
 
+				GameMaster.instance.pmc.ReportAchievements(payload.achievementPayloads);
 				if (payload.Player != null)
 				{
 					GameMaster.instance.pmc.RefreshRemotePlayer(payload.Player);
 				}
-				GameMaster.instance.pmc.ReportAchievements(payload.achievementPayloads);
 			}
 			else
 			{

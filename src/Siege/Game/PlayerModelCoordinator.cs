@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using I2.Loc;
 using Newtonsoft.Json;
 using Dalvodor.Siege.SharedDataDefinitions;
@@ -279,28 +280,22 @@ namespace Dalvodor.Siege.Game
         }
 
         /// <summary>
-        /// Gold and experience other players earned this one (clan donations), shown as header
-        /// increases; the amounts are already in the player.
+        /// Gold and experience other players earned this one (clan donations), counted into the
+        /// header from the totals it shows, before the player that holds them is taken.
         /// </summary>
         public void ShowProcessedActions(List<ProcessedAction> actions)
         {
-            if (actions == null || HeaderStatAnimationUI.instance == null)
+            if (actions == null || mainMenu == null || !mainMenu.isActiveAndEnabled)
             {
                 return;
             }
-            foreach (ProcessedAction action in actions)
-            {
-                if (action.donationGoldReward > 0)
-                {
-                    HeaderStatAnimationUI.instance.AddGoldDiff(action.donationGoldReward);
-                }
-                if (action.donationXPReward > 0)
-                {
-                    HeaderStatAnimationUI.instance.AddXPDiff(action.donationXPReward);
-                }
-            }
+            mainMenu.AddHeaderStats(actions.Sum(a => a.donationGoldReward), 0, actions.Sum(a => a.donationXPReward), 0, 0, Vector3.zero);
         }
 
+        /// <summary>
+        /// Completed achievements' gold and gems are counted into the header from the totals it
+        /// shows, so callers report them before the player that holds them is taken.
+        /// </summary>
         public void ReportAchievements(List<AchievementReportPayload> achievements)
         {
             if (achievements == null)
@@ -317,16 +312,9 @@ namespace Dalvodor.Siege.Game
                 {
                     SocialManager.instance.ReportAchievmenetProgress(achievement);
                 }
-                if (achievement.JustCompleted && HeaderStatAnimationUI.instance != null)
+                if (achievement.JustCompleted && mainMenu != null && mainMenu.isActiveAndEnabled)
                 {
-                    if (achievement.GoldReward > 0)
-                    {
-                        HeaderStatAnimationUI.instance.AddGoldDiff(achievement.GoldReward);
-                    }
-                    if (achievement.GemReward > 0)
-                    {
-                        HeaderStatAnimationUI.instance.AddGemDiff(achievement.GemReward);
-                    }
+                    mainMenu.AddHeaderStats(achievement.GoldReward, achievement.GemReward, 0, 0, 0, Vector3.zero);
                 }
             }
         }

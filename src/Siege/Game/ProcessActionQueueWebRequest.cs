@@ -38,8 +38,8 @@ namespace Dalvodor.Siege.Game
                 return;
             }
             PlayerModelCoordinator pmc = GameMaster.instance.pmc;
-            pmc.RefreshRemotePlayer(payload.Player);
             pmc.ShowProcessedActions(payload.ProcessedActions);
+            pmc.RefreshRemotePlayer(payload.Player);
         }
     }
 }

@@ -75,8 +75,8 @@ namespace Dalvodor.Siege.Game
 
             // This runs on failure too, so payload.Player and the achievement list come from the
             // server either way.
-            GameMaster.instance.pmc.RefreshRemotePlayer(payload.Player);
             GameMaster.instance.pmc.ReportAchievements(payload.AchievementPayloads);
+            GameMaster.instance.pmc.RefreshRemotePlayer(payload.Player);
 
             TutorialUI.instance.TriggerTutorialEvent(Tutorial.TutorialSecondMetagame, TutorialUI.TutorialAction.CardPurchased);
         }

@@ -78,8 +78,8 @@ namespace Dalvodor.Siege.Game
 
                 // The player refresh and the callback happen straight away, without waiting for
                 // the header animation.
-                pmc.RefreshRemotePlayer(payload.Player);
                 pmc.ReportAchievements(payload.AchievementPayloads);
+                pmc.RefreshRemotePlayer(payload.Player);
 
                 if (callback != null)
                 {

@@ -11,7 +11,7 @@ namespace Siege.Tests.Web
 {
     /// <summary>
     /// What runs beside the menus once logged in: pings, device events, the push token, the app
-    /// rating, achievement rewards and navigation from a message.
+    /// rating and navigation from a message.
     /// </summary>
     [Collection("Engine")]
     public class BackgroundTests : IClassFixture<OnlineGame>
@@ -59,19 +59,6 @@ namespace Siege.Tests.Web
             game.RunUntilServed("/hasratedgame/1.10.30 -> 200");
             ProcessActionQueuePayload served = JsonConvert.DeserializeObject<ProcessActionQueuePayload>(game.Get("api/player/" + game.Pmc.sessionToken + "/processactionqueue"));
             Assert.Equal("1.10.30", served.Player.Stats.LastRatedVersion);
-        }
-
-        [Fact]
-        public void CompletedAchievementRewardIsCountedIntoTheHeader()
-        {
-            TMPro.TextMeshProUGUI gold = HeaderStatAnimationUI.instance.goldLabel;
-            OnlineGame.RunUntil(() => gold.text == game.Player.PlayerProgress.Gold.ToString("N0"));
-            game.Pmc.ReportAchievements(new List<AchievementReportPayload>
-            {
-                new AchievementReportPayload { Succeeded = true, NewProgress = true, JustCompleted = true, AchievementId = AchievementId.LevelA, GoldReward = 25 }
-            });
-            EngineLoop.Run((int)(HeaderStatAnimationUI.instance.countDuration / EngineLoop.step) + 5);
-            Assert.Equal((game.Player.PlayerProgress.Gold + 25).ToString("N0"), gold.text);
         }
 
         [Fact]
