@@ -91,6 +91,7 @@ namespace Siege.Tests
             GameMaster.hasAlreadyStartedUp = false;
             RequestQueue.Clear();
             TutorialUI.activeTutorial = Tutorial.None;
+            SpecialOfferCarouselUI.shownOnceIds.Clear();
             Directory.Delete(DataPath, true);
         }
 

@@ -114,7 +114,7 @@ namespace Dalvodor.Siege.Game
             }
             ScrollToPage(startingPage, 0f);
             startingPage = BattlePage;
-            if (launchCarousel.showSpecialOfferPending)
+            if (launchCarousel.showSpecialOfferPending && pmc.player.currentActiveTutorial == Tutorial.None)
             {
                 launchCarousel.ShowSpecialOffer();
             }

@@ -85,6 +85,7 @@ namespace Dalvodor.Siege.Game
             menu.playerProfileUI = BuildScreen<PlayerProfileUI>(menu.playerProfileUI, menu.transform);
             menu.runeSelectionUI = BuildScreen<RuneSelectionUI>(menu.runeSelectionUI, menu.transform);
             menu.launchCarousel = BuildScreen<SpecialOfferCarouselUI>(menu.launchCarousel, menu.transform);
+            menu.launchCarousel.specialOfferContainer.SetActive(false);
             menu.cardOfTheDayUI = BuildScreen<CardOfTheDayUI>(menu.cardOfTheDayUI, menu.transform);
             InfoPopupUI infoPopup = BuildScreen<InfoPopupUI>(InfoPopupUI.instance, menu.transform);
             NotEnoughGemsPopup notEnoughGems = BuildScreen<NotEnoughGemsPopup>(NotEnoughGemsPopup.instance, menu.transform);

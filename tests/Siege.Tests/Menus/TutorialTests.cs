@@ -51,7 +51,8 @@ namespace Siege.Tests.Menus
                 CastAndWin(hud, context, 0);
                 StartedGame.RunUntil(() => game.ServerLog.Contains("/updatetutorial/" + (int)Tutorial.TutorialFirstMetagame + "/10 -> 200"));
 
-                // Back in the menu the metagame tutorial goes on from step 10: its chest, then step 11.
+                // Back in the menu the metagame tutorial goes on from step 10: its chest, then step 11;
+                // the launch offer waits for the tutorial to end.
                 EndGameUI end = hud.GetComponentInChildren<EndGameUI>(true);
                 StartedGame.RunUntil(() => end.continueButton.activeSelf, 1000);
                 end.OnContinuePress();
@@ -59,6 +60,7 @@ namespace Siege.Tests.Menus
                 Assert.Equal(Tutorial.TutorialFirstMetagame, game.Player.currentActiveTutorial);
                 Assert.NotNull(game.Player.PlayerProgress.CurrentChests[0]);
                 Assert.True(game.Pmc.mainMenu.gameObject.activeInHierarchy);
+                Assert.False(game.Pmc.mainMenu.launchCarousel.specialOfferContainer.activeSelf);
                 Assert.Null(GameCoordinator.instance);
 
                 // A restart logs in to the menu, not to the first match again.
