@@ -1,8 +1,6 @@
 using System.Linq;
 using Dalvodor.Siege.Game;
-using Dalvodor.Siege.SharedDataDefinitions;
 using Dalvodor.Siege.Start;
-using Siege.Tests.Web;
 using Xunit;
 
 namespace Siege.Tests.Hud
@@ -61,29 +59,6 @@ namespace Siege.Tests.Hud
                 }
                 GameCoordinator.instance.LeaveBattle();
                 OfflineGame.RunUntil(() => GameCoordinator.instance is LocalGameCoordinator, 300);
-            }
-        }
-
-        /// <summary>
-        /// The second tutorial match, started from the first metagame's last tap as in
-        /// TutorialTests, cancels both bonuses: no panel shows.
-        /// </summary>
-        [Fact]
-        public void InTheSecondTutorialMatchNoPanelShows()
-        {
-            using (OnlineGame game = new OnlineGame())
-            {
-                string player = "api/player/" + game.Pmc.sessionToken;
-                foreach (string route in new[] { "/awardtutorialchest/1", "/awardtutorialgems", "/openchest/0/True", "/swapcard/77/3", "/updatetutorial/" + (int)Tutorial.TutorialFirstMetagame + "/34" })
-                {
-                    game.Get(player + route);
-                }
-                game.Relogin();
-                TutorialUI.instance.OnFauxButtonPress();
-                StartedGame.RunUntil(() => GameCoordinator.instance != null && GameCoordinator.instance.gameSimulationContext != null && GameCoordinator.instance.gameSimulationContext.gameRunning, 3000);
-
-                Assert.False(game.Pmc.gameplayUI.playerKingdomBenefit.gameObject.activeSelf);
-                Assert.False(game.Pmc.gameplayUI.opponentKingdomBenefit.gameObject.activeSelf);
             }
         }
     }

@@ -30,14 +30,8 @@ namespace Siege.Tests.Menus
         {
             using (OnlineGame game = new OnlineGame())
             {
-                // As the first metagame tutorial leaves the player before the upgrades, from the
-                // server's own routes; a restart logs in there.
-                string player = "api/player/" + game.Pmc.sessionToken;
-                foreach (string route in new[] { "/awardtutorialchest/1", "/awardtutorialgems", "/openchest/0/True", "/swapcard/77/3", "/updatetutorial/" + (int)Tutorial.TutorialFirstMetagame + "/24" })
-                {
-                    game.Get(player + route);
-                }
-                game.Relogin();
+                // As the first metagame tutorial leaves the player before the upgrades.
+                TutorialTests.AtFirstMetagameStep(game, 24);
                 TutorialUI tutorial = TutorialUI.instance;
                 GameObject frame = tutorial.darkenFrameContainer.gameObject;
                 PopupHandler levelUp = game.Pmc.mainMenu.cardLeveUpUI.disabler;
@@ -75,14 +69,7 @@ namespace Siege.Tests.Menus
 
                 // The second match as with single taps: two riflemen, then the barrage.
                 StartedGame.RunUntil(() => TutorialTests.Battle() != null && TutorialTests.Battle().gameRunning, 3000);
-                GameplayUI hud = game.Pmc.gameplayUI;
-                for (int i = 0; i < 2; i++)
-                {
-                    StartedGame.RunUntil(() => Time.timeScale == 0f, 1000);
-                    hud.spawnButtons[0].SpawnOnButtonPress();
-                }
-                StartedGame.RunUntil(() => Time.timeScale == 0f && hud.cardDisplays[2].interactable, 1500);
-                TutorialTests.CastAndWin(hud, TutorialTests.Battle(), 2);
+                TutorialTests.PlaySecondMatch(game.Pmc.gameplayUI, TutorialTests.Battle());
                 StartedGame.RunUntil(() => game.ServerLog.Contains("/updatetutorial/" + (int)Tutorial.TutorialSecondMetagame + "/42 -> 200"));
             }
         }

@@ -74,36 +74,19 @@ namespace Siege.Tests.Menus
         {
             using (OnlineGame game = new OnlineGame())
             {
-                // Through the server's own routes: the first tutorial chest opened with the
-                // tutorial's gems, its new card put in the deck, and the first metagame at its last
-                // step; a restart logs in there.
-                string player = "api/player/" + game.Pmc.sessionToken;
-                foreach (string route in new[] { "/awardtutorialchest/1", "/awardtutorialgems", "/openchest/0/True", "/swapcard/77/3", "/updatetutorial/" + (int)Tutorial.TutorialFirstMetagame + "/34" })
-                {
-                    game.Get(player + route);
-                }
-                game.Relogin();
+                AtFirstMetagameStep(game, 34);
                 Assert.Equal(Tutorial.TutorialFirstMetagame, TutorialUI.activeTutorial);
 
                 // The tap on the battle button starts the second tutorial match, without the
-                // kingdoms' bonuses.
+                // kingdoms' bonuses or their panels.
                 TutorialUI.instance.OnFauxButtonPress();
                 StartedGame.RunUntil(() => Battle() != null && Battle().gameRunning, 3000);
                 Assert.IsType<TrainerGameCoordinator>(GameCoordinator.instance);
                 GameSimulationContext context = Battle();
                 Assert.All(context.kingdomBonusFrameHandlers, handler => Assert.True(handler == null || handler.remainingBonusTimeMs == 0));
-                GameplayUI hud = game.Pmc.gameplayUI;
-
-                // After the timer's lesson, two riflemen, each tapped when the battle pauses on
-                // its button; then the barrage, staged from the hand and cast on the field.
-                for (int i = 0; i < 2; i++)
-                {
-                    StartedGame.RunUntil(() => Time.timeScale == 0f, 1000);
-                    hud.spawnButtons[0].SpawnOnButtonPress();
-                    Assert.Equal(1f, Time.timeScale);
-                }
-                StartedGame.RunUntil(() => Time.timeScale == 0f && hud.cardDisplays[2].interactable, 1500);
-                CastAndWin(hud, context, 2);
+                Assert.False(game.Pmc.gameplayUI.playerKingdomBenefit.gameObject.activeSelf);
+                Assert.False(game.Pmc.gameplayUI.opponentKingdomBenefit.gameObject.activeSelf);
+                PlaySecondMatch(game.Pmc.gameplayUI, context);
 
                 // The won match moves the player on to the second metagame tutorial.
                 StartedGame.RunUntil(() => game.ServerLog.Contains("/updatetutorial/" + (int)Tutorial.TutorialSecondMetagame + "/42 -> 200"));
@@ -112,10 +95,41 @@ namespace Siege.Tests.Menus
         }
 
         /// <summary>
+        /// Through the server's own routes: the first tutorial chest opened with the tutorial's
+        /// gems, its new card put in the deck, and the first metagame at the step; a restart logs
+        /// in there.
+        /// </summary>
+        internal static void AtFirstMetagameStep(OnlineGame game, int step)
+        {
+            string player = "api/player/" + game.Pmc.sessionToken;
+            foreach (string route in new[] { "/awardtutorialchest/1", "/awardtutorialgems", "/openchest/0/True", "/swapcard/77/3", "/updatetutorial/" + (int)Tutorial.TutorialFirstMetagame + "/" + step })
+            {
+                game.Get(player + route);
+            }
+            game.Relogin();
+        }
+
+        /// <summary>
+        /// After the timer's lesson, two riflemen, each tapped when the battle pauses on its
+        /// button; then the barrage, staged from the hand and cast on the field.
+        /// </summary>
+        internal static void PlaySecondMatch(GameplayUI hud, GameSimulationContext context)
+        {
+            for (int i = 0; i < 2; i++)
+            {
+                StartedGame.RunUntil(() => Time.timeScale == 0f, 1000);
+                hud.spawnButtons[0].SpawnOnButtonPress();
+                Assert.Equal(1f, Time.timeScale);
+            }
+            StartedGame.RunUntil(() => Time.timeScale == 0f && hud.cardDisplays[2].interactable, 1500);
+            CastAndWin(hud, context, 2);
+        }
+
+        /// <summary>
         /// The spell in the hand's slot, staged and cast on the field, hands the battle over;
         /// siege units, tapped as they come, win it.
         /// </summary>
-        internal static void CastAndWin(GameplayUI hud, GameSimulationContext context, int slot)
+        static void CastAndWin(GameplayUI hud, GameSimulationContext context, int slot)
         {
             hud.cardDisplays[slot].PlayCard();
             hud.PlayfieldClicked(SiegeCameraControl.siegeCameras[0].theCamera.WorldToScreenPoint(new Vector3(0f, 0f, 10f)));

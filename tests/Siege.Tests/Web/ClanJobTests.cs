@@ -27,21 +27,6 @@ namespace Siege.Tests.Web
 
         ClanUI Clans { get { return game.Pmc.mainMenu.clanScreen; } }
 
-        /// <summary>
-        /// Another device's player founds a clan with the tutorial's gems; returns its session.
-        /// </summary>
-        string FoundClan(string deviceId, string clanName, string location, out Clan clan)
-        {
-            string token = game.LoginOtherDevice(deviceId).sessionToken;
-            game.Get("api/player/" + token + "/awardtutorialgems");
-            clan = JsonConvert.DeserializeObject<CreateClanPayload>(game.Post("api/clans/createclan/" + token, new Dictionary<string, string>
-            {
-                { "clanName", clanName }, { "locationType", "International" }, { "location", location }, { "clanDesc", "d" }, { "icon", "0" },
-                { "background", "0" }, { "border", "0" }, { "minTier", "0" }, { "recruitment", "Open" }, { "useGems", "true" }
-            })).Clan;
-            return token;
-        }
-
         void Send(string token, ClanMessage message)
         {
             Assert.Contains("\"Succeeded\":true", game.Post("api/clans/sendmessage/" + token, new Dictionary<string, string> { { "message", JsonConvert.SerializeObject(message) } }));
@@ -74,7 +59,7 @@ namespace Siege.Tests.Web
         public void ChatReachesAPlayerWhoJoinsAndAMemberWhoLogsIn()
         {
             Clan clan;
-            string founder = FoundClan("chat-founder", "Chatters", "_International", out clan);
+            string founder = game.FoundClan("chat-founder", "Chatters", "_International", out clan);
             string member = game.LoginOtherDevice("chat-member").sessionToken;
             game.Get("api/clans/joinclan/" + clan.id + "/" + member);
             Send(member, new ClanMessage { messageType = ClanMessageType.Chat, MessageText = "before" });
@@ -99,8 +84,8 @@ namespace Siege.Tests.Web
         {
             Clan small;
             Clan large;
-            FoundClan("search-small", "Search Small", "Country_FR", out small);
-            FoundClan("search-large", "Search Large", "Country_FR", out large);
+            game.FoundClan("search-small", "Search Small", "Country_FR", out small);
+            game.FoundClan("search-large", "Search Large", "Country_FR", out large);
             game.Get("api/clans/joinclan/" + large.id + "/" + game.LoginOtherDevice("search-member").sessionToken);
             BrowseClansUI browser = Clans.clanBrowser;
             Func<string[]> shown = () => browser.GetComponentsInChildren<ClanEntryUI>().Where(e => e != null).Select(e => e.nameLabel.text).OrderBy(n => n).ToArray();
@@ -158,7 +143,7 @@ namespace Siege.Tests.Web
                 matchGUID = second.matchGUID;
             }
             Clan clan;
-            string sharer = FoundClan("clan-replay-sharer", "Replayers", "_International", out clan);
+            string sharer = game.FoundClan("clan-replay-sharer", "Replayers", "_International", out clan);
             Join(clan);
             ClanHubUI hub = Clans.clanHub;
             Clans.ShowClanHub();
@@ -191,7 +176,7 @@ namespace Siege.Tests.Web
         public void DonatedCardsMoveAndTheDonorIsRewardedThroughTheActionQueue()
         {
             Clan clan;
-            FoundClan("donation-founder", "Donors", "_International", out clan);
+            game.FoundClan("donation-founder", "Donors", "_International", out clan);
             LoginPayload donor = game.LoginOtherDevice("donation-donor");
             game.Get("api/clans/joinclan/" + clan.id + "/" + donor.sessionToken);
             game.Get("api/player/" + donor.sessionToken + "/awardtutorialchest/1");

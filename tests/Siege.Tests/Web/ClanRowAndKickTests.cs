@@ -23,28 +23,11 @@ namespace Siege.Tests.Web
 
         ClanUI ClanScreen { get { return game.Pmc.mainMenu.clanScreen; } }
 
-        /// <summary>
-        /// Another device's player, named after the device, founds a clan of that name; returns
-        /// its session token.
-        /// </summary>
-        string FoundClan(string device, out Clan clan)
-        {
-            string token = game.LoginOtherDevice(device).sessionToken;
-            game.Post("api/player/" + token + "/setname", new Dictionary<string, string> { { "name", device } });
-            game.Get("api/player/" + token + "/awardtutorialgems");
-            clan = JsonConvert.DeserializeObject<CreateClanPayload>(game.Post("api/clans/createclan/" + token, new Dictionary<string, string>
-            {
-                { "clanName", device }, { "locationType", "International" }, { "location", "_International" }, { "clanDesc", "d" }, { "icon", "0" },
-                { "background", "0" }, { "border", "0" }, { "minTier", "0" }, { "recruitment", "Open" }, { "useGems", "true" }
-            })).Clan;
-            return token;
-        }
-
         [Fact]
         public void ClanRowOnTheLeaderboardOpensThatClansPage()
         {
             Clan clan;
-            FoundClan("row-clan", out clan);
+            game.FoundClan("row-clan", "row-clan", "_International", out clan);
             MainMenuUI menu = game.Pmc.mainMenu;
             LeaderboardUI leaderboard = menu.battleScreen.leaderboardUI;
             menu.battleScreen.OpenLeaderboard();
@@ -64,7 +47,8 @@ namespace Siege.Tests.Web
         public void KickedPlayerFindsTheNoticeInTheInbox()
         {
             Clan clan;
-            string founder = FoundClan("kick-clan", out clan);
+            string founder = game.FoundClan("kick-clan", "kick-clan", "_International", out clan);
+            game.Post("api/player/" + founder + "/setname", new Dictionary<string, string> { { "name", "kick-clan" } });
             new JoinClanWebRequest().Send(clan.id, null);
             OnlineGame.RunUntil(() => game.Pmc.playerClan != null && game.Pmc.playerClan.id == clan.id);
             game.Post("api/clans/sendmessage/" + founder, new Dictionary<string, string>

@@ -54,15 +54,10 @@ namespace Siege.Tests.Web
         /// </summary>
         string FoundClanAndJoin(string device)
         {
-            string token = game.LoginOtherDevice(device).sessionToken;
-            game.Get("api/player/" + token + "/awardtutorialgems");
-            string clanId = JsonConvert.DeserializeObject<CreateClanPayload>(game.Post("api/clans/createclan/" + token, new Dictionary<string, string>
-            {
-                { "clanName", device }, { "locationType", "International" }, { "location", "_International" }, { "clanDesc", "d" }, { "icon", "0" },
-                { "background", "0" }, { "border", "0" }, { "minTier", "0" }, { "recruitment", "Open" }, { "useGems", "true" }
-            })).Clan.id;
-            new JoinClanWebRequest().Send(clanId, null);
-            OnlineGame.RunUntil(() => game.Pmc.playerClan != null && game.Pmc.playerClan.id == clanId);
+            Clan clan;
+            string token = game.FoundClan(device, device, "_International", out clan);
+            new JoinClanWebRequest().Send(clan.id, null);
+            OnlineGame.RunUntil(() => game.Pmc.playerClan != null && game.Pmc.playerClan.id == clan.id);
             Stopwatch clock = Stopwatch.StartNew();
             OnlineGame.RunUntil(() => clock.ElapsedMilliseconds > 500);
             return token;

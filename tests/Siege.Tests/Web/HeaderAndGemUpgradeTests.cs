@@ -53,13 +53,8 @@ namespace Siege.Tests.Web
             game.Get("api/player/" + token + "/awardtutorialgems");
             game.Get("api/player/" + token + "/openchest/0/True");
             game.Relogin();
-            string founder = game.LoginOtherDevice("header-founder").sessionToken;
-            game.Get("api/player/" + founder + "/awardtutorialgems");
-            Clan clan = JsonConvert.DeserializeObject<CreateClanPayload>(game.Post("api/clans/createclan/" + founder, new Dictionary<string, string>
-            {
-                { "clanName", "Counters" }, { "locationType", "International" }, { "location", "_International" }, { "clanDesc", "d" }, { "icon", "0" },
-                { "background", "0" }, { "border", "0" }, { "minTier", "0" }, { "recruitment", "Open" }, { "useGems", "true" }
-            })).Clan;
+            Clan clan;
+            string founder = game.FoundClan("header-founder", "Counters", "_International", out clan);
             new JoinClanWebRequest().Send(clan.id, null);
             OnlineGame.RunUntil(() => game.Player.ClanID == clan.id);
             ClanHubUI hub = game.Pmc.mainMenu.clanScreen.clanHub;

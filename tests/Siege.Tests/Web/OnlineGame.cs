@@ -117,6 +117,22 @@ namespace Siege.Tests.Web
         }
 
         /// <summary>
+        /// Another device's player founds an open clan with the tutorial's gems; returns its
+        /// session token.
+        /// </summary>
+        public string FoundClan(string deviceId, string clanName, string location, out Clan clan)
+        {
+            string token = LoginOtherDevice(deviceId).sessionToken;
+            Get("api/player/" + token + "/awardtutorialgems");
+            clan = JsonConvert.DeserializeObject<CreateClanPayload>(Post("api/clans/createclan/" + token, new Dictionary<string, string>
+            {
+                { "clanName", clanName }, { "locationType", "International" }, { "location", location }, { "clanDesc", "d" }, { "icon", "0" },
+                { "background", "0" }, { "border", "0" }, { "minTier", "0" }, { "recruitment", "Open" }, { "useGems", "true" }
+            })).Clan;
+            return token;
+        }
+
+        /// <summary>
         /// Restarts the game as GameMaster.TryARestart does, once the queued requests on their way
         /// are answered (an answer after the restart would find no GameMaster), and runs frames
         /// until the player is logged in again with the menu up.
