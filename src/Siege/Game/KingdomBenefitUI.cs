@@ -21,7 +21,6 @@ namespace Dalvodor.Siege.Game
         public float fadeOutDuration = 0.5f;
 
         private float displaySeconds;
-        private float elapsedSeconds;
         private GameSimulationContext context;
         private bool running;
         private Tweener fadeTween;
@@ -97,7 +96,7 @@ namespace Dalvodor.Siege.Game
                 return;
             }
 
-            elapsedSeconds = (float)context.lockstepSimulation.SimulationFrame / context.lockstepSimulation.SimulationFramesPerSecond;
+            float elapsedSeconds = (float)context.lockstepSimulation.SimulationFrame / context.lockstepSimulation.SimulationFramesPerSecond;
             if (timerFill != null)
             {
                 timerFill.fillAmount = Mathf.Clamp01(1f - elapsedSeconds / displaySeconds);
