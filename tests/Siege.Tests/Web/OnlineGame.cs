@@ -36,27 +36,35 @@ namespace Siege.Tests.Web
 
         internal OnlineGame(bool newPlayer, string dataDir = null)
         {
-            int port = FreePort();
-            Root = "http://127.0.0.1:" + port + "/";
-            server = Process.Start(new ProcessStartInfo("dotnet")
+            // A port free when probed can be taken before the stand-in listens on it; the stand-in
+            // is then started again on another. Its relay takes a free port of its own.
+            for (int attempt = 1; ; attempt++)
             {
-                ArgumentList = { Path.Combine(AppContext.BaseDirectory, "GameServer.dll"), "--port", port.ToString(), "--relay-port", FreePort().ToString(), "--data", dataDir ?? Path.GetDirectoryName(Data("meta.json")) },
-                RedirectStandardOutput = true,
-                RedirectStandardError = true,
-                UseShellExecute = false
-            });
-            server.OutputDataReceived += (s, e) => { lock (serverLog) { serverLog.AppendLine(e.Data); } };
-            server.ErrorDataReceived += (s, e) => { lock (serverErrors) { serverErrors.AppendLine(e.Data); } };
-            server.BeginOutputReadLine();
-            server.BeginErrorReadLine();
-            try
-            {
-                WaitForServer();
-            }
-            catch (Exception)
-            {
-                server.Kill(true);
-                throw;
+                int port = FreePort();
+                Root = "http://127.0.0.1:" + port + "/";
+                server = Process.Start(new ProcessStartInfo("dotnet")
+                {
+                    ArgumentList = { Path.Combine(AppContext.BaseDirectory, "GameServer.dll"), "--port", port.ToString(), "--data", dataDir ?? Path.GetDirectoryName(Data("meta.json")) },
+                    RedirectStandardOutput = true,
+                    RedirectStandardError = true,
+                    UseShellExecute = false
+                });
+                server.OutputDataReceived += (s, e) => { lock (serverLog) { serverLog.AppendLine(e.Data); } };
+                server.ErrorDataReceived += (s, e) => { lock (serverErrors) { serverErrors.AppendLine(e.Data); } };
+                server.BeginOutputReadLine();
+                server.BeginErrorReadLine();
+                try
+                {
+                    if (WaitForServer(attempt < 5))
+                    {
+                        break;
+                    }
+                }
+                catch (Exception)
+                {
+                    server.Kill(true);
+                    throw;
+                }
             }
 
             console = Console.Out;
@@ -186,19 +194,37 @@ namespace Siege.Tests.Web
 
         /// <summary>
         /// Waits for the server's first line, printed once it listens: a connection made while its
-        /// listener starts can make that start throw.
+        /// listener starts can make that start throw. False when the server exited because its port
+        /// was taken and another may be tried.
         /// </summary>
-        void WaitForServer()
+        bool WaitForServer(bool mayRetry)
         {
             Stopwatch clock = Stopwatch.StartNew();
             while (ServerLog.IndexOf("Game server stand-in on", StringComparison.Ordinal) < 0)
             {
-                if (clock.Elapsed > Cap || server.HasExited)
+                if (server.HasExited)
+                {
+                    server.WaitForExit();
+                    string errors;
+                    lock (serverErrors)
+                    {
+                        errors = serverErrors.ToString();
+                        serverErrors.Clear();
+                    }
+                    if (mayRetry && errors.Contains("Address already in use"))
+                    {
+                        server.Dispose();
+                        return false;
+                    }
+                    throw new InvalidOperationException("The server stand-in did not start: " + errors);
+                }
+                if (clock.Elapsed > Cap)
                 {
                     throw new InvalidOperationException("The server stand-in did not start: " + serverErrors);
                 }
                 System.Threading.Thread.Sleep(100);
             }
+            return true;
         }
 
         public static int FreePort()
