@@ -289,7 +289,12 @@ namespace Dalvodor.Siege.Game
             {
                 return;
             }
-            mainMenu.AddHeaderStats(actions.Sum(a => a.donationGoldReward), 0, actions.Sum(a => a.donationXPReward), 0, 0, Vector3.zero);
+            int gold = actions.Sum(a => a.donationGoldReward);
+            int xp = actions.Sum(a => a.donationXPReward);
+            if (gold > 0 || xp > 0)
+            {
+                mainMenu.AddHeaderStats(gold, 0, xp, 0, 0, Vector3.zero);
+            }
         }
 
         /// <summary>
@@ -312,7 +317,7 @@ namespace Dalvodor.Siege.Game
                 {
                     SocialManager.instance.ReportAchievmenetProgress(achievement);
                 }
-                if (achievement.JustCompleted && mainMenu != null && mainMenu.isActiveAndEnabled)
+                if (achievement.JustCompleted && (achievement.GoldReward > 0 || achievement.GemReward > 0) && mainMenu != null && mainMenu.isActiveAndEnabled)
                 {
                     mainMenu.AddHeaderStats(achievement.GoldReward, achievement.GemReward, 0, 0, 0, Vector3.zero);
                 }

@@ -76,6 +76,20 @@ namespace Siege.Tests.Web
             AssertHeaderSettlesOnThePlayersTotals();
         }
 
+        /// <summary>
+        /// An answer of the action queue with nothing in it holds no count back: the header is
+        /// redrawn from the player as the answer comes.
+        /// </summary>
+        [Fact]
+        public void EmptyActionQueueAnswerRedrawsTheHeaderAtOnce()
+        {
+            HeaderStatAnimationUI header = HeaderStatAnimationUI.instance;
+            header.goldLabel.text = string.Empty;
+            new ProcessActionQueueWebRequest().Send();
+            OnlineGame.RunUntil(() => GameMaster.instance.OutstandingQueuedRequests == 0);
+            Assert.Equal(game.Player.PlayerProgress.Gold.ToString("N0"), header.goldLabel.text);
+        }
+
         void AssertHeaderSettlesOnThePlayersTotals()
         {
             HeaderStatAnimationUI header = HeaderStatAnimationUI.instance;
