@@ -54,9 +54,7 @@ namespace Siege.Tests.Web
                 { "clanName", device }, { "locationType", "International" }, { "location", "_International" }, { "clanDesc", "d" }, { "icon", "0" },
                 { "background", "0" }, { "border", "0" }, { "minTier", "0" }, { "recruitment", "Open" }, { "useGems", "true" }
             })).Clan;
-            string clanId = clan.id;
-            new JoinClanWebRequest().Send(clanId, null);
-            OnlineGame.RunUntil(() => game.Pmc.playerClan != null && game.Pmc.playerClan.id == clanId);
+            game.JoinClan(clan);
             // The clan page opens at level 2: the new player of this device is put there on this
             // device, after the server's player was taken, and the page redrawn as the menu does.
             game.Player.PlayerProgress.Level = 2;

@@ -32,12 +32,6 @@ namespace Siege.Tests.Web
             Assert.Contains("\"Succeeded\":true", game.Post("api/clans/sendmessage/" + token, new Dictionary<string, string> { { "message", JsonConvert.SerializeObject(message) } }));
         }
 
-        void Join(Clan clan)
-        {
-            new JoinClanWebRequest().Send(clan.id, null);
-            OnlineGame.RunUntil(() => game.Player.ClanID == clan.id);
-        }
-
         /// <summary>
         /// This device moves to the other player by its link code and logs in again; that player
         /// has been through the tutorial, as the fixture's has, so no tutorial match takes the menu.
@@ -64,7 +58,7 @@ namespace Siege.Tests.Web
             game.Get("api/clans/joinclan/" + clan.id + "/" + member);
             Send(member, new ClanMessage { messageType = ClanMessageType.Chat, MessageText = "before" });
 
-            Join(clan);
+            game.JoinClan(clan);
             OnlineGame.RunUntil(() => HasChat("before"));
             Send(member, new ClanMessage { messageType = ClanMessageType.Chat, MessageText = "after" });
             OnlineGame.RunUntil(() => HasChat("after"));
@@ -144,7 +138,7 @@ namespace Siege.Tests.Web
             }
             Clan clan;
             string sharer = game.FoundClan("clan-replay-sharer", "Replayers", "_International", out clan);
-            Join(clan);
+            game.JoinClan(clan);
             ClanHubUI hub = Clans.clanHub;
             Clans.ShowClanHub();
             Send(sharer, new ClanMessage
@@ -183,7 +177,7 @@ namespace Siege.Tests.Web
             game.Get("api/player/" + donor.sessionToken + "/awardtutorialgems");
             ChestOpenPayload chest = JsonConvert.DeserializeObject<ChestOpenPayload>(game.Get("api/player/" + donor.sessionToken + "/openchest/0/True"));
             int cardId = chest.Player.PlayerProgress.Cards.First(c => c.Quantity > 0).CardId;
-            Join(clan);
+            game.JoinClan(clan);
             ClanHubUI hub = Clans.clanHub;
             Clans.ShowClanHub();
             int owned = game.Player.GetCardById(cardId, false).Quantity;

@@ -49,8 +49,7 @@ namespace Siege.Tests.Web
             Clan clan;
             string founder = game.FoundClan("kick-clan", "kick-clan", "_International", out clan);
             game.Post("api/player/" + founder + "/setname", new Dictionary<string, string> { { "name", "kick-clan" } });
-            new JoinClanWebRequest().Send(clan.id, null);
-            OnlineGame.RunUntil(() => game.Pmc.playerClan != null && game.Pmc.playerClan.id == clan.id);
+            game.JoinClan(clan);
             game.Post("api/clans/sendmessage/" + founder, new Dictionary<string, string>
             {
                 { "message", JsonConvert.SerializeObject(new ClanMessage { messageType = ClanMessageType.KickPlayer, affectedPlayerId = game.Player.PublicProfileID }) }

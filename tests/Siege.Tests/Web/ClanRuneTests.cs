@@ -56,8 +56,7 @@ namespace Siege.Tests.Web
         {
             Clan clan;
             string token = game.FoundClan(device, device, "_International", out clan);
-            new JoinClanWebRequest().Send(clan.id, null);
-            OnlineGame.RunUntil(() => game.Pmc.playerClan != null && game.Pmc.playerClan.id == clan.id);
+            game.JoinClan(clan);
             Stopwatch clock = Stopwatch.StartNew();
             OnlineGame.RunUntil(() => clock.ElapsedMilliseconds > 500);
             return token;

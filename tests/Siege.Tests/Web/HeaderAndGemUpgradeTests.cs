@@ -55,8 +55,7 @@ namespace Siege.Tests.Web
             game.Relogin();
             Clan clan;
             string founder = game.FoundClan("header-founder", "Counters", "_International", out clan);
-            new JoinClanWebRequest().Send(clan.id, null);
-            OnlineGame.RunUntil(() => game.Player.ClanID == clan.id);
+            game.JoinClan(clan);
             ClanHubUI hub = game.Pmc.mainMenu.clanScreen.clanHub;
             game.Pmc.mainMenu.clanScreen.ShowClanHub();
             game.Post("api/clans/sendmessage/" + founder, new Dictionary<string, string> { { "message", JsonConvert.SerializeObject(new ClanMessage { messageType = ClanMessageType.DonationRequest, CardRequest = 70 }) } });

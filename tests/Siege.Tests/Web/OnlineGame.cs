@@ -141,6 +141,16 @@ namespace Siege.Tests.Web
         }
 
         /// <summary>
+        /// The player of this device joins the clan through the client's request; returns once
+        /// the client holds the clan.
+        /// </summary>
+        public void JoinClan(Clan clan)
+        {
+            new JoinClanWebRequest().Send(clan.id, null);
+            RunUntil(() => Pmc.playerClan != null && Pmc.playerClan.id == clan.id);
+        }
+
+        /// <summary>
         /// Restarts the game as GameMaster.TryARestart does, once the queued requests on their way
         /// are answered (an answer after the restart would find no GameMaster), and runs frames
         /// until the player is logged in again with the menu up.
