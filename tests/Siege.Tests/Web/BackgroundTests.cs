@@ -45,11 +45,16 @@ namespace Siege.Tests.Web
             Assert.Single(game.ServerLog.Substring(from).Split('\n'), line => line.Contains(recorded));
         }
 
+        /// <summary>
+        /// Read from the server: an answer that carries the player from before the token was
+        /// stored, such as the social association's, may reach the client after the token's own.
+        /// </summary>
         [Fact]
         public void PushTokenFromRegistrationIsStoredOnThePlayer()
         {
-            OnlineGame.RunUntil(() => !string.IsNullOrEmpty(game.Player.GcmRegistrationID));
-            Assert.Contains("/updatepushtoken/", game.ServerLog);
+            OnlineGame.RunUntil(() => game.ServerLog.Contains("/updatepushtoken/Android -> 200"));
+            ProcessActionQueuePayload served = JsonConvert.DeserializeObject<ProcessActionQueuePayload>(game.Get("api/player/" + game.Pmc.sessionToken + "/processactionqueue"));
+            Assert.False(string.IsNullOrEmpty(served.Player.GcmRegistrationID));
         }
 
         [Fact]

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 using System.Net.Sockets;
 using Dalvodor.Siege.Game;
@@ -60,10 +59,6 @@ namespace Siege.Tests.Web
             game.Player.PlayerProgress.Level = 2;
             ClanScreen.RefreshUI();
             Assert.True(ClanScreen.clanHub.gameObject.activeSelf);
-            // The chat poll, opened in the clan or moved into it within a round of the server's
-            // (250 ms), hears the others from here on.
-            Stopwatch clock = Stopwatch.StartNew();
-            OnlineGame.RunUntil(() => clock.ElapsedMilliseconds > 500);
             return token;
         }
 

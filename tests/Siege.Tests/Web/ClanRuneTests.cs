@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using Dalvodor.Siege.Game;
 using Dalvodor.Siege.SharedDataDefinitions;
 using Newtonsoft.Json;
@@ -49,16 +48,14 @@ namespace Siege.Tests.Web
         }
 
         /// <summary>
-        /// Another device's player founds a clan and the player of this device joins it, its chat
-        /// poll moved in (within a round of the server's, 250 ms); returns the founder's session.
+        /// Another device's player founds a clan and the player of this device joins it; returns
+        /// the founder's session.
         /// </summary>
         string FoundClanAndJoin(string device)
         {
             Clan clan;
             string token = game.FoundClan(device, device, "_International", out clan);
             game.JoinClan(clan);
-            Stopwatch clock = Stopwatch.StartNew();
-            OnlineGame.RunUntil(() => clock.ElapsedMilliseconds > 500);
             return token;
         }
 

@@ -142,12 +142,15 @@ namespace Siege.Tests.Web
 
         /// <summary>
         /// The player of this device joins the clan through the client's request; returns once
-        /// the client holds the clan.
+        /// the client holds the clan and its chat poll, opened in the clan or moved into it within
+        /// a round of the server's (250 ms), hears the others.
         /// </summary>
         public void JoinClan(Clan clan)
         {
             new JoinClanWebRequest().Send(clan.id, null);
             RunUntil(() => Pmc.playerClan != null && Pmc.playerClan.id == clan.id);
+            Stopwatch clock = Stopwatch.StartNew();
+            RunUntil(() => clock.ElapsedMilliseconds > 500);
         }
 
         /// <summary>
