@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Globalization;
 using I2.Loc;
 using Dalvodor.Siege.SharedDataDefinitions;
 using Dalvodor.Siege.Game;
@@ -85,7 +86,7 @@ public class AdvancedOptionsUI : VirtualListEntry
     {
         // Rows can be enabled before SetupItemData assigns browseClansUI.
         if (browseClansUI == null) { return; }
-        showHideLabel.text = ScriptLocalization.Get("More");
+        showHideLabel.text = ScriptLocalization.Get(browseClansUI.optionsCollapsed ? "More" : "Less");
         // Localization keys are built from the enum's integer value, e.g. SortOrder2, so keys must
         // track the enum numbering.
         sortLabel.text = ScriptLocalization.Get($"SortOrder{(int)browseClansUI.sortOrder}");
@@ -190,7 +191,7 @@ public class AdvancedOptionsUI : VirtualListEntry
         }
         else
         {
-            int.TryParse(text, out newMinScore);
+            int.TryParse(text, NumberStyles.Integer | NumberStyles.AllowThousands, CultureInfo.CurrentCulture, out newMinScore);
         }
 
         browseClansUI.OnMinScoreSet(newMinScore);
@@ -204,7 +205,7 @@ public class AdvancedOptionsUI : VirtualListEntry
         }
         else
         {
-            int.TryParse(text, out newMaxScore);
+            int.TryParse(text, NumberStyles.Integer | NumberStyles.AllowThousands, CultureInfo.CurrentCulture, out newMaxScore);
         }
         browseClansUI.OnMaxScoreSet(newMaxScore);
     }

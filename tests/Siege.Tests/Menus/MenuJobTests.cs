@@ -229,7 +229,8 @@ namespace Siege.Tests.Menus
 
         /// <summary>
         /// Offline the clan page unlocks at level 2 into the browser and the creation screen;
-        /// searching, creating and the clan hub go through the server.
+        /// searching, creating and the clan hub go through the server. A score the filter shows
+        /// with a thousands separator is read back as the same score.
         /// </summary>
         [Fact]
         public void ClanPageUnlocksAtLevelTwoIntoTheBrowserAndCreationScreen()
@@ -251,6 +252,14 @@ namespace Siege.Tests.Menus
                 Assert.True(options.expandedOptionsDisplay.activeSelf);
                 options.OnSortIncrememntPress();
                 Assert.Equal(BrowseClansUI.SortOrder.Members, clans.clanBrowser.sortOrder);
+                options.OnMinScoreIncrementPress();
+                options.OnMinScoreIncrementPress();
+                options.OnMaxScoreDecrementPress();
+                int maxScoreIndex = clans.clanBrowser.maxScoreIndex;
+                options.OnMinScoreSet(options.minScoreInput.text);
+                options.OnMaxScoreSet(options.maxScoreInput.text);
+                Assert.Equal(2, clans.clanBrowser.minScoreIndex);
+                Assert.Equal(maxScoreIndex, clans.clanBrowser.maxScoreIndex);
 
                 clans.ShowClanCreation();
                 Assert.True(clans.clanCreation.gameObject.activeSelf);
