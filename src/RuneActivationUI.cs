@@ -120,10 +120,10 @@ public class RuneActivationUI : MonoBehaviour
         // Sprite index is runeId - 1, so rune ids are expected to start at 1.
         benefitIcon.sprite = SpriteManager.instance.runeIcons[runeId - 1];
         benefitDescription.text = new B17RuneImplementation().GetRuneDescription(runeId, runeLevel);
-        // Find returns null when the season has no entry for this rune, and the Rank read below
-        // then throws for the player's own UI.
+        // Find returns null when the season has no entry for this rune, and the existing
+        // background color is then kept, as for the opponent's UI.
         SeasonRuneInfo srInfo = GameMaster.instance.MetaRuleset.SeasonRule.RuneInfo.ToList().Find(r => r.RuneId == runeId);
-        rankColor = isOpponentsUI ? iconBackground.color : SpriteManager.instance.runeRankColors[(int)srInfo.Rank];
+        rankColor = (isOpponentsUI || srInfo == null) ? iconBackground.color : SpriteManager.instance.runeRankColors[(int)srInfo.Rank];
         iconBackground.color = rankColor;
         benefitIcon.color = rankColor;
 
@@ -315,6 +315,10 @@ public class RuneActivationUI : MonoBehaviour
     {
         // Loops forever with yoyo, so it keeps pulsing until PlayActivationSequence or Disable
         // kills it.
+        if (timeoutFade != null)
+        {
+            timeoutFade.Kill(false);
+        }
         timeoutFade = benefitIcon.DOFade(timeoutFadeTarget, timeoutCycleDuration)
             .SetEase(timeoutFadeEase).SetLoops(-1, LoopType.Yoyo);
         timeoutFade.Play();
