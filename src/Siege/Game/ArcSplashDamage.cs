@@ -49,10 +49,13 @@ namespace Dalvodor.Siege.Game {
                 // twice.
                 if (targetUnit2 != null && toUnit != targetUnit2) {
                     long angle = Vector2Fixed.Heading(unit.Position, targetUnit2.Position);
-                    // Rotation and heading are compared as raw millidegrees without wrapping, so
-                    // the difference is taken literally; e.g. rotation 30000 and heading 10000
-                    // give 20000.
-                    long angleChange = System.Math.Abs(unit.Rotation - angle);
+                    // Rotation and heading are compared in millidegrees and the difference is
+                    // wrapped to the shorter way round the circle; e.g. rotation 30000 and
+                    // heading 10000 give 20000, and rotation 1000 and heading 359000 give 2000.
+                    long angleChange = System.Math.Abs(unit.Rotation - angle) % 360000;
+                    if (angleChange > 180000) {
+                        angleChange = 360000 - angleChange;
+                    }
                     if (angleChange <= (unit.unitStatsModifier.damageStat as ArcSplashDamageStatModifier).arcSplashMillidegrees) {
                         if (targetUnit2.unitStatsModifier.lifeStat.isBuilding || targetUnit2.unitStatsModifier.lifeStat.isTitan ||
                             unit.unitStatsModifier.unitStats.knockbackStat.knockbackDuration <= 0) {

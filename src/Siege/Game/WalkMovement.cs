@@ -389,6 +389,10 @@ namespace Dalvodor.Siege.Game
                     {
                         rotOffset -= 360000;
                     }
+                    if (rotOffset > 180000)
+                    {
+                        rotOffset = 360000 - rotOffset;
+                    }
 
                     // The squared length is compared with stuckCheckDistance as it stands, so the
                     // stat must be given squared; turning 10 degrees or more counts as not stuck.
