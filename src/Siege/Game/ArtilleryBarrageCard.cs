@@ -95,10 +95,10 @@ namespace Dalvodor.Siege.Game
                 Vector2Fixed offset = Vector2Fixed.Zero;
                 if (artilleryBarrageStats.runDistance > 0 && shots.Length > 1)
                 {
-                    // Integer math: runDistance / shots.Length is computed first, then 1 is
-                    // subtracted. For example, run 1000 with 5 shots gives a step of 199; with the
-                    // -500 shift, positions run -500, -301 … 296.
-                    int distanceAlong = i * (artilleryBarrageStats.runDistance / shots.Length - 1);
+                    // Integer math: the run is split into shots.Length - 1 equal steps. For
+                    // example, run 1000 with 5 shots gives a step of 250; with the -500 shift,
+                    // positions run -500, -250 … 500.
+                    int distanceAlong = i * (artilleryBarrageStats.runDistance / (shots.Length - 1));
                     distanceAlong -= artilleryBarrageStats.runDistance / 2;
                     // Trig values are scaled by 1000, hence the division.
                     offset.X += (distanceAlong * Trig.Cos(anglePerShot)) / 1000;
