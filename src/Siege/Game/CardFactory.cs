@@ -242,8 +242,12 @@ namespace Dalvodor.Siege.Game
         //Play the card
         public void PlayCard(int cardId, int playerIndex, Vector2Fixed position)
         {
-            // Throws for an unknown card before the hand check happens.
-            CardStat stats = playerCardStats[playerIndex][cardId];
+            // An unknown card is ignored before the hand check happens.
+            CardStat stats;
+            if (!playerCardStats[playerIndex].TryGetValue(cardId, out stats))
+            {
+                return;
+            }
 
             // check to make sure we actually have the card in our hand to play! (EXPLOIT!~)
             if (!gameSimulationContext.deckDealer.CardInHand(playerIndex, cardId))
