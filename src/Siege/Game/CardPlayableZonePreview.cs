@@ -104,7 +104,7 @@ namespace Dalvodor.Siege.Game
 				mainGroup.alpha = 0f;
 				visible = false;
 			}
-			else if (!fadingOut)
+			else if (fadeOutCoroutine == null)
 			{
 				fadeOutCoroutine = StartCoroutine(FadeOut());
 			}
@@ -112,8 +112,7 @@ namespace Dalvodor.Siege.Game
 
 		private IEnumerator FadeOut()
 		{
-			// The wait happens before fadingOut is set, so a second Hide during the delay starts
-			// another fade-out coroutine.
+			// The wait happens before fadingOut is set.
 			yield return new WaitForSeconds(fadeOutDelayDuration);
 			float fadeProgress = 0f;
 			this.fadingOut = true;
@@ -126,6 +125,7 @@ namespace Dalvodor.Siege.Game
 			}
 			this.fadingOut = false;
 			visible = false;
+			fadeOutCoroutine = null;
 			yield break;
 		}
 
