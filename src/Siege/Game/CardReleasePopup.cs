@@ -95,7 +95,7 @@ namespace Dalvodor.Siege.Game
 
 			card.localScale = Vector3.one * cardStartScale;
 			cardShowSequence.Join( card.DOScale( Vector3.one, cardMoveDuration ).SetEase( cardScaleCurve ) );
-			card.localEulerAngles = new Vector3( cardFinalRot.x, cardFinalRot.y, cardFinalRot.z + cardRotation );
+			card.localEulerAngles = new Vector3( cardFinalRot.x, cardFinalRot.y, cardFinalRot.z - cardRotation );
 			cardShowSequence.Join( card.DORotate( new Vector3( 0, 0, cardRotation ), cardMoveDuration, RotateMode.LocalAxisAdd ).SetEase( Ease.InQuad ) );
 
 			headerCanvasGroup.gameObject.transform.localScale = Vector3.zero;
@@ -173,7 +173,7 @@ namespace Dalvodor.Siege.Game
 			card.localEulerAngles = cardFinalRot;
 			card.localScale = Vector3.one;
 
-			headerCanvasGroup.alpha = 0f;
+			headerCanvasGroup.alpha = headerAlpha;
 			footerCanvasGroup.alpha = footerAlpha;
 
 			cardHitEffect.Stop();
