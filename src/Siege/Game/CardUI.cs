@@ -389,11 +389,11 @@ namespace Dalvodor.Siege.Game
         public bool CardAnimInProgress()
         {
             return
-                stageTween.IsPlaying() ||
-                unstageTween.IsPlaying() ||
-                drawTween.IsPlaying() ||
-                discardTween.IsPlaying() ||
-                playTweenSequence.IsPlaying();
+                (stageTween != null && stageTween.IsPlaying()) ||
+                (unstageTween != null && unstageTween.IsPlaying()) ||
+                (drawTween != null && drawTween.IsPlaying()) ||
+                (discardTween != null && discardTween.IsPlaying()) ||
+                (playTweenSequence != null && playTweenSequence.IsPlaying());
         }
 
         public void KillAllMotionTweens()
