@@ -82,9 +82,9 @@ namespace Dalvodor.Siege.Game
                         // building's capacity.
                         if (this.currentTarget != this.repairTarget)
                         {
-                            // This dereferences currentTarget without a null check, so it relies
-                            // on a target having been assigned during the earlier search phase.
-                            CombatEngineerLimiterEffect priorEffect = this.currentTarget.GetUnitEffect<CombatEngineerLimiterEffect>();
+                            // currentTarget can be null here when no target is set yet or it was
+                            // cleared, in which case there is no prior slot to release.
+                            CombatEngineerLimiterEffect priorEffect = this.currentTarget != null ? this.currentTarget.GetUnitEffect<CombatEngineerLimiterEffect>() : null;
                             if (priorEffect != null)
                             {
                                 priorEffect.RemoveEngineer(unit);
@@ -117,6 +117,11 @@ namespace Dalvodor.Siege.Game
                     }
                     else
                     {
+                        if (this.activeAttackType == ActiveAttackType.Repair)
+                        {
+                            this.currentTarget = null;
+                        }
+
                         this.activeAttackType = ActiveAttackType.Ranged;
                     }
 
@@ -137,9 +142,9 @@ namespace Dalvodor.Siege.Game
 
                     if (this.activeAttackType == ActiveAttackType.Ranged)
                     {
-                        // The current target equalling the repair target while in Ranged mode
-                        // means the building was just repaired to full. The building must not be
-                        // shot, so a fresh enemy search is scheduled instead.
+                        // A building just repaired to full is dropped as the current target when
+                        // switching to Ranged mode. The building must not be shot, so a fresh
+                        // enemy search is scheduled instead.
                         if (this.currentTarget == null || !this.currentTarget.Alive || this.currentTarget == this.repairTarget)
                         {
                             unit.gameSimulationContext.targetSearchLimiter.ScheduleTargetSearch(unit);
