@@ -161,7 +161,8 @@ namespace Dalvodor.Siege.Game
 
                         this.currentAttackPhase = AttackPhase.FinishingAttack;
                     }
-                    else if (this.currentAttackElapsedMilliseconds >= (int)(unit.unitStatsModifier.attackStat as MultipleAttackStatModifier).durationsUntilDamage[0])
+                    else if (this.activeAttackType == ActiveAttackType.SMG
+                        && this.currentAttackElapsedMilliseconds >= (int)(unit.unitStatsModifier.attackStat as MultipleAttackStatModifier).durationsUntilDamage[0])
                     {
                         this.AttackLaunched(unit);
 
