@@ -18,7 +18,7 @@ namespace Dalvodor.Siege.Game
         public override bool UpdateEffect(Unit unit, long elapsedMilliseconds)
         {
             millisecondsTillNextTarget -= elapsedMilliseconds;
-            if (millisecondsTillNextTarget <= 0)
+            if (millisecondsTillNextTarget <= 0 && !stopping && this.millisecondsTillEffectExpires > this.stopDuration)
             {
                 //picking a new seek point on a base ms timer instead of every refresh loop
                 millisecondsTillNextTarget = 1000;
