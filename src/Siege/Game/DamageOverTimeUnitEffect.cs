@@ -18,9 +18,9 @@ namespace Dalvodor.Siege.Game
 		{
 			accumulatedTickMilliseconds += elapsedMilliseconds;
 			// A long update can fire several ticks at once. Example: tickDuration 500 and 1200 ms
-			// elapsed gives two ticks with 200 ms left over. A tickDuration of zero never leaves
-			// this loop.
-			while (accumulatedTickMilliseconds >= tickDuration)
+			// elapsed gives two ticks with 200 ms left over. A tickDuration of zero or less fires
+			// no ticks.
+			while (tickDuration > 0 && accumulatedTickMilliseconds >= tickDuration)
 			{
 				unit.unitLife.TakeDamage(unit, damagePerTick);
 				accumulatedTickMilliseconds -= tickDuration;
