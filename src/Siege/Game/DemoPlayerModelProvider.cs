@@ -40,17 +40,24 @@ namespace Dalvodor.Siege.Game
             //fill in any missing data with defaults
 
             prefPlayer.PlayerProgress.AwardedKingdoms = new List<KingdomId>(){ KingdomId.Poland, KingdomId.Algeria, KingdomId.Ukraine, KingdomId.France, KingdomId.Egypt, KingdomId.Stalingrad, KingdomId.Germany, KingdomId.Normandy, KingdomId.Berlin };
-            prefPlayer.StoreContents.ChestDiscounts = new Dictionary<string, int>();
-            prefPlayer.StoreContents.GoldDiscounts = new Dictionary<string, int>();
-            prefPlayer.ChallengeHistory = new ChallengeHistory();
-            prefPlayer.ChallengeHistory.ChallengeEntryCount = new Dictionary<string, int>();
-            prefPlayer.ChallengeHistory.ClaimedChallengeRewards = new List<string>();
-            prefPlayer.Season = new SeasonStats();
-            prefPlayer.Season.SeasonId = GameMaster.instance.MetaRuleset.SeasonRule.SeasonId;
-            prefPlayer.Season.Runes = new List<RuneStat>();
-            // Every rune in the current season rule starts again at level 0.
+            prefPlayer.StoreContents.ChestDiscounts = prefPlayer.StoreContents.ChestDiscounts ?? new Dictionary<string, int>();
+            prefPlayer.StoreContents.GoldDiscounts = prefPlayer.StoreContents.GoldDiscounts ?? new Dictionary<string, int>();
+            prefPlayer.ChallengeHistory = prefPlayer.ChallengeHistory ?? new ChallengeHistory();
+            prefPlayer.ChallengeHistory.ChallengeEntryCount = prefPlayer.ChallengeHistory.ChallengeEntryCount ?? new Dictionary<string, int>();
+            prefPlayer.ChallengeHistory.ClaimedChallengeRewards = prefPlayer.ChallengeHistory.ClaimedChallengeRewards ?? new List<string>();
+            if (prefPlayer.Season == null)
+            {
+                prefPlayer.Season = new SeasonStats();
+                prefPlayer.Season.SeasonId = GameMaster.instance.MetaRuleset.SeasonRule.SeasonId;
+            }
+            prefPlayer.Season.Runes = prefPlayer.Season.Runes ?? new List<RuneStat>();
+            // Any rune in the current season rule that is missing starts at level 0.
             foreach(var runeInfo in GameMaster.instance.MetaRuleset.SeasonRule.RuneInfo)
             {
+                if (prefPlayer.Season.Runes.Any(r => r.RuneId == runeInfo.RuneId))
+                {
+                    continue;
+                }
                 prefPlayer.Season.Runes.Add(
                     new RuneStat
                     {
