@@ -57,14 +57,14 @@ namespace Dalvodor.Siege.Game
 					this.persistentSmoke.RemoveAt(0);
 					
 					ParticleSystem.MainModule main = oldestSmoke.main;
-					Destroy(oldestSmoke, main.duration);
+					Destroy(oldestSmoke.gameObject, main.duration);
 				}
 			}
 		}
 
 		public void HitSmallDestructibles(Vector3 position, float radius)
 		{
-			Collider[] collisions = Physics.OverlapSphere(position, radius, ~LayerMask.NameToLayer("Destructible"));
+			Collider[] collisions = Physics.OverlapSphere(position, radius, 1 << LayerMask.NameToLayer("Destructible"));
 			for(int i = 0; i < collisions.Length; i ++) {
 				if(collisions[i].transform.parent != null) {
 					DestructibleObject destructile = collisions[i].transform.parent.GetComponent<DestructibleObject>();
