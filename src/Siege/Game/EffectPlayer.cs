@@ -119,13 +119,15 @@ namespace Dalvodor.Siege.Game
 				}
 			}
 
-			// Line renderers are stopped only when a target is set, which mirrors the start
-			// condition only in part.
-			if(this.targetTransform != null && this.targetedLineRenderers != null && this.targetedLineRenderers.Length > 0)
+			// Line renderers are stopped under the same condition they are started with.
+			if(this.targetedLineRenderers != null && this.targetedLineRenderers.Length > 0)
 			{
 				for(int i = 0; i < this.targetedLineRenderers.Length; i++)
 				{
-					this.targetedLineRenderers[i].Stop();
+					if(this.targetTransform != null || this.targetedLineRenderers[i].useFixedEndPoint)
+					{
+						this.targetedLineRenderers[i].Stop();
+					}
 				}
 			}
 		}
