@@ -58,10 +58,10 @@ namespace Dalvodor.Siege.Game
                 // stat length.
                 lineLength -= unit.spRadius;
                 long lineWidth = (long)(unit.unitStatsModifier.damageStat as LineDamageStatModifier).lineWidth;
-                // The center sits half the trimmed length plus half the radius out. For example,
+                // The center sits half the trimmed length plus the radius out. For example,
                 // with a length of 1000 and a radius of 200, the trimmed length is 800 and the
-                // center is 400 + 100 = 500 from the tank.
-                long centerOffset = (lineLength / 2L + unit.spRadius / 2L);
+                // center is 400 + 200 = 600 from the tank.
+                long centerOffset = (lineLength / 2L + unit.spRadius);
                 Vector2Fixed centerPoint = unit.Position + new Vector2Fixed(Trig.Sin(indexHeading), Trig.Cos(indexHeading)) * centerOffset;
 
                 this.lastAttackCenterPoint = centerPoint;
