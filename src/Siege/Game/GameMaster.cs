@@ -799,6 +799,7 @@ namespace Dalvodor.Siege.Game {
         private static string _pushRegistration;
         public static void OnIosPushTokenRetrieved(byte[] bytes)
         {
+            _pushRegistration = BitConverter.ToString(bytes).Replace("-", string.Empty);
             if (instance != null)
             {
                 instance.UpdatePushToken();
@@ -807,6 +808,7 @@ namespace Dalvodor.Siege.Game {
 
         public static void OnGMCRegistration(string gcm)
         {
+            _pushRegistration = gcm;
             if (instance != null)
             {
                 instance.UpdatePushToken();
