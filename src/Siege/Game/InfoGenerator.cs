@@ -265,14 +265,14 @@ namespace Dalvodor.Siege.Game
                         break;
                     case "percentextra":
                         // Integer percent using whole-number division. Example: 250 out of 1000
-                        // gives 25. The next value below divides by the divider at the current
-                        // level, not the next one.
+                        // gives 25. The next value below divides by the divider at the next
+                        // level.
                         int percentValue = (statRules[key][level] * 100) / statRules[divider][level];
                         statInfo.value = string.Format(CultureInfo.CurrentCulture, "{0:#,##0.##}%", percentValue);
 
                         if (statRules[key].Count > level + 1)
                         {
-                            int nextPercentValue = (statRules[key][level + 1] * 100) / statRules[divider][level];
+                            int nextPercentValue = (statRules[key][level + 1] * 100) / statRules[divider][level + 1];
                             if (nextPercentValue != percentValue && displayUpgrade)
                                 statInfo.upgrade = (nextPercentValue - percentValue).ToString(CultureInfo.CurrentCulture);
                         }
