@@ -86,11 +86,12 @@ namespace Dalvodor.Siege.Game
 
         public void ResetToBaseStat()
         {
-            // currentStat is not recalculated here, so the implicit conversion keeps the old value
-            // until the next change.
+            // currentStat is recalculated here, so the implicit conversion returns the base stat
+            // at once.
             currentMultiplier = 1000L;
             multipliers = new List<long>();
             divisors = new List<long>();
+            CalculateCurrentMultiplier();
         }
 
         public long BaseStat()
