@@ -127,6 +127,12 @@ namespace Dalvodor.Siege.Game
         }
         public override void OptionalTargetFound(Unit unit, int targetIndex, Unit targetUnit)
         {
+            if (targetUnit == null && currentTarget != null && currentTarget.Alive)
+            {
+                // No alternative was found, so the current target is kept.
+                optionalTargetSearchScheduled = false;
+                return;
+            }
             if (targetUnit == null)
             {
                 GoToRetreatPosition(unit);
