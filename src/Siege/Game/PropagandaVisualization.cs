@@ -84,12 +84,20 @@ namespace Dalvodor.Siege.Game
 
             // Flag this effect to move, followed by the spell visualization
             fieldEffects.Add(effect);
-            // Only one move coroutine runs at a time; a second call stops the earlier one, which
-            // leaves that effect stranded and never destroyed by this component.
+            // Only one move coroutine runs at a time; a second call stops the earlier one and
+            // destroys the effect it was moving.
             if (effectMoveCoroutine != null)
             {
                 StopCoroutine(effectMoveCoroutine);
                 effectMoveCoroutine = null;
+                for (int i = fieldEffects.Count - 1; i >= 0; i--)
+                {
+                    if (fieldEffects[i] != effect)
+                    {
+                        Destroy(fieldEffects[i], fieldEffectDestroyDelay);
+                        fieldEffects.RemoveAt(i);
+                    }
+                }
             }
             effectMoveCoroutine = StartCoroutine(MoveEffect(effect));
 
@@ -142,6 +150,18 @@ namespace Dalvodor.Siege.Game
 
         public void RemoveUnitEffectNow(Unit unit)
         {
+        }
+
+        void OnDestroy()
+        {
+            for (int i = 0; i < fieldEffects.Count; i++)
+            {
+                if (fieldEffects[i] != null)
+                {
+                    Destroy(fieldEffects[i]);
+                }
+            }
+            fieldEffects.Clear();
         }
 
         public float GetTargetReticleRadius()
