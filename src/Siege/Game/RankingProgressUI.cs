@@ -117,9 +117,12 @@ namespace Dalvodor.Siege.Game
 					case "PreviousTopRanking":
 					case "PreviousTopClan":
 						// Saves the whole current board so the next visit can find each entry's
-						// previous index; this runs after the lookup, so the lookup always reads
-						// the older data.
-						PlayerPrefs.SetString(previousKey, JsonConvert.SerializeObject(lbData));
+						// previous index; this runs only for the last row, so the earlier rows'
+						// lookups read the older data.
+						if (lbData == null || rank >= lbData.Count - 1)
+						{
+							PlayerPrefs.SetString(previousKey, JsonConvert.SerializeObject(lbData));
+						}
 						break;
 					default:
 						PlayerPrefs.SetInt(previousKey, rank);
