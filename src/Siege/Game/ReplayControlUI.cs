@@ -93,9 +93,8 @@ namespace Dalvodor.Siege.Game
 			// menus.
 			if (uiDisabler.activeInHierarchy)
 			{
-				// GetKey holds true every frame, so ExitReplay can run on several frames while
-				// Escape is down.
-				if (Input.GetKey(KeyCode.Escape))
+				// GetKeyDown is true only on the press frame, so ExitReplay runs once per press.
+				if (Input.GetKeyDown(KeyCode.Escape))
 				{
 					ExitReplay();
 				}
