@@ -598,7 +598,7 @@ namespace Dalvodor.Siege.Game
 				return;
             var user = JsonConvert.DeserializeObject<FBUser>(result.RawResult);
 
-            if (user == null)
+            if (user == null || user.id == null)
                 return;
             this.myFBProfile = new SocialUserProfile { socialName = user.name, socialId = user.id, source = SocialSource.Facebook };
 
@@ -631,7 +631,6 @@ namespace Dalvodor.Siege.Game
             if (result.Error != null)
             {
                 Debug.Log("Problem with getting user data");
-                FB.API("/me/friends?fields=id,name", HttpMethod.GET, GotFBFriendsList, null);
                 return;
             }
 
