@@ -38,7 +38,7 @@ namespace Dalvodor.Siege.Game
         public void Update(){
             
             // Escape handling only happens while trainer controls are shown.
-            if( uiDisabler.activeInHierarchy && Input.GetKey(KeyCode.Escape) ) {
+            if( uiDisabler.activeInHierarchy && Input.GetKeyDown(KeyCode.Escape) ) {
                 // this is the second click. 
                 if( exitMenuExpander.retractState == ExpandingMenuUI.AnimState.Delaying ) {
                     ExitTrainer();
