@@ -110,6 +110,10 @@ namespace Dalvodor.Siege.Game
       requiredSearchFlags |= SpatialFlags.IN_AIR;
       Alive = true;
       // Always-update effects only serve the entry period; they are dropped once the unit is live.
+      for (int i = 0; i < alwaysUpdateEffects.Count; ++i)
+      {
+        alwaysUpdateEffects[i].EffectRemoved(this);
+      }
       alwaysUpdateEffects.Clear();
     }
 
