@@ -373,9 +373,12 @@ namespace Dalvodor.Siege.Game
 				capturePointEffect.rangeIncreaseMultplier = (destructibleUnit.unitStatsModifier.unitStats.titanStat as DestructibleStat).rangeIncreaseMultiplier;
 				destructibleUnit.AddAlwaysUpdateEffect(capturePointEffect);
 
-				// Assumes blockUnits was set for capture points, because navigationBlocker is only
-				// created in that branch.
-				destructibleUnit.navigationBlocker.isCapturePoint = true;
+				// navigationBlocker is only created when blockUnits is set, so a capture point
+				// without it has no blocker to mark.
+				if (destructibleUnit.navigationBlocker != null)
+				{
+					destructibleUnit.navigationBlocker.isCapturePoint = true;
+				}
             }
 
 			return destructibleUnit;
