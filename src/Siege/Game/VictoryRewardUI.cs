@@ -101,9 +101,7 @@ namespace Dalvodor.Siege.Game{
             castleShieldRect.anchoredPosition = castleShieldStartPos;
             castleShieldRect.sizeDelta = castleShieldStartSize;
             chestUIRect.anchoredPosition = chestUIStartPos;
-            // The start value recorded for the chest is its localScale, but it is restored here
-            // into sizeDelta.
-            chestUIRect.sizeDelta = chestUIStartSize;
+            chestUIRect.localScale = chestUIStartSize;
             dimmer.color = new Color(0f, 0f, 0f, 0f);
 
             // openChestSlot becomes the first empty chest slot, or -1 if every slot is full.

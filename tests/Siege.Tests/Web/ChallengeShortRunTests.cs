@@ -6,6 +6,7 @@ using Dalvodor.Siege.SharedDataDefinitions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Siege.Tests.Coordinators;
+using UnityEngine;
 using Xunit;
 
 namespace Siege.Tests.Web
@@ -117,11 +118,12 @@ namespace Siege.Tests.Web
 
         /// <summary>
         /// Win, loss, win against another player who joined the run too: each result is counted
-        /// on the progress screen by its reward sequence; the last win brings the one-time
-        /// reward's gold and the run's end, shown on the challenge page with the chest and again
-        /// after a restart; the chest opens and ends the run. It is a draft chest: a row past the
-        /// three is no pick, a card taken from each row in turn shows, and the picks' cards and
-        /// the chest's gold are the player's, after a restart too.
+        /// on the progress screen by its reward sequence, whose chest keeps its size; the last
+        /// win brings the one-time reward's gold and the run's end, shown on the challenge page
+        /// with the chest and again after a restart; the chest opens and ends the run. It is a
+        /// draft chest: a row past the three is no pick, a card taken from each row in turn
+        /// shows, and the picks' cards and the chest's gold are the player's, after a restart
+        /// too.
         /// </summary>
         [Fact]
         public void RunCountsWinsAndLossesToItsEndThenItsDraftChestIsPicked()
@@ -131,9 +133,12 @@ namespace Siege.Tests.Web
             ChallengeProgressUI progress = OpenChallenge();
             progress.OnJoinPress();
             OnlineGame.RunUntil(() => progress.battleButton.activeSelf);
+            RectTransform rewardChest = game.Pmc.mainMenu.victoryRewardUI.chestUI.GetComponent<RectTransform>();
+            Vector2 chestSize = rewardChest.sizeDelta;
 
             Assert.Equal("0/2 0/2", PlayBattle(progress, other.sessionToken, true));
             Assert.Equal("1/2", progress.winsLabel.text);
+            Assert.Equal(chestSize, rewardChest.sizeDelta);
             Assert.Equal("1/2 0/2", PlayBattle(OpenChallenge(), other.sessionToken, false));
             Assert.Equal("1/2", progress.lossesLabel.text);
 
