@@ -33,9 +33,9 @@ namespace Dalvodor.Siege.SharedDataDefinitions
             }
             else if (Rarity == 10)
             {
-                // Chest id 10 always returns SecondsToOpen - 1, which is zero when its
+                // Chest id 10 always returns SecondsToOpen, which is zero when its
                 // SecondsToOpen is 0.
-                return TimeSpan.FromSeconds(openTimeInSeconds - 2); // should only be 0, a chest's opentime setting can't be negative.  this is a speedup for typical eg chests
+                return TimeSpan.FromSeconds(openTimeInSeconds - 1); // should only be 0, a chest's opentime setting can't be negative.  this is a speedup for typical eg chests
             }
             if (currentTime > OpenTargetTime)
             {
