@@ -168,8 +168,8 @@ namespace Dalvodor.Siege.SharedDataDefinitions
         public int MinimumInterval { get; set; }
 
         /// <summary>
-        /// A null argument sorts first. A special deal always compares as greater. Otherwise the
-        /// order is by descending Weight.
+        /// A null argument sorts first. A special deal compares as greater than a normal deal, and
+        /// two special deals compare as equal. Otherwise the order is by descending Weight.
         /// </summary>
         public int CompareTo(DailyDealRule compare)
         {
@@ -178,9 +178,9 @@ namespace Dalvodor.Siege.SharedDataDefinitions
                 return 1;
             }
 
-            if (this.SpecialDeal)
+            if (this.SpecialDeal || compare.SpecialDeal)
             {
-                return 1;
+                return this.SpecialDeal.CompareTo(compare.SpecialDeal);
             }
 
             return -Weight.CompareTo(compare.Weight);
