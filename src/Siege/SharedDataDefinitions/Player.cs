@@ -1015,10 +1015,11 @@ namespace Dalvodor.Siege.SharedDataDefinitions
             {
                 var newCard = new Card();
                 var newCardProgress = newPlayer.GetCardById(cardProgress.CardId, false);
-                if (newCardProgress.Quantity != cardProgress.Quantity)
+                var newQuantity = newCardProgress == null ? 0 : newCardProgress.Quantity;
+                if (newQuantity != cardProgress.Quantity)
                 {
                     newCard.CardId = cardProgress.CardId;
-                    newCard.Quantity = newCardProgress.Quantity - cardProgress.Quantity;
+                    newCard.Quantity = newQuantity - cardProgress.Quantity;
                     retValue.Add(newCard);
 
                 }
