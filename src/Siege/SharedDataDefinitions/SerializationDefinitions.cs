@@ -99,16 +99,14 @@ namespace Dalvodor.Siege.SharedDataDefinitions
 			}
 			ActiveDeck.SpellCards = sCards.ToArray ();
 			// Troop slots are positional: the array always has 4 entries, and a troop whose card
-			// can't be found stops the constructor here, so later troop slots stay null and Wins,
-			// Losses, CardsFound and the remaining stats are never set.
+			// can't be found leaves its slot null.
 			for ( int i = 0; i < player.Decks[ player.CurrentDeck ].TroopCards.Length; i++ )
 			{
 				int cardId = player.Decks[ player.CurrentDeck ].TroopCards[ i ];
 				Card card = player.GetCardById ( cardId, false );
-				// Returning here, rather than continuing as the spell loop does, abandons the rest
-				// of the constructor for this profile.
+				// A troop card the player doesn't own is skipped, leaving its slot null.
 				if ( card == null )
-					return;
+					continue;
 				PublicCard nc = new PublicCard ();
 				nc.CardId = cardId;
 				nc.Level = card.Level;
