@@ -142,12 +142,13 @@ namespace Dalvodor.Siege.SharedDataDefinitions
 	}
 
     /// <summary>
-    /// Despite the name, every caller gets the same shared System.Random, and System.Random is not
-    /// thread-safe.
+    /// Each thread gets its own System.Random, seeded from a shared instance, since System.Random
+    /// is not thread-safe.
     /// </summary>
     public class ThreadSafeRandom
     {
         private static Random _global = new Random();
+        [ThreadStatic] private static Random _local;
 
         public ThreadSafeRandom()
         {
@@ -156,7 +157,17 @@ namespace Dalvodor.Siege.SharedDataDefinitions
 
         public static Random GetRandom()
         {
-            return _global;
+            Random inst = _local;
+            if (inst == null)
+            {
+                int seed;
+                lock (_global)
+                {
+                    seed = _global.Next();
+                }
+                _local = inst = new Random(seed);
+            }
+            return inst;
         }
 
 
