@@ -92,7 +92,10 @@ public class TargetedLineRenderer : MonoBehaviour
 		if (lineSequence != null)
 		{
 			StopCoroutine(lineSequence);
+			lineSequence = null;
+			bool keepFixedEndPoint = useFixedEndPoint;
 			Stop();
+			useFixedEndPoint = keepFixedEndPoint;
 		}
 
 		isVisible = true;
@@ -170,6 +173,7 @@ public class TargetedLineRenderer : MonoBehaviour
 			yield return null;
 		}
 
+		lineSequence = null;
 		Stop();
 	}
 
