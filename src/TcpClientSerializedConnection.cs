@@ -142,7 +142,7 @@ public class TcpClientSerializedConnection<T> : IDisposable
 				}
 				
 				this.sendStream.Seek(this.currentSendBufferBytes, SeekOrigin.Begin);
-				this.sendStream.SetLength(this.bufferSize - this.currentSendBufferBytes);
+				this.sendStream.SetLength(this.bufferSize);
 			}
 			catch(Exception error)
 			{
@@ -202,6 +202,11 @@ public class TcpClientSerializedConnection<T> : IDisposable
 				}
 				
 				this.receiveStream.SetLength(this.bufferSize);
+				
+				if(this.currentReceiveBufferBytes >= this.bufferSize) {
+					this.connectionError = "Incoming message exceeds buffer size";
+					this.connectionState = ConnectionState.Error;
+				}
 			}
 		}
 		catch(Exception error)
@@ -223,13 +228,13 @@ public class TcpClientSerializedConnection<T> : IDisposable
 			// The state is set to Unconnected before the handlers run, so a handler can call
 			// Connect again.
 			this.connectionState = ConnectionState.Unconnected;
+			this.Disconnect();
 			
 			if(this.onConnectionError != null){
 				this.onConnectionError(this.connectionError);
 			}
 			this.connectionError = null;
 			
-			this.Disconnect();
 			this.onConnectionFailed();
 		}
 		
