@@ -352,15 +352,21 @@ public class TierUI : MonoBehaviour
         Tweener fadeTween = contentGroup.DOFade(1f, 0.25f);
         Tweener scrollTween = scroll.DOVerticalNormalizedPos(GetTierScrollPos(playerTier), tierUpAnimDuration).SetEase(tierScrollAnimationCurve);
         Tweener iconPunch = tierEntries[InverseTierPosition(playerTier)].battlefieldRect.DOPunchScale(new Vector3(0.05f, 0.05f, 0.05f), punchDuration);
-        // The tier just lost is playerTier + 1; this assumes a drop of exactly one tier.
-        Tweener oldIconPunch = tierEntries[InverseTierPosition(playerTier+1)].battlefieldRect.DOPunchScale(new Vector3(0.05f, 0.05f, 0.05f), punchDuration);
+        // The tier just lost is the previous tier, or playerTier + 1 when the tiers are equal;
+        // at the top tier there is none above.
+        int lostTier = Mathf.Max(previousTier, playerTier + 1);
+        bool hasLostTier = lostTier <= 17;
+        Tweener oldIconPunch = null;
+        if(hasLostTier)
+            oldIconPunch = tierEntries[InverseTierPosition(lostTier)].battlefieldRect.DOPunchScale(new Vector3(0.05f, 0.05f, 0.05f), punchDuration);
         Tweener newContainerPunch = tierEntries[InverseTierPosition(playerTier)].GetComponent<RectTransform>().DOPunchScale(new Vector3(0.02f, 0.02f, 0.02f), punchDuration);
 
         tierDownSequence.Append(fadeTween);
         tierDownSequence.AppendInterval(1.2f);
-        tierDownSequence.Insert(0.3f, oldIconPunch);
+        if(oldIconPunch != null)
+            tierDownSequence.Insert(0.3f, oldIconPunch);
         // OnComplete runs after every tween in the sequence, including the later appended scroll.
-        tierDownSequence.OnComplete(delegate { tierEntries[InverseTierPosition(playerTier+1)].SetGrayscale(pmc, true, false);}); //override grayscale as a safety precaution
+        tierDownSequence.OnComplete(delegate { if(hasLostTier) tierEntries[InverseTierPosition(lostTier)].SetGrayscale(pmc, true, false);}); //override grayscale as a safety precaution
         tierDownSequence.Append(scrollTween);
         tierDownSequence.AppendInterval(0.7f);
         // Insert times are absolute: the punches land near the end of the scroll, which starts at
@@ -371,16 +377,16 @@ public class TierUI : MonoBehaviour
 
         yield return new WaitForSeconds(0.6f);
 
-        for(int i=0; i<tierEntries[InverseTierPosition(playerTier+1)].cards.Count; i++)
+        for(int i=0; hasLostTier && i<tierEntries[InverseTierPosition(lostTier)].cards.Count; i++)
         {
             float delay = 0.2f;
             yield return new WaitForSeconds(delay);
-            tierEntries[InverseTierPosition(playerTier+1)].cards[i].contentRoot.GetComponent<RectTransform>().DOPunchScale(new Vector3(0.05f, 0.05f, 0.05f), 0.2f, 0, 0f);
+            tierEntries[InverseTierPosition(lostTier)].cards[i].contentRoot.GetComponent<RectTransform>().DOPunchScale(new Vector3(0.05f, 0.05f, 0.05f), 0.2f, 0, 0f);
 
-            if(upcoming.Contains(tierEntries[InverseTierPosition(playerTier+1)].cards[i].cardId))
-                tierEntries[InverseTierPosition(playerTier+1)].cards[i].MarkCardComingSoon();
+            if(upcoming.Contains(tierEntries[InverseTierPosition(lostTier)].cards[i].cardId))
+                tierEntries[InverseTierPosition(lostTier)].cards[i].MarkCardComingSoon();
             else
-                tierEntries[InverseTierPosition(playerTier+1)].cards[i].MarkCardUnfound();   
+                tierEntries[InverseTierPosition(lostTier)].cards[i].MarkCardUnfound();   
         }
     }
 
