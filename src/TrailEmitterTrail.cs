@@ -76,11 +76,12 @@ public class TrailEmitterTrail : MonoBehaviour
 		transform.parent = parentEmitter.transform;
 
 		emitPos = parentEmitter.GetEmissionPoint();
-		// The trail object faces the emission direction, so local y positions below lie along its
+		// The trail object faces the emission direction, so local z positions below lie along its
 		// own axis.
 		transform.LookAt(transform.position + emitPos);
 
 		float radialDistance = Vector3.Distance(Vector3.zero, emitPos);
+		emitPos = new Vector3(0f, 0f, radialDistance);
 
 		if (moveOutward)
 		{
@@ -88,7 +89,7 @@ public class TrailEmitterTrail : MonoBehaviour
 		}
 		else
 		{
-			trailTransform.localPosition = new Vector3(0f, radialDistance, 0f);
+			trailTransform.localPosition = new Vector3(0f, 0f, radialDistance);
 		}
 
 		trailRenderer.enabled = true;
