@@ -88,8 +88,8 @@ namespace Dalvodor.Siege.Game
 		{
 			// Looks ahead by the game action frame offset at 50 ms per frame, so the spell lands
 			// where the unit should be once the command takes effect.
-			long num = context.gameActionFrameOffset * 50L;
-			return unit.Position + unit.Velocity * num;
+			long lookAheadMilliseconds = context.gameActionFrameOffset * 50L;
+			return unit.Position + unit.Velocity * lookAheadMilliseconds;
 		}
 
 		public int UnitInSlot(int slot)
@@ -134,7 +134,7 @@ namespace Dalvodor.Siege.Game
 			else
 			{
 				SpellTarget spellTarget = default(SpellTarget);
-				int num = 0;
+				int minimumJitterSteps = 0;
 				nextActionCardId = CardInSlot(nextActionIndex);
 				CardRule cardRule = context.ruleset.GetCardRule(nextActionCardId);
 				Vector2Fixed maximumCastPosition = context.cardFactory.RestrictCardToPlayableBounds(cardRule.CardId, pindex, EnemyCastle.Position);
@@ -186,13 +186,12 @@ namespace Dalvodor.Siege.Game
 				{
 					// Aim jitter shrinks as the display tier rises and never drops below 100 per
 					// axis; tier 1 gives 800, tier 8 or higher gives 100.
-					int num2 = Math.Max(num, Math.Max(9 - DisplayTier, 1)) * 100;
-					int num3 = num2;
+					int jitter = Math.Max(minimumJitterSteps, Math.Max(9 - DisplayTier, 1)) * 100;
 					// The Y spread is four times the X spread, so misses fall mostly along the
 					// lane; at tier 1 X is in [-800, 800) and Y in [-3200, 3200).
-					int num4 = num2 * 4;
-					int x = rng.Next(num3 * 2) - num3;
-					int y = rng.Next(num4 * 2) - num4;
+					int jitterY = jitter * 4;
+					int x = rng.Next(jitter * 2) - jitter;
+					int y = rng.Next(jitterY * 2) - jitterY;
 					spellTarget.position += new Vector2Fixed(x, y);
 					// Clamping runs again after the jitter, because the random offset can push a
 					// valid target position out of the playable area.
@@ -230,8 +229,8 @@ namespace Dalvodor.Siege.Game
 			Candidates.Clear();
 			// The count lets the loop stop after the last enemy titan is seen instead of scanning
 			// every unit.
-			int num = context.unitTracker.activePlayerTitanCount[eindex];
-			if (num > 0)
+			int titansLeft = context.unitTracker.activePlayerTitanCount[eindex];
+			if (titansLeft > 0)
 			{
 				foreach (Unit item in context.unitTracker.activePlayerUnits[eindex])
 				{
@@ -241,8 +240,8 @@ namespace Dalvodor.Siege.Game
 						{
 							Candidates.Add(item);
 						}
-						num--;
-						if (num <= 0)
+						titansLeft--;
+						if (titansLeft <= 0)
 						{
 							break;
 						}
@@ -495,32 +494,32 @@ namespace Dalvodor.Siege.Game
 		{
 			// The sign folds both sides into one direction, so Math.Max picks the unit furthest
 			// forward for either player; the product is multiplied back by the sign at the end.
-			long num = ((pindex == 1) ? (-1) : 1);
-			long num2 = MyCastle.Position.Y * num;
+			long side = ((pindex == 1) ? (-1) : 1);
+			long frontY = MyCastle.Position.Y * side;
 			// With no units in range, the titan spawns level with the own castle.
 			for (int i = 0; i < context.unitTracker.activePlayerUnits[pindex].Count; i++)
 			{
 				if (UnitInCastableRange(maximumCastPosition, context.unitTracker.activePlayerUnits[pindex][i]))
 				{
-					long b = context.unitTracker.activePlayerUnits[pindex][i].Position.Y * num;
-					num2 = Math.Max(num2, b);
+					long unitY = context.unitTracker.activePlayerUnits[pindex][i].Position.Y * side;
+					frontY = Math.Max(frontY, unitY);
 				}
 			}
 			return new SpellTarget
 			{
 				targetUnit = MyCastle,
-				position = new Vector2Fixed(rng.Next(-context.ruleset.MatchRuleset.FieldSpawnMaximumX, context.ruleset.MatchRuleset.FieldSpawnMaximumX), num2 * num)
+				position = new Vector2Fixed(rng.Next(-context.ruleset.MatchRuleset.FieldSpawnMaximumX, context.ruleset.MatchRuleset.FieldSpawnMaximumX), frontY * side)
 			};
 		}
 
 		private SpellTarget FindBuildingAttackArea(Vector2Fixed maximumCastPosition)
 		{
-			long num = ((pindex == 1) ? (-1) : 1);
-			long num2 = maximumCastPosition.Y * num;
+			long side = ((pindex == 1) ? (-1) : 1);
+			long castY = maximumCastPosition.Y * side;
 			return new SpellTarget
 			{
 				targetUnit = MyCastle,
-				position = new Vector2Fixed(rng.Next(-context.ruleset.MatchRuleset.FieldSpawnMaximumX, context.ruleset.MatchRuleset.FieldSpawnMaximumX), num2 * num)
+				position = new Vector2Fixed(rng.Next(-context.ruleset.MatchRuleset.FieldSpawnMaximumX, context.ruleset.MatchRuleset.FieldSpawnMaximumX), castY * side)
 			};
 		}
 
@@ -528,13 +527,13 @@ namespace Dalvodor.Siege.Game
 		{
 			// This sign is the opposite of the ones used in the titan and assist searches, so
 			// subtracting the radius moves the position back toward the own side of the tower.
-			long num = ((pindex != 0) ? 1 : (-1));
+			long side = ((pindex != 0) ? 1 : (-1));
 			if (MyTowerCount > 1)
 			{
 				Unit unit = ((pindex != 0) ? context.blueForeTowerUnit : context.redForeTowerUnit);
 				Vector2Fixed position = unit.Position;
 				position.X = rng.Next(-context.ruleset.MatchRuleset.FieldSpawnMaximumX, context.ruleset.MatchRuleset.FieldSpawnMaximumX);
-				position.Y -= unit.spRadius * num;
+				position.Y -= unit.spRadius * side;
 				return new SpellTarget
 				{
 					targetUnit = MyCastle,
@@ -546,7 +545,7 @@ namespace Dalvodor.Siege.Game
 				Unit unit2 = ((pindex != 0) ? context.blueBackTowerUnit : context.redBackTowerUnit);
 				Vector2Fixed position2 = unit2.Position;
 				position2.X = rng.Next(-context.ruleset.MatchRuleset.FieldSpawnMaximumX, context.ruleset.MatchRuleset.FieldSpawnMaximumX);
-				position2.Y -= unit2.spRadius * num;
+				position2.Y -= unit2.spRadius * side;
 				return new SpellTarget
 				{
 					targetUnit = MyCastle,
@@ -554,7 +553,7 @@ namespace Dalvodor.Siege.Game
 				};
 			}
 			// With no towers left, the spell falls back to a fixed Y distance on the own side.
-			Vector2Fixed position3 = new Vector2Fixed(rng.Next(-context.ruleset.MatchRuleset.FieldSpawnMaximumX, context.ruleset.MatchRuleset.FieldSpawnMaximumX), 65000 * num);
+			Vector2Fixed position3 = new Vector2Fixed(rng.Next(-context.ruleset.MatchRuleset.FieldSpawnMaximumX, context.ruleset.MatchRuleset.FieldSpawnMaximumX), 65000 * side);
 			return new SpellTarget
 			{
 				targetUnit = MyCastle,
@@ -614,27 +613,27 @@ namespace Dalvodor.Siege.Game
 
 		protected SpellTarget FindAssistArea(Vector2Fixed maximumCastPosition)
 		{
-			long num = ((pindex == 1) ? (-1) : 1);
-			long num2 = maximumCastPosition.Y * num;
-			long b = MyCastle.Position.Y * num;
-			bool flag = false;
+			long side = ((pindex == 1) ? (-1) : 1);
+			long castY = maximumCastPosition.Y * side;
+			long assistY = MyCastle.Position.Y * side;
+			bool foundUnit = false;
 			for (int i = 0; i < context.unitTracker.activePlayerUnits[pindex].Count; i++)
 			{
-				long num3 = context.unitTracker.activePlayerUnits[pindex][i].Position.Y * num;
+				long unitY = context.unitTracker.activePlayerUnits[pindex][i].Position.Y * side;
 				// Only units that are still behind the maximum cast line count, so the chosen Y is
 				// always a castable row.
-				if (num3 < num2)
+				if (unitY < castY)
 				{
-					flag = true;
-					b = Math.Max(b, num3);
+					foundUnit = true;
+					assistY = Math.Max(assistY, unitY);
 				}
 			}
-			if (flag)
+			if (foundUnit)
 			{
 				return new SpellTarget
 				{
 					targetUnit = MyCastle,
-					position = new Vector2Fixed(rng.Next(-context.ruleset.MatchRuleset.FieldSpawnMaximumX, context.ruleset.MatchRuleset.FieldSpawnMaximumX), b * num)
+					position = new Vector2Fixed(rng.Next(-context.ruleset.MatchRuleset.FieldSpawnMaximumX, context.ruleset.MatchRuleset.FieldSpawnMaximumX), assistY * side)
 				};
 			}
 			return default(SpellTarget);
@@ -669,19 +668,19 @@ namespace Dalvodor.Siege.Game
 		{
 			// The more units the bot has, the more likely it is to consider a card; with 10 or
 			// more units, Warrior never comes from the first roll.
-			float value = (float)context.unitTracker.activePlayerUnitCount[pindex] / 10f;
-			int num = context.unitTracker.activePlayerTitanCount[pindex];
+			float cardChance = context.unitTracker.activePlayerUnitCount[pindex] / 10f;
+			int titanCount = context.unitTracker.activePlayerTitanCount[pindex];
 			// After six rejected tries the method returns without setting the mana cost, and
 			// nextActionIndex keeps the value from the last try.
-			int num3 = 0;
+			int tries = 0;
 			while (true)
 			{
-				num3++;
-				if (num3 > 6)
+				tries++;
+				if (tries > 6)
 				{
 					return;
 				}
-				if (rng.NextDouble() > (double)value)
+				if (rng.NextDouble() > cardChance)
 				{
 					nextActionType = NextActionType.Warrior;
 				}
@@ -731,25 +730,25 @@ namespace Dalvodor.Siege.Game
 						case 5:
 							continue;
 						case 1:
-							if (num <= 1)
+							if (titanCount <= 1)
 							{
 								break;
 							}
 							continue;
 						case 2:
-							if (num <= 0)
+							if (titanCount <= 0)
 							{
 								break;
 							}
 							continue;
 						case 3:
-							if (num <= 0 || rng.Next(100) <= 25)
+							if (titanCount <= 0 || rng.Next(100) <= 25)
 							{
 								break;
 							}
 							continue;
 						case 4:
-							if (num <= 0 || rng.Next(100) <= 50)
+							if (titanCount <= 0 || rng.Next(100) <= 50)
 							{
 								break;
 							}
@@ -760,8 +759,8 @@ namespace Dalvodor.Siege.Game
 				nextActionManaNeeded = ManaNeededForCard(nextActionCardId);
 				// Sets a random lower bound on the mana to wait for, so cheap cards are often held
 				// back; at tier 1 the bound is drawn from 0 to 10.
-				int value2 = rng.Next(Math.Max(12 - DisplayTier, 3));
-				nextActionManaNeeded = Math.Max(nextActionManaNeeded, value2);
+				int manaFloor = rng.Next(Math.Max(12 - DisplayTier, 3));
+				nextActionManaNeeded = Math.Max(nextActionManaNeeded, manaFloor);
 				break;
 			}
 		}
