@@ -102,8 +102,8 @@ namespace Dalvodor.Siege.Game
 			// Index 1 of DailyDeals is the slot compared with the card of the day; the deal notice
 			// shows only when that deal is for this card and not yet bought.
 			DailyDeal dailyDeal = pmc.player.StoreContents.DailyDeals[1];
-			bool flag = dailyDeal.CardId == payload.CardOfTheDay && !dailyDeal.Purchased;
-			cardOfDayDealNotification.gameObject.SetActive(flag);
+			bool showDealNotice = dailyDeal.CardId == payload.CardOfTheDay && !dailyDeal.Purchased;
+			cardOfDayDealNotification.gameObject.SetActive(showDealNotice);
 			RefreshUI(payload);
 			popupHandler.Show();
 			DateTime cardOfTheDayTime = GameMaster.instance.pmc.cardOfTheDayTime;
@@ -114,20 +114,17 @@ namespace Dalvodor.Siege.Game
 			openSequence.AppendInterval(0.1f);
 			// Each element's inspector color or scale is captured first, then it is reset to
 			// hidden, so the tween restores the designed value and not a fixed one.
-			Color color = background.color;
+			Color backgroundColor = background.color;
 			background.color = new Color(0f, 0f, 0f, 0f);
-			Tweener t = background.DOColor(color, backgroundFadeDuration);
-			openSequence.Append(t);
+			openSequence.Append(background.DOColor(backgroundColor, backgroundFadeDuration));
 			openSequence.AppendInterval(pauseBeforeCard);
-			Vector3 localScale = cardRect.localScale;
+			Vector3 cardScale = cardRect.localScale;
 			cardRect.localScale = Vector3.one * 0.5f;
 			// Scales past the resting size by cardPunchScale, then the next tween settles back,
 			// which gives a punch effect.
-			Tweener t2 = cardRect.DOScale(localScale + Vector3.one * cardPunchScale, cardScaleInDuration).SetEase(Ease.InSine);
-			openSequence.Append(t2);
+			openSequence.Append(cardRect.DOScale(cardScale + Vector3.one * cardPunchScale, cardScaleInDuration).SetEase(Ease.InSine));
 			cardCanvasGroup.alpha = 0f;
-			Tweener t3 = cardCanvasGroup.DOFade(1f, cardScaleInDuration);
-			openSequence.Join(t3);
+			openSequence.Join(cardCanvasGroup.DOFade(1f, cardScaleInDuration));
 			// The effect and sound fire at the peak of the card scale-in, between the two scale
 			// tweens.
 			openSequence.AppendCallback(delegate()
@@ -135,46 +132,37 @@ namespace Dalvodor.Siege.Game
 				cardEffect.Play();
 				AudioManager.instance.PlayUISound(cardDisplaySound, 1f);
 			});
-			Tweener t4 = cardRect.DOScale(localScale, cardScaleOutDuration).SetEase(Ease.OutSine);
-			openSequence.Append(t4);
-			Color color2 = title.color;
+			openSequence.Append(cardRect.DOScale(cardScale, cardScaleOutDuration).SetEase(Ease.OutSine));
+			Color titleColor = title.color;
 			title.color = new Color(title.color.r, title.color.g, title.color.b, 0f);
-			Tweener t5 = title.DOColor(color2, cardScaleOutDuration);
-			openSequence.Join(t5);
-			Color color3 = cardName.color;
+			openSequence.Join(title.DOColor(titleColor, cardScaleOutDuration));
+			Color cardNameColor = cardName.color;
 			cardName.color = new Color(cardName.color.r, cardName.color.g, cardName.color.b, 0f);
-			Tweener t6 = cardName.DOColor(color3, cardScaleOutDuration);
-			openSequence.Join(t6);
+			openSequence.Join(cardName.DOColor(cardNameColor, cardScaleOutDuration));
 			openSequence.AppendInterval(pauseBeforeDesc);
-			Vector3 localScale2 = descRect.localScale;
+			Vector3 descScale = descRect.localScale;
 			descRect.localScale = Vector3.one * descStartScale;
 			// The description punch uses half of descPunchDuration on the way up and half on the
 			// way down, so the total equals descPunchDuration.
-			Tweener t7 = descRect.DOScale(localScale2 + Vector3.one * descPunchScale, descPunchDuration * 0.5f).SetEase(Ease.InCubic);
-			openSequence.Append(t7);
-			Color color4 = description.color;
+			openSequence.Append(descRect.DOScale(descScale + Vector3.one * descPunchScale, descPunchDuration * 0.5f).SetEase(Ease.InCubic));
+			Color descriptionColor = description.color;
 			description.color = new Color(description.color.r, description.color.g, description.color.b, 0f);
-			Tweener t8 = description.DOColor(color4, descPunchDuration * 0.5f);
-			openSequence.Join(t8);
-			Tweener t9 = descRect.DOScale(localScale2, descPunchDuration * 0.5f).SetEase(Ease.OutCubic);
-			openSequence.Append(t9);
+			openSequence.Join(description.DOColor(descriptionColor, descPunchDuration * 0.5f));
+			openSequence.Append(descRect.DOScale(descScale, descPunchDuration * 0.5f).SetEase(Ease.OutCubic));
 			openSequence.AppendInterval(pauseBeforeTimer);
 			// The deal-notice fade is appended only when the notice is active, so it adds no dead
 			// time otherwise.
-			if (flag)
+			if (showDealNotice)
 			{
-				Color color5 = cardOfDayDealNotification.color;
+				Color dealNotificationColor = cardOfDayDealNotification.color;
 				cardOfDayDealNotification.color = new Color(cardOfDayDealNotification.color.r, cardOfDayDealNotification.color.g, cardOfDayDealNotification.color.b, 0f);
-				Tweener t10 = cardOfDayDealNotification.DOColor(color5, this.buttonFadeDuration);
-				openSequence.Append(t10);
+				openSequence.Append(cardOfDayDealNotification.DOColor(dealNotificationColor, this.buttonFadeDuration));
 			}
-			Color color6 = countdownTimer.color;
+			Color countdownTimerColor = countdownTimer.color;
 			countdownTimer.color = new Color(countdownTimer.color.r, countdownTimer.color.g, countdownTimer.color.b, 0f);
-			Tweener t11 = countdownTimer.DOColor(color6, buttonFadeDuration);
-			openSequence.Append(t11);
+			openSequence.Append(countdownTimer.DOColor(countdownTimerColor, buttonFadeDuration));
 			buttonCanvas.alpha = 0f;
-			Tweener t12 = buttonCanvas.DOFade(1f, buttonFadeDuration);
-			openSequence.Join(t12);
+			openSequence.Join(buttonCanvas.DOFade(1f, buttonFadeDuration));
 			openSequence.OnComplete(delegate()
 			{
 				openAnimating = false;
