@@ -25,8 +25,8 @@ namespace Dalvodor.Siege.Game
 			Unit currentTarget = this.unit.unitAttack.currentTarget;
 			// A null or dead target stops the gun at once, so the effect never keeps firing after
 			// its target is gone.
-			bool flag = currentTarget != null && currentTarget.Alive;
-			if (this.attackEffect.isPlaying && !flag)
+			bool hasLiveTarget = currentTarget != null && currentTarget.Alive;
+			if (this.attackEffect.isPlaying && !hasLiveTarget)
 			{
 				this.StopMachineGunEffects();
 			}
@@ -68,12 +68,12 @@ namespace Dalvodor.Siege.Game
 				this.attackEffect.Play();
 				if (this.machinegunAudioSource == null)
 				{
-					AudioCleanUp component = base.GetComponent<AudioCleanUp>();
-					if (component != null)
+					AudioCleanUp audioCleanUp = base.GetComponent<AudioCleanUp>();
+					if (audioCleanUp != null)
 					{
 						// The looping source comes from AudioCleanUp; without one the particles
 						// still play but there is no sound.
-						this.machinegunAudioSource = component.loopingSource;
+						this.machinegunAudioSource = audioCleanUp.loopingSource;
 					}
 				}
 				if (this.machinegunAudioSource == null)

@@ -23,8 +23,8 @@ namespace Dalvodor.Siege.Game
 			base.Update();
 			Unit currentTarget = this.unit.unitAttack.currentTarget;
 			// The gun effects stop as soon as the target is null or dead.
-			bool flag = currentTarget != null && currentTarget.Alive;
-			if (this.attackEffect.isPlaying && !flag)
+			bool hasLiveTarget = currentTarget != null && currentTarget.Alive;
+			if (this.attackEffect.isPlaying && !hasLiveTarget)
 			{
 				this.StopMachineGunEffects();
 			}
@@ -53,11 +53,11 @@ namespace Dalvodor.Siege.Game
 				this.attackEffect.Play();
 				if (this.machinegunAudioSource == null)
 				{
-					AudioCleanUp component = base.GetComponent<AudioCleanUp>();
-					if (component != null)
+					AudioCleanUp audioCleanUp = base.GetComponent<AudioCleanUp>();
+					if (audioCleanUp != null)
 					{
 						// Without an AudioCleanUp looping source the gun fires with no sound.
-						this.machinegunAudioSource = component.loopingSource;
+						this.machinegunAudioSource = audioCleanUp.loopingSource;
 					}
 				}
 				if (this.machinegunAudioSource == null)
