@@ -86,9 +86,9 @@ namespace Dalvodor.Siege.Game
 
 		public Vector2Fixed ExtrapolateUnitPosition(Unit unit)
 		{
-			// Looks ahead by the game action frame offset at 50 ms per frame, so the spell lands
-			// where the unit should be once the command takes effect.
-			long lookAheadMilliseconds = context.gameActionFrameOffset * 50L;
+			// Looks ahead by the game action frame offset, so the spell lands where the unit should
+			// be once the command takes effect.
+			long lookAheadMilliseconds = context.gameActionFrameOffset * GameConstants.millisecondsOfSimulationTimePerFrame;
 			return unit.Position + unit.Velocity * lookAheadMilliseconds;
 		}
 
@@ -127,9 +127,9 @@ namespace Dalvodor.Siege.Game
 			if (nextActionType == NextActionType.Warrior)
 			{
 				commandForwarder.PlayerActionSpawnUnit(nextActionIndex);
-				// Waits are in milliseconds and divided by 50, so one simulation frame is taken as
-				// 50 ms; for example 200 + 300 extra + 0 gimp gives 500 / 50 = 10 frames.
-				nextActionSimulationFrame = context.lockstepSimulation.SimulationFrame + (200 + rng.Next(millisecondExtraWaitRange) + millisecondExtraGimpWait) / 50;
+				// Waits are in milliseconds and divided by the frame length; for example 200 + 300
+				// extra + 0 gimp gives 500 / 50 = 10 frames.
+				nextActionSimulationFrame = context.lockstepSimulation.SimulationFrame + (200 + rng.Next(millisecondExtraWaitRange) + millisecondExtraGimpWait) / GameConstants.millisecondsOfSimulationTimePerFrame;
 			}
 			else
 			{
@@ -197,7 +197,7 @@ namespace Dalvodor.Siege.Game
 					// valid target position out of the playable area.
 					spellTarget.position = context.cardFactory.RestrictCardToPlayableBounds(nextActionCardId, pindex, spellTarget.position);
 					commandForwarder.PlayerActionPlayCard(nextActionIndex, spellTarget.position);
-					nextActionSimulationFrame = context.lockstepSimulation.SimulationFrame + (1000 + rng.Next(millisecondExtraWaitRange) + millisecondExtraGimpWait) / 50;
+					nextActionSimulationFrame = context.lockstepSimulation.SimulationFrame + (1000 + rng.Next(millisecondExtraWaitRange) + millisecondExtraGimpWait) / GameConstants.millisecondsOfSimulationTimePerFrame;
 				}
 			}
 			// Resetting to -1 marks that no action is queued, whether or not a card was actually
