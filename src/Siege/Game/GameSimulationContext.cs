@@ -389,14 +389,14 @@ namespace Dalvodor.Siege.Game {
                                 // The per-second rate is scaled to one 50 ms frame. Example: 20000
                                 // per second gives 1000 per step, and the move is clamped so it
                                 // never overshoots the target.
-                                currentPlayZones[i] += (ruleset.MatchRuleset.PlayZoneIncreasePerSecond * 50 / 1000);
+                                currentPlayZones[i] += (ruleset.MatchRuleset.PlayZoneIncreasePerSecond * GameConstants.millisecondsOfSimulationTimePerFrame / 1000);
                                 if (currentPlayZones[i] >= targetPlayZones[i]) {
                                     currentPlayZones[i] = targetPlayZones[i];
                                     playZoneChangeDelays[i] = 0;
                                 }
                             }
                             else if (currentPlayZones[i] > targetPlayZones[i]) { // decreasing slower
-                                currentPlayZones[i] -= (ruleset.MatchRuleset.PlayZoneDecreasePerSecond * 50 / 1000);
+                                currentPlayZones[i] -= (ruleset.MatchRuleset.PlayZoneDecreasePerSecond * GameConstants.millisecondsOfSimulationTimePerFrame / 1000);
                                 if (currentPlayZones[i] <= targetPlayZones[i]) {
                                     currentPlayZones[i] = targetPlayZones[i];
                                     playZoneChangeDelays[i] = 0;
@@ -407,14 +407,14 @@ namespace Dalvodor.Siege.Game {
                             // Player 1 moves forward toward negative Y, so "increase" here
                             // subtracts, and the direction tests are mirrored from player 0.
                             if (currentPlayZones[i] > targetPlayZones[i]) { // increasing faster
-                                currentPlayZones[i] -= (ruleset.MatchRuleset.PlayZoneIncreasePerSecond * 50 / 1000);
+                                currentPlayZones[i] -= (ruleset.MatchRuleset.PlayZoneIncreasePerSecond * GameConstants.millisecondsOfSimulationTimePerFrame / 1000);
                                 if (currentPlayZones[i] <= targetPlayZones[i]) {
                                     currentPlayZones[i] = targetPlayZones[i];
                                     playZoneChangeDelays[i] = 0;
                                 }
                             }
                             else if (currentPlayZones[i] < targetPlayZones[i]) { // decreasing slower
-                                currentPlayZones[i] += (ruleset.MatchRuleset.PlayZoneDecreasePerSecond * 50 / 1000);
+                                currentPlayZones[i] += (ruleset.MatchRuleset.PlayZoneDecreasePerSecond * GameConstants.millisecondsOfSimulationTimePerFrame / 1000);
                                 if (currentPlayZones[i] >= targetPlayZones[i]) {
                                     currentPlayZones[i] = targetPlayZones[i];
                                     playZoneChangeDelays[i] = 0;
@@ -564,7 +564,7 @@ namespace Dalvodor.Siege.Game {
                 }
                 // Game time comes only from the simulated frame count at 50 ms each, so it matches
                 // on every peer whatever the real elapsed time.
-                return TimeSpan.FromMilliseconds(lockstepSimulation.SimulationFrame * 50L);
+                return TimeSpan.FromMilliseconds(lockstepSimulation.SimulationFrame * GameConstants.millisecondsOfSimulationTimePerFrame);
             }
         }
 

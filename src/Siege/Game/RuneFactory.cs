@@ -71,7 +71,7 @@ namespace Dalvodor.Siege.Game
 				return;
 
 			// Each simulation frame counts as 50 ms, so frame 200 is 10000 ms into the match.
-			long currentTimeMs = gameSimulationContext.lockstepSimulation.SimulationFrame * 50L;
+			long currentTimeMs = gameSimulationContext.lockstepSimulation.SimulationFrame * GameConstants.millisecondsOfSimulationTimePerFrame;
 			// Both bounds are inclusive: a rune played exactly at the start or end time is
 			// accepted.
 			if ( currentTimeMs < gameSimulationContext.ruleset.MatchRuleset.StartRunePlayableTime || currentTimeMs > gameSimulationContext.ruleset.MatchRuleset.EndRunePlayableTime )
@@ -93,7 +93,7 @@ namespace Dalvodor.Siege.Game
 
 				// Integer division drops any remainder below one frame, e.g. 2520 ms gives 50
 				// frames, not 50.4.
-				long activeUntilFrame = gameSimulationContext.lockstepSimulation.SimulationFrame + runeActivationTimeMs / 50;
+				long activeUntilFrame = gameSimulationContext.lockstepSimulation.SimulationFrame + runeActivationTimeMs / GameConstants.millisecondsOfSimulationTimePerFrame;
 				if ( RuneActivated != null )
 					RuneActivated( playerIndex, activeUntilFrame );
 			}
