@@ -355,7 +355,7 @@ public class TierUI : MonoBehaviour
         // The tier just lost is the previous tier, or playerTier + 1 when the tiers are equal;
         // at the top tier there is none above.
         int lostTier = Mathf.Max(previousTier, playerTier + 1);
-        bool hasLostTier = lostTier <= 17;
+        bool hasLostTier = InverseTierPosition(lostTier) >= 0;
         Tweener oldIconPunch = null;
         if(hasLostTier)
             oldIconPunch = tierEntries[InverseTierPosition(lostTier)].battlefieldRect.DOPunchScale(new Vector3(0.05f, 0.05f, 0.05f), punchDuration);
