@@ -130,7 +130,7 @@ namespace Dalvodor.Siege.Game
             if (targetUnit == null && currentTarget != null && currentTarget.Alive)
             {
                 // No alternative was found, so the current target is kept.
-                optionalTargetSearchScheduled = false;
+                base.OptionalTargetFound(unit, targetIndex, targetUnit);
                 return;
             }
             if (targetUnit == null)
