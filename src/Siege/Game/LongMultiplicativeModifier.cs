@@ -88,7 +88,6 @@ namespace Dalvodor.Siege.Game
         {
             // currentStat is recalculated here, so the implicit conversion returns the base stat
             // at once.
-            currentMultiplier = 1000L;
             multipliers = new List<long>();
             divisors = new List<long>();
             CalculateCurrentMultiplier();
