@@ -55,8 +55,8 @@ namespace Dalvodor.Siege.Game
 		}
 
 		/// <summary>
-		/// Each early return leaves mana and state untouched, except that mana is spent before
-		/// ActivateRune and is not refunded if activation returns false.
+		/// Each early return leaves mana and state untouched; mana spent before ActivateRune is
+		/// given back if activation returns false.
 		/// </summary>
 		public void PlayRune( int playerIndex )
 		{	
@@ -96,6 +96,10 @@ namespace Dalvodor.Siege.Game
 				long activeUntilFrame = gameSimulationContext.lockstepSimulation.SimulationFrame + runeActivationTimeMs / GameConstants.millisecondsOfSimulationTimePerFrame;
 				if ( RuneActivated != null )
 					RuneActivated( playerIndex, activeUntilFrame );
+			}
+			else
+			{
+				gameSimulationContext.manaManager.AddMana( playerIndex, rule.ManaCost );
 			}
 		}
 

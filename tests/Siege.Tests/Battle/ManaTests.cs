@@ -57,5 +57,22 @@ namespace Siege.Tests.Battle
             Assert.Equal(manaLeft + context.ruleset.MatchRuleset.MilliManaPerSecond / 1000f, context.manaManager.GetPlayerManaFloat(0), 3);
             Assert.Equal(unitsBefore, context.unitTracker.activePlayerUnits[0].Count);
         }
+
+        [Fact]
+        public void ARuneTheClientCannotActivateGivesItsManaBack()
+        {
+            BattleRuleset rules = RulesData.Battle();
+            rules.Runes.Add(new RuneRule { RuneId = 99, ManaCost = 2, Stats = rules.Runes[0].Stats });
+            Battlefield battle = new Battlefield(rules);
+            GameSimulationContext context = battle.context;
+            context.playerProfiles[0].ActiveDeck.RuneId = 99;
+            battle.RunSeconds(1);
+            float manaBefore = context.manaManager.GetPlayerManaFloat(0);
+
+            context.runeFactory.PlayRune(0);
+
+            Assert.False(context.runeFactory.runePlayed[0]);
+            Assert.Equal(manaBefore, context.manaManager.GetPlayerManaFloat(0), 3);
+        }
     }
 }
