@@ -56,7 +56,7 @@ namespace Siege.Tests.Web
             OnlineGame.RunUntil(() => screen.freeChestLabel.text == "1");
 
             game.RunUntilServed("/ping -> 200");
-            OnlineGame.RunUntil(() => screen.freeChestLabel.text == "2", 100);
+            OnlineGame.RunUntil(() => screen.freeChestLabel.text == "2");
         }
     }
 }
